@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using BRASATEC.Analysis;
+
+namespace BRASATEC.Analysis.Simulation.Conjoint
+{
+    /// <summary>
+    /// Keeps three parallel lists: a run, its label and its exponent share one index, so every add
+    /// or remove must touch all three together.
+    /// </summary>
+    internal class HbuUtilityManager : IUtilityRunManager
+    {
+        private List<IUtilityDataProvider> _runs = new List<IUtilityDataProvider>();
+        private List<string> _runLabels = new List<string>();
+        private List<double> _exponents = new List<double>();
+
+        /// <summary>
+        /// A missing file is not an error; the manager then starts with no runs.
+        /// </summary>
+        public HbuUtilityManager(string file)
+        {
+            if (File.Exists(file))
+            {
+                var hbu = LegacyUtilityFileDataProvider.Open(file);
+
+                var label = Path.GetFileNameWithoutExtension(file);
+
+                _runs.Add(hbu);
+                _runLabels.Add(label);
+                // New runs start with exponent 1.
+                _exponents.Add(1);
+            }
+        }
+
+        public void Add(IUtilityDataProvider provider, string runlabel)
+        {
+            _runs.Add(provider);
+            _runLabels.Add(runlabel);
+            _exponents.Add(1);
+        }
+
+        public void Remove(IUtilityDataProvider provider)
+        {
+            var runidx = _runs.IndexOf(provider);
+
+            if (runidx == -1)
+            {
+                throw new Exception(string.Format("Utility Run '{0}' not found.", provider.Name));
+            }
+
+            RemoveAt(runidx);
+        }
+
+        public void Remove(string runlabel)
+        {
+            // An unknown label gives index -1, which RemoveAt passes on to List.RemoveAt, and that
+            // throws ArgumentOutOfRangeException.
+            RemoveAt(_runLabels.IndexOf(runlabel));
+        }
+
+        public void RemoveAt(int idx)
+        {
+            _runs.RemoveAt(idx);
+            _runLabels.RemoveAt(idx);
+            _exponents.RemoveAt(idx);
+        }
+
+        public void ReplaceLabels(IEnumerable<string> newlabels)
+        {
+            // Replaces the label list wholesale; the caller must pass exactly one label per run,
+            // in run order, or labels stop lining up with runs and exponents.
+            _runLabels = newlabels.ToList();
+        }
+
+        public int RunCount
+        {
+            get {
+                return _runs.Count;
+            }
+        }
+
+        public IEnumerable<string> RunLabels
+        {
+            get {
+                return _runLabels;
+            }
+
+            private set {
+                _runLabels.Clear();
+
+                if (value != null)
+                {
+                    _runLabels = value.ToList();
+                }
+            }
+        }
+
+        public string GetLabel(int idx)
+        {
+            return _runLabels[idx];
+        }
+
+        public IEnumerable<double> Exponents
+        {
+            get {
+                return _exponents;
+            }
+
+            // Replaces all exponents at once; as with labels, the count must match RunCount. A
+            // null value leaves the list empty.
+            set {
+                _exponents.Clear();
+
+                if (value != null)
+                {
+                    _exponents = value.ToList();
+                }
+            }
+        }
+
+        public double GetExponent(int idx)
+        {
+            return _exponents[idx];
+        }
+
+        public double GetExponent(string label)
+        {
+            // Lookups by label use the first match, so duplicate labels resolve to the earliest
+            // run.
+            return GetExponent(_runLabels.IndexOf(s => s == label));
+        }
+
+        public void SetExponent(int idx, double exponent)
+        {
+            _exponents[idx] = exponent;
+        }
+
+        public void SetExponent(string label, double exponent)
+        {
+            SetExponent(_runLabels.IndexOf(s => s == label), exponent);
+        }
+
+        public IUtilityDataProvider GetRun(int idx)
+        {
+            return _runs[idx];
+        }
+
+        public IUtilityDataProvider GetRun(string label)
+        {
+            return GetRun(_runLabels.IndexOf(s => s == label));
+        }
+
+        public string SelectedUtilityRun { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Windows;
+
+namespace BRASATEC.Desktop.Wpf.Simulator.App
+{
+    [ExcludeFromCodeCoverage]
+    internal partial class AddConditionalPriceTableWindow : Window
+    {
+        public AddConditionalPriceTableWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

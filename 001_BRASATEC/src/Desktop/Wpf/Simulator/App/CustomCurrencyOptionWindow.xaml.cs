@@ -1,0 +1,17 @@
+using System.Windows;
+
+
+namespace BRASATEC.Desktop.Wpf.Simulator.App
+{
+    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
+    internal partial class CustomCurrencyOptionWindow
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML for this window.
+        /// </summary>
+        public CustomCurrencyOptionWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,191 @@
+using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
+using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Demographics.Abstractions;
+using BRASATEC.Shared.Serialization.Binary;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace BRASATEC.Desktop.Wpf.Simulator.App
+{
+    /// <summary>
+    /// Builds a single-exercise project from one utility file; the project acts as its own
+    /// exercise, so GetExercise returns this for any label.
+    /// </summary>
+    internal class HbuProjectCreator : IConjointSimulationProject, IConjointExerciseSimulationInfo
+    {
+        public class UtilityRunManager : IConjointUtilityRunManager
+        {
+            private readonly Dictionary<string, IConjointUtilityProvider> _runs = new Dictionary<string, IConjointUtilityProvider>();
+
+            /// <summary>
+            /// A missing file leaves the manager empty rather than throwing; the run label is the
+            /// file name without extension.
+            /// </summary>
+            public UtilityRunManager(string file)
+            {
+                if (File.Exists(file))
+                {
+                    var provider = new LegacyUtilityFileDataProvider(file);
+                    string name = Path.GetFileNameWithoutExtension(file);
+                    _runs.Add(name, provider);
+                }
+            }
+
+            public int RunCount => _runs.Count;
+
+            public IEnumerable<string> RunLabels => _runs.Keys;
+
+            /// <summary>
+            /// Adding an existing label throws from Dictionary.Add; the token is ignored and the
+            /// work completes synchronously.
+            /// </summary>
+            public Task AddRunAsync(string label, IConjointUtilityProvider provider, CancellationToken _)
+            {
+                _runs.Add(label, provider);
+
+                return Task.CompletedTask;
+            }
+
+            /// <summary>
+            /// Removing an unknown label is a no-op.
+            /// </summary>
+            public Task RemoveRunAsync(string label, CancellationToken _)
+            {
+                _runs.Remove(label);
+
+                return Task.CompletedTask;
+            }
+
+            public Task<IConjointUtilityProvider> GetRunAsync(string label, CancellationToken cancellationToken)
+            {
+                if (!_runs.TryGetValue(label, out IConjointUtilityProvider provider))
+                {
+                    // The message lists available labels to show which run names were loaded.
+                    throw new KeyNotFoundException($"There is no utility run labelled '{label}'. Available runs: {(_runs.Count == 0 ? "(none)" : string.Join(", ", _runs.Keys))}.");
+                }
+
+                return Task.FromResult(provider);
+            }
+
+            public string SelectedUtilityRun { get; set; }
+        }
+
+        /// <summary>
+        /// Throws InvalidOperationException from First when the file does not exist, because the
+        /// run manager is then empty.
+        /// </summary>
+        public static async Task<HbuProjectCreator> CreateAsync(string file, IAttributeTable attinfo = null, IDemographicProvider demographics = null)
+        {
+            var project = new HbuProjectCreator()
+            {
+                ProjectLabel = Path.GetFileNameWithoutExtension(file)
+            };
+
+            // Project, exercise and selected exercise all share the file's base name, e.g.
+            // "study.hbu" gives "study".
+            project.ExerciseLabels = new[] { project.ProjectLabel };
+            project.ExerciseLabel = project.ProjectLabel;
+            project.SelectedExerciseLabel = project.ExerciseLabel;
+
+            project.UtilityManager = new UtilityRunManager(file);
+
+            string firstLabel = project.UtilityManager.RunLabels.First();
+
+            IConjointUtilityProvider provider = await project.UtilityManager
+                .GetRunAsync(firstLabel, CancellationToken.None)
+                .ConfigureAwait(false);
+
+            // If an attribute info is not passed, use the one from the HBU file.
+            if (attinfo != null)
+            {
+                project.AttributeInfo = attinfo;
+            }
+            else
+            {
+                project.AttributeInfo = provider.Model;
+            }
+
+            // Taken from the file's provider even when an external attribute table is supplied.
+            project.NoneParameter = provider.ContainsNoneParameter;
+
+            ((IConjointSimulationProject)project).AdditionalSettings["Precision"] = "1";
+            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShareRFCSettings"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShareSoPSettings"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShareExponent"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShareReportingObjectives"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShowErrorForProhibitions"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ExcludeProhibitionsFromSearch"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShowRFCAttributeCorrelatedErrorWarning"] = true.ToString(CultureInfo.InvariantCulture);
+
+            // A fresh empty demographic provider is created when none is passed.
+            project.DemographicProvider = demographics ?? BasicDemographicProvider.CreateNew();
+            project.ResultsProvider = new BasicResultsProvider();
+
+            return project;
+        }
+
+        public string ProjectLabel { get; set; }
+
+        public IDemographicProvider DemographicProvider { get; private set; }
+
+        public IList<string> ExerciseLabels { get; private set; }
+
+        public Task<IConjointExerciseSimulationInfo> GetExercise(string _, CancellationToken cancellationToken)
+        {
+            return Task.FromResult<IConjointExerciseSimulationInfo>(this);
+        }
+
+        public string SelectedExerciseLabel { get; set; }
+
+        IDictionary<string, string> IConjointSimulationProject.AdditionalSettings { get; } = new Dictionary<string, string>();
+
+        public ISerializeBinaryInfo ResultsProvider { get; private set; }
+
+        public string ExerciseLabel { get; set; }
+
+        public IAttributeTable AttributeInfo { get; set; }
+
+        public bool NoneParameter { get; set; }
+
+        public ConditionalPriceInfo ReadOnlyConditionalPriceInfo => null;
+
+        public ConditionalPriceInfo ConditionalPriceInfo => _conditionalprice;
+
+        /// <summary>
+        /// Never assigned, so DesignConstraintInfo is always null.
+        /// </summary>
+        private readonly DesignConstraintInfo _designconstraints;
+
+        public IPricingInfo PricingInfo => _pricinginfo;
+
+        public IHoldoutTaskInfo ReadOnlyHoldoutTaskInfo => null;
+
+        public IHoldoutTaskInfo HoldoutTaskInfo => _holdouttasks;
+
+        public IDesignConstraintInfo ReadOnlyDesignConstraintInfo => null;
+
+        public IDesignConstraintInfo DesignConstraintInfo => _designconstraints;
+
+        /// <summary>
+        /// Never assigned, so ConditionalPriceInfo is always null.
+        /// </summary>
+        private readonly ConditionalPriceInfo _conditionalprice;
+
+        private readonly PricingInfo _pricinginfo = new PricingInfo();
+
+        private readonly HoldoutTaskInfo _holdouttasks = new HoldoutTaskInfo();
+
+        public IConjointUtilityRunManager UtilityManager { get; set; }
+        public IList<IConjointScenario> Scenarios { get; set; }
+
+        IDictionary<string, string> IConjointExerciseSimulationInfo.AdditionalSettings { get; } = new Dictionary<string, string>();
+    }
+}

@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+using Microsoft.Win32;
+using Prism.Mvvm;
+using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
+using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
+using BRASATEC.Desktop.Application.Abstractions;
+using BRASATEC.Desktop.Wpf.Application;
+using BRASATEC.Desktop.Wpf.Data.CSVUtilities;
+using BRASATEC.Extensions.Core;
+using BRASATEC.Files.Readers.Conjoint.LegacyVal;
+using BRASATEC.Files.Readers.Csv;
+using BRASATEC.Shared.UniqueLabelManager;
+
+namespace BRASATEC.Desktop.Wpf.Simulator.App
+{
+	internal partial class ProjectViewModel : BindableBase, IEditableTextLabelValidationInfoProvider
+	{
+		private async void ImportFromFile(Window window)
+		{
+			OpenFileDialog openFileDialog = new OpenFileDialog
+			{
+				Title = "Select Utility File",
+				DefaultExt = ".hbu",
+				Filter = SimulatorApp.NewFileFilter
+			};
+			if (!openFileDialog.ShowDialog(window).GetValueOrDefault())
+			{
+				return;
+			}
+			// Busy state is set only after the dialog closes, so the cursor does not change while
+			// the user is choosing a file.
+			UIServices.SetBusyState();
+			string fileName = openFileDialog.FileName;
+			if (!File.Exists(fileName))
+			{
+				return;
+			}
+			IConjointUtilityProvider utilityFileProvider = null;
+			UniqueLabelManager uniqueLabelManager = new UniqueLabelManager();
+			uniqueLabelManager.AddRange((IEnumerable<string>)UtilityRunLabels, true);
+			// The run label comes from the file name, made unique against existing runs before any
+			// parsing, so a second import of the same file gets a distinct label.
+			string uniqueRunLabel = uniqueLabelManager.Uniqueify(Path.GetFileNameWithoutExtension(fileName), true);
+			try
+			{
+				if (fileName.ToLower().EndsWith(".hbu"))
+				{
+					utilityFileProvider = new LegacyUtilityFileDataProvider(fileName);
+					BRASATEC.Data.Conjoint.Attributes.Abstractions.IAttributeTable model = utilityFileProvider.Model;
+					string text = Path.ChangeExtension(fileName, ".val");
+					if (File.Exists(text))
+					{
+						LegacyLevelValuesFileReader legacyLevelValuesFileReader = new LegacyLevelValuesFileReader(text);
+						// The .val file is applied only if it has one entry per attribute, the
+						// same level count for each attribute, and no two attribute labels equal
+						// ignoring case; any failure leaves the model's labels and values as the
+						// .hbu provider supplied them.
+						bool useValFile = ((ICollection<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model).Count == legacyLevelValuesFileReader.LevelValues.Length;
+						if (useValFile)
+						{
+							for (int i = 0; i < ((ICollection<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model).Count; i++)
+							{
+								if (((List<BRASATEC.Data.Conjoint.Attributes.Abstractions.AttributeLevel>)((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model)[i]).Count != legacyLevelValuesFileReader.LevelValues[i].Length)
+								{
+									useValFile = false;
+								}
+								for (int j = i + 1; j < ((ICollection<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model).Count; j++)
+								{
+									if (string.Compare(legacyLevelValuesFileReader.AttributeLabels[i], legacyLevelValuesFileReader.AttributeLabels[j], ignoreCase: true) == 0)
+									{
+										useValFile = false;
+									}
+								}
+							}
+						}
+						if (useValFile)
+						{
+							for (int k = 0; k < ((ICollection<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model).Count; k++)
+							{
+								((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model)[k].Label = legacyLevelValuesFileReader.AttributeLabels[k];
+								for (int l = 0; l < ((List<BRASATEC.Data.Conjoint.Attributes.Abstractions.AttributeLevel>)((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model)[k]).Count; l++)
+								{
+									((List<BRASATEC.Data.Conjoint.Attributes.Abstractions.AttributeLevel>)((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model)[k])[l].Value = legacyLevelValuesFileReader.LevelValues[k][l];
+								}
+							}
+						}
+					}
+					else
+					{
+						// With no .val file beside the .hbu, attributes are named by position
+						// starting at 1, e.g. the third becomes Attribute3.
+						for (int m = 0; m < ((ICollection<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model).Count; m++)
+						{
+							((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model)[m].Label = $"Attribute{m + 1}";
+						}
+					}
+					int[] levelLabelsChangedAttributes = null;
+					int[] levelValuesChangedAttributes = null;
+					// The compatibility check also returns the indexes of attributes whose level
+					// labels or values differ; those arrays drive the two prompts below.
+					if (!model.AreCompatible(Exercise.AttributeInfo, ref levelLabelsChangedAttributes, ref levelValuesChangedAttributes))
+					{
+						WindowViewLoadService.ShowWindow(IncompatibleUtilityRunViewModel.Create(Exercise.AttributeInfo, model), isModal: true, window);
+						return;
+					}
+					if (levelLabelsChangedAttributes != null && levelLabelsChangedAttributes.Length != 0)
+					{
+						List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel> list = new List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel>();
+						int[] array = levelLabelsChangedAttributes;
+						foreach (int num2 in array)
+						{
+							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
+							List<string> list2 = ((IEnumerable<string>)((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)Exercise.AttributeInfo)[num2].GetLevelLabels()).ToList();
+							List<string> list3 = ((IEnumerable<string>)((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model)[num2].GetLevelLabels()).ToList();
+							List<int> list4 = new List<int>();
+							// Levels whose labels match are collected so they can be shown in gray
+							// and the differing ones in black; the comparison is positional and
+							// assumes both lists have the same level count, which AreCompatible is
+							// relied on to ensure.
+							for (int m = 0; m < list2.Count; m++)
+							{
+								if (list2[m] == list3[m])
+								{
+									list4.Add(m);
+								}
+							}
+							Dictionary<string, Brush> dictionary = new Dictionary<string, Brush>();
+							Dictionary<string, Brush> dictionary2 = new Dictionary<string, Brush>();
+							for (int num3 = 0; num3 < list2.Count; num3++)
+							{
+								// Level labels become dictionary keys, so a repeated label within
+								// one attribute makes Add throw; that is turned into a message the
+								// user can act on and shown by the outer catch.
+								try
+								{
+									dictionary.Add(list2[num3], list4.Contains(num3) ? Brushes.Gray : Brushes.Black);
+									dictionary2.Add(list3[num3], list4.Contains(num3) ? Brushes.Gray : Brushes.Black);
+								}
+								catch (ArgumentException)
+								{
+									throw new ArgumentException("An error occurred importing the utilities.  There may be a duplicate level label within the same attribute.");
+								}
+							}
+							valuesViewModel.AttributeLabel = ((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)Exercise.AttributeInfo)[num2].Label;
+							valuesViewModel.CurrentValues = dictionary;
+							valuesViewModel.ProposedValues = dictionary2;
+							valuesViewModel.CurrentValuesHeaderText = "Current Labels";
+							valuesViewModel.ProposedValuesHeaderText = "New Labels";
+							list.Add(valuesViewModel);
+						}
+						LevelLabelsAndValuesOverrideViewModel levelLabelsAndValuesOverrideViewModel = LevelLabelsAndValuesOverrideViewModel.Create("Level Label Mismatches", "However, the new level labels from the imported utility run do not match your current level labels.", "Would you like to use the new labels?", "If you apply the new labels, you will need to update your existing scenarios with the new labels.", list);
+						WindowViewLoadService.ShowWindow(levelLabelsAndValuesOverrideViewModel, isModal: true, window);
+						// Declining keeps the project's labels; the run is still imported either
+						// way.
+						if (levelLabelsAndValuesOverrideViewModel.ShouldApply)
+						{
+							ReplaceLevelLabels(levelLabelsChangedAttributes, model);
+						}
+					}
+					if (levelValuesChangedAttributes != null && levelValuesChangedAttributes.Length != 0)
+					{
+						List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel> list5 = new List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel>();
+						int[] array2 = levelValuesChangedAttributes;
+						foreach (int num4 in array2)
+						{
+							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel2 = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
+							// Values are formatted with the current culture and without scientific
+							// notation, so equality here means equal as displayed, not equal as
+							// doubles.
+							List<string> list6 = ((IEnumerable<double>)((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)Exercise.AttributeInfo)[num4].GetLevelValues(false)).Select((Func<double, string>)((double v) => v.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture))).ToList();
+							List<string> list7 = ((IEnumerable<double>)((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)model)[num4].GetLevelValues(false)).Select((Func<double, string>)((double v) => v.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture))).ToList();
+							List<int> list8 = new List<int>();
+							for (int m = 0; m < list6.Count; m++)
+							{
+								if (list6[m] == list7[m])
+								{
+									list8.Add(m);
+								}
+							}
+							Dictionary<string, Brush> dictionary3 = new Dictionary<string, Brush>();
+							Dictionary<string, Brush> dictionary4 = new Dictionary<string, Brush>();
+							for (int num5 = 0; num5 < list6.Count; num5++)
+							{
+								// Unlike labels, the formatted values are added without a guard,
+								// so two levels that format to the same string throw
+								// ArgumentException, which reaches the outer catch with its
+								// default message.
+								dictionary3.Add(list6[num5], list8.Contains(num5) ? Brushes.Gray : Brushes.Black);
+								dictionary4.Add(list7[num5], list8.Contains(num5) ? Brushes.Gray : Brushes.Black);
+							}
+							valuesViewModel2.AttributeLabel = ((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)Exercise.AttributeInfo)[num4].Label;
+							valuesViewModel2.CurrentValues = dictionary3;
+							valuesViewModel2.ProposedValues = dictionary4;
+							valuesViewModel2.CurrentLabels = ((IList<BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute>)Exercise.AttributeInfo)[num4].GetLevelLabels();
+							valuesViewModel2.CurrentValuesHeaderText = "Current Values";
+							valuesViewModel2.ProposedValuesHeaderText = "New Values";
+							list5.Add(valuesViewModel2);
+						}
+						LevelLabelsAndValuesOverrideViewModel levelLabelsAndValuesOverrideViewModel2 = LevelLabelsAndValuesOverrideViewModel.Create("Level Value Mismatches", "However, the new level values from the imported utility run do not match your current level values.", "Would you like to use the new values?", "If you apply the new values, you will need to update your existing scenarios with the new values.", list5);
+						WindowViewLoadService.ShowWindow(levelLabelsAndValuesOverrideViewModel2, isModal: true, window);
+						if (levelLabelsAndValuesOverrideViewModel2.ShouldApply)
+						{
+							ReplaceLevelValues(levelValuesChangedAttributes, model);
+						}
+					}
+				}
+				else if (fileName.ToLower().EndsWith(".csv"))
+				{
+					using (CsvFileReader csvFileReader = new CsvFileReader(fileName, hasHeaderRow: false, ApplicationSettings.Locale))
+					{
+						string[] array3 = csvFileReader.ReadRecord();
+						// If every field after the first parses as a number in the app locale, the
+						// first row is treated as data rather than a header and columns get
+						// generated names, e.g. three columns become Variable1, Variable2,
+						// Variable3. The first column is skipped because it is not checked as a
+						// score.
+						if (array3.Where((string s, int i) => i > 0).All((string s) => double.TryParse(s, NumberStyles.Number, (IFormatProvider)ApplicationSettings.Locale, out var _)))
+						{
+							array3 = Enumerable.Range(1, array3.Length).Select((int x) => $"Variable{x}").ToArray();
+						}
+						CsvAttributeModelWindow csvAttributeModelWindow = new CsvAttributeModelWindow();
+						CSVAttributeModelViewModel dataContext = new CSVAttributeModelViewModel(array3, delegate
+						{
+						});
+						csvAttributeModelWindow.DataContext = dataContext;
+						csvAttributeModelWindow.Owner = window;
+						bool? flag = csvAttributeModelWindow.ShowDialog();
+						// Only an explicit false cancels; a null dialog result carries on with the
+						// import.
+						if (flag == false)
+						{
+							return;
+						}
+						BRASATEC.Data.Conjoint.Attributes.Abstractions.IAttributeModel attributeModel = dataContext.GetAttributeModel();
+						if (!((BRASATEC.Data.Conjoint.Attributes.Abstractions.IAttributeTable)attributeModel).AreCompatible(Exercise.AttributeInfo))
+						{
+							WindowViewLoadService.ShowWindow(IncompatibleUtilityRunViewModel.Create(Exercise.AttributeInfo, attributeModel), isModal: true, window);
+							return;
+						}
+						utilityFileProvider = CSVIndividualUtilityProvider.Open(fileName, ApplicationSettings.Locale, attributeModel, dataContext.HasNone());
+					}
+				}
+				// Reached for .hbu and .csv only; for any other extension the provider stays null
+				// and is passed on as is.
+				await Exercise.UtilityManager.AddRunAsync(uniqueRunLabel, utilityFileProvider);
+				await UpdateUtilityRunSummariesAsync();
+				SelectedUtilityRun = uniqueRunLabel;
+				IsDirty = true;
+			}
+			catch (Exception ex)
+			{
+				// All failures, including the duplicate-label message, are shown to the user
+				// instead of propagating out of this async void handler.
+				_userInteraction?.Present(ex.Message, SimulatorApp.MessageBoxTitle, UserInteractionOption.Ok, UserInteractionIcon.NoIcon, window);
+			}
+			finally
+			{
+				// Runs on every exit path, including cancelled dialogs and incompatible files, so
+				// the provider is disposed even after AddRunAsync has taken it; only the
+				// IDisposable case is handled because a CSV provider may not be disposable.
+				if (utilityFileProvider is IDisposable disposable)
+				{
+					disposable.Dispose();
+				}
+				// Raised even after a failure or cancellation so bindings reflect whatever state
+				// the exercise ended in.
+				RaisePropertyChanged("ShowDemographicDataTab");
+				RaisePropertyChanged("UtilityRunSummaries");
+				RaisePropertyChanged("UtilityRunLabels");
+				RaisePropertyChanged("SelectedUtilityRun");
+			}
+		}
+	}
+}

@@ -1,0 +1,168 @@
+using Prism.Mvvm;
+using BRASATEC.Analysis.Segmentation;
+using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Desktop.Application.Abstractions;
+using BRASATEC.Desktop.Wpf.Core.Utilities;
+using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
+using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;
+using BRASATEC.Extensions.Core;
+using BRASATEC.Shared.ReportGrid.Abstractions;
+using BRASATEC.Shared.SpecializedCollections;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Linq;
+
+namespace BRASATEC.Desktop.Wpf.Simulator.App
+{
+	internal partial class ScenarioViewModel : BindableBase
+	{
+		/// <summary>
+		/// Builds one scatter-chart set per (objective pair, segment) from the search results and
+		/// hands them to ResultGraphs, or sets ResultGraphs to null when nothing was built.
+		/// </summary>
+		private void GenerateSearchGraphs(IConjointScenario scenario, IAttributeTable a)
+		{
+			CultureInfo locale = GlobalApplicationProperties.AppSettings.CurrentCulture;
+			string text = _project.AdditionalSettings.GetValueAsType("CurrencyLocale", "en-US");
+			// A project currency locale overrides the application culture for chart number
+			// formatting; an empty setting keeps the application culture.
+			if (!string.IsNullOrEmpty(text))
+			{
+				locale = new CultureInfo(text);
+			}
+			int precision = 1;
+			if (_project.AdditionalSettings.ContainsKey("Precision"))
+			{
+				precision = _project.AdditionalSettings.GetValueAsType<int>("Precision");
+			}
+			string[] array2 = SimulationResult.SegmentLabels.ToArray();
+			// The internal "Other" segment is dropped only when it has no respondents, so charts
+			// are never built for an empty catch-all group.
+			if (array2.Contains("Other@INTERNAL") && SimulationResult.SegmentCounts["Other@INTERNAL"] == 0)
+			{
+				array2 = (from l in array2
+					where l != "Other@INTERNAL"
+					select l).ToArray();
+			}
+			ObjectiveFunction[] searchObjectives = SimulationResult.SearchObjectives;
+			// Without LimitResults every sorted result is charted; with it, at least one result is
+			// kept even if SetsToReport is zero or negative.
+			int num2 = int.MaxValue;
+			if (scenario.Settings.SearchSettings.LimitResults)
+			{
+				num2 = Math.Max(1, scenario.Settings.SearchSettings.SetsToReport);
+			}
+			MultiKeyDictionary<string, ObservableCollection<NumericChartSeries>> multiKeyDictionary = new MultiKeyDictionary<string, ObservableCollection<NumericChartSeries>>(3);
+			string[] array3 = array2;
+			foreach (string text2 in array3)
+			{
+				Dictionary<string, int> dictionary = null;
+				// The call fills dictionary with result ID to domination rank, which the rank
+				// grouping below depends on.
+				SearchResultList.SearchResultListItem[] all_results = (from d in SimulationResult.GetSortedSearchResults(text2, searchObjectives, GlobalApplicationProperties.SimulatorConfiguration, ref dictionary)
+					select d).Take(num2).ToArray();
+				// Pairwise charts need at least two objectives; with one objective this segment
+				// adds nothing.
+				if (searchObjectives.Count() <= 1)
+				{
+					continue;
+				}
+				// Each unordered pair is visited once with j < k, so three objectives give the
+				// pairs (0,1), (0,2) and (1,2).
+				for (int j = 0; j < searchObjectives.Count() - 1; j++)
+				{
+					string reportTitle = searchObjectives[j].ToReportTitle(scenario.Settings.SimulationMethod, true);
+					for (int k = j + 1; k < searchObjectives.Count(); k++)
+					{
+						string reportTitle2 = searchObjectives[k].ToReportTitle(scenario.Settings.SimulationMethod, true);
+						ObservableCollection<NumericChartSeries> observableCollection = new ObservableCollection<NumericChartSeries>();
+						// Each distinct rank becomes its own series in ascending order, so rank 1
+						// is added first.
+						foreach (int item in dictionary.Values.Distinct().OrderBy((int r) => r))
+						{
+							List<string> ids = (from d in dictionary
+								where d.Value == item
+								select d.Key).ToList();
+							List<SearchResultList.SearchResultListItem> res = (from d in all_results
+								where ids.Contains(d.ID)
+								select d).ToList();
+							// A rank whose results were all cut by the Take limit gets no series
+							// rather than an empty one.
+							if (!res.Any())
+							{
+								continue;
+							}
+							// The objectives not on either axis are carried along as extra values,
+							// in their original order, to match the scores filtered by index
+							// below.
+							ObjectiveFunction[] array4 = (from o in searchObjectives.Except(new ObjectiveFunction[1] { searchObjectives[j] }).Except(new ObjectiveFunction[1] { searchObjectives[k] })
+								select o).ToArray();
+							ChartValueType[] other_ctypes = (from o in array4
+								select o.ToValueType(scenario.Settings.SimulationMethod, true)).ToArray();
+							string[] other_labels = (from o in array4
+								select o.ToReportTitle(scenario.Settings.SimulationMethod, true)).ToArray();
+							observableCollection.Add(new NumericChartSeries
+							{
+								SeriesLabel = string.Format("Domination Rank {0}", item),
+								Type = ChartType.scatter,
+								XValueType = searchObjectives[j].ToValueType(scenario.Settings.SimulationMethod, true),
+								YValueType = searchObjectives[k].ToValueType(scenario.Settings.SimulationMethod, true),
+								OtherValueTypes = other_ctypes,
+								Source = new NumericChartDataCollection(from agg in res
+									select agg.ObjectiveScores[text2][j], from b in res
+									select b.ObjectiveScores[text2][k], from c in res
+									select c.ObjectiveScores[text2].Where((double d, int i) => i != j && i != k).ToArray(), searchObjectives[j].ToValueType(scenario.Settings.SimulationMethod, true), searchObjectives[k].ToValueType(scenario.Settings.SimulationMethod, true), other_ctypes, from l in res
+									select string.Format("Result #{0}", l.Index)),
+								Precision = precision,
+								Locale = locale,
+								XAxisLabel = reportTitle,
+								YAxisLabel = reportTitle2,
+								OtherAxisLabels = other_labels
+							});
+						}
+						// Keyed by X title, Y title and segment label; a pair with no series still
+						// stores an empty collection under its key.
+						multiKeyDictionary[new string[3]
+						{
+							reportTitle,
+							reportTitle2,
+							text2.FixSegmentLabel(array2)
+						}] = observableCollection;
+					}
+				}
+			}
+			if (multiKeyDictionary.Any())
+			{
+				ResultGraphs = ResultGraphsViewModel.CreateSearch(multiKeyDictionary);
+			}
+			else
+			{
+				ResultGraphs = null;
+			}
+		}
+
+		/// <summary>
+		/// Rows follow a fixed order; the weighted total and effective sample size are written only
+		/// when respondent weighting is on, and the block always ends with a two-line gap.
+		/// </summary>
+		private void WriteRespondentCounts(IReportGrid report, bool isUsingRespWeighting, string segment)
+		{
+			report.Write("Respondent Count", ReportGridContentType.String, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold);
+			report.Write(SimulationResult.SegmentCounts[segment], ReportGridContentType.String, null, ReportGridAlignment.Right, ReportGridCellStyles.None);
+			if (isUsingRespWeighting)
+			{
+				report.LineFeed(1);
+				report.Write("Weighted Respondent Total", ReportGridContentType.String, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold);
+				report.Write(SimulationResult.SegmentWeights[segment], ReportGridContentType.String, null, ReportGridAlignment.Right, ReportGridCellStyles.None);
+				report.LineFeed(1);
+				report.Write("Effective Sample Size", ReportGridContentType.String, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold);
+				report.Write(SimulationResult.SegmentESS[segment], ReportGridContentType.String, null, ReportGridAlignment.Right, ReportGridCellStyles.None);
+			}
+			report.LineFeed(2);
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace BRASATEC.Application.Licensing
+{
+    
+    /// <summary>
+    /// EventArgs for LicensingError event.
+    /// </summary>
+    public class LicensingErrorEventArgs : EventArgs
+    {
+
+
+        /// <summary>
+        /// Message text passed to subscribers; set once in the constructor and never changed
+        /// afterwards.
+        /// </summary>
+        public string ErrorMessage
+        {
+            get;
+            private set;
+        }
+
+        public LicensingErrorEventArgs(string errormessage)
+        {
+            ErrorMessage = errormessage;
+        }
+    }
+}

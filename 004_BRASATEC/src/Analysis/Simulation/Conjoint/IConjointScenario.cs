@@ -1,0 +1,12 @@
+namespace BRASATEC.Analysis.Simulation.Conjoint
+{
+    /// <summary>
+    /// Lists IScenario again beside the generic base so the non-generic members are plainly part of
+    /// the contract.
+    /// </summary>
+    public interface IConjointScenario : IScenario<ConjointScenarioSettings>, IScenario
+    {
+        ScenarioOption[] Options { get; set; }
+        bool IncludeNoneOption { get; set; }
+    }
+}
