@@ -1,6 +1,6 @@
 using Prism.Events;
 
-namespace BRASATEC.Application.Licensing
+namespace BRASATEC.Desktop.Licensing.LicenseManager
 {
     /// <summary>
     /// Published after claims are saved, so handlers can already read the signed-in user.

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
 using SawtoothOpenId.Desktop.Models;
-namespace BRASATEC.Application.Licensing
+namespace BRASATEC.Desktop.Licensing.LicenseManager
 {
     /// <summary>
     /// Handles the licensing download, management, and expiration.

@@ -18,7 +18,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace BRASATEC.Application.Licensing
+namespace BRASATEC.Desktop.Licensing.LicenseManager
 {
     /// <summary>
     /// Handles activity for licensing.
@@ -135,6 +135,7 @@ namespace BRASATEC.Application.Licensing
                         GetUserInfoFromDisk();
                 }
             };
+            monitor.EnableRaisingEvents = true;
         }
 
         /// <summary>

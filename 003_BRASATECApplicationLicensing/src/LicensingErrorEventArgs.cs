@@ -1,6 +1,6 @@
 using System;
 
-namespace BRASATEC.Application.Licensing
+namespace BRASATEC.Desktop.Licensing.LicenseManager
 {
     
     /// <summary>

@@ -1,7 +1,7 @@
 using SawtoothOpenId.Desktop.Models;
 using System;
 
-namespace BRASATEC.Application.Licensing
+namespace BRASATEC.Desktop.Licensing.LicenseManager
 {
     /// <summary>
     /// Lite model for license info with everything stored as strings so there is less worry about culture when harnessing the information.

@@ -586,7 +586,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // message always describes why Finish is disabled. Prism re-evaluates this only when
             // the observed properties raise change notifications.
             ErrorText = string.Empty;
-            if (!GlobalApplicationProperties.LicenseManager.IsProductLicensed(LicenseManager.ProductCode.InterviewDataProcessing))
+            if (!GlobalApplicationProperties.LicenseManager.IsProductLicensed(Desktop.Licensing.LicenseManager.ProductCode.InterviewDataProcessing))
             {
                 ErrorText = "A valid license to create packages is required to continue.";
             }

@@ -485,11 +485,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			var licenseManager = GlobalApplicationProperties.LicenseManager;
 			if (proj.ClientLicense != null)
 			{
-				// A client-licensed package opens if its embedded licence verifies as any Licensed
-				// state (including not-yet-valid, expired or later-version), or, failing that,
-				// only when the user is signed in or the machine holds a Simulator product
-				// licence. Each of the three conditions must fail for the open to be refused.
-				if (!ClientSimulatorLicensingHelpers.VerifyClientLicense(proj).IsOneOf(ProjectLicenseState.LicensedUsable, ProjectLicenseState.LicensedNotYetValid, ProjectLicenseState.LicensedExpired, ProjectLicenseState.LicensedLaterVersion) &&
+				// A client-licensed package opens if its embedded licence verifies as one of the
+				// licensed tiers (1 to 4; 0 is invalid), or, failing that, only when the user is
+				// signed in or the machine holds a Simulator product licence. Each of the three
+				// conditions must fail for the open to be refused.
+				if (!ClientSimulatorLicensingHelpers.VerifyClientLicense(proj).IsOneOf(1, 2, 3, 4) &&
 					!licenseManager.IsUserSignedIn &&
 					!licenseManager.IsProductLicensed(ProductCode.Simulator))
 				{
