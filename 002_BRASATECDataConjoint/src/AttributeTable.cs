@@ -527,6 +527,63 @@ namespace BRASATEC.Data.Conjoint
          }
       #endregion
 
+      //====================================================================
+      //** Coding Functions
+      //--------------------------------------------------------------------
+      /// <summary>
+      /// A table codes an attribute by its variable type: continuous values are coded linearly,
+      /// every other type categorically, one utility per level.
+      /// </summary>
+      public virtual AttributeCodingMethod GetAttributeCodingMethod(int iAtt)
+         {
+         switch(GetAttributeVariableType(iAtt))
+            {
+            case VariableDataType.ContinuousInteger:
+            case VariableDataType.ContinuousReal:
+               return(AttributeCodingMethod.Linear) ;
+            default:
+               return(AttributeCodingMethod.Categorical) ;
+            }
+         }
+
+      //********************************************************************
+      /// <summary>
+      /// A table holds no interactions.
+      /// </summary>
+      public virtual int InteractionCount
+         { get { return(0) ; } }
+
+      //********************************************************************
+      public virtual void GetInteraction(int iInteraction, ref int iAtt1, ref int iAtt2)
+         {
+         throw(new ArgumentOutOfRangeException(nameof(iInteraction))) ;
+         }
+
+      //********************************************************************
+      public int GetCodedParameterCount(VariableCodingMethod codingmethod, bool sharedutilbasetocase, bool nonelevelid)
+         {
+         bool bFullLevels = (codingmethod == VariableCodingMethod.PartWorth) || sharedutilbasetocase ;
+
+         int iCount = 0 ;
+         for(int iAtt=0 ; iAtt < AttributeCount ; iAtt++)
+            iCount += GetAttributeCodingMethod(iAtt).GetParameterCount(GetAttributeLevelCount(iAtt), bFullLevels) ;
+
+         // Each interaction adds the product of both sides' counts, so an interaction with an
+         // excluded attribute adds nothing.
+         for(int i=0 ; i < InteractionCount ; i++)
+            {
+            int iAtt1 = -1, iAtt2 = -1 ;
+            GetInteraction(i, ref iAtt1, ref iAtt2) ;
+            iCount += GetAttributeCodingMethod(iAtt1).GetParameterCount(GetAttributeLevelCount(iAtt1), bFullLevels) *
+               GetAttributeCodingMethod(iAtt2).GetParameterCount(GetAttributeLevelCount(iAtt2), bFullLevels) ;
+            }
+
+         if(nonelevelid)
+            iCount++ ;
+
+         return(iCount) ;
+         }
+
       //********************************************************************
       #region ISupportDirtyEvents Members
       //--------------------------------------------------------------------

@@ -1,6 +1,5 @@
 using BRASATEC;
 using BRASATEC.Analysis.Simulation.Expressions;
-using BRASATEC.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

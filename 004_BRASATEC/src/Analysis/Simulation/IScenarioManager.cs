@@ -1,4 +1,5 @@
 using BRASATEC.Data;
+using BRASATEC.Shared.ReportGrid.Abstractions;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -6,6 +6,7 @@ using System.Text;
 using BRASATEC.Analysis.Simulation.Expressions;
 using BRASATEC.Application;
 using BRASATEC.Data;
+using BRASATEC.Data.Conjoint;
 using SSD=BRASATEC.Data;
 using System.Xml.Serialization;
 using System.Xml;
@@ -157,20 +158,20 @@ namespace BRASATEC.Analysis.Simulation
 			get { return userdefinedvariables; }
 		}
 
-		internal ExcelScriptExpressionResult EvaluateUserVariable(string variable, System.Globalization.CultureInfo locale)
+		internal ExpressionResult EvaluateUserVariable(string variable, System.Globalization.CultureInfo locale)
 		{
 			EvaluateSymbols(locale);
 			if (symbols.ContainsKey(variable))
 				return symbols[variable];
 			else
-				return ExcelScriptExpressionResult.Create(string.Format("The specified variable '{0}' does not exist.", variable));
+				return ExpressionResult.Create(string.Format("The specified variable '{0}' does not exist.", variable));
 		}
 
 		#endregion
 
 		#region Evaluate
 
-		private Dictionary<string, ExcelScriptExpressionResult> symbols = null;
+		private Dictionary<string, ExpressionResult> symbols = null;
 		private List<int> priceattributes;
 		/// <summary>
 		/// Resolves the user variables once and caches them in symbols until Reset clears them.
@@ -184,11 +185,11 @@ namespace BRASATEC.Analysis.Simulation
             {
                 if (symbols == null)
                 {
-                    symbols = this.UserDefinedVariables.Where(v => v.Value.IsNumber(locale)).ToDictionary(k => k.Key, v => ExcelScriptExpressionResult.Create(Convert.ToDouble(v.Value, locale)));
+                    symbols = this.UserDefinedVariables.Where(v => v.Value.IsNumber(locale)).ToDictionary(k => k.Key, v => ExpressionResult.Create(Convert.ToDouble(v.Value, locale)));
                     // A market size passed in replaces the stored market-size formula for this
                     // evaluation. Because the result is cached, it holds until the next Reset.
                     if (!double.IsNaN(marketsize))
-                        symbols[MarketSizeKey] = ExcelScriptExpressionResult.Create(marketsize);
+                        symbols[MarketSizeKey] = ExpressionResult.Create(marketsize);
                     List<string> remainingvars = this.UserDefinedVariables.Keys.Except(symbols.Keys).ToList();
 
                     List<string> found=null;
@@ -199,7 +200,7 @@ namespace BRASATEC.Analysis.Simulation
                         Dictionary<string, double> localsymbols = symbols.ToDictionary(k => k.Key, v => v.Value.Value);
                         foreach (string var in remainingvars)
                         {
-                            ExcelScriptExpressionResult result = ExcelScriptExpressionParser.Evaluate(UserDefinedVariables[var], localsymbols, locale);
+                            ExpressionResult result = ExpressionParser.Evaluate(UserDefinedVariables[var], localsymbols, locale);
                             if (result.HasValue)
                             {
                                 symbols[var] = result;
@@ -215,7 +216,7 @@ namespace BRASATEC.Analysis.Simulation
                     foreach (string var in remainingvars)
                     {
                         Dictionary<string, double> localsymbols = symbols.ToDictionary(k => k.Key, v => v.Value.Value);
-                        symbols.Add(var, ExcelScriptExpressionParser.Evaluate(UserDefinedVariables[var], localsymbols, locale));
+                        symbols.Add(var, ExpressionParser.Evaluate(UserDefinedVariables[var], localsymbols, locale));
                     }
 
                 }
@@ -267,7 +268,7 @@ namespace BRASATEC.Analysis.Simulation
 
         public double EvaluateMarketSize(System.Globalization.CultureInfo locale)
         {
-            ExcelScriptExpressionResult res=this.EvaluateUserVariable(MarketSizeKey, locale);
+            ExpressionResult res=this.EvaluateUserVariable(MarketSizeKey, locale);
             if (res.HasValue)
                 return res.Value;
             else
@@ -332,7 +333,7 @@ namespace BRASATEC.Analysis.Simulation
 
         /// <summary>
         /// Breaks a configuration down for display. Each entry is keyed by a price-attribute or
-        /// table label and holds {price, cost}: incremental tables fill the price slot, Variable
+        /// table label and holds {price, cost}: incremental tables fill the price slot, Cost
         /// tables the cost slot. Reset runs first, so the given market size is always applied.
         /// </summary>
         public Dictionary<string, double[]> EvaluatePriceCheck(double[] variablevalues, double share, double marketsize, Conjoint.IConjointExerciseInfo exercise, System.Globalization.CultureInfo locale)
@@ -358,7 +359,7 @@ namespace BRASATEC.Analysis.Simulation
                 CalculateValue(varcodes, ptable, exercise, referencevalues, locale, ref tableprice);
                 if (ptable.Type == PricingTableType.IncrementalPrice)
                     results[ptable.Label] = new double[] { tableprice, 0 };
-                else if (ptable.Type == PricingTableType.Variable)
+                else if (ptable.Type == PricingTableType.Cost)
                     results[ptable.Label] = new double[] { 0, tableprice };
 
             }
@@ -369,7 +370,7 @@ namespace BRASATEC.Analysis.Simulation
         private object symbolevallock = new object();
         private MultikeyConcurrentDictionary<double, double[]> evaluatedcombos = new MultikeyConcurrentDictionary<double, double[]>(new KeyEqualityComparer());
 		/// <summary>
-		/// Returns total cost and price for one configuration. Variable tables add to cost; all
+		/// Returns total cost and price for one configuration. Cost tables add to cost; all
 		/// other tables add to price. Entered price-attribute values are added to the price.
 		/// Results are cached by level codes, with a tolerance of 1e-10 per element, and nothing is
 		/// cached when a table refers to the share, because the result then depends on more than
@@ -424,7 +425,7 @@ namespace BRASATEC.Analysis.Simulation
                             {
                                 CalculateValue(varcodes, ptable, exercise, referencevalues, locale, ref tableval);
                             }
-                            if (ptable.Type == PricingTableType.Variable)
+                            if (ptable.Type == PricingTableType.Cost)
                                 orgtotalcost += tableval;
                             else
                                 orgtotalprice += tableval;
@@ -517,7 +518,7 @@ namespace BRASATEC.Analysis.Simulation
             if (referencevalues != null)
                 referencevalues.ToList().ForEach(x => localsymbols.Add(x.Key, x.Value));
 
-            ExcelScriptExpressionResult result = ExcelScriptExpressionParser.Evaluate(tableval, localsymbols, locale);
+            ExpressionResult result = ExpressionParser.Evaluate(tableval, localsymbols, locale);
 
             if (result.HasValue)
                 value = result.Value;

@@ -4,6 +4,7 @@ using System.Globalization;
 
 using LumenWorks.Framework.IO.Csv;
 
+using BRASATEC.Analysis;
 using BRASATEC.Application;
 using BRASATEC.Data.IO;
 
@@ -140,9 +141,34 @@ namespace BRASATEC.Data.Simulation
             private set;
         }
 
+        public int UtilityCount
+        {
+            get { return Utilities.Length; }
+        }
+
         #endregion
 
 
+
+        #region IUtilityAttributeModelProvider Members
+
+        /// <summary>
+        /// A CSV file holds no attribute information, so whoever opens it sets the model the
+        /// utilities were estimated with.
+        /// </summary>
+        public BRASATEC.Data.Conjoint.IAttributeModel AttributeModel { get; set; }
+
+        public BRASATEC.Data.Conjoint.IAttributeModel GetAttributeModel()
+        {
+            return AttributeModel;
+        }
+
+        /// <summary>
+        /// Set by whoever opens the file: true when the last utility column is the None parameter.
+        /// </summary>
+        public bool ContainsNoneParameter { get; set; }
+
+        #endregion
 
         #region IDisposable Members
 

@@ -6,6 +6,7 @@ using System.Globalization;
 
 using LumenWorks.Framework.IO.Csv;
 
+using BRASATEC.Analysis;
 using BRASATEC.Application;
 using BRASATEC.Data.IO;
 using System.IO.MemoryMappedFiles;
@@ -163,7 +164,7 @@ namespace BRASATEC.Data.Simulation
 
         public UtilityType UtilityType
         {
-            get { return UtilityType.Draws; }
+            get { return UtilityType.IndividualDraws; }
         }
 
         public bool SupportsFitStatistic
@@ -193,6 +194,11 @@ namespace BRASATEC.Data.Simulation
             get { return dicOffsets.Keys.Count; }
         }
 
+        public int UtilityCount
+        {
+            get { return iNumUtilities; }
+        }
+
         public int NumDraws
         {
             // Integer division assumes each respondent has the same number of draws. 300 rows over
@@ -210,14 +216,14 @@ namespace BRASATEC.Data.Simulation
             return dicOffsets.ContainsKey(strID);
         }
 
-        public UtilityCase GetDraw(string strID, int draw)
+        public UtilityRecord GetDraw(string strID, int draw)
         {
-            UtilityCase uc = new UtilityCase() { ID = strID, Weight = 1.0D };
+            UtilityRecord uc = new UtilityRecord() { ID = strID, Weight = 1.0D };
             uc.Utilities = new double[iNumUtilities];
             // An unknown ID or draw throws KeyNotFoundException from the offset table.
             using (MemoryMappedViewAccessor mmva = mmf.CreateViewAccessor(dicOffsets[strID][draw], iRecordLength))
             {
-                uc.UtilityFit = mmva.ReadDouble(0);
+                uc.Fit = mmva.ReadDouble(0);
                 mmva.ReadArray(sizeof(double), uc.Utilities, 0, iNumUtilities); // Skip 8 bytes for the Utility Fit statistic
             }
             return uc;
@@ -403,7 +409,7 @@ namespace BRASATEC.Data.Simulation
 
         public UtilityType UtilityType
         {
-            get { return UtilityType.Draws; }
+            get { return UtilityType.IndividualDraws; }
         }
 
         public bool SupportsFitStatistic
@@ -431,6 +437,11 @@ namespace BRASATEC.Data.Simulation
             get { return lstRespIDs.Count; }
         }
 
+        public int UtilityCount
+        {
+            get { return iNumUtilities; }
+        }
+
         public int NumDraws
         {
             // This uses the same integer division as the random provider. With no respondents it
@@ -447,12 +458,12 @@ namespace BRASATEC.Data.Simulation
             return lstRespIDs.Contains(strID);
         }
 
-        public UtilityCase GetDraw(string strID, int draw)
+        public UtilityRecord GetDraw(string strID, int draw)
         {
             // Records must be requested in exactly their file order. lOffset moves one record only
             // after a successful read, so a mismatch leaves the position unchanged.
             int iNumRespondent = lstRespIDs.IndexOf(strID);
-            UtilityCase uc = new UtilityCase() { ID = strID, Weight = 1.0D };
+            UtilityRecord uc = new UtilityRecord() { ID = strID, Weight = 1.0D };
             uc.Utilities = new double[iNumUtilities];
             using (MemoryMappedViewAccessor mmva = mmf.CreateViewAccessor(lOffset, iRecordLength))
             {
@@ -461,7 +472,7 @@ namespace BRASATEC.Data.Simulation
                 if (iRD != iNumRespondent || iID!=draw)
                     throw new Exception("The read draw is not the one expected.");
 
-                uc.UtilityFit = mmva.ReadDouble(2*sizeof(int));
+                uc.Fit = mmva.ReadDouble(2*sizeof(int));
                 mmva.ReadArray(2*sizeof(int) + sizeof(double), uc.Utilities, 0, iNumUtilities); // Skip 2 integers and a utility fit statistic
             }
             lOffset += iRecordLength;

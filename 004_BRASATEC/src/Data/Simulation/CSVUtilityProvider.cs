@@ -6,6 +6,7 @@ using System.Globalization;
 
 using LumenWorks.Framework.IO.Csv;
 
+using BRASATEC.Analysis;
 using BRASATEC.Application;
 using BRASATEC.Data.IO;
 using System.IO.MemoryMappedFiles;
@@ -58,6 +59,8 @@ namespace BRASATEC.Data.Simulation
                                 long lOffset = bw.BaseStream.Position;
 
                                 string strRespID = csv[0];
+                                if (!agg.dicOffsets.ContainsKey(strRespID))
+                                    agg.lstRespIDs.Add(strRespID);
                                 // Indexer assignment never throws on a repeated ID. The later
                                 // row's offset replaces the earlier one, whose record stays in the
                                 // buffer unreferenced.
@@ -175,9 +178,14 @@ namespace BRASATEC.Data.Simulation
         #region IIndividualUtilities Members
 
 
-        public int NumRespondents
+        public int RespondentCount
         {
             get { return dicOffsets.Keys.Count; }
+        }
+
+        public int UtilityCount
+        {
+            get { return iNumUtilities; }
         }
 
         #endregion
@@ -189,14 +197,22 @@ namespace BRASATEC.Data.Simulation
             return dicOffsets.ContainsKey(strID);
         }
 
-        public UtilityCase GetRespondent(string strID)
+        /// <summary>
+        /// The respondent at a zero-based position in the order the IDs first appear in the file.
+        /// </summary>
+        public UtilityRecord GetRespondent(int idx)
         {
-            UtilityCase uc = new UtilityCase(){ID=strID, Weight=1.0D};
+            return GetRespondent(lstRespIDs[idx]);
+        }
+
+        public UtilityRecord GetRespondent(string strID)
+        {
+            UtilityRecord uc = new UtilityRecord(){ID=strID, Weight=1.0D};
             uc.Utilities = new double[iNumUtilities];
             // An unknown ID throws KeyNotFoundException.
             using (MemoryMappedViewAccessor mmva = mmf.CreateViewAccessor(dicOffsets[strID], iRecordLength))
             {
-                uc.UtilityFit = mmva.ReadDouble(0);
+                uc.Fit = mmva.ReadDouble(0);
                 mmva.ReadArray(sizeof(double), uc.Utilities, 0, iNumUtilities); // Skip 8 bytes for the Utility Fit statistic
             }
             return uc;
@@ -205,6 +221,26 @@ namespace BRASATEC.Data.Simulation
 
         #endregion
 
+
+        #region IUtilityAttributeModelProvider Members
+
+        /// <summary>
+        /// A CSV file holds no attribute information, so whoever opens it sets the model the
+        /// utilities were estimated with.
+        /// </summary>
+        public BRASATEC.Data.Conjoint.IAttributeModel AttributeModel { get; set; }
+
+        public BRASATEC.Data.Conjoint.IAttributeModel GetAttributeModel()
+        {
+            return AttributeModel;
+        }
+
+        /// <summary>
+        /// Set by whoever opens the file: true when the last utility column is the None parameter.
+        /// </summary>
+        public bool ContainsNoneParameter { get; set; }
+
+        #endregion
 
         #region IDisposable Members
 
@@ -232,6 +268,7 @@ namespace BRASATEC.Data.Simulation
 
         private string strMMFFile = string.Empty;
         private Dictionary<string, long> dicOffsets = new Dictionary<string, long>();
+        private List<string> lstRespIDs = new List<string>();
         MemoryMappedFile mmf;
         int iNumUtilities;
         int iRecordLength;
@@ -282,7 +319,7 @@ namespace BRASATEC.Data.Simulation
                             try
                             {
                                 // The index is the position of first appearance. A repeated ID
-                                // writes its earlier index again, and NumRespondents counts it
+                                // writes its earlier index again, and RespondentCount counts it
                                 // once.
                                 int iRespIndex = agg.lstRespIDs.IndexOf(csv[0]);
                                 if (iRespIndex >= 0)
@@ -397,9 +434,14 @@ namespace BRASATEC.Data.Simulation
         #region IIndividualUtilities Members
 
 
-        public int NumRespondents
+        public int RespondentCount
         {
             get { return lstRespIDs.Count; }
+        }
+
+        public int UtilityCount
+        {
+            get { return iNumUtilities; }
         }
 
         #endregion
@@ -411,12 +453,24 @@ namespace BRASATEC.Data.Simulation
             return lstRespIDs.Contains(strID);
         }
 
-        public UtilityCase GetRespondent(string strID)
+        /// <summary>
+        /// The respondent at a zero-based position in file order. Asking for the first respondent
+        /// starts reading from the top of the file again, so the respondents can be read in order
+        /// more than once.
+        /// </summary>
+        public UtilityRecord GetRespondent(int idx)
+        {
+            if (idx == 0)
+                lOffset = 0;
+            return GetRespondent(lstRespIDs[idx]);
+        }
+
+        public UtilityRecord GetRespondent(string strID)
         {
             // Respondents must be requested in file order, including a repeated ID at each of its
             // rows. lOffset moves only after a successful read.
             int iNumRespondent = lstRespIDs.IndexOf(strID);
-            UtilityCase uc = new UtilityCase() { ID = strID, Weight = 1.0D };
+            UtilityRecord uc = new UtilityRecord() { ID = strID, Weight = 1.0D };
             uc.Utilities = new double[iNumUtilities];
             using (MemoryMappedViewAccessor mmva = mmf.CreateViewAccessor(lOffset, iRecordLength))
             {
@@ -425,7 +479,7 @@ namespace BRASATEC.Data.Simulation
                 if (iRD != iNumRespondent)
                     throw new Exception("The read draw is not the one expected.");
 
-                uc.UtilityFit = mmva.ReadDouble(sizeof(int));
+                uc.Fit = mmva.ReadDouble(sizeof(int));
                 mmva.ReadArray(sizeof(int) + sizeof(double), uc.Utilities, 0, iNumUtilities); // Skip 1 integer and a utility fit statistic
             }
             lOffset += iRecordLength;
@@ -435,6 +489,26 @@ namespace BRASATEC.Data.Simulation
 
         #endregion
 
+
+        #region IUtilityAttributeModelProvider Members
+
+        /// <summary>
+        /// A CSV file holds no attribute information, so whoever opens it sets the model the
+        /// utilities were estimated with.
+        /// </summary>
+        public BRASATEC.Data.Conjoint.IAttributeModel AttributeModel { get; set; }
+
+        public BRASATEC.Data.Conjoint.IAttributeModel GetAttributeModel()
+        {
+            return AttributeModel;
+        }
+
+        /// <summary>
+        /// Set by whoever opens the file: true when the last utility column is the None parameter.
+        /// </summary>
+        public bool ContainsNoneParameter { get; set; }
+
+        #endregion
 
         #region IDisposable Members
 

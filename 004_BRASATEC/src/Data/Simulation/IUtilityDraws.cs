@@ -1,3 +1,5 @@
+using BRASATEC.Analysis;
+
 namespace BRASATEC.Data.Simulation
 {
     public interface IUtilityDraws : IUtilityDataProvider
@@ -9,6 +11,6 @@ namespace BRASATEC.Data.Simulation
         /// <summary>
         /// draw is zero-based in the CSV providers, which subtract one from the file's draw number.
         /// </summary>
-        UtilityCase GetDraw(string strID, int draw);
+        UtilityRecord GetDraw(string strID, int draw);
     }
 }

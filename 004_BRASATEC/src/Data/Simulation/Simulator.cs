@@ -3,29 +3,34 @@ using System.Collections.Generic;
 using System.Linq;
 using BRASATEC.Analysis;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Data.Simulation;
+using BRASATEC.Application;
 
-namespace BRASATEC.Data.Simulation
+namespace BRASATEC.Analysis.Simulation.Conjoint
 {
     /// <summary>
-    /// Simulates preferences for coded products from individual utilities
+    /// Simulates preferences for coded products from individual or aggregate utilities
     /// </summary>
-    internal static class Simulator
+    internal partial class Simulator
     {
         /// <summary>
         /// Simulate overwrites these fields on every call, so the helpers below only see the inputs
-        /// of the most recent call.
+        /// of the most recent call on the same thread.
         /// </summary>
+        [ThreadStatic]
         private static double[][] Products = null;
-        private static BRASATEC.Data.Conjoint.IAttributeInfo AttributeInfo = null;
+        [ThreadStatic]
+        private static BRASATEC.Data.Conjoint.IAttributeModel AttributeInfo = null;
+        [ThreadStatic]
         private static bool NoneOption = false;
+        [ThreadStatic]
         private static int VariableCount = 0;
 
         /// <summary>
         /// Caches utility column indices keyed by attribute and level. They depend on the current
         /// AttributeInfo, so ConfigureExtrapolation clears the cache on each call.
         /// </summary>
-        private static MultikeyDictionary<int, int> dicAttLevIndices = new MultikeyDictionary<int, int>(2);
+        [ThreadStatic]
+        private static MultikeyDictionary<int, int> dicAttLevIndices = null;
 
         private delegate void ExtrapolationHandler(double[] utilities, ref double[] xbeta);
 
@@ -34,6 +39,7 @@ namespace BRASATEC.Data.Simulation
         /// holds an extrapolated categorical value, so the per-respondent loop then does no extra
         /// work.
         /// </summary>
+        [ThreadStatic]
         private static ExtrapolationHandler AdjustForExtrapolation = null;
 
         /// <summary>
@@ -44,7 +50,7 @@ namespace BRASATEC.Data.Simulation
         private static void ConfigureExtrapolation()
         {
             //Initialize hash table
-            dicAttLevIndices.Clear();
+            dicAttLevIndices = new MultikeyDictionary<int, int>(2);
 
             //Collect the attributes that are part of an interaction
             List<int> lstAboveUtilityExtrapolation = new List<int>();
@@ -428,42 +434,97 @@ namespace BRASATEC.Data.Simulation
         }
 
         /// <summary>
-        /// Simulates preferences for products based on prior utilities
+        /// Sets the fields for one simulation and codes the products. The None row and column are
+        /// added only when the scenario includes None and the utilities hold a None parameter.
         /// </summary>
-        /// <param name="products">Array of products where each product contains its level values</param>
-        /// <param name="utilities">Structure containing the utilities to use for preference simulation</param>
-        /// <param name="attinfo">Attribute information used when the simulation was originally generated</param>
-        /// <param name="noneoption">Whether the data was generated with a none option</param>
-        /// <param name="exponent">Attribute exponent to use in the simulation</param>
-        public static void Simulate(double[][] products, IIndividualUtilities utilities, BRASATEC.Data.Conjoint.IAttributeInfo attinfo, bool noneoption, double exponent = 1)
+        private static double[][] SetupProducts(double[][] products, BRASATEC.Data.Conjoint.IAttributeInfo attributes, IUtilityDataProvider utilities, bool includenone, IConjointExerciseInfo exercise)
         {
-            Products = products;
-            AttributeInfo = attinfo;
-            NoneOption = noneoption;
+            Products = ApplyConditionalPrices(products, exercise);
+            AttributeInfo = ToAttributeModel(attributes, utilities);
+            NoneOption = includenone && exercise.NoneParameter;
             // Part-worth parameter count including interactions and, if set, the None column. Only
             // the None row uses it.
-            VariableCount = attinfo.GetCodedParameterCount(VariableCodingMethod.PartWorth, true, noneoption);
+            VariableCount = AttributeInfo.GetCodedParameterCount(VariableCodingMethod.PartWorth, true, NoneOption);
 
             //Setup extrapolation prior to coding products
             ConfigureExtrapolation();
 
             //Code products for all attributes
-            double[][] adCoded = CodeProducts();
+            return CodeProducts();
+        }
 
-            //Iterate through utilities to sum utilities
-            int iRows = utilities.RespondentCount;
-            for (int r = 0; r < iRows; r++)
+        /// <summary>
+        /// Simulates preferences for products based on prior utilities
+        /// </summary>
+        /// <param name="products">Array of products where each product contains its level values</param>
+        /// <param name="utilities">Structure containing the utilities to use for preference simulation</param>
+        /// <param name="attributes">Attribute information used when the simulation was originally generated</param>
+        /// <param name="includenone">Whether the scenario includes the none option</param>
+        /// <param name="exponent">Attribute exponent to use in the simulation</param>
+        /// <param name="method">The simulation method that turns each respondent's product utilities into shares</param>
+        /// <param name="exercise">The exercise; its None flag tells whether the utilities hold a None parameter</param>
+        public static SimulatorOutput Simulate(double[][] products, IIndividualUtilities utilities, BRASATEC.Data.Conjoint.IAttributeInfo attributes, bool includenone, double exponent,
+            ISimulationMethod method, IConjointExerciseInfo exercise, ISegmentationProvider segments = null, IRespondentWeightingProvider weighting = null,
+            bool saveindividualresults = false, INettedShareInfo netshareinfo = null, IProgressMeter progress = null)
+        {
+            try
             {
-                UtilityCase utilcase = utilities.GetRespondent(r);
-                // Extrapolated utilities are added after this product, so they are not part of the
-                // coded matrix.
-                double[] xBeta = MatrixMath.Multiply(adCoded, utilcase.Utilities);
-                
-                //Complete adjustment for extrapolation
-                AdjustForExtrapolation(utilcase.Utilities, ref xBeta);
+                double[][] adCoded = SetupProducts(products, attributes, utilities, includenone, exercise);
 
-                //Apply the exponent, exponentiate and normalize
-                xBeta.Multiply(exponent).Exp().Normalize();
+                segments = segments ?? new SingleSegmentProvider();
+                weighting = weighting ?? new DefaultRespondentWeightingProvider();
+                string[] segmentlabels = segments.SegmentLabels.ToArray();
+                SimulationShareInfo[] buckets = segmentlabels.Select(l => SimulationShareInfo.Create(adCoded.Length, netshareinfo)).ToArray();
+                SimulatorOutput output = SimulatorOutput.Create();
+
+                //Iterate through utilities to sum utilities
+                int iRows = utilities.RespondentCount;
+                method.Initialize(Products, adCoded, iRows, exponent, saveindividualresults);
+                for (int r = 0; r < iRows; r++)
+                {
+                    if (progress != null && progress.CheckForCancel())
+                    {
+                        throw new OperationCanceledException("The simulation was canceled.");
+                    }
+
+                    UtilityRecord utilcase = utilities.GetRespondent(r);
+                    double[] adUtilities = TrimNoneParameter(utilcase.Utilities, exercise);
+                    // Extrapolated utilities are added after this product, so they are not part of the
+                    // coded matrix.
+                    double[] xBeta = MatrixMath.Multiply(adCoded, adUtilities);
+                
+                    //Complete adjustment for extrapolation
+                    AdjustForExtrapolation(adUtilities, ref xBeta);
+
+                    //The method applies the exponent and turns the utilities into shares
+                    double weight = 1;
+                    weighting.GetWeight(utilcase.ID, ref weight);
+                    method.AdjustShares(utilcase.ID, weight, ref xBeta);
+
+                    bool[] membership = segments.GetRespSegments(utilcase.ID);
+                    for (int s = 0; s < buckets.Length; s++)
+                    {
+                        if (membership[s])
+                        {
+                            buckets[s].Add(xBeta, weight);
+                        }
+                    }
+
+                    if (saveindividualresults)
+                    {
+                        output.AddIndividual(r, utilcase.ID, membership, xBeta);
+                    }
+                }
+
+                return Finish(output, method, segmentlabels, buckets);
+            }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                return SimulatorOutput.Fail(ex.Message);
             }
         }
     }

@@ -30,7 +30,7 @@ namespace BRASATEC.Data.Simulation
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SimulatorView));
             this.splitSimulator = new System.Windows.Forms.SplitContainer();
             this.viewScenarios = new BRASATEC.Forms.Controls.Simulation.ScenarioListView();
-            this.gridReport = new BRASATEC.Forms.Controls.Analysis.ReportGrid();
+            this.gridReport = new BRASATEC.Forms.Controls.Simulation.SimulationReportGrid();
             this.toolStripSimulator = new System.Windows.Forms.ToolStrip();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.tsbtSimulate = new System.Windows.Forms.ToolStripButton();
@@ -280,7 +280,7 @@ namespace BRASATEC.Data.Simulation
 
         private System.Windows.Forms.SplitContainer splitSimulator;
         private BRASATEC.Forms.Controls.Simulation.ScenarioListView viewScenarios;
-        private BRASATEC.Forms.Controls.Analysis.ReportGrid gridReport;
+        private BRASATEC.Forms.Controls.Simulation.SimulationReportGrid gridReport;
         private System.Windows.Forms.ToolStrip toolStripSimulator;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripButton tsbtSimulate;

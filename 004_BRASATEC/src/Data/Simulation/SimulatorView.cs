@@ -1,4 +1,4 @@
-using BRASATEC.Forms.Controls.Analysis;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Forms.Controls.Simulation;
 using System;
 using System.ComponentModel;

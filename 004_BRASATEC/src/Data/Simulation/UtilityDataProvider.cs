@@ -14,7 +14,7 @@ namespace BRASATEC.Data.Simulation
     /// The base contract every utility provider implements. The CSV and HBU providers here all
     /// report File as their ProviderType.
     /// </summary>
-    public interface IUtilityDataProvider
+    public interface IUtilityDataProvider : BRASATEC.Analysis.IUtilityDataProvider
     {
         /// <summary>
         /// String that identifies this provider.
@@ -25,11 +25,6 @@ namespace BRASATEC.Data.Simulation
         /// Whether the provider uses a file or an interface.
         /// </summary>
         UtilityProviderType ProviderType { get; }
-
-        /// <summary>
-        /// Type of utilities the provider presents.
-        /// </summary>
-        UtilityType UtilityType { get; }
 
         /// <summary>
         /// True if utility sets include a fit statistic per utility set.

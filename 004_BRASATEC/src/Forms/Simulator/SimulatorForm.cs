@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
-using BRASATEC.Data.Assumptions.Sheets;
-using BRASATEC.Data.OutputValues;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Data.Simulation;
 
 namespace BRASATEC.Forms.Simulator {

@@ -59,7 +59,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 }
                 else
                 {
-                    weighting.GetWeight(uis.ID, out weight);
+                    weighting.GetWeight(uis.ID, ref weight);
                 }
 
 				// Zero weights are accepted and only negative ones stop the whole report.

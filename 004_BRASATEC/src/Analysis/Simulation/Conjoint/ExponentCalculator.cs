@@ -5,7 +5,6 @@ using System.Linq;
 using BRASATEC.Application;
 using BRASATEC.Data;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Extensions;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {

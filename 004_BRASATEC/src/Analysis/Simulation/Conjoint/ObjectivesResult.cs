@@ -1,6 +1,5 @@
 using BRASATEC;
 using BRASATEC.Analysis.Simulation;
-using BRASATEC.Analysis.Simulation.Data;
 using System.Collections.Generic;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint

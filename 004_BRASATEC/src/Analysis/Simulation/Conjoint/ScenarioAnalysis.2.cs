@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Globalization;
 using BRASATEC.Analysis;
-using BRASATEC.Analysis.Pricing;
 using BRASATEC.Analysis.Simulation;
 using BRASATEC.Application;
 using BRASATEC.Data;

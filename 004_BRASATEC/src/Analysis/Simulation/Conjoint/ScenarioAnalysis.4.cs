@@ -9,10 +9,7 @@ using System.Xml.Linq;
 using BRASATEC.Analysis;
 using BRASATEC.Data;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Data.Analytics;
-using BRASATEC.Data.Simulation;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Data.Analytics.Conjoint;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {

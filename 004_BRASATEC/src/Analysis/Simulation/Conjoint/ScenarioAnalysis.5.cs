@@ -3,11 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using BRASATEC.Analysis.Forecast;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Application;
-using BRASATEC.Analysis.Utilities;
-using BRASATEC.Analysis.Simulation.Scenario;
 using System.Dynamic;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint

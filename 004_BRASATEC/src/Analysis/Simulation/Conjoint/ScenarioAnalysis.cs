@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BRASATEC;
 using BRASATEC.Data;
-using BRASATEC.Data.Sample;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Analysis.Statistics;
-using BRASATEC.Analysis.Evaluation;
-using BRASATEC.Analysis.Simulation.Conjoint.LC;
 using BRASATEC.Application;
 using System.Globalization;
 
@@ -56,7 +52,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 // search algorithm setting chooses which.
                 if (optionvalues.Any(o => o.Any(v => v.IsRange)))
                 {
-                    if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.None)
+                    if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.Sensitivity)
                     {
                         return ScenarioAnalysis.SensitivityAnalysis(scenario, optionvalues, utilities, model, exponent, exercise, exercise.PricingInfo as IPricingEvaluator, segments, weighting, locale, progress);
                     }
@@ -272,7 +268,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 #region ANALYSIS
                 switch (scenario.Settings.SearchSettings.SensitivityMethod)
                 {
-                    case SensitivityMethod.OneAtATime:
+                    case SensitivityMethod.Sequential:
                         // One-at-a-time mode varies a single option/attribute cell across its
                         // range while every other cell stays at its default.
                         foreach (int[] field in dicDynamicFields.Keys)
@@ -851,20 +847,6 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             private int[] priceattributes;
             private bool haspricetables;
             private int[] continuousattributes;
-
-            private delegate void AlternativeSpecificModifierHandler(double[][] variables);
-
-            private delegate bool ValidationPreSimCheckHandler(double[][] result);
-
-            private delegate bool ValidationPostSimCheckHandler(ScenarioOptionValue[] choices, SimulatorOutput result);
-
-            private delegate bool TargetedValidationPreSimCheckHandler(double[][] options, double[][] simulated, int[] protectedcolumns, long alliterations);
-
-            private delegate bool TargetedValidationPostSimCheckHandler(ScenarioOptionValue[] choices, double[][] initial, SimulatorOutput result, int[] protectedcolumns);
-
-            private delegate double ScoringHandler(ScenarioOptionValue[] choices, SimulatorOutput result, double[][] variables);
-
-            private delegate double TargetedScoringHandler(ScenarioOptionValue[] choices, double[][] initial, SimulatorOutput result, int[] protectedcolumns);
 
             private AlternativeSpecificModifierHandler AlternativeSpecificModifier;
             private ValidationPreSimCheckHandler ValidationPreSimCheck;

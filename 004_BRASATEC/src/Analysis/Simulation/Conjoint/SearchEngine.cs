@@ -357,7 +357,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
 		/// <summary>
 		/// This searches by random normal perturbations of continuous variables, then sweeps
-		/// discrete levels. It stops after IterationsBeforeStopping consecutive rounds without
+		/// discrete levels. It stops after ConvergenceGenerations consecutive rounds without
 		/// improvement. The step size and the snap tolerance shrink each round.
 		/// </summary>
 		public double Stochastic(double[] adMinX, double[] adMaxX, double[] adIncrements, ref double[] adBestX, double[] adSeed)
@@ -521,7 +521,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 					iNumStarts = 0;
 				}
 
-				if (iNumStarts >= (int)(BRASATEC.Application.Setting<int>)m_oSettings.Stochastic.IterationsBeforeStopping)
+				if (iNumStarts >= m_oSettings.ConvergenceGenerations)
 					break;
 				dCandidateScore = dRelativeScale;
 				dDelta /= 2.0;
@@ -535,13 +535,13 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 		/// <summary>
 		/// This is a steady-state genetic algorithm. Each generation replaces the worst
 		/// iOffspringPerGeneration members with feasible children of rank-selected parents. It
-		/// stops after GenerationsBeforeStopping generations without improving the best fitness.
+		/// stops after ConvergenceGenerations generations without improving the best fitness.
 		/// </summary>
 		public double Genetic(double[] adMinX, double[] adMaxX, double[] adIncrements, ref double[] adBestX, double[] adSeed)
 		{
-			int iPopulationSize = (int)(BRASATEC.Application.Setting<int>)m_oSettings.Genetic.PopulationSize;
-			int iOffspringPerGeneration = (int)(BRASATEC.Application.Setting<int>)m_oSettings.Genetic.OffspringPerGeneration;
-			double dMutation = (double)(BRASATEC.Application.Setting<double>)m_oSettings.Genetic.RelativeMutationRate;
+			int iPopulationSize = m_oSettings.PopulationSize;
+			int iOffspringPerGeneration = m_oSettings.PopulationSize / 2;
+			double dMutation = m_oSettings.MutationRate;
 			double dSpan = 0.2;
 
 			double[] padChild = new double[m_iNumVars];
@@ -661,7 +661,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 					dRelativeScale = padTemp[0];
 					dSpan /= 2.0;
 
-					if (counter >= (int)(BRASATEC.Application.Setting<int>)m_oSettings.Genetic.GenerationsBeforeStopping)
+					if (counter >= m_oSettings.ConvergenceGenerations)
 						break;
 					iGenerationCount++;
 				}

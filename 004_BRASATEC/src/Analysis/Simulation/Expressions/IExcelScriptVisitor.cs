@@ -17,77 +17,77 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 public interface IExcelScriptVisitor<Result> : IParseTreeVisitor<Result> {
 	/// <summary>
 	/// Visit a parse tree produced by the <c>MulDivPowModExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.expression"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operation"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitMulDivPowModExpression([NotNull] ExcelScriptParser.MulDivPowModExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>AddSubExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.expression"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operation"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitAddSubExpression([NotNull] ExcelScriptParser.AddSubExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>PrimaryExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.expression"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operation"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitPrimaryExpression([NotNull] ExcelScriptParser.PrimaryExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>EqualCompareExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.expression"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operation"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitEqualCompareExpression([NotNull] ExcelScriptParser.EqualCompareExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>CompareExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.expression"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operation"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitCompareExpression([NotNull] ExcelScriptParser.CompareExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>FunctionCallExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.expression"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operation"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitFunctionCallExpression([NotNull] ExcelScriptParser.FunctionCallExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>UnarySignExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.expression"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operation"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitUnarySignExpression([NotNull] ExcelScriptParser.UnarySignExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>BooleanLiteralRule</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.expression"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operation"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitBooleanLiteralRule([NotNull] ExcelScriptParser.BooleanLiteralRuleContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>ParenExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.primary"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operand"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitParenExpression([NotNull] ExcelScriptParser.ParenExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>NumberLiteralRule</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.primary"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operand"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitNumberLiteralRule([NotNull] ExcelScriptParser.NumberLiteralRuleContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>IdentifierExpression</c>
-	/// labeled alternative in <see cref="ExcelScriptParser.primary"/>.
+	/// labeled alternative in <see cref="ExcelScriptParser.operand"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>

@@ -4,7 +4,6 @@ using Antlr4.Runtime.Tree;
 
 namespace BRASATEC.Analysis.Simulation.Expressions {
 using IToken = Antlr4.Runtime.IToken;
-using NotNull = Antlr4.Runtime.Misc.NotNullAttribute;
 
 /// <summary>
 /// This interface defines a complete listener for a parse tree produced by
@@ -15,97 +14,97 @@ using NotNull = Antlr4.Runtime.Misc.NotNullAttribute;
 public interface IScenarioSpecListener : IParseTreeListener {
 	/// <summary>
 	/// Enter a parse tree produced by the <c>simpleRangeExpressionInExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void EnterSimpleRangeExpressionInExpression([NotNull] ScenarioSpecParser.SimpleRangeExpressionInExpressionContext context);
 	/// <summary>
 	/// Exit a parse tree produced by the <c>simpleRangeExpressionInExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void ExitSimpleRangeExpressionInExpression([NotNull] ScenarioSpecParser.SimpleRangeExpressionInExpressionContext context);
 	/// <summary>
 	/// Enter a parse tree produced by the <c>functionExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void EnterFunctionExpression([NotNull] ScenarioSpecParser.FunctionExpressionContext context);
 	/// <summary>
 	/// Exit a parse tree produced by the <c>functionExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void ExitFunctionExpression([NotNull] ScenarioSpecParser.FunctionExpressionContext context);
 	/// <summary>
 	/// Enter a parse tree produced by the <c>levelValueExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void EnterLevelValueExpression([NotNull] ScenarioSpecParser.LevelValueExpressionContext context);
 	/// <summary>
 	/// Exit a parse tree produced by the <c>levelValueExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void ExitLevelValueExpression([NotNull] ScenarioSpecParser.LevelValueExpressionContext context);
 	/// <summary>
 	/// Enter a parse tree produced by the <c>simpleRangeExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.bounds"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void EnterSimpleRangeExpression([NotNull] ScenarioSpecParser.SimpleRangeExpressionContext context);
 	/// <summary>
 	/// Exit a parse tree produced by the <c>simpleRangeExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.bounds"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void ExitSimpleRangeExpression([NotNull] ScenarioSpecParser.SimpleRangeExpressionContext context);
 	/// <summary>
 	/// Enter a parse tree produced by the <c>formulaExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void EnterFormulaExpression([NotNull] ScenarioSpecParser.FormulaExpressionContext context);
 	/// <summary>
 	/// Exit a parse tree produced by the <c>formulaExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void ExitFormulaExpression([NotNull] ScenarioSpecParser.FormulaExpressionContext context);
 	/// <summary>
 	/// Enter a parse tree produced by the <c>notAvailable</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void EnterNotAvailable([NotNull] ScenarioSpecParser.NotAvailableContext context);
 	/// <summary>
 	/// Exit a parse tree produced by the <c>notAvailable</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void ExitNotAvailable([NotNull] ScenarioSpecParser.NotAvailableContext context);
 	/// <summary>
 	/// Enter a parse tree produced by the <c>levelValueList</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void EnterLevelValueList([NotNull] ScenarioSpecParser.LevelValueListContext context);
 	/// <summary>
 	/// Exit a parse tree produced by the <c>levelValueList</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void ExitLevelValueList([NotNull] ScenarioSpecParser.LevelValueListContext context);
 	/// <summary>
 	/// Enter a parse tree produced by the <c>simpleRangeExpressionInSpec</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void EnterSimpleRangeExpressionInSpec([NotNull] ScenarioSpecParser.SimpleRangeExpressionInSpecContext context);
 	/// <summary>
 	/// Exit a parse tree produced by the <c>simpleRangeExpressionInSpec</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	void ExitSimpleRangeExpressionInSpec([NotNull] ScenarioSpecParser.SimpleRangeExpressionInSpecContext context);

@@ -17,56 +17,56 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 public interface IScenarioSpecVisitor<Result> : IParseTreeVisitor<Result> {
 	/// <summary>
 	/// Visit a parse tree produced by the <c>simpleRangeExpressionInExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitSimpleRangeExpressionInExpression([NotNull] ScenarioSpecParser.SimpleRangeExpressionInExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>functionExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitFunctionExpression([NotNull] ScenarioSpecParser.FunctionExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>levelValueExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitLevelValueExpression([NotNull] ScenarioSpecParser.LevelValueExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>simpleRangeExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.bounds"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitSimpleRangeExpression([NotNull] ScenarioSpecParser.SimpleRangeExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>formulaExpression</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitFormulaExpression([NotNull] ScenarioSpecParser.FormulaExpressionContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>notAvailable</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitNotAvailable([NotNull] ScenarioSpecParser.NotAvailableContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>levelValueList</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>
 	Result VisitLevelValueList([NotNull] ScenarioSpecParser.LevelValueListContext context);
 	/// <summary>
 	/// Visit a parse tree produced by the <c>simpleRangeExpressionInSpec</c>
-	/// labeled alternative in <see cref="ScenarioSpecParser.spec"/>.
+	/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 	/// </summary>
 	/// <param name="context">The parse tree.</param>
 	/// <return>The visitor result.</return>

@@ -18,14 +18,14 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 	public class ScenarioSpecBaseListener : IScenarioSpecListener {
 		/// <summary>
 		/// Enter a parse tree produced by the <c>simpleRangeExpressionInExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
 		public virtual void EnterSimpleRangeExpressionInExpression([NotNull] ScenarioSpecParser.SimpleRangeExpressionInExpressionContext context) { }
 		/// <summary>
 		/// Exit a parse tree produced by the <c>simpleRangeExpressionInExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
@@ -33,14 +33,14 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Enter a parse tree produced by the <c>functionExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
 		public virtual void EnterFunctionExpression([NotNull] ScenarioSpecParser.FunctionExpressionContext context) { }
 		/// <summary>
 		/// Exit a parse tree produced by the <c>functionExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
@@ -48,14 +48,14 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Enter a parse tree produced by the <c>levelValueExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
 		public virtual void EnterLevelValueExpression([NotNull] ScenarioSpecParser.LevelValueExpressionContext context) { }
 		/// <summary>
 		/// Exit a parse tree produced by the <c>levelValueExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
@@ -63,14 +63,14 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Enter a parse tree produced by the <c>simpleRangeExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.bounds"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
 		public virtual void EnterSimpleRangeExpression([NotNull] ScenarioSpecParser.SimpleRangeExpressionContext context) { }
 		/// <summary>
 		/// Exit a parse tree produced by the <c>simpleRangeExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.bounds"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
@@ -78,14 +78,14 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Enter a parse tree produced by the <c>formulaExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
 		public virtual void EnterFormulaExpression([NotNull] ScenarioSpecParser.FormulaExpressionContext context) { }
 		/// <summary>
 		/// Exit a parse tree produced by the <c>formulaExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
@@ -93,14 +93,14 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Enter a parse tree produced by the <c>notAvailable</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
 		public virtual void EnterNotAvailable([NotNull] ScenarioSpecParser.NotAvailableContext context) { }
 		/// <summary>
 		/// Exit a parse tree produced by the <c>notAvailable</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
@@ -108,14 +108,14 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Enter a parse tree produced by the <c>levelValueList</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
 		public virtual void EnterLevelValueList([NotNull] ScenarioSpecParser.LevelValueListContext context) { }
 		/// <summary>
 		/// Exit a parse tree produced by the <c>levelValueList</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
@@ -123,14 +123,14 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Enter a parse tree produced by the <c>simpleRangeExpressionInSpec</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>
 		public virtual void EnterSimpleRangeExpressionInSpec([NotNull] ScenarioSpecParser.SimpleRangeExpressionInSpecContext context) { }
 		/// <summary>
 		/// Exit a parse tree produced by the <c>simpleRangeExpressionInSpec</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>The default implementation does nothing.</para>
 		/// </summary>
 		/// <param name="context">The parse tree.</param>

@@ -22,7 +22,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 	public class ScenarioSpecBaseVisitor<Result> : AbstractParseTreeVisitor<Result>, IScenarioSpecVisitor<Result> {
 		/// <summary>
 		/// Visit a parse tree produced by the <c>simpleRangeExpressionInExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>
 		/// The default implementation returns the result of calling
 		/// <see cref="AbstractParseTreeVisitor{Result}.VisitChildren(IRuleNode)"/> on <paramref name="context"/>.
@@ -36,7 +36,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Visit a parse tree produced by the <c>functionExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>
 		/// The default implementation returns the result of calling
 		/// <see cref="AbstractParseTreeVisitor{Result}.VisitChildren(IRuleNode)"/> on <paramref name="context"/>.
@@ -50,7 +50,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Visit a parse tree produced by the <c>levelValueExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.term"/>.
 		/// <para>
 		/// The default implementation returns the result of calling
 		/// <see cref="AbstractParseTreeVisitor{Result}.VisitChildren(IRuleNode)"/> on <paramref name="context"/>.
@@ -64,7 +64,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Visit a parse tree produced by the <c>simpleRangeExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.bounds"/>.
 		/// <para>
 		/// The default implementation returns the result of calling
 		/// <see cref="AbstractParseTreeVisitor{Result}.VisitChildren(IRuleNode)"/> on <paramref name="context"/>.
@@ -78,7 +78,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Visit a parse tree produced by the <c>formulaExpression</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>
 		/// The default implementation returns the result of calling
 		/// <see cref="AbstractParseTreeVisitor{Result}.VisitChildren(IRuleNode)"/> on <paramref name="context"/>.
@@ -92,7 +92,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Visit a parse tree produced by the <c>notAvailable</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>
 		/// The default implementation returns the result of calling
 		/// <see cref="AbstractParseTreeVisitor{Result}.VisitChildren(IRuleNode)"/> on <paramref name="context"/>.
@@ -106,7 +106,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Visit a parse tree produced by the <c>levelValueList</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>
 		/// The default implementation returns the result of calling
 		/// <see cref="AbstractParseTreeVisitor{Result}.VisitChildren(IRuleNode)"/> on <paramref name="context"/>.
@@ -120,7 +120,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions {
 
 		/// <summary>
 		/// Visit a parse tree produced by the <c>simpleRangeExpressionInSpec</c>
-		/// labeled alternative in <see cref="ScenarioSpecParser.expression"/>.
+		/// labeled alternative in <see cref="ScenarioSpecParser.field"/>.
 		/// <para>
 		/// The default implementation returns the result of calling
 		/// <see cref="AbstractParseTreeVisitor{Result}.VisitChildren(IRuleNode)"/> on <paramref name="context"/>.

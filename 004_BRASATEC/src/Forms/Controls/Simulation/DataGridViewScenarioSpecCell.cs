@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using BRASATEC.Data.OutputValues;
-using BRASATEC.Data.Assumptions.Sheets;
 using System.Drawing;
 using BRASATEC.Data.Simulation;
 

@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Forms;
-using BRASATEC.Data.OutputValues;
-using BRASATEC.Data.Assumptions.Sheets;
-using BRASATEC.Data.Simulation;
 using System.Globalization;
 
 namespace BRASATEC.Forms.Controls.Simulation {

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using BRASATEC.Data.OutputValues;
-using BRASATEC.Data.Simulation;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Forms.Controls;
 
 namespace BRASATEC.Forms.Controls.Simulation {

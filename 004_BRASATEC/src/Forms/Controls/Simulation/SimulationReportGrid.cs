@@ -3,16 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 
 using BRASATEC.Data.Simulation;
+using BRASATEC.Shared.ReportGrid.Abstractions;
 
 namespace BRASATEC.Forms.Controls.Simulation
 {
     /// <summary>
     /// Grid for a SimulationReport. Implements ISimulationReportGrid for use as a SimulationReport grid.
     /// </summary>
-    public class SimulationReportGrid : UserControl, ISimulationReportGrid
+    public class SimulationReportGrid : UserControl, ISimulationReportGrid, IReportGrid
     {
         private System.ComponentModel.IContainer components = null;
         private FarPoint.Win.Spread.FpSpread gridReport;
@@ -76,7 +78,12 @@ namespace BRASATEC.Forms.Controls.Simulation
 
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public int Precision { get; set; }
-        public int NumTabs { get { return gridReport.Sheets.Count; } }
+        public int TabCount { get { return gridReport.Sheets.Count; } }
+
+        /// <summary>
+        /// Culture used to show the numbers of the report.
+        /// </summary>
+        private CultureInfo locale = CultureInfo.CurrentCulture;
 
         /// <summary>
         /// Pending widths for the active tab, keyed by column index. Each holds the widest
@@ -96,6 +103,14 @@ namespace BRASATEC.Forms.Controls.Simulation
         {
             InitializeComponent();
             this.Precision = 2;
+        }
+
+        /// <summary>
+        /// Sets the culture used to show the numbers of the report.
+        /// </summary>
+        public void Initialize(CultureInfo locale)
+        {
+            this.locale = locale;
         }
 
         public void SaveExcel(string strFile)
@@ -251,6 +266,66 @@ namespace BRASATEC.Forms.Controls.Simulation
             dicAutoHeightRows.Clear();
             lstMergedRows.Clear();
         }
+
+        #region IReportGrid Members
+
+        public int Row { get { return gridReport.ActiveSheet.ActiveRowIndex; } }
+        public int Column { get { return gridReport.ActiveSheet.ActiveColumnIndex; } }
+
+        public void BeginWriting(bool addTab, string title = "")
+        {
+            this.BeginWriting(string.Empty);
+            if (addTab)
+                this.AddTab(title);
+        }
+
+        /// <summary>
+        /// Writes through the writer above. Numbers that are not integers are shown with Precision
+        /// decimals, in the culture given to Initialize; font size and colours are not shown.
+        /// </summary>
+        public void Write(object value, ReportGridContentType contentType = ReportGridContentType.Default, string format = null,
+            ReportGridAlignment alignment = ReportGridAlignment.Default, ReportGridCellStyles cellStyles = ReportGridCellStyles.None,
+            double? fontSize = null, ReportGridFontStyles fontStyles = ReportGridFontStyles.Default, Color? foreColor = null, Color? backColor = null)
+        {
+            bool isNumber = value is double || value is float || value is decimal;
+            if (isNumber)
+                gridReport.ActiveSheet.ActiveCell.CellType = new FarPoint.Win.Spread.NumberCellType() { DecimalPlaces = this.Precision, NumberFormat = this.locale.NumberFormat };
+
+            StringAlignment stralign = StringAlignment.Near;
+            if (alignment == ReportGridAlignment.Center || (cellStyles & ReportGridCellStyles.AlignCenter) != 0)
+                stralign = StringAlignment.Center;
+            else if (alignment == ReportGridAlignment.Right || (alignment == ReportGridAlignment.Default && isNumber))
+                stralign = StringAlignment.Far;
+
+            FontStyle fstyle = FontStyle.Regular;
+            if ((fontStyles & ReportGridFontStyles.Bold) != 0 || (cellStyles & ReportGridCellStyles.Bold) != 0)
+                fstyle |= FontStyle.Bold;
+            if ((fontStyles & ReportGridFontStyles.Italic) != 0)
+                fstyle |= FontStyle.Italic;
+
+            ReportCellStyles cstyle = ReportCellStyles.None;
+            if ((cellStyles & ReportGridCellStyles.AutoFit) != 0)
+                cstyle |= ReportCellStyles.AutoWidth;
+            if ((cellStyles & (ReportGridCellStyles.BottomBorder | ReportGridCellStyles.ThickBottomBorder)) != 0)
+                cstyle |= ReportCellStyles.BottomBorder;
+            if ((cellStyles & (ReportGridCellStyles.Border | ReportGridCellStyles.CircumscribeCell)) != 0)
+                cstyle |= ReportCellStyles.RightBorder | ReportCellStyles.BottomBorder;
+
+            this.Write(value, stralign, fstyle, cstyle);
+        }
+
+        public void NextColumn(int count = 1)
+        {
+            for (int i = 0; i < count; i++)
+                this.Write();
+        }
+
+        public void MergeCells(int row, int column, int rowCount, int columnCount)
+        {
+            gridReport.ActiveSheet.AddSpanCell(row, column, rowCount, columnCount);
+        }
+
+        #endregion
 
         /// <summary>
         /// Finishes the last tab the same way AddTab finishes earlier ones; without this it keeps

@@ -1,5 +1,5 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
-using BRASATEC.Shared.CombinationEnumerator;
+using BRASATEC.Application;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;

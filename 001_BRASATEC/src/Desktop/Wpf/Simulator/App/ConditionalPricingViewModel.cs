@@ -10,7 +10,7 @@ using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

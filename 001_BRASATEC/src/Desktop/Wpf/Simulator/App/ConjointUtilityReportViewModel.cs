@@ -34,7 +34,7 @@ using System.Drawing;
 using static BRASATEC.Analysis.Simulation.Conjoint.Core.UtilityHistogramInfo;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using DrawingColor = System.Drawing.Color;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using InfragisticsColor = Infragistics.Documents.Excel.Color;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -75,7 +75,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// The dictionary is keyed by segment, attribute label and level label. Empty strings stand
         /// for the None plot and the single plot of a linear-type attribute.
         /// </summary>
-        private MultiKeyDictionary<string, BoxPlot> _boxplots = new MultiKeyDictionary<string, BoxPlot>(3);
+        private MultikeyDictionary<string, BoxPlot> _boxplots = new MultikeyDictionary<string, BoxPlot>(3);
         private Dictionary<string, SegmentHistogramSet> _histogramsets = null;
         private readonly Dictionary<string, double[]> _segmentImportances = new Dictionary<string, double[]>();
 

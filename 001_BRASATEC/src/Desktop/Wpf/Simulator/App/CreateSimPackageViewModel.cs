@@ -341,7 +341,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             AddCustomPermissionsProfileViewModel vm =
                 AddCustomPermissionsProfileViewModel.Create(AvailableProfiles);
-            WindowViewLoadService.ShowWindow(vm,showAsDialog: true, windowOwner:window);
+            WindowViewLoadService.ShowWindow(vm, isModal: true, owner: window);
             if(vm.Success)
             {
                 // The name is trimmed, so a name differing only by surrounding spaces overwrites

@@ -16,7 +16,7 @@ using BRASATEC.Data.VariableCoding.Core;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Files.Readers.Csv;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using Attribute = BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -75,7 +75,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             CloseWindowCancelCommand = new DelegateCommand<Window>(CloseWindowCancel);
         }
 
-        internal static CustomInitialPopulationViewModel Create(IConjointExerciseSimulationInfo exercise, IConjointScenario scenario, MultiKeyDictionary<int, double>[] custominitialpopulation, CultureInfo locale, bool isreadonly)
+        internal static CustomInitialPopulationViewModel Create(IConjointExerciseSimulationInfo exercise, IConjointScenario scenario, MultikeyDictionary<int, double>[] custominitialpopulation, CultureInfo locale, bool isreadonly)
         {
             // The locale is applied to CSV reading and to number parsing in validation and
             // conversion.
@@ -160,12 +160,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             return vm;
         }
 
-        internal MultiKeyDictionary<int, double>[] ToModel()
+        internal MultikeyDictionary<int, double>[] ToModel()
         {
-            var solutions = new List<MultiKeyDictionary<int, double>>();
+            var solutions = new List<MultikeyDictionary<int, double>>();
             foreach (var solution in this.Population)
             {
-                var row = new MultiKeyDictionary<int, double>();
+                var row = new MultikeyDictionary<int, double>();
                 foreach (var p in _productattpairs)
                 {
                     var (product, attribute) = p;

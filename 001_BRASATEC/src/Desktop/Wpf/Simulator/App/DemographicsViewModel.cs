@@ -5,7 +5,7 @@ using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Extensions.Core;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC.Application;
 using Infragistics.Windows.DataPresenter;
 using Microsoft.Win32;
 using Prism.Commands;

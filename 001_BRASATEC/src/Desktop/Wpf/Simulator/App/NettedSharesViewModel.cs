@@ -7,8 +7,8 @@ using Prism.Commands;
 using Prism.Mvvm;
 
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Shared.SpecializedCollections;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

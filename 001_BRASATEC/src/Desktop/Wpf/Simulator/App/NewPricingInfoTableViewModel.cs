@@ -8,7 +8,7 @@ using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

@@ -5,7 +5,7 @@ using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
 using BRASATEC.Extensions.Core.Data.Serialization.Json;
 using BRASATEC.Extensions.Core;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -582,7 +582,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // Shares keyed by (scenario, option label). The base case is added first,
                         // so options and scenarios that only appear in later scenarios still get
                         // rows and columns.
-                        var values = new MultiKeyDictionary<string, double>(2);
+                        var values = new MultikeyDictionary<string, double>(2);
 
                         // Builds the two-part key used by the dictionary above.
                         static string[] strarr(string value1, string value2)
@@ -1039,7 +1039,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// </summary>
         public class MatrixWriter
         {
-            readonly MultiKeyDictionary<int, object> _values = new MultiKeyDictionary<int, object>(2);
+            readonly MultikeyDictionary<int, object> _values = new MultikeyDictionary<int, object>(2);
             int _row;
             int _col;
             public void Write(object obj = null)

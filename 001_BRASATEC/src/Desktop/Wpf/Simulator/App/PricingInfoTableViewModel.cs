@@ -11,7 +11,7 @@ using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
-using BRASATEC.Shared.CombinationEnumerator;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

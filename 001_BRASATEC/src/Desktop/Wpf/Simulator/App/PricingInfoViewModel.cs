@@ -14,7 +14,7 @@ using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.BoxPlots.Views;
 using BRASATEC.Desktop.Wpf.Simulator.App.Models;
 using BRASATEC.Extensions.Core;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC.Application;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,6 @@
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
-    using BRASATEC.Shared.SpecializedCollections;
+    using BRASATEC;
     using System;
     using System.Globalization;
     using System.Diagnostics.CodeAnalysis;
@@ -17,7 +17,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
     using BRASATEC.Desktop.Wpf.Application;
     using BRASATEC.Extensions.Core;
-    using BRASATEC.Shared.UniqueLabelManager;
+    using BRASATEC.Application;
 
     //aggregating converter
     [ExcludeFromCodeCoverage]

@@ -13,8 +13,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using BRASATEC.Desktop.Wpf.Application;
     using BRASATEC.Extensions.Core;
     using BRASATEC.Shared.Serialization.Binary;
-    using BRASATEC.Shared.SpecializedCollections;
-    using BRASATEC.Shared.UniqueLabelManager;
+    using BRASATEC;
+    using BRASATEC.Application;
     using BRASATEC.Desktop.Application.Abstractions.ApplicationProperties;
 
     /// <summary>

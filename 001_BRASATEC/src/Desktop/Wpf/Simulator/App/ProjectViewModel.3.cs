@@ -15,7 +15,7 @@ using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

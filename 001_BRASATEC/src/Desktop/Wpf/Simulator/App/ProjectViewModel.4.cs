@@ -18,7 +18,7 @@ using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Files.Readers.Csv;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

@@ -28,8 +28,8 @@ using BRASATEC.Extensions.Core;
 using BRASATEC.FeatureFlags.Abstractions;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC.Shared.Serialization;
-using BRASATEC.Shared.SpecializedCollections;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App {
     internal partial class ProjectViewModel {
@@ -152,7 +152,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                     reportGridWorkbook.LineFeed(2);
 
                     if (hasBaseCase) {
-                        var summaryByScenario = new MultiKeyDictionary<string, double>(2);
+                        var summaryByScenario = new MultikeyDictionary<string, double>(2);
                         var writeAsPercent = true;
 
                         // we already checked for this above

@@ -17,7 +17,7 @@ using BRASATEC.Desktop.Wpf.Data.CSVUtilities;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Files.Readers.Conjoint.LegacyVal;
 using BRASATEC.Files.Readers.Csv;
-using BRASATEC.Shared.UniqueLabelManager;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

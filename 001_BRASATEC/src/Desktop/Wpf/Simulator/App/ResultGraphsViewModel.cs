@@ -4,7 +4,7 @@ using System.Linq;
 using Prism.Mvvm;
 using Prism.Commands;
 
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using System.Windows;
 using System.IO;
@@ -47,7 +47,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             SaveChartImageCommand = new DelegateCommand<object>(SaveChartImage);
         }
 
-        public static ResultGraphsViewModel CreateSimulation(MultiKeyDictionary<string, CategoricalChartDataCollection> piecharts,
+        public static ResultGraphsViewModel CreateSimulation(MultikeyDictionary<string, CategoricalChartDataCollection> piecharts,
             Dictionary<string, ObservableCollection<CategoricalChartSeries>> barcharts,
             Dictionary<string, ObservableCollection<CategoricalChartSeries>> columncharts)
         {
@@ -93,7 +93,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             return returnvalue;
         }
 
-        public static ResultGraphsViewModel CreateSensitivity(MultiKeyDictionary<string, ObservableCollection<CategoricalChartSeries>> lineseries)
+        public static ResultGraphsViewModel CreateSensitivity(MultikeyDictionary<string, ObservableCollection<CategoricalChartSeries>> lineseries)
         {
             ResultGraphsViewModel returnvalue = new ResultGraphsViewModel();
             ObservableCollection<ResultGraphsInfoItem> availablegraphs = new ObservableCollection<ResultGraphsInfoItem>();
@@ -117,7 +117,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             return returnvalue;
         }
 
-        public static ResultGraphsViewModel CreateSearch(MultiKeyDictionary<string, ObservableCollection<NumericChartSeries>> numericseries)
+        public static ResultGraphsViewModel CreateSearch(MultikeyDictionary<string, ObservableCollection<NumericChartSeries>> numericseries)
         {
             ResultGraphsViewModel returnvalue = new ResultGraphsViewModel();
             ObservableCollection<ResultGraphsInfoItem> availablegraphs = new ObservableCollection<ResultGraphsInfoItem>();

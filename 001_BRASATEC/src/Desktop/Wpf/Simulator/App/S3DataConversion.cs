@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using BRASATEC.Extensions.Core;
 using System.Xml.Serialization;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;

@@ -12,7 +12,7 @@ using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.ReportGrid.Abstractions;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -68,7 +68,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
             // Keys are attribute label, objective title and fixed segment label, in that order;
             // CreateSensitivity receives them as built here.
-            var dicSensitivityData = new MultiKeyDictionary<string, ObservableCollection<CategoricalChartSeries>>(3);
+            var dicSensitivityData = new MultikeyDictionary<string, ObservableCollection<CategoricalChartSeries>>(3);
             // Attributes are processed in ascending order of their index.
             foreach (var sensAttData in sensitivitydata.GroupBy(x => x.Attribute).OrderBy(g => g.Key))
             {

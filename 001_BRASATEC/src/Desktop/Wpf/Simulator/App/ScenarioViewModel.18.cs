@@ -9,7 +9,7 @@ using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.ReportGrid.Abstractions;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -56,7 +56,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			{
 				num2 = Math.Max(1, scenario.Settings.SearchSettings.SetsToReport);
 			}
-			MultiKeyDictionary<string, ObservableCollection<NumericChartSeries>> multiKeyDictionary = new MultiKeyDictionary<string, ObservableCollection<NumericChartSeries>>(3);
+			MultikeyDictionary<string, ObservableCollection<NumericChartSeries>> multiKeyDictionary = new MultikeyDictionary<string, ObservableCollection<NumericChartSeries>>(3);
 			string[] array3 = array2;
 			foreach (string text2 in array3)
 			{
@@ -108,7 +108,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 							observableCollection.Add(new NumericChartSeries
 							{
 								SeriesLabel = string.Format("Domination Rank {0}", item),
-								Type = ChartType.scatter,
+								Type = ChartType.Scatter,
 								XValueType = searchObjectives[j].ToValueType(scenario.Settings.SimulationMethod, true),
 								YValueType = searchObjectives[k].ToValueType(scenario.Settings.SimulationMethod, true),
 								OtherValueTypes = other_ctypes,

@@ -26,7 +26,7 @@ using Infragistics.Documents.Excel;
 using System.IO;
 using BRASATEC.Analysis.Simulation.Conjoint.Core.ResultsViews;
 using BRASATEC.Desktop.Wpf.Reporting;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using System.Collections;
 using System.Globalization;
 using BRASATEC.Extensions.Core;

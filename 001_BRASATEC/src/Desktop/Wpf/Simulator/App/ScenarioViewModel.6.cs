@@ -10,7 +10,7 @@ using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.ReportGrid.Abstractions;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -45,7 +45,7 @@ using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.FeatureFlags;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC.Shared.ReportGrid.Abstractions.Extensions;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using Factory = Infragistics.Documents.Excel.Factory;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -237,14 +237,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       }
 
       IEnumerable<string> segments = SimulationResult.SegmentLabels;
-      MultiKeyDictionary<string, CategoricalChartDataCollection> barChartDataCollection = null;
+      MultikeyDictionary<string, CategoricalChartDataCollection> barChartDataCollection = null;
       // Rule-based methods get no categorical bar data, and barChartDataCollection stays null. The
       // empty Other segment is removed only in this branch, so for those methods it still reaches
       // the series below.
       if (scenario.Settings.SimulationMethod != SimulationMethod.ChoiceRule
         && scenario.Settings.SimulationMethod != SimulationMethod.UtilityRule)
       {
-        barChartDataCollection = new MultiKeyDictionary<string, CategoricalChartDataCollection>(2);
+        barChartDataCollection = new MultikeyDictionary<string, CategoricalChartDataCollection>(2);
         if (segments.Contains("Other@INTERNAL")
           && SimulationResult.SegmentCounts["Other@INTERNAL"] == 0)
         {

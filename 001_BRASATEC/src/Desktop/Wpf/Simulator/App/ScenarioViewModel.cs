@@ -14,7 +14,7 @@ using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
 using BRASATEC.Desktop.Wpf.Progress;
 using BRASATEC.Extensions.Core;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App

@@ -11,7 +11,7 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -21,7 +21,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     private bool _isreadonly;
     private IConjointExerciseSimulationInfo _exercise;
     private IConjointScenario _scenario;
-    private MultiKeyDictionary<int, double>[] _custominitialpopulation;
+    private MultikeyDictionary<int, double>[] _custominitialpopulation;
     private CultureInfo _locale = CultureInfo.InvariantCulture;
 
     private ObservableCollection<ObjectiveItem> _objectives;

@@ -1,7 +1,7 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
-using BRASATEC.Shared.CombinationEnumerator;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC.Application;
+using BRASATEC;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;

@@ -1,6 +1,6 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using System.Linq;
 using System.Windows.Media;
 

@@ -197,7 +197,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                 }
 
-                if (settings.TelemetryEnabled == AllowTelemetryOption.Allow)
+                if (settings.TelemetryEnabled == AllowTelemetryOption.Yes)
                 {
                     GlobalApplicationProperties.Telemetry = new Telemetry
                     {
@@ -209,7 +209,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // so code using it must allow null.
                 SystemEvents.Events.GetEvent<TelemetryChangedEvent>().Subscribe(option =>
                 {
-                    if (option == AllowTelemetryOption.Allow)
+                    if (option == AllowTelemetryOption.Yes)
                     {
                         GlobalApplicationProperties.Telemetry = new Telemetry
                         {
@@ -235,7 +235,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 string[] mruProjects = MostRecentProjectManager.RecentProjects.Select(p => p.FullPath).ToArray();
 
                 // we should load the most recent project (if one exists) or we should create a new file:
-                if (string.IsNullOrEmpty(strProject) && GlobalApplicationProperties.AppSettings.StartupOption == StartupOption.LoadPreviousOnStartup && mruProjects.Length > 0)
+                if (string.IsNullOrEmpty(strProject) && GlobalApplicationProperties.AppSettings.StartupOption == StartupOption.LoadLastUsed && mruProjects.Length > 0)
                 {
                     strProject = mruProjects[0];
                 }

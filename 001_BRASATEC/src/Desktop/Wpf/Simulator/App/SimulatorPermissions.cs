@@ -1,4 +1,4 @@
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 using BRASATEC.Extensions.Core;
 using System.Collections;
 using System.Collections.Generic;

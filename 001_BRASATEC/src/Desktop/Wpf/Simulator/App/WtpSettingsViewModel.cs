@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Extensions.Core;
-using BRASATEC.Shared.SpecializedCollections;
+using BRASATEC;
 
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App

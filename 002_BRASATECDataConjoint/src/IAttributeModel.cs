@@ -1,0 +1,24 @@
+namespace BRASATEC.Data.Conjoint
+   {
+   //**********************************************************************
+   /// <summary>
+   /// An attribute table whose coding methods and interactions can be set, as estimated
+   /// utilities describe them.
+   /// </summary>
+   public interface IAttributeModel : IAttributeInfo
+      {
+      //********************************************************************
+      void SetAttributeCodingMethod(int iAtt, AttributeCodingMethod method) ;
+
+      //********************************************************************
+      void AddInteraction(int iAtt1, int iAtt2) ;
+
+      //********************************************************************
+      /// <summary>
+      /// The number of utilities in a case with one utility per level of every discrete
+      /// attribute, interactions included and the none option not.
+      /// </summary>
+      int UtilityCount { get ; }
+      }
+   //**********************************************************************
+   }

@@ -1,0 +1,9 @@
+namespace BRASATEC.Analysis
+{
+    /// <summary>
+    /// The demographic (segmentation) data of a conjoint project's respondents.
+    /// </summary>
+    public interface IDemographicProvider
+    {
+    }
+}

@@ -1,0 +1,28 @@
+namespace BRASATEC.Analysis
+{
+    /// <summary>
+    /// The kind of utilities a provider presents. Individual and Aggregate tell the shape of the
+    /// data (a set per respondent, or one set); Raw, Coded, Zero, ZeroMinimum, Probability and
+    /// ShareOfPreference tell the scale a simulation method accepts; the rest name the study type
+    /// the utilities came from.
+    /// </summary>
+    public enum UtilityType
+    {
+        Individual,
+        Aggregate,
+        Coded,
+        Zero,
+        ZeroMinimum,
+        Raw,
+        Probability,
+        ShareOfPreference,
+        AggregateLogit,
+        ChoiceBased,
+        FittedUtilities,
+        FullProfile,
+        IndividualDraws,
+        Latent,
+        Respondent,
+        StandardConjoint
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Diagnostics;
+
+namespace BRASATEC.Application
+{
+    /// <summary>
+    /// Times a block of work and writes the elapsed time to the trace listeners. The time is
+    /// written by Finish, or on Dispose when Finish was not called.
+    /// </summary>
+    public class TraceTimer : IDisposable
+    {
+        private readonly string label;
+        private readonly Stopwatch watch = Stopwatch.StartNew();
+        private bool finished;
+
+        public TraceTimer(string label)
+        {
+            this.label = label;
+        }
+
+        /// <summary>
+        /// Stops the timer and writes the elapsed time. With restart, the timer then starts
+        /// timing again from zero.
+        /// </summary>
+        public void Finish(bool restart)
+        {
+            watch.Stop();
+            Trace.WriteLine($"{label}: {watch.Elapsed.TotalMilliseconds:F0} ms");
+            finished = !restart;
+            if (restart)
+            {
+                watch.Restart();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!finished)
+            {
+                Finish(false);
+            }
+        }
+    }
+}

@@ -1,0 +1,271 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using BRASATEC.Analysis.Simulation;
+using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Data.Conjoint;
+using BRASATEC.Data.Simulation;
+using Xunit;
+using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
+
+namespace BRASATEC.Tests
+{
+    /// <summary>
+    /// Simulations through ScenarioAnalysis.Run on a small exercise: a brand attribute with three
+    /// levels, a second attribute with two, a None parameter, and three respondents whose
+    /// part-worth utilities are read from a CSV file by the program's CSV provider.
+    /// </summary>
+    public class SimulationTests : IDisposable
+    {
+        // Columns: brand levels 1-3, attribute 2 levels 1-2, None.
+        private static readonly double[][] Utilities =
+        {
+            new[] { 1.0, 0.0, -1.0, 0.5, -0.5, 0.0 },
+            new[] { -1.0, 0.5, 0.5, 0.0, 0.0, 0.2 },
+            new[] { 0.0, 1.0, -1.0, 1.0, -1.0, -0.5 },
+        };
+
+        private readonly string folder;
+        private readonly ConjointExerciseInfo exercise;
+        private readonly RandomCSVUtilityProvider utilities;
+
+        public SimulationTests()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "brasatec-sim-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+
+            AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
+            exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
+            utilities = OpenUtilities(WriteUtilities("utilities.csv", Utilities), table);
+        }
+
+        public void Dispose()
+        {
+            utilities.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        private string WriteUtilities(string name, double[][] rows)
+        {
+            string path = Path.Combine(folder, name);
+            var lines = new[] { "ID,Fit," + string.Join(",", Enumerable.Range(1, rows[0].Length).Select(i => "U" + i)) }
+                .Concat(rows.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture)))));
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        private static RandomCSVUtilityProvider OpenUtilities(string path, IAttributeInfo table)
+        {
+            RandomCSVUtilityProvider provider = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null);
+            AttributeModel model = AttributeModel.Create(table);
+            for (int a = 0; a < model.AttributeCount; a++)
+            {
+                model.SetAttributeCodingMethod(a, AttributeCodingMethod.PartWorth);
+            }
+            provider.AttributeModel = model;
+            provider.ContainsNoneParameter = true;
+            return provider;
+        }
+
+        private static ConjointScenario CreateScenario(SimulationMethod method, bool includenone, params string[][] products)
+        {
+            var scenario = new ConjointScenario()
+            {
+                Label = "Scenario",
+                IncludeNoneOption = includenone,
+                Options = products.Select((p, i) => new ScenarioOption() { Label = "P" + (i + 1), Variables = p }).ToArray()
+            };
+            scenario.Settings.SimulationMethod = method;
+            return scenario;
+        }
+
+        private SimulationResult Run(ConjointScenario scenario, double exponent = 1)
+        {
+            return scenario.Run(utilities, exponent, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// A respondent's utility for a product given by its brand and second-attribute levels.
+        /// </summary>
+        private static double Utility(int respondent, int brand, int level2)
+        {
+            return Utilities[respondent][brand - 1] + Utilities[respondent][3 + level2 - 1];
+        }
+
+        private static double Logistic(double x)
+        {
+            return 1 / (1 + Math.Exp(-x));
+        }
+
+        private static double[] Shares(SimulationResult result)
+        {
+            Assert.True(result.Success, result.ErrorMessage);
+            return result.GetSimulationObjectivesBySegment("Total");
+        }
+
+        [Fact]
+        public void ShareOfPreference_GivesTheMeanLogitSharesOfTheUtilitiesTimesTheExponent()
+        {
+            double[] shares = Shares(Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "1" }, new[] { "2", "2" }), exponent: 2));
+
+            double expected = Enumerable.Range(0, 3).Average(r => Logistic(2 * (Utility(r, 1, 1) - Utility(r, 2, 2))));
+            Assert.Equal(expected, shares[0], 10);
+            Assert.Equal(1 - expected, shares[1], 10);
+        }
+
+        [Fact]
+        public void ShareOfPreference_WithNone_SharesAmongProductsAndTheNoneUtility()
+        {
+            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, true, new[] { "1", "1" }, new[] { "2", "2" }));
+            double[] shares = Shares(result);
+
+            Assert.Equal(new[] { "P1", "P2", "None" }, result.MainReportLabels);
+            for (int p = 0; p < 3; p++)
+            {
+                double expected = Enumerable.Range(0, 3).Average(r =>
+                {
+                    double[] u = { Utility(r, 1, 1), Utility(r, 2, 2), Utilities[r][5] };
+                    return Math.Exp(u[p]) / u.Sum(Math.Exp);
+                });
+                Assert.Equal(expected, shares[p], 10);
+            }
+        }
+
+        [Fact]
+        public void FirstChoice_GivesEachRespondentToTheBestProduct()
+        {
+            // Respondents 1 and 3 prefer P1, respondent 2 prefers P2.
+            double[] shares = Shares(Run(CreateScenario(SimulationMethod.FirstChoice, false, new[] { "1", "1" }, new[] { "2", "2" })));
+
+            Assert.Equal(2.0 / 3, shares[0], 10);
+            Assert.Equal(1.0 / 3, shares[1], 10);
+        }
+
+        [Fact]
+        public void FirstChoice_WithMultistore_GivesNothingToAProductNoStoreStocks()
+        {
+            ConjointScenario scenario = CreateScenario(SimulationMethod.FirstChoice, false, new[] { "1", "1" }, new[] { "2", "2" });
+            scenario.Settings.ExternalEffectsSettings.UseMultistore = true;
+            scenario.Settings.ExternalEffectsSettings.MultiStoreSettings.MarginalProductAvailability = new float[] { 0, 1 };
+
+            double[] shares = Shares(Run(scenario));
+
+            // Respondents 1 and 3 would choose P1, but it is never on the shelf.
+            Assert.Equal(0.0, shares[0], 10);
+            Assert.Equal(1.0, shares[1], 10);
+        }
+
+        [Fact]
+        public void RandomizedFirstChoice_GivesSharesBetweenZeroAndOneThatSumToOne()
+        {
+            double[] shares = Shares(Run(CreateScenario(SimulationMethod.RandomizedFirstChoice, false, new[] { "1", "1" }, new[] { "2", "2" })));
+
+            Assert.All(shares, s => Assert.InRange(s, 0.0, 1.0));
+            Assert.Equal(1.0, shares.Sum(), 10);
+            // The attribute error blurs the first choices without reversing the majority.
+            Assert.True(shares[0] > shares[1]);
+        }
+
+        [Fact]
+        public void PurchaseLikelihood_GivesEachProductItsOwnLogisticLikelihood()
+        {
+            double[] shares = Shares(Run(CreateScenario(SimulationMethod.PurchaseLikelihood, false, new[] { "1", "1" }, new[] { "2", "2" })));
+
+            Assert.Equal(Enumerable.Range(0, 3).Average(r => Logistic(Utility(r, 1, 1))), shares[0], 10);
+            Assert.Equal(Enumerable.Range(0, 3).Average(r => Logistic(Utility(r, 2, 2))), shares[1], 10);
+            Assert.All(shares, s => Assert.InRange(s, 0.0, 1.0));
+        }
+
+        [Fact]
+        public void TotalUtility_GivesTheMeanOfTheSummedUtilities()
+        {
+            double[] shares = Shares(Run(CreateScenario(SimulationMethod.TotalUtility, false, new[] { "1", "1" }, new[] { "2", "2" })));
+
+            // (1.5 - 1 + 1) / 3 and (-0.5 + 0.5 + 0) / 3
+            Assert.Equal(0.5, shares[0], 10);
+            Assert.Equal(0.0, shares[1], 10);
+        }
+
+        [Fact]
+        public void RangeCell_GivesOneSensitivityRowPerValue()
+        {
+            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1" }, new[] { "2", "2" }));
+
+            Assert.True(result.Success, result.ErrorMessage);
+            Assert.Equal(3, result.SensitivityResultCount);
+            for (int i = 0; i < 3; i++)
+            {
+                var change = result.GetSensitivityRunInfo(i).OptionVariableValues.Single();
+                Assert.Equal(0, change.Option);
+                Assert.Equal(0, change.Variable);
+                int brand = (int)change.Value;
+                double expected = Enumerable.Range(0, 3).Average(r => Logistic(Utility(r, brand, 1) - Utility(r, 2, 2)));
+                Assert.Equal(expected, result.GetSensitivityObjectivesBySegment(i, "Total")[0], 10);
+            }
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, Enumerable.Range(0, 3).Select(i => result.GetSensitivityRunInfo(i).OptionVariableValues.Single().Value).OrderBy(v => v));
+        }
+
+        [Fact]
+        public void ExhaustiveSearch_ReturnsTheProductWithTheHighestShare()
+        {
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
+            scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Exhaustive;
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            var best = result.GetSortedSearchResults("Total", new[] { ObjectiveFunction.Share }).First();
+            // Brand 2 with level 1 beats every other combination against P2 (about 0.704).
+            Assert.Equal(2.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 0).Value);
+            Assert.Equal(1.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 1).Value);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ProhibitedCombination_GivesTheWarningOrTheFailureTheExerciseAsksFor(bool showerror)
+        {
+            var prohibition = new ProhibitedCombination()
+            {
+                Concepts = new[]
+                {
+                    new[]
+                    {
+                        new ProhibitedCombination.AttributeLevelPair() { Attribute = 1, Level = 1 },
+                        new ProhibitedCombination.AttributeLevelPair() { Attribute = 2, Level = 1 }
+                    }
+                }
+            };
+            ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddProhibition(prohibition);
+            exercise.AdditionalSettings["ShowErrorForProhibitions"] = showerror.ToString();
+
+            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "1" }, new[] { "2", "2" }));
+
+            if (showerror)
+            {
+                Assert.False(result.Success);
+                Assert.Equal("The scenario cannot be simulated because it contains one or more prohibited combinations from the simulator settings.", result.ErrorMessage);
+            }
+            else
+            {
+                Assert.True(result.Success, result.ErrorMessage);
+                Assert.Contains("Warning: This scenario contains one or more prohibited combinations from the simulator settings.", result.Warnings);
+            }
+        }
+
+        [Fact]
+        public void UtilityCountThatDoesNotMatchTheAttributeTable_Fails()
+        {
+            // The file lacks the None column that the exercise declares.
+            using (RandomCSVUtilityProvider shortfile = OpenUtilities(WriteUtilities("short.csv", Utilities.Select(u => u.Take(5).ToArray()).ToArray()), exercise.AttributeInfo))
+            {
+                SimulationResult result = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "1" }, new[] { "2", "2" })
+                    .Run(shortfile, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
+
+                Assert.False(result.Success);
+                Assert.Equal("The utility count does not match the attribute table.", result.ErrorMessage);
+            }
+        }
+    }
+}
