@@ -37,20 +37,6 @@ namespace Infragistics.Windows.Controls
 
         /// <summary>The operand.</summary>
         public object CompareValue { get; set; }
-
-        /// <summary>
-        /// Whether the value meets the condition.
-        /// </summary>
-        public bool IsMatch(object value)
-        {
-            switch (ComparisonOperator)
-            {
-                case ComparisonOperator.Equals:
-                    return Object.Equals(value, CompareValue);
-                default:
-                    return false;
-            }
-        }
     }
 }
 

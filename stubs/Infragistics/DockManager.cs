@@ -70,10 +70,10 @@ namespace Infragistics.Windows.DockManager
         public event RoutedPropertyChangedEventHandler<ContentPane> ActiveDocumentChanged;
 
         /// <summary>The active document pane.</summary>
-        public ContentPane ActiveDocument
+        internal ContentPane ActiveDocument
         {
             get { return _activeDocument; }
-            internal set
+            set
             {
                 if (_activeDocument == value)
                     return;

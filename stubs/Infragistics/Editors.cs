@@ -11,34 +11,19 @@ namespace Infragistics.Windows.Editors
     /// </summary>
     public abstract class ValueEditor : Control
     {
-        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
-            nameof(Value), typeof(object), typeof(ValueEditor),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-
         public static readonly DependencyProperty FormatProviderProperty = DependencyProperty.Register(
-            nameof(FormatProvider), typeof(IFormatProvider), typeof(ValueEditor));
+            "FormatProvider", typeof(IFormatProvider), typeof(ValueEditor));
 
         /// <summary>The edited value.</summary>
-        public object Value
-        {
-            get { return GetValue(ValueProperty); }
-            set { SetValue(ValueProperty, value); }
-        }
+        public object Value { get; set; }
 
         /// <summary>The type of the edited value.</summary>
         public Type ValueType { get; set; } = typeof(string);
 
-        /// <summary>The value as text, formatted with <see cref="FormatProvider"/>.</summary>
+        /// <summary>The value as text, formatted with the editor's format provider.</summary>
         public string Text
         {
-            get { return Value == null ? string.Empty : Convert.ToString(Value, FormatProvider); }
-        }
-
-        /// <summary>Formats and parses the value.</summary>
-        public IFormatProvider FormatProvider
-        {
-            get { return (IFormatProvider)GetValue(FormatProviderProperty); }
-            set { SetValue(FormatProviderProperty, value); }
+            get { return Value == null ? string.Empty : Convert.ToString(Value, (IFormatProvider)GetValue(FormatProviderProperty)); }
         }
     }
 
@@ -48,14 +33,7 @@ namespace Infragistics.Windows.Editors
     public class XamTextEditor : ValueEditor
     {
         public static readonly DependencyProperty NullTextProperty = DependencyProperty.Register(
-            nameof(NullText), typeof(string), typeof(XamTextEditor));
-
-        /// <summary>Text shown while the value is empty.</summary>
-        public string NullText
-        {
-            get { return (string)GetValue(NullTextProperty); }
-            set { SetValue(NullTextProperty, value); }
-        }
+            "NullText", typeof(string), typeof(XamTextEditor));
     }
 
     /// <summary>
@@ -64,54 +42,19 @@ namespace Infragistics.Windows.Editors
     public class XamMaskedEditor : XamTextEditor
     {
         public static readonly DependencyProperty MaskProperty = DependencyProperty.Register(
-            nameof(Mask), typeof(string), typeof(XamMaskedEditor));
+            "Mask", typeof(string), typeof(XamMaskedEditor));
 
         public static readonly DependencyProperty TrimFractionalZerosProperty = DependencyProperty.Register(
-            nameof(TrimFractionalZeros), typeof(bool), typeof(XamMaskedEditor));
+            "TrimFractionalZeros", typeof(bool), typeof(XamMaskedEditor));
 
         public static readonly DependencyProperty PromptCharProperty = DependencyProperty.Register(
-            nameof(PromptChar), typeof(char), typeof(XamMaskedEditor), new PropertyMetadata('_'));
+            "PromptChar", typeof(char), typeof(XamMaskedEditor), new PropertyMetadata('_'));
 
         public static readonly DependencyProperty PadCharProperty = DependencyProperty.Register(
-            nameof(PadChar), typeof(char), typeof(XamMaskedEditor), new PropertyMetadata(' '));
+            "PadChar", typeof(char), typeof(XamMaskedEditor), new PropertyMetadata(' '));
 
         public static readonly DependencyProperty SpinIncrementProperty = DependencyProperty.Register(
-            nameof(SpinIncrement), typeof(object), typeof(XamMaskedEditor));
-
-        /// <summary>The input mask, such as <c>{double:10.5}</c>.</summary>
-        public string Mask
-        {
-            get { return (string)GetValue(MaskProperty); }
-            set { SetValue(MaskProperty, value); }
-        }
-
-        /// <summary>Whether trailing zeros of the fraction are left out of the display.</summary>
-        public bool TrimFractionalZeros
-        {
-            get { return (bool)GetValue(TrimFractionalZerosProperty); }
-            set { SetValue(TrimFractionalZerosProperty, value); }
-        }
-
-        /// <summary>The character shown in empty mask positions.</summary>
-        public char PromptChar
-        {
-            get { return (char)GetValue(PromptCharProperty); }
-            set { SetValue(PromptCharProperty, value); }
-        }
-
-        /// <summary>The character that pads the value.</summary>
-        public char PadChar
-        {
-            get { return (char)GetValue(PadCharProperty); }
-            set { SetValue(PadCharProperty, value); }
-        }
-
-        /// <summary>The step of the spin buttons.</summary>
-        public object SpinIncrement
-        {
-            get { return GetValue(SpinIncrementProperty); }
-            set { SetValue(SpinIncrementProperty, value); }
-        }
+            "SpinIncrement", typeof(object), typeof(XamMaskedEditor));
     }
 
     /// <summary>
@@ -127,14 +70,7 @@ namespace Infragistics.Windows.Editors
     public class XamCheckEditor : ValueEditor
     {
         public static readonly DependencyProperty IsThreeStateProperty = DependencyProperty.Register(
-            nameof(IsThreeState), typeof(bool), typeof(XamCheckEditor));
-
-        /// <summary>Whether the editor has an indeterminate state.</summary>
-        public bool IsThreeState
-        {
-            get { return (bool)GetValue(IsThreeStateProperty); }
-            set { SetValue(IsThreeStateProperty, value); }
-        }
+            "IsThreeState", typeof(bool), typeof(XamCheckEditor));
     }
 
     /// <summary>

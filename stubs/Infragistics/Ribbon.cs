@@ -20,15 +20,8 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class RibbonWindowContentHost : ContentControl
     {
-        public static readonly DependencyProperty RibbonProperty = DependencyProperty.Register(
-            nameof(Ribbon), typeof(XamRibbon), typeof(RibbonWindowContentHost));
-
         /// <summary>The ribbon shown above the content.</summary>
-        public XamRibbon Ribbon
-        {
-            get { return (XamRibbon)GetValue(RibbonProperty); }
-            set { SetValue(RibbonProperty, value); }
-        }
+        public XamRibbon Ribbon { get; set; }
     }
 
     /// <summary>
@@ -36,15 +29,8 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class XamRibbon : Control
     {
-        public static readonly DependencyProperty ApplicationMenu2010Property = DependencyProperty.Register(
-            nameof(ApplicationMenu2010), typeof(ApplicationMenu2010), typeof(XamRibbon));
-
         /// <summary>The application (backstage) menu.</summary>
-        public ApplicationMenu2010 ApplicationMenu2010
-        {
-            get { return (ApplicationMenu2010)GetValue(ApplicationMenu2010Property); }
-            set { SetValue(ApplicationMenu2010Property, value); }
-        }
+        public ApplicationMenu2010 ApplicationMenu2010 { get; set; }
 
         /// <summary>The ribbon's tabs.</summary>
         public ObservableCollection<RibbonTabItem> Tabs { get; } = new ObservableCollection<RibbonTabItem>();
@@ -55,15 +41,8 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class ApplicationMenu2010 : ItemsControl
     {
-        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(
-            nameof(IsOpen), typeof(bool), typeof(ApplicationMenu2010));
-
         /// <summary>Whether the menu is shown.</summary>
-        public bool IsOpen
-        {
-            get { return (bool)GetValue(IsOpenProperty); }
-            set { SetValue(IsOpenProperty, value); }
-        }
+        public bool IsOpen { get; set; }
     }
 
     /// <summary>
@@ -85,15 +64,8 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class RibbonGroup : ItemsControl
     {
-        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
-            nameof(Caption), typeof(string), typeof(RibbonGroup));
-
         /// <summary>The group's caption.</summary>
-        public string Caption
-        {
-            get { return (string)GetValue(CaptionProperty); }
-            set { SetValue(CaptionProperty, value); }
-        }
+        public string Caption { get; set; }
     }
 
     /// <summary>
@@ -101,15 +73,8 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class ButtonTool : Button
     {
-        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
-            nameof(Caption), typeof(string), typeof(ButtonTool));
-
         /// <summary>The button's caption.</summary>
-        public string Caption
-        {
-            get { return (string)GetValue(CaptionProperty); }
-            set { SetValue(CaptionProperty, value); }
-        }
+        public string Caption { get; set; }
     }
 
     /// <summary>
@@ -117,15 +82,8 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class CheckBoxTool : CheckBox
     {
-        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
-            nameof(Caption), typeof(string), typeof(CheckBoxTool));
-
         /// <summary>The check box's caption.</summary>
-        public string Caption
-        {
-            get { return (string)GetValue(CaptionProperty); }
-            set { SetValue(CaptionProperty, value); }
-        }
+        public string Caption { get; set; }
     }
 
     /// <summary>
@@ -151,26 +109,12 @@ namespace Infragistics.Windows.Ribbon
     /// <summary>
     /// An item of a ribbon gallery.
     /// </summary>
-    public class GalleryItem : DependencyObject
+    public class GalleryItem
     {
-        public static readonly DependencyProperty KeyProperty = DependencyProperty.Register(
-            nameof(Key), typeof(string), typeof(GalleryItem));
-
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
-            nameof(Text), typeof(string), typeof(GalleryItem));
-
         /// <summary>The item's key.</summary>
-        public string Key
-        {
-            get { return (string)GetValue(KeyProperty); }
-            set { SetValue(KeyProperty, value); }
-        }
+        public string Key { get; set; }
 
         /// <summary>The item's text.</summary>
-        public string Text
-        {
-            get { return (string)GetValue(TextProperty); }
-            set { SetValue(TextProperty, value); }
-        }
+        public string Text { get; set; }
     }
 }

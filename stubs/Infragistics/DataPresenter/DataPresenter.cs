@@ -86,9 +86,6 @@ namespace Infragistics.Windows.DataPresenter
     /// <summary>When an edited cell value is written to the data item.</summary>
     public enum DataItemUpdateTrigger
     {
-        /// <summary>When the record is committed.</summary>
-        OnRecordCommit,
-
         /// <summary>On every change of the cell's value.</summary>
         OnCellValueChange
     }
@@ -125,11 +122,9 @@ namespace Infragistics.Windows.DataPresenter
             UnitType = unitType;
         }
 
-        /// <summary>The amount.</summary>
-        public double Value { get; }
+        internal double Value { get; }
 
-        /// <summary>The unit of <see cref="Value"/>.</summary>
-        public FieldLengthUnitType UnitType { get; }
+        internal FieldLengthUnitType UnitType { get; }
     }
 
     /// <summary>
@@ -216,7 +211,7 @@ namespace Infragistics.Windows.DataPresenter
         /// </summary>
         internal object GetValue(object dataItem)
         {
-            if (dataItem == null)
+            if (dataItem == null || BindingType == BindingType.Unbound)
                 return null;
             string path = BindingType != BindingType.UseNameBinding && AlternateBinding is Binding b ? b.Path?.Path : Name;
             if (string.IsNullOrEmpty(path))

@@ -50,7 +50,6 @@ namespace Infragistics.Windows.DataPresenter
         public event EventHandler<CellChangedEventArgs> CellChanged;
         public event EventHandler<CellActivatedEventArgs> CellActivated;
         public event EventHandler<RecordActivatedEventArgs> RecordActivated;
-        public event EventHandler<InitializeRecordEventArgs> InitializeRecord;
         public event EventHandler<SortedEventArgs> Sorted;
         public event EventHandler<GroupedEventArgs> Grouped;
         public event EventHandler<RecordExpandedEventArgs> RecordExpanded;
@@ -77,7 +76,7 @@ namespace Infragistics.Windows.DataPresenter
         }
 
         /// <summary>Settings of the field layouts.</summary>
-        public FieldLayoutSettings FieldLayoutSettings { get; set; }
+        public FieldLayoutSettings FieldLayoutSettings { get; }
 
         /// <summary>The selected records.</summary>
         public SelectedItemHolder SelectedItems { get; }
@@ -92,7 +91,7 @@ namespace Infragistics.Windows.DataPresenter
         public Record ActiveRecord
         {
             get { return _activeRecord; }
-            set
+            private set
             {
                 if (_activeRecord == value)
                     return;
@@ -188,7 +187,6 @@ namespace Infragistics.Windows.DataPresenter
                 {
                     var record = new DataRecord(this, index++, item);
                     _records.Add(record);
-                    InitializeRecord?.Invoke(this, new InitializeRecordEventArgs(record));
                 }
                 if (FieldLayouts.Count == 0)
                 {

@@ -3,9 +3,10 @@
  * optional. Identifiers are user variables (and the reserved Reserved_Market_Size and
  * Reserved_Share_Value); an identifier followed by '(' calls a function.
  *
- *   =Units * 2.5 + IF(Reserved_Share_Value > 0.5; 10; 0)
+ *   =Units * 2.5 + IF(Reserved_Share_Value > 0.5, 10, 0)
  *
- * Precedence, tightest first: unary sign, '^', '*' '/' '%', '+' '-', '<' '>' '<=' '>=', '=' '<>'.
+ * The functions are those of ExcelScriptEvalVisitor. Precedence, tightest first: unary sign,
+ * '^', '*' '/' '%', '+' '-', '<' '>' '<=' '>=', '=' '<>'.
  * The lexer takes its decimal separator and list separator from a CultureInfo (see
  * ExcelScriptLexer.Locale.cs); the list separator is ';' where the decimal separator is ','.
  *

@@ -11,7 +11,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 	/// Evaluates a parsed ExcelScript formula. Each node gives a double or a bool; a bool counts
 	/// as 1 or 0 in arithmetic and a number as true when it is not 0. A node that fails gives a
 	/// string holding the error, or null when a name is not in the symbol table, and the failure
-	/// is handed up unchanged.
+	/// is handed up unchanged. The functions are IF(condition, then, [else]), AND, OR, NOT, MIN,
+	/// MAX, SUM, ABS and ROUND(value, digits); their names are not case-sensitive.
 	/// </summary>
 	internal class ExcelScriptEvalVisitor : ExcelScriptBaseVisitor<object>
 	{

@@ -5,7 +5,7 @@
  *   2                    a level value
  *   1-3                  a range
  *   N/A                  not available
- *   =1;2-3;RANGE(1;5;1)  a formula: values, ranges and functions separated by the list separator
+ *   =1,2-3,RANGE(4,6)    a formula: values, ranges and functions separated by the list separator
  *   =RANGE(start, end, [increment], [default]), =DEFAULTVALUE(value)
  *
  * The lexer takes its decimal separator and list separator from a CultureInfo (see

@@ -6,6 +6,7 @@ using System;
 using BRASATEC.Data.XmlSerializers.Core;
 using BRASATEC;
 using BRASATEC.Desktop.Application.Abstractions;
+using BRASATEC.Application;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.NotificationBanners;
 using System.Diagnostics.CodeAnalysis;

@@ -3,7 +3,6 @@ using Spire.Presentation.Charts;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
-using BRASATEC.Extensions.Core.Data.Serialization.Json;
 using BRASATEC.Extensions.Core;
 using BRASATEC;
 using System;

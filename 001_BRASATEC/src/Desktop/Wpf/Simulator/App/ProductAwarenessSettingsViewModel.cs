@@ -15,7 +15,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using BRASATEC.Shared.Serialization.Binary;
     using BRASATEC;
     using BRASATEC.Application;
-    using BRASATEC.Desktop.Application.Abstractions.ApplicationProperties;
 
     /// <summary>
     /// Edits which products each respondent knows about, one row per respondent, with one boolean

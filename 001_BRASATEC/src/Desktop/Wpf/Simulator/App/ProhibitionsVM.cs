@@ -5,7 +5,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using System.Linq;
     using System.Windows.Media;
     using BRASATEC.Desktop.Wpf.Application;
-    using BRASATEC.Extensions.Conjoint;
     using System.Collections.ObjectModel;
     using System.Collections.Specialized;
     using System.Windows;

@@ -41,6 +41,7 @@ using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Analysis.Utilities.Abstractions;
 
 using BRASATEC.Desktop.Application.Abstractions;
+using BRASATEC.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

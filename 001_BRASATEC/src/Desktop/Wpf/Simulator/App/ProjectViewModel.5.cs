@@ -6,6 +6,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using BRASATEC.Analysis.Simulation.Conjoint.Core;
     using BRASATEC.Data.Conjoint.Attributes.Abstractions;
     using BRASATEC.Desktop.Application.Abstractions;
+    using BRASATEC.Application;
     using BRASATEC.Desktop.Wpf.Application;
 
     using System;

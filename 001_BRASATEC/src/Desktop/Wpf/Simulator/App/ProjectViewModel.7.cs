@@ -20,6 +20,7 @@ using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Application.Abstractions;
+using BRASATEC.Application;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;

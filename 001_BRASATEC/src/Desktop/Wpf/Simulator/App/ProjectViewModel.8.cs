@@ -259,7 +259,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			{
 				// All failures, including the duplicate-label message, are shown to the user
 				// instead of propagating out of this async void handler.
-				_userInteraction?.Present(ex.Message, SimulatorApp.MessageBoxTitle, UserInteractionOption.Ok, UserInteractionIcon.NoIcon, window);
+				_userInteraction?.Present(ex.Message, SimulatorApp.MessageBoxTitle, UserInteractionOption.Ok, UserInteractionIcon.None, window);
 			}
 			finally
 			{

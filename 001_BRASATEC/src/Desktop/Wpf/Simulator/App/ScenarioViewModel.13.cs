@@ -5,7 +5,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using BRASATEC.Analysis.Simulation.Conjoint.Core;
     using BRASATEC.Analysis.Utilities.Abstractions;
     using BRASATEC.Data.Conjoint.Attributes.Abstractions;
-    using BRASATEC.Desktop.Wpf.Extensions;
     using BRASATEC.Extensions.Core;
     using BRASATEC.Shared.ReportGrid.Abstractions;
     using System.Collections.Generic;

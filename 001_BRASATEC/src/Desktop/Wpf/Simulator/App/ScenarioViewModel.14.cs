@@ -14,7 +14,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Application.Telemetry;
-using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC.Web.VersionChecker.DesktopClient.Core;

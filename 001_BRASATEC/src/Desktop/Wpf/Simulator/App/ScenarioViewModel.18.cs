@@ -4,7 +4,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Application.Abstractions;
-using BRASATEC.Desktop.Wpf.Core.Utilities;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;
 using BRASATEC.Extensions.Core;

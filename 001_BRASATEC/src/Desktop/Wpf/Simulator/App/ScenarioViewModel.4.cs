@@ -17,7 +17,6 @@ using BRASATEC.Data.Conjoint.Attributes.Core.Writers;
 using BRASATEC.Desktop.Licensing.Core.Exceptions;
 using BRASATEC.Desktop.Licensing.LicenseManager;
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Desktop.Wpf.Application.Collections;
 using BRASATEC.Desktop.Wpf.Data.Conjoint.Attributes;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Diagnostics.Core;

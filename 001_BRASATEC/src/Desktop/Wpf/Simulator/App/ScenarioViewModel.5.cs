@@ -12,6 +12,7 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis.Weighting;
 using BRASATEC.Desktop.Application.Abstractions;
+using BRASATEC.Application;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Data.Demographics.Abstractions;
@@ -66,7 +67,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // user can tell which scenario failed.
                     if (!message.Contains(Label)) message = "In scenario '" + Label + "': " + message;
                     message = message.Replace("Please check the scenario and any alternative-specific rules.", "Please check the scenario and any alternative-specific rules from the Design Constraints window.");
-                    simulationRunInfo.UserInteraction.Present(message, "Simulation Error", UserInteractionOption.OK, UserInteractionIcon.Stop, simulationRunInfo.ParentWindow);
+                    simulationRunInfo.UserInteraction.Present(message, "Simulation Error", UserInteractionOption.Ok, UserInteractionIcon.Stop, simulationRunInfo.ParentWindow);
                 }
             }
             finally

@@ -9,7 +9,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 
 using BRASATEC.Shared.ReportGrid.Abstractions;
 
-using BRASATEC.Desktop.Wpf.Extensions;
 
 using BRASATEC.Extensions.Core;
 using Prism.Mvvm;

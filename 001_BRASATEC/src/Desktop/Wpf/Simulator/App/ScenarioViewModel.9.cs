@@ -26,8 +26,6 @@ using BRASATEC.Data.Conjoint.Attributes.Xml;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Application.Telemetry;
 using BRASATEC.Desktop.Wpf.Core;
-using BRASATEC.Desktop.Wpf.Core.Controls.DataGrid;
-using BRASATEC.Desktop.Wpf.Core.Messages;
 using BRASATEC.Desktop.Wpf.Data.CSVUtilities.FileLoadOption;
 using BRASATEC.Desktop.Wpf.Data.Demographics;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
@@ -44,7 +42,6 @@ using BRASATEC.Desktop.Wpf.Simulator.Common;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.FeatureFlags;
 using BRASATEC.Shared.ReportGrid.Abstractions;
-using BRASATEC.Shared.ReportGrid.Abstractions.Extensions;
 using BRASATEC;
 using Factory = Infragistics.Documents.Excel.Factory;
 

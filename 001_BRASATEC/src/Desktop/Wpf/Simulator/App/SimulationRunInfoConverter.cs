@@ -1,4 +1,5 @@
 using BRASATEC.Desktop.Application.Abstractions;
+using BRASATEC.Application;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
