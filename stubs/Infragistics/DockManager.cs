@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 
 namespace Infragistics.Windows.DockManager
 {
@@ -30,7 +29,7 @@ namespace Infragistics.Windows.DockManager
         }
 
         /// <summary>
-        /// The content panes inside this dock manager, in the given order.
+        /// The content panes inside this dock manager, in the order they are shown (their order in the logical tree).
         /// </summary>
         public IEnumerable<ContentPane> GetPanes(PaneNavigationOrder order)
         {

@@ -132,13 +132,28 @@ namespace Infragistics.Windows.DataPresenter
     /// </summary>
     public class FieldSettings : DependencyObject
     {
+        /// <summary>What a click on a cell does.</summary>
         public CellClickAction CellClickAction { get; set; }
+
+        /// <summary>The type values are edited as.</summary>
         public Type EditAsType { get; set; }
+
+        /// <summary>Whether the values may be edited; null for the layout's default.</summary>
         public bool? AllowEdit { get; set; }
+
+        /// <summary>The style of the column header.</summary>
         public Style LabelPresenterStyle { get; set; }
+
+        /// <summary>The style of the editor of the values.</summary>
         public Style EditorStyle { get; set; }
+
+        /// <summary>The alignment of the header text.</summary>
         public TextAlignment? LabelTextAlignment { get; set; }
+
+        /// <summary>When edited values are written to the data item.</summary>
         public DataItemUpdateTrigger? DataItemUpdateTrigger { get; set; }
+
+        /// <summary>The largest height of a cell.</summary>
         public double CellMaxHeight { get; set; } = double.PositiveInfinity;
     }
 
@@ -158,21 +173,52 @@ namespace Infragistics.Windows.DataPresenter
     {
         private FieldSettings _settings;
 
+        /// <summary>The field's name: the data item's property it shows unless a binding is given.</summary>
         public string Name { get; set; }
+
+        /// <summary>The column header.</summary>
         public object Label { get; set; }
+
+        /// <summary>How the value is reached in the data item.</summary>
         public BindingType BindingType { get; set; }
+
+        /// <summary>The binding to the value, used unless <see cref="BindingType"/> is <see cref="DataPresenter.BindingType.UseNameBinding"/>.</summary>
         public BindingBase AlternateBinding { get; set; }
+
+        /// <summary>The column width.</summary>
         public FieldLength Width { get; set; }
+
+        /// <summary>The cell height.</summary>
         public FieldLength Height { get; set; }
+
+        /// <summary>The type of the values.</summary>
         public Type DataType { get; set; }
+
+        /// <summary>Whether the column is shown.</summary>
         public Visibility Visibility { get; set; }
+
+        /// <summary>Where the column is pinned.</summary>
         public FixedFieldLocation FixedLocation { get; set; }
+
+        /// <summary>The horizontal alignment of the values.</summary>
         public HorizontalAlignment? HorizontalContentAlignment { get; set; }
+
+        /// <summary>The style of the editor of the values.</summary>
         public Style EditorStyle { get; set; }
+
+        /// <summary>The style of the cells.</summary>
         public Style CellValuePresenterStyle { get; set; }
+
+        /// <summary>Whether the values may be edited; null for the layout's default.</summary>
         public bool? AllowEdit { get; set; }
+
+        /// <summary>The row of the field in the layout's grid of fields.</summary>
         public int Row { get; set; }
+
+        /// <summary>The column of the field in the layout's grid of fields.</summary>
         public int Column { get; set; }
+
+        /// <summary>How many columns of the layout's grid the field spans.</summary>
         public int ColumnSpan { get; set; } = 1;
 
         /// <summary>The field's settings.</summary>
@@ -201,7 +247,7 @@ namespace Infragistics.Windows.DataPresenter
             if (grid != null)
             {
                 foreach (var record in grid.Records.OfType<DataRecord>())
-                    longest = Math.Max(longest, Convert.ToString(GetValue(record.DataItem))?.Length ?? 0);
+                    longest = Math.Max(longest, Convert.ToString(ValueOf(record.DataItem))?.Length ?? 0);
             }
             Width = new FieldLength(longest * CharacterWidth + Padding, FieldLengthUnitType.Pixel);
         }
@@ -209,7 +255,7 @@ namespace Infragistics.Windows.DataPresenter
         /// <summary>
         /// The field's value in a data item.
         /// </summary>
-        internal object GetValue(object dataItem)
+        internal object ValueOf(object dataItem)
         {
             if (dataItem == null || BindingType == BindingType.Unbound)
                 return null;
@@ -423,7 +469,7 @@ namespace Infragistics.Windows.DataPresenter
         /// <summary>The cell's value.</summary>
         public object Value
         {
-            get { return _cell.Field.GetValue((_cell.Record as DataRecord)?.DataItem); }
+            get { return _cell.Field.ValueOf((_cell.Record as DataRecord)?.DataItem); }
         }
 
         /// <summary>The cell's record.</summary>

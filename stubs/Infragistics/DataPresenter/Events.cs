@@ -6,6 +6,7 @@ using Infragistics.Windows.Editors;
 
 namespace Infragistics.Windows.DataPresenter.Events
 {
+    /// <summary>Arguments of the grid's FieldLayoutInitialized event.</summary>
     public class FieldLayoutInitializedEventArgs : EventArgs
     {
         public FieldLayoutInitializedEventArgs(FieldLayout fieldLayout) { FieldLayout = fieldLayout; }
@@ -17,10 +18,12 @@ namespace Infragistics.Windows.DataPresenter.Events
         public bool Handled { get; set; }
     }
 
+    /// <summary>Arguments of the grid's SelectedItemsChanged event.</summary>
     public class SelectedItemsChangedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's RecordsDeleting event.</summary>
     public class RecordsDeletingEventArgs : EventArgs
     {
         public RecordsDeletingEventArgs(IList<Record> records) { Records = records; }
@@ -35,6 +38,7 @@ namespace Infragistics.Windows.DataPresenter.Events
         public bool Cancel { get; set; }
     }
 
+    /// <summary>Arguments of the grid's RecordAdded event.</summary>
     public class RecordAddedEventArgs : EventArgs
     {
         public RecordAddedEventArgs(DataRecord record) { Record = record; }
@@ -43,6 +47,7 @@ namespace Infragistics.Windows.DataPresenter.Events
         public DataRecord Record { get; }
     }
 
+    /// <summary>Arguments of the grid's RecordUpdated event.</summary>
     public class RecordUpdatedEventArgs : EventArgs
     {
         public RecordUpdatedEventArgs(DataRecord record) { Record = record; }
@@ -51,16 +56,19 @@ namespace Infragistics.Windows.DataPresenter.Events
         public DataRecord Record { get; }
     }
 
+    /// <summary>Arguments of the grid's EditModeStarted event.</summary>
     public class EditModeStartedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's EditModeEnding event.</summary>
     public class EditModeEndingEventArgs : EventArgs
     {
         /// <summary>Set to keep the cell in edit mode.</summary>
         public bool Cancel { get; set; }
     }
 
+    /// <summary>Arguments of the grid's EditModeEnded event.</summary>
     public class EditModeEndedEventArgs : EventArgs
     {
         public EditModeEndedEventArgs(ValueEditor editor) { Editor = editor; }
@@ -69,6 +77,7 @@ namespace Infragistics.Windows.DataPresenter.Events
         public ValueEditor Editor { get; }
     }
 
+    /// <summary>Arguments of the grid's ClipboardOperationError event.</summary>
     public class ClipboardOperationErrorEventArgs : EventArgs
     {
         public ClipboardOperationErrorEventArgs(ClipboardError error) { Error = error; }
@@ -80,18 +89,22 @@ namespace Infragistics.Windows.DataPresenter.Events
         public bool DisplayErrorMessage { get; set; } = true;
     }
 
+    /// <summary>Arguments of the grid's CellChanged event.</summary>
     public class CellChangedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's CellActivated event.</summary>
     public class CellActivatedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's RecordActivated event.</summary>
     public class RecordActivatedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's InitializeRecord event.</summary>
     public class InitializeRecordEventArgs : EventArgs
     {
         public InitializeRecordEventArgs(Record record) { Record = record; }
@@ -100,22 +113,27 @@ namespace Infragistics.Windows.DataPresenter.Events
         public Record Record { get; }
     }
 
+    /// <summary>Arguments of the grid's Sorted event.</summary>
     public class SortedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's Grouped event.</summary>
     public class GroupedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's RecordExpanded event.</summary>
     public class RecordExpandedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's RecordCollapsed event.</summary>
     public class RecordCollapsedEventArgs : EventArgs
     {
     }
 
+    /// <summary>Arguments of the grid's RecordsInViewChanged event.</summary>
     public class RecordsInViewChangedEventArgs : EventArgs
     {
     }

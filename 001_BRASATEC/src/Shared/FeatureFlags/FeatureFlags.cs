@@ -17,19 +17,16 @@ namespace BRASATEC.Shared.FeatureFlags
         private static readonly FeatureFlagDefinition[] Definitions = new FeatureFlagDefinition[0];
 
         private readonly IFeatureFlagOverrideStore _overrides;
-        private readonly Func<string, string> _readSetting;
 
-        private FeatureFlags(IFeatureFlagOverrideStore overrides, Func<string, string> readSetting, bool popupEnabled)
+        private FeatureFlags(IFeatureFlagOverrideStore overrides)
         {
             _overrides = overrides;
-            _readSetting = readSetting;
-            PopupEnabled = popupEnabled;
         }
 
         /// <summary>
         /// The flags set up by the last call of Initialize.
         /// </summary>
-        public static FeatureFlags Current { get; private set; } = new FeatureFlags(null, null, false);
+        public static FeatureFlags Current { get; private set; } = new FeatureFlags(null);
 
         /// <summary>
         /// A developer build (Debug configuration) may change every visible flag.
@@ -47,22 +44,18 @@ namespace BRASATEC.Shared.FeatureFlags
         }
 
         /// <summary>
-        /// Whether a change of flags is announced to the user.
-        /// </summary>
-        public bool PopupEnabled { get; }
-
-        /// <summary>
         /// The flags the user may see and change in the settings.
         /// </summary>
         public static IEnumerable<FeatureFlagDefinition> VisibleFlags => Definitions.Where(d => d.IsVisible);
 
         /// <summary>
-        /// Sets up the flags with the store of the user's overrides and the reader of the
-        /// application's configured settings.
+        /// Sets up the flags with the store of the user's overrides. The reader of the
+        /// application's configured settings and the announcement of flag changes serve the
+        /// declared flags; this build declares none, so neither is used.
         /// </summary>
         public static void Initialize(IFeatureFlagOverrideStore overrides, Func<string, string> readSetting, bool popupEnabled)
         {
-            Current = new FeatureFlags(overrides, readSetting, popupEnabled);
+            Current = new FeatureFlags(overrides);
         }
 
         /// <summary>

@@ -2,13 +2,14 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using FarPoint.Win.Spread;
+using BRASATEC.Shared.ReportGrid.Abstractions;
 
 namespace BRASATEC.Data.Simulation
 {
     /// <summary>
     /// Interface for ReportGrid objects. Provides easy wrappers for some FPSpread methods, and a slightly writer-like method of adding cells to the report.
     /// </summary>
-    public interface ISimulationReportGrid
+    public interface ISimulationReportGrid : IReportGrid
     {
         #region Public Methods
 

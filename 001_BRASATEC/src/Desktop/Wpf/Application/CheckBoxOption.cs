@@ -14,7 +14,7 @@ namespace BRASATEC.Desktop.Wpf.Application
         bool _isdirty;
         bool _isenabled = true;
 
-        public string Name { get; private set; }
+        public string Label { get; private set; }
         public int Index { get; private set; }
 
         public bool IsChecked
@@ -82,7 +82,7 @@ namespace BRASATEC.Desktop.Wpf.Application
 
         public CheckBoxOption(string name, bool ischecked = false, int index = -1, bool isenabled = true)
         {
-            Name = name;
+            Label = name;
             // Set through the property, so any option built with ischecked true starts out dirty.
             IsChecked = ischecked;
             Index = index;

@@ -14,7 +14,7 @@ namespace BRASATEC.Forms.Controls.Simulation
     /// <summary>
     /// Grid for a SimulationReport. Implements ISimulationReportGrid for use as a SimulationReport grid.
     /// </summary>
-    public class SimulationReportGrid : UserControl, ISimulationReportGrid, IReportGrid
+    public class SimulationReportGrid : UserControl, ISimulationReportGrid
     {
         private System.ComponentModel.IContainer components = null;
         private FarPoint.Win.Spread.FpSpread gridReport;
