@@ -2,6 +2,7 @@ using System.IO;
 
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Application;
+using BRASATEC.Analysis;
 
 namespace BRASATEC.Data.Simulation
 {
@@ -19,7 +20,7 @@ namespace BRASATEC.Data.Simulation
 
         public Interaction[] Interactions { get; private set; }
 
-        public UtilityCase[] Cases { get; private set; }
+        public UtilityRecord[] Cases { get; private set; }
 
         #endregion
 

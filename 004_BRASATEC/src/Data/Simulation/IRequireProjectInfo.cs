@@ -1,4 +1,5 @@
 using BRASATEC.Data.Conjoint;
+using BRASATEC.Analysis.Simulation.Conjoint;
 
 namespace BRASATEC.Data.Simulation
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Data.Simulation
 {

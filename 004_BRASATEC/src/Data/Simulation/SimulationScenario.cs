@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml.Serialization;
 
 using BRASATEC.Data;
+using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Data.Simulation
 {

@@ -16,10 +16,10 @@ namespace BRASATEC.Data.Simulation
         public static void Run()
         {
             //User simulation
-            UtilityCase[] ucases = new UtilityCase[] { new UtilityCase() { ID = "Casey", Weight = 1, UtilityFit = 1, Utilities = new double[] { 1, 2, 3 } } };
+            UtilityRecord[] ucases = new UtilityRecord[] { new UtilityRecord() { ID = "Casey", Weight = 1, Fit = 1, Utilities = new double[] { 1, 2, 3 } } };
             // The round trip only checks that writing and reading back completes without throwing.
             // The read result is not compared with the input.
-            XmlSerializer<UtilityCase[]>.ReadFromString(XmlSerializer<UtilityCase[]>.WriteToString(ucases, ""), "");
+            XmlSerializer<UtilityRecord[]>.ReadFromString(XmlSerializer<UtilityRecord[]>.WriteToString(ucases, ""), "");
         }
     }
 }
