@@ -9,6 +9,6 @@ namespace BRASATEC.Application
         /// Shows a message with a caption, the answers the user may give and an icon, over the
         /// owner window when one is given, and returns the user's answer.
         /// </summary>
-        UserInteractionResult Present(string message, string caption, UserInteractionOption option, UserInteractionIcon icon = UserInteractionIcon.None, object owner = null);
+        UserInteractionResult Present(string messageBoxText, string caption, UserInteractionOption option, UserInteractionIcon icon = UserInteractionIcon.None, object owner = null);
     }
 }

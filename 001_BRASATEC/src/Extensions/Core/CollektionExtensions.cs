@@ -36,12 +36,12 @@ namespace BRASATEC.Extensions.Core
         }
 
         /// <summary>
-        /// The dictionary's values for <paramref name="keys"/>, in the order of the keys. A key
-        /// that is absent throws KeyNotFoundException.
+        /// The dictionary's values for <paramref name="keys"/>, in the order of the keys; a key
+        /// that is absent gives the default value.
         /// </summary>
         public static TValue[] GetValuesAsOrderedArray<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, IEnumerable<TKey> keys)
         {
-            return keys.Select(key => dictionary[key]).ToArray();
+            return keys.Select(key => dictionary.TryGetValue(key, out TValue value) ? value : default(TValue)).ToArray();
         }
     }
 }

@@ -139,6 +139,14 @@ namespace BRASATEC.Desktop.Wpf.Application
             return copy;
         }
 
+        /// <summary>
+        /// A copy of the row's keys and values as a plain dictionary.
+        /// </summary>
+        public static explicit operator Dictionary<string, object>(BindableDynamicDictionary row)
+        {
+            return row?._keys.ToDictionary(k => k, k => row._values[k]);
+        }
+
         public override IEnumerable<string> GetDynamicMemberNames()
         {
             return _keys.ToArray();

@@ -68,7 +68,7 @@ namespace BRASATEC.Desktop.Wpf.Application
             get { return _isdirty; }
             // Raises both PropertyChanged and IsDirtyChanged on every set, even when the value
             // stays the same.
-            private set 
+            set 
             { 
                 _isdirty = value;
                 RaisePropertyChanged("IsDirty");

@@ -26,10 +26,10 @@ namespace BRASATEC.Desktop.Wpf.Application
             }
         }
 
-        public UserInteractionResult Present(string message, string caption, UserInteractionOption option, UserInteractionIcon icon = UserInteractionIcon.None, object owner = null)
+        public UserInteractionResult Present(string messageBoxText, string caption, UserInteractionOption option, UserInteractionIcon icon = UserInteractionIcon.None, object owner = null)
         {
             lock (_errors)
-                _errors.Add(message);
+                _errors.Add(messageBoxText);
             return option == UserInteractionOption.Ok ? UserInteractionResult.Ok : UserInteractionResult.Yes;
         }
 

@@ -8,11 +8,11 @@ namespace BRASATEC.Desktop.Wpf.Application
     /// </summary>
     public class MessageBoxUserInteraction : IUserInteraction
     {
-        public UserInteractionResult Present(string message, string caption, UserInteractionOption option, UserInteractionIcon icon = UserInteractionIcon.None, object owner = null)
+        public UserInteractionResult Present(string messageBoxText, string caption, UserInteractionOption option, UserInteractionIcon icon = UserInteractionIcon.None, object owner = null)
         {
             MessageBoxResult result = owner is Window window
-                ? MessageBox.Show(window, message, caption, ToButton(option), ToImage(icon))
-                : MessageBox.Show(message, caption, ToButton(option), ToImage(icon));
+                ? MessageBox.Show(window, messageBoxText, caption, ToButton(option), ToImage(icon))
+                : MessageBox.Show(messageBoxText, caption, ToButton(option), ToImage(icon));
 
             switch (result)
             {

@@ -4,7 +4,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using Application;
     using Data.Conjoint.Attributes.Abstractions;
     using Data.Conjoint.Attributes.Core.Extensions;
-    using Extensions.Core;
+    using BRASATEC.Extensions.Core;
     using Prism.Commands;
     using Prism.Mvvm;
     using System;

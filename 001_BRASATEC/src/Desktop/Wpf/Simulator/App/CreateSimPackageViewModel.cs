@@ -119,7 +119,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // This falls back to the description of the enum's default value when the project has
             // no stored method.
             string defaultmethod = vm._projectvm.Project.AdditionalSettings.GetValueAsType<string>("ClientSimDefaultSimulationMethod", default(SimulationMethod).ToDescription());
-            foreach (SimulationMethod method in EnumerationExtensions.GetValues<SimulationMethod>())
+            foreach (SimulationMethod method in Analysis.EnumerationExtensions.GetValues<SimulationMethod>())
             {
                 string description = method.ToDescription();
                 vm.DefaultSimMethods.Add(new SelectableItem(description, defaultmethod == description, vm.UpdateSimulationMethod));

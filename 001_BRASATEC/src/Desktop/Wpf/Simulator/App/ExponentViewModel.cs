@@ -3,7 +3,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 	using System;
 	using System.Windows;
 	using Prism.Commands;
-	using Extensions.Core;
+	using BRASATEC.Extensions.Core;
 	using Prism.Mvvm;
 	using BRASATEC.Desktop.Application.Abstractions;
 

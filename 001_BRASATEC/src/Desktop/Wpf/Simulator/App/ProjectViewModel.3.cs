@@ -347,7 +347,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 get
                 {
-                    return EnumerationExtensions.GetValues<SimulationMethod>()
+                    return Analysis.EnumerationExtensions.GetValues<SimulationMethod>()
                         .Select(m => m.ToDescription());
                 }
             }

@@ -16,6 +16,7 @@ using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.BoxPlots.Abstractions;
 using BRASATEC.Desktop.Wpf.Data.Segmentation.Abstractions;
+using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Desktop.Wpf.Project;
 using BRASATEC.Desktop.Wpf.Simulator.App;
 using BRASATEC.Desktop.Wpf.Simulator.App.Export;

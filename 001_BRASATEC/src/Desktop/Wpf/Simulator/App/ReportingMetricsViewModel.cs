@@ -60,7 +60,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             // Selected metrics come first in their given order, followed by every other enum value
             // unchecked, so each metric appears exactly once.
-            var rest = EnumerationExtensions.GetValues<ObjectiveFunction>().Except(objectives);
+            var rest = Analysis.EnumerationExtensions.GetValues<ObjectiveFunction>().Except(objectives);
             foreach (var o in rest)
             {
                 Objectives.Add(ObjFuncRowItem.Create(o, method, this, false));

@@ -5,6 +5,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using BRASATEC.Analysis.Simulation.Conjoint.Core;
     using BRASATEC.Analysis.Utilities.Abstractions;
     using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+    using BRASATEC.Desktop.Wpf.Extensions;
     using BRASATEC.Extensions.Core;
     using BRASATEC.Shared.ReportGrid.Abstractions;
     using System.Collections.Generic;
@@ -422,8 +423,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 // what each option shows for each attribute in this run. flag
                                 // marks the cells this run changed, which drives bold text and
                                 // colour.
-                                object[][] levelValues = MatrixExtensions.AllocateMatrix<object>(astrOptionLabels.Length, attinfo.Count);
-                                bool[][] flag = MatrixExtensions.AllocateMatrix<bool>(astrOptionLabels.Length, attinfo.Count);
+                                object[][] levelValues = CollectionExtensions.AllocateMatrix<object>(astrOptionLabels.Length, attinfo.Count);
+                                bool[][] flag = CollectionExtensions.AllocateMatrix<bool>(astrOptionLabels.Length, attinfo.Count);
 
                                 for (int k = 0; k < astrOptionLabels.Length; k++)
                                 {

@@ -14,6 +14,7 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Application.Telemetry;
+using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC.Web.VersionChecker.DesktopClient.Core;
@@ -133,8 +134,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     ReportGridContentType cellstyle = objective.ToCellStyle(scenario.Settings.SimulationMethod);
                     // The value matrix and change flags share the filtered row count and one
                     // column per attribute.
-                    object[][] matrix = MatrixExtensions.AllocateMatrix<object>(mainreportlabels.Length, attinfo.Count);
-                    bool[][] valuechanged = MatrixExtensions.AllocateMatrix<bool>(mainreportlabels.Length, attinfo.Count);
+                    object[][] matrix = CollectionExtensions.AllocateMatrix<object>(mainreportlabels.Length, attinfo.Count);
+                    bool[][] valuechanged = CollectionExtensions.AllocateMatrix<bool>(mainreportlabels.Length, attinfo.Count);
                     for (int o = 0; o < mainreportlabels.Length; o++)
                     {
                         // The none row gets empty attribute cells and netted shares get "..."

@@ -8,6 +8,7 @@ using Prism.Mvvm;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC.Shared.Serialization.Binary;
+using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Simulation.Conjoint.Core.SearchResultList;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;

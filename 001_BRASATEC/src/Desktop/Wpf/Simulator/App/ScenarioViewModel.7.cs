@@ -8,6 +8,7 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 
 using BRASATEC.Shared.ReportGrid.Abstractions;
+using BRASATEC.Desktop.Wpf.Extensions;
 
 
 using BRASATEC.Extensions.Core;

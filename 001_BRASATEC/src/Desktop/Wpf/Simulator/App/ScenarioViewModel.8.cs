@@ -7,6 +7,7 @@ using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 

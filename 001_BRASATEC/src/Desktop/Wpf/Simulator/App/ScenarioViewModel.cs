@@ -556,7 +556,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// The list holds the descriptions of the enum values in enumeration order, not the enum
         /// names.
         /// </summary>
-        public IEnumerable<string> SimulationMethods => EnumerationExtensions.GetValues<SimulationMethod>().Select(e => e.ToDescription());
+        public IEnumerable<string> SimulationMethods => Analysis.EnumerationExtensions.GetValues<SimulationMethod>().Select(e => e.ToDescription());
         public SimulationMethod SelectedSimulationMethod
         {
             get { return Settings.SimulationMethod; }

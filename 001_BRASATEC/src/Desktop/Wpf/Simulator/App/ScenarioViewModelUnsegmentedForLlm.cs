@@ -1,6 +1,7 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using System;
 using System.Linq;

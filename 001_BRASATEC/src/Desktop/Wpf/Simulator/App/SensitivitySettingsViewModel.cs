@@ -70,7 +70,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 // Descriptions in enum order; the view is expected to map the selected index back
                 // to SensitivityMethod.
-                return EnumerationExtensions.GetValues<SensitivityMethod>().Select(x => x.ToDescription());
+                return Analysis.EnumerationExtensions.GetValues<SensitivityMethod>().Select(x => x.ToDescription());
             }
         }
 

@@ -1,4 +1,4 @@
-namespace BRASATEC.Extensions.Core
+namespace BRASATEC.Desktop.Wpf.Extensions
 {
     /// <summary>
     /// Extension methods on WPF colours.
@@ -11,6 +11,14 @@ namespace BRASATEC.Extensions.Core
         public static System.Drawing.Color ToDrawingColor(this System.Windows.Media.Color color)
         {
             return System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
+        }
+
+        /// <summary>
+        /// The same colour as a System.Drawing colour; no colour stays none.
+        /// </summary>
+        public static System.Drawing.Color? ToDrawingColor(this System.Windows.Media.Color? color)
+        {
+            return color.HasValue ? ToDrawingColor(color.Value) : (System.Drawing.Color?)null;
         }
     }
 }
