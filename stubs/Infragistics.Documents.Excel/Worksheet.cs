@@ -1,5 +1,5 @@
 // Stand-in for the worksheet classes of Infragistics.Documents.Excel (Infragistics Excel library): worksheets,
-// rows, columns, cells, cell formats and merged regions kept in memory.
+// rows, columns, cells and merged regions kept in memory (cell formats in WorksheetCellFormat.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,6 +33,14 @@ namespace Infragistics.Documents.Excel
             var worksheet = new Worksheet(_workbook, name);
             _worksheets.Add(worksheet);
             return worksheet;
+        }
+
+        /// <summary>
+        /// Removes every worksheet.
+        /// </summary>
+        public void Clear()
+        {
+            _worksheets.Clear();
         }
 
         internal void Move(Worksheet worksheet, int index)
@@ -216,34 +224,6 @@ namespace Infragistics.Documents.Excel
 
         /// <summary>The cell's format.</summary>
         public WorksheetCellFormat CellFormat { get; } = new WorksheetCellFormat();
-    }
-
-    /// <summary>
-    /// The format of a cell.
-    /// </summary>
-    public class WorksheetCellFormat
-    {
-        /// <summary>The number format code, such as <c>0.00%</c>; null for the general format.</summary>
-        public string FormatString { get; set; }
-
-        /// <summary>Whether the text is bold.</summary>
-        public bool Bold { get; set; }
-
-        /// <summary>
-        /// Copies the formatting of another cell format into this one.
-        /// </summary>
-        public void SetFormatting(WorksheetCellFormat source)
-        {
-            if (source == null)
-                throw new ArgumentNullException(nameof(source));
-            FormatString = source.FormatString;
-            Bold = source.Bold;
-        }
-
-        internal bool IsDefault
-        {
-            get { return FormatString == null && !Bold; }
-        }
     }
 
     /// <summary>

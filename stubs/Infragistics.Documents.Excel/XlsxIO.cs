@@ -1,5 +1,5 @@
 // Part of the stand-in for Infragistics.Documents.Excel (Infragistics Excel library): writes and reads the .xlsx
-// file of a workbook through DocumentFormat.OpenXml.
+// file of a workbook through DocumentFormat.OpenXml (the stylesheet in Factory.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,6 +8,7 @@ using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Infragistics.Documents.Excel.Factory;
 
 namespace Infragistics.Documents.Excel
 {
@@ -16,8 +17,6 @@ namespace Infragistics.Documents.Excel
     /// </summary>
     internal static class XlsxWriter
     {
-        private const int FirstCustomNumberFormatId = 164;
-
         internal static void Write(Workbook workbook, Stream stream)
         {
             using (var document = SpreadsheetDocument.Create(stream, SpreadsheetDocumentType.Workbook))
@@ -26,7 +25,7 @@ namespace Infragistics.Documents.Excel
                 workbookPart.Workbook = new DocumentFormat.OpenXml.Spreadsheet.Workbook();
                 int selected = Math.Max(0, workbook.Worksheets.IndexOf(workbook.WindowOptions.SelectedWorksheet));
                 workbookPart.Workbook.AppendChild(new BookViews(new WorkbookView { ActiveTab = (uint)selected }));
-                var styles = new StyleTable();
+                var styles = new StylesheetFactory();
                 var sheets = workbookPart.Workbook.AppendChild(new Sheets());
                 uint sheetId = 1;
                 foreach (var worksheet in workbook.Worksheets)
@@ -46,7 +45,7 @@ namespace Infragistics.Documents.Excel
             }
         }
 
-        private static DocumentFormat.OpenXml.Spreadsheet.Worksheet BuildSheet(Worksheet worksheet, StyleTable styles, bool selected)
+        private static DocumentFormat.OpenXml.Spreadsheet.Worksheet BuildSheet(Worksheet worksheet, StylesheetFactory styles, bool selected)
         {
             var sheet = new DocumentFormat.OpenXml.Spreadsheet.Worksheet();
             sheet.Append(new SheetViews(new SheetView { TabSelected = selected, WorkbookViewId = 0 }));
@@ -139,64 +138,6 @@ namespace Infragistics.Documents.Excel
                 letters = (char)('A' + (c - 1) % 26) + letters;
             return letters + (row + 1).ToString(CultureInfo.InvariantCulture);
         }
-
-        /// <summary>
-        /// The cell formats used by the sheets, as the fonts, number formats and cell formats of the stylesheet.
-        /// </summary>
-        private sealed class StyleTable
-        {
-            private readonly List<System.Tuple<string, bool>> _formats = new List<System.Tuple<string, bool>> { System.Tuple.Create((string)null, false) };
-            private readonly List<string> _codes = new List<string>();
-
-            internal uint IndexOf(WorksheetCellFormat format, bool isDate)
-            {
-                string code = format.FormatString ?? (isDate ? "yyyy-mm-dd hh:mm:ss" : null);
-                var key = System.Tuple.Create(code, format.Bold);
-                int index = _formats.IndexOf(key);
-                if (index < 0)
-                {
-                    _formats.Add(key);
-                    index = _formats.Count - 1;
-                    if (code != null && !_codes.Contains(code))
-                        _codes.Add(code);
-                }
-                return (uint)index;
-            }
-
-            internal Stylesheet ToStylesheet()
-            {
-                var stylesheet = new Stylesheet();
-                if (_codes.Count > 0)
-                {
-                    var numberingFormats = new NumberingFormats();
-                    for (int i = 0; i < _codes.Count; i++)
-                        numberingFormats.Append(new NumberingFormat { NumberFormatId = (uint)(FirstCustomNumberFormatId + i), FormatCode = _codes[i] });
-                    numberingFormats.Count = (uint)_codes.Count;
-                    stylesheet.Append(numberingFormats);
-                }
-                stylesheet.Append(new Fonts(new Font(), new Font(new Bold())) { Count = 2 });
-                stylesheet.Append(new Fills(
-                    new Fill(new PatternFill { PatternType = PatternValues.None }),
-                    new Fill(new PatternFill { PatternType = PatternValues.Gray125 })) { Count = 2 });
-                stylesheet.Append(new Borders(new Border()) { Count = 1 });
-                stylesheet.Append(new CellStyleFormats(new CellFormat()) { Count = 1 });
-                var cellFormats = new CellFormats { Count = (uint)_formats.Count };
-                foreach (var f in _formats)
-                {
-                    var xf = new CellFormat { FormatId = 0, FillId = 0, BorderId = 0, FontId = f.Item2 ? 1U : 0U, NumberFormatId = 0 };
-                    if (f.Item1 != null)
-                    {
-                        xf.NumberFormatId = (uint)(FirstCustomNumberFormatId + _codes.IndexOf(f.Item1));
-                        xf.ApplyNumberFormat = true;
-                    }
-                    if (f.Item2)
-                        xf.ApplyFont = true;
-                    cellFormats.Append(xf);
-                }
-                stylesheet.Append(cellFormats);
-                return stylesheet;
-            }
-        }
     }
 
     /// <summary>
@@ -277,16 +218,8 @@ namespace Infragistics.Documents.Excel
 
         private static void ReadFormat(Cell xcell, WorksheetCellFormat format, Stylesheet stylesheet)
         {
-            if (xcell.StyleIndex == null || stylesheet?.CellFormats == null)
-                return;
-            var xf = stylesheet.CellFormats.Elements<CellFormat>().ElementAtOrDefault((int)xcell.StyleIndex.Value);
-            if (xf == null)
-                return;
-            uint numberFormatId = xf.NumberFormatId?.Value ?? 0;
-            if (numberFormatId != 0)
-                format.FormatString = stylesheet.NumberingFormats?.Elements<NumberingFormat>().FirstOrDefault(n => n.NumberFormatId.Value == numberFormatId)?.FormatCode?.Value;
-            var font = stylesheet.Fonts?.Elements<Font>().ElementAtOrDefault((int)(xf.FontId?.Value ?? 0));
-            format.Bold = font?.Bold != null;
+            if (xcell.StyleIndex != null)
+                StylesheetFactory.Read(stylesheet, xcell.StyleIndex.Value, format);
         }
 
         private static void ParseReference(string reference, out int row, out int column)

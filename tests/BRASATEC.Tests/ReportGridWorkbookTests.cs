@@ -1,33 +1,46 @@
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;
 using BRASATEC.Shared.ReportGrid.Abstractions;
+using DocumentFormat.OpenXml.Packaging;
 using Infragistics.Documents.Excel;
 using Xunit;
+using X = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace BRASATEC.Tests
 {
     public class ReportGridWorkbookTests
     {
-        private static Workbook SaveAndReload(Workbook workbook)
+        /// <summary>
+        /// The cell format record of a cell of the first sheet of an .xlsx, with its font, fill and border.
+        /// </summary>
+        private static (X.CellFormat Format, X.Font Font, X.Fill Fill, X.Border Border) ReadStyle(SpreadsheetDocument document, string reference)
         {
-            using (var stream = new MemoryStream())
-            {
-                workbook.Save(stream);
-                stream.Position = 0;
-                return Workbook.Load(stream);
-            }
+            var workbookPart = document.WorkbookPart;
+            var sheetPart = (WorksheetPart)workbookPart.GetPartById(workbookPart.Workbook.Sheets.Elements<X.Sheet>().First().Id);
+            var cell = sheetPart.Worksheet.Descendants<X.Cell>().Single(c => c.CellReference == reference);
+            var stylesheet = workbookPart.WorkbookStylesPart.Stylesheet;
+            var format = stylesheet.CellFormats.Elements<X.CellFormat>().ElementAt((int)(cell.StyleIndex?.Value ?? 0));
+            return (format,
+                stylesheet.Fonts.Elements<X.Font>().ElementAt((int)format.FontId.Value),
+                stylesheet.Fills.Elements<X.Fill>().ElementAt((int)format.FillId.Value),
+                stylesheet.Borders.Elements<X.Border>().ElementAt((int)format.BorderId.Value));
         }
 
         [Fact]
         public void AReportsCellsAndStylesAreSavedToAnXlsxThatReadsBack()
         {
             IReportGrid report = new ReportGridWorkbook(CultureInfo.InvariantCulture);
+            report.BeginWriting(true, "Draft");
+            report.Write("An earlier report");
+            // Beginning again clears the sheets written before.
             report.BeginWriting(true, "Shares");
             report.Write("Product", fontStyles: ReportGridFontStyles.Bold, cellStyles: ReportGridCellStyles.AutoFit);
-            report.Write("Share", fontStyles: ReportGridFontStyles.Bold);
-            report.Write("Respondents", fontStyles: ReportGridFontStyles.Bold);
+            report.Write("Share", alignment: ReportGridAlignment.Center, cellStyles: ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+            report.Write("Respondents", cellStyles: ReportGridCellStyles.GrayBorder, fontSize: 14, fontStyles: ReportGridFontStyles.Bold | ReportGridFontStyles.Italic,
+                foreColor: Color.DarkRed, backColor: Color.LightYellow);
             report.LineFeed();
             report.Write("Long product name", cellStyles: ReportGridCellStyles.AutoFit);
             report.Write(0.4567, ReportGridContentType.Percent);
@@ -39,13 +52,41 @@ namespace BRASATEC.Tests
             report.MergeCells(3, 0, 1, 3);
             report.FinishedWriting();
 
-            var workbook = SaveAndReload(((ReportGridWorkbook)report).Workbook);
+            var stream = new MemoryStream();
+            ((ReportGridWorkbook)report).Workbook.Save(stream);
 
+            stream.Position = 0;
+            using (var document = SpreadsheetDocument.Open(stream, false))
+            {
+                var product = ReadStyle(document, "A1");
+                Assert.Null(product.Format.Alignment);
+                Assert.Null(product.Font.Italic);
+                Assert.Equal(X.PatternValues.None, product.Fill.PatternFill.PatternType.Value);
+
+                var share = ReadStyle(document, "B1");
+                Assert.Equal(X.HorizontalAlignmentValues.Center, share.Format.Alignment.Horizontal.Value);
+                Assert.Equal("FFD3D3D3", share.Fill.PatternFill.ForegroundColor.Rgb.Value);
+                Assert.Equal(X.BorderStyleValues.Double, share.Border.BottomBorder.Style.Value);
+                Assert.Null(share.Border.TopBorder.Style);
+
+                var respondents = ReadStyle(document, "C1");
+                Assert.NotNull(respondents.Font.Bold);
+                Assert.NotNull(respondents.Font.Italic);
+                Assert.Equal(14, respondents.Font.FontSize.Val.Value);
+                Assert.Equal("FF8B0000", respondents.Font.Color.Rgb.Value);
+                Assert.Equal(X.PatternValues.Solid, respondents.Fill.PatternFill.PatternType.Value);
+                Assert.Equal("FFFFFFE0", respondents.Fill.PatternFill.ForegroundColor.Rgb.Value);
+                Assert.Equal(X.BorderStyleValues.Thin, respondents.Border.LeftBorder.Style.Value);
+                Assert.Equal("FF808080", respondents.Border.TopBorder.Color.Rgb.Value);
+            }
+
+            stream.Position = 0;
+            var workbook = Workbook.Load(stream);
             var sheet = workbook.Worksheets.Single();
             Assert.Equal("Shares", sheet.Name);
             Assert.Equal("Product", sheet.Rows[0].Cells[0].Value);
-            Assert.True(sheet.Rows[0].Cells[0].CellFormat.Bold);
-            Assert.False(sheet.Rows[1].Cells[0].CellFormat.Bold);
+            Assert.Equal(ExcelDefaultableBoolean.True, sheet.Rows[0].Cells[0].CellFormat.Font.Bold);
+            Assert.Equal(ExcelDefaultableBoolean.Default, sheet.Rows[1].Cells[0].CellFormat.Font.Bold);
             Assert.Equal(0.4567, sheet.Rows[1].Cells[1].Value);
             Assert.Equal("#0.00%", sheet.Rows[1].Cells[1].CellFormat.FormatString);
             Assert.Equal("#,##0", sheet.Rows[1].Cells[2].CellFormat.FormatString);

@@ -11,8 +11,8 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
 {
     /// <summary>
     /// A report grid written into an Excel workbook: each tab is a worksheet, each Write fills
-    /// the current cell. Numbers get an Excel number format with the grid's precision (see
-    /// UpdateWorkbookPrecision to change it afterwards).
+    /// and formats the current cell. Numbers get an Excel number format with the grid's
+    /// precision (see UpdateWorkbookPrecision to change it afterwards).
     /// </summary>
     public class ReportGridWorkbook : IReportGrid
     {
@@ -20,6 +20,12 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
         private int _col;
         private readonly CultureInfo _locale;
         private readonly Dictionary<int, int> _autoWidthColumns = new Dictionary<int, int>();
+
+        /// <summary>
+        /// The fill of shaded cells and the colour of gray borders.
+        /// </summary>
+        private static readonly Color ShadeColor = Color.LightGray;
+        private static readonly Color GrayBorderColor = Color.Gray;
 
         /// <summary>
         /// Starts an empty workbook whose culture is <paramref name="locale"/>, so that the Excel
@@ -65,6 +71,8 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
 
         public void BeginWriting(bool addTab, string title = "")
         {
+            // Starting a report removes every existing sheet from the workbook.
+            Workbook.Worksheets.Clear();
             if (addTab)
             {
                 AddTab(title);
@@ -107,7 +115,11 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
         /// or else the format of their content type: a percentage for Percent, no decimals for
         /// the integer types and the grid's precision otherwise; Text and String content is
         /// written as text. Bold comes from the font styles or the Bold cell style; AutoFit
-        /// widens the column to its longest value when the tab is finished.
+        /// widens the column to its longest value when the tab is finished. Border and
+        /// CircumscribeCell draw thin black lines round the cell, GrayBorder gray ones,
+        /// BottomBorder a double line under it and ThickBottomBorder a thick one; Shaded,
+        /// BackgroundColor, FillBorderHeaders (which is also bordered) and Total fill the cell
+        /// light gray unless a back colour is given.
         /// </summary>
         public void Write(object value,
             ReportGridContentType contentType = ReportGridContentType.Default,
@@ -149,9 +161,67 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
                     cell.CellFormat.FormatString = GetNumericFormatString(Precision, _locale);
             }
 
+            if (alignment == ReportGridAlignment.Center || styles.HasFlag(ReportGridCellStyles.AlignCenter))
+                cell.CellFormat.Alignment = HorizontalCellAlignment.Center;
+            else if (alignment == ReportGridAlignment.Left)
+                cell.CellFormat.Alignment = HorizontalCellAlignment.Left;
+            else if (alignment == ReportGridAlignment.Right)
+                cell.CellFormat.Alignment = HorizontalCellAlignment.Right;
+
+            if (styles.HasFlag(ReportGridCellStyles.WrapText))
+            {
+                cell.CellFormat.WrapText = ExcelDefaultableBoolean.True;
+            }
+
             if (fontStyles.HasFlag(ReportGridFontStyles.Bold) || styles.HasFlag(ReportGridCellStyles.Bold))
             {
-                cell.CellFormat.Bold = true;
+                cell.CellFormat.Font.Bold = ExcelDefaultableBoolean.True;
+            }
+
+            if (fontStyles.HasFlag(ReportGridFontStyles.Italic))
+            {
+                cell.CellFormat.Font.Italic = ExcelDefaultableBoolean.True;
+            }
+
+            if (fontSize.HasValue)
+            {
+                // Excel font height is in twentieths of a point, so a size of 11 becomes 220.
+                cell.CellFormat.Font.Height = (int)Math.Round(fontSize.Value * 20);
+            }
+
+            if (foreColor.HasValue)
+            {
+                cell.CellFormat.Font.ColorInfo = new WorkbookColorInfo(foreColor.Value);
+            }
+
+            if (backColor.HasValue)
+            {
+                cell.CellFormat.Fill = CellFill.CreateSolidFill(backColor.Value);
+            }
+            else if ((styles & (ReportGridCellStyles.Shaded | ReportGridCellStyles.BackgroundColor | ReportGridCellStyles.FillBorderHeaders | ReportGridCellStyles.Total)) != 0)
+            {
+                cell.CellFormat.Fill = CellFill.CreateSolidFill(ShadeColor);
+            }
+
+            if ((styles & (ReportGridCellStyles.Border | ReportGridCellStyles.CircumscribeCell | ReportGridCellStyles.FillBorderHeaders)) != 0)
+            {
+                SetBorders(cell.CellFormat, CellBorderLineStyle.Thin, Color.Black);
+            }
+            else if (styles.HasFlag(ReportGridCellStyles.GrayBorder))
+            {
+                SetBorders(cell.CellFormat, CellBorderLineStyle.Thin, GrayBorderColor);
+            }
+
+            if (styles.HasFlag(ReportGridCellStyles.ThickBottomBorder))
+            {
+                cell.CellFormat.BottomBorderStyle = CellBorderLineStyle.Thick;
+                cell.CellFormat.BottomBorderColorInfo = new WorkbookColorInfo(Color.Black);
+            }
+            else if (styles.HasFlag(ReportGridCellStyles.BottomBorder))
+            {
+                // The bottom border is double while the sides are thin.
+                cell.CellFormat.BottomBorderStyle = CellBorderLineStyle.Double;
+                cell.CellFormat.BottomBorderColorInfo = new WorkbookColorInfo(Color.Black);
             }
 
             if (styles.HasFlag(ReportGridCellStyles.AutoFit) && value != null)
@@ -165,6 +235,12 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
             }
 
             _col++;
+        }
+
+        private static void SetBorders(WorksheetCellFormat format, CellBorderLineStyle style, Color color)
+        {
+            format.LeftBorderStyle = format.RightBorderStyle = format.TopBorderStyle = format.BottomBorderStyle = style;
+            format.LeftBorderColorInfo = format.RightBorderColorInfo = format.TopBorderColorInfo = format.BottomBorderColorInfo = new WorkbookColorInfo(color);
         }
 
         public void NextColumn(int count = 1)
