@@ -6,8 +6,9 @@ using Xunit;
 namespace BRASATEC.Tests
 {
 	/// <summary>
-	/// Rules of the shared library that the engine rests on: how the scenario manager makes a
-	/// label unique, how a scenario is duplicated through XML, and the order of combinations.
+	/// Rules of the shared library that the engine and the app rest on: how labels are made
+	/// unique, how a scenario is duplicated through XML, how a versioned XML file reads back, and
+	/// the order of combinations.
 	/// </summary>
 	public class ApplicationRulesTests
 	{
@@ -49,6 +50,27 @@ namespace BRASATEC.Tests
 		}
 
 		[Fact]
+		public void Uniqueify_TakesEachLabelItGives()
+		{
+			var manager = new UniqueLabelManager();
+
+			// Duplicate respondent IDs read from a file each get a label of their own.
+			Assert.Equal("R1", manager.Uniqueify("R1"));
+			Assert.Equal("R2", manager.Uniqueify("R1"));
+			Assert.Equal("R3", manager.Uniqueify("R1"));
+		}
+
+		[Fact]
+		public void CaseInsensitiveManager_BlocksLabelsDifferingOnlyInCase()
+		{
+			var manager = new UniqueLabelManager { CaseSensitive = false };
+			manager.AddRange(new[] { "Price" });
+
+			Assert.False(manager.IsUnique("price"));
+			Assert.Equal("price2", manager.Uniqueify("price", false));
+		}
+
+		[Fact]
 		public void Clone_KeepsDictionariesAndCustomPopulation()
 		{
 			var scenario = new ConjointScenario { Label = "Base" };
@@ -86,6 +108,29 @@ namespace BRASATEC.Tests
 			Assert.Equal(new[] { new[] { 1, 1 }, new[] { 2, 1 } }, tuples);
 			Assert.Equal(new[] { 9.5, 12.0 }, values);
 			Assert.Equal(new[] { "low", "high" }, labels);
+		}
+
+		public class Settings_v1_0_0
+		{
+			public string Name;
+		}
+
+		[Fact]
+		public void ReadVersionedObject_ReadsTheVersionTheFileWasWrittenIn()
+		{
+			string file = System.IO.Path.GetTempFileName();
+			try
+			{
+				Data.XmlSerializer<Settings_v1_0_0>.WriteToFile(file, new Settings_v1_0_0 { Name = "old" });
+
+				object read = Data.XmlSerialization.ReadVersionedObjectFromFile(file);
+
+				Assert.Equal("old", Assert.IsType<Settings_v1_0_0>(read).Name);
+			}
+			finally
+			{
+				System.IO.File.Delete(file);
+			}
 		}
 
 		[Fact]

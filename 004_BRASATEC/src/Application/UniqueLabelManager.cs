@@ -8,12 +8,34 @@ namespace BRASATEC.Application
     /// <summary>
     /// Keeps a set of labels in use and makes new labels unique against them. A label is
     /// registered either case-sensitively or ignoring case; a label registered ignoring case
-    /// also blocks every label that differs from it only in case.
+    /// also blocks every label that differs from it only in case. Labels added without a case
+    /// flag are registered as CaseSensitive says.
     /// </summary>
     public class UniqueLabelManager
     {
         // label -> registered ignoring case
         private readonly Dictionary<string, bool> labels = new Dictionary<string, bool>();
+
+        /// <summary>
+        /// Creates a manager holding the given labels (none when null). With ignoreCase, labels
+        /// added without a case flag are registered ignoring case. Callers pass false for
+        /// appendNonUniqueLabels: a label in use is not appended to but has its trailing number
+        /// counted up (see Uniqueify).
+        /// </summary>
+        public UniqueLabelManager(IEnumerable<string> labels = null, bool ignoreCase = false, bool appendNonUniqueLabels = false)
+        {
+            CaseSensitive = !ignoreCase;
+            if (labels != null)
+            {
+                AddRange(labels);
+            }
+        }
+
+        /// <summary>
+        /// False when labels added without a case flag (by AddRange(labels) or Uniqueify) are
+        /// registered ignoring case.
+        /// </summary>
+        public bool CaseSensitive { get; set; }
 
         /// <summary>
         /// Registers a label as in use.
@@ -36,6 +58,14 @@ namespace BRASATEC.Application
         }
 
         /// <summary>
+        /// Registers several labels as in use, as CaseSensitive says.
+        /// </summary>
+        public void AddRange(IEnumerable<string> labels)
+        {
+            AddRange(labels, !CaseSensitive);
+        }
+
+        /// <summary>
         /// Frees a label, so it is unique again.
         /// </summary>
         public void Remove(string label)
@@ -55,7 +85,8 @@ namespace BRASATEC.Application
         /// Returns the candidate when it is unique. Otherwise a trailing number of the candidate
         /// is counted up ("Scenario1" gives "Scenario2", "Scenario3", ...) until the label is
         /// unique; a candidate without a trailing number counts as number 1, so "Label" gives
-        /// "Label2". When add is true, the returned label is registered as in use.
+        /// "Label2". When add is true, the returned label is registered as in use, as
+        /// CaseSensitive says.
         /// </summary>
         public string Uniqueify(string candidate, bool add)
         {
@@ -79,9 +110,17 @@ namespace BRASATEC.Application
 
             if (add)
             {
-                Add(label, false);
+                Add(label, !CaseSensitive);
             }
             return label;
+        }
+
+        /// <summary>
+        /// Returns a unique label for the candidate and registers it as in use.
+        /// </summary>
+        public string Uniqueify(string candidate)
+        {
+            return Uniqueify(candidate, true);
         }
     }
 }

@@ -36,5 +36,18 @@ namespace BRASATEC.Data
             }
             return builder.ToString();
         }
+
+        /// <summary>
+        /// Writes an object as an XML file; defaultNamespace is the namespace given to its
+        /// elements.
+        /// </summary>
+        public static void WriteToFile(string path, T obj, string defaultNamespace = "")
+        {
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(T), defaultNamespace);
+            using (var writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true }))
+            {
+                serializer.Serialize(writer, obj);
+            }
+        }
     }
 }

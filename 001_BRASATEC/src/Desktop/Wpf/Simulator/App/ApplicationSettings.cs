@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using System.Globalization;
 using System.Collections.Generic;
 using System;
-using BRASATEC.Data.XmlSerializers.Core;
+using BRASATEC.Data;
 using BRASATEC;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Application;
@@ -11,7 +11,6 @@ using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.NotificationBanners;
 using System.Diagnostics.CodeAnalysis;
 using BRASATEC.Desktop.Application.Telemetry;
-using BRASATEC.Data.XmlSerializers.Core.Events;
 using System.Diagnostics;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App

@@ -1,4 +1,4 @@
-using BRASATEC.Data.XmlSerializers.Core;
+using BRASATEC.Data;
 using BRASATEC.Desktop.Licensing.Abstractions;
 using BRASATEC.Desktop.Licensing.Abstractions.Models;
 using BRASATEC.Desktop.Licensing.LicenseManager;

@@ -636,26 +636,26 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 report.LineFeed();
 
                 // Utility Scaling Method
-                report.Write("Utility Scaling Method", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                report.Write("Utility Scaling Method", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
                 report.Write(ScalingMethod);
                 report.LineFeed();
 
                 // Respondent Count
-                report.Write("Respondent Count", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                report.Write(averages.SegmentedUtilityReports["Total@INTERNAL"].RespondentCount, horizontalAlign: ReportGridAlignment.Right);
+                report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                report.Write(averages.SegmentedUtilityReports["Total@INTERNAL"].RespondentCount, alignment: ReportGridAlignment.Right);
                 if(respondentWeightProvider is RespondentWeightingProvider)
                 {
                     report.LineFeed();
 
                     // Weighted Respondent Total
-                    report.Write("Weighted Respondent Total", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                    report.Write(averages.SegmentedUtilityReports["Total@INTERNAL"].SumWeights, horizontalAlign: ReportGridAlignment.Right);
+                    report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                    report.Write(averages.SegmentedUtilityReports["Total@INTERNAL"].SumWeights, alignment: ReportGridAlignment.Right);
                     report.LineFeed();
 
                     // Effective Sample Size
-                    report.Write("Effective Sample Size", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                    report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
                     report.Write(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize,
-                                 horizontalAlign: ReportGridAlignment.Right);
+                                 alignment: ReportGridAlignment.Right);
                 }
                 report.LineFeed(2);
 
@@ -684,16 +684,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // Levels
                             for (var lvlidx = 0; lvlidx < model[i].Count; lvlidx++)
                             {
-                                report.Write(model[i][lvlidx].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                                report.Write(utilities[attidx], horizontalAlign: ReportGridAlignment.Right);
-                                report.Write(plusminus[attidx], horizontalAlign: ReportGridAlignment.Right);
+                                report.Write(model[i][lvlidx].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                                report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);
+                                report.Write(plusminus[attidx], alignment: ReportGridAlignment.Right);
                                 // The 95% interval is the utility plus or minus 1.96 times the
                                 // deviation divided by the square root of the effective sample
                                 // size. For example, utility 10, deviation 20 and effective size
                                 // 100 give 10 ± 1.96*20/10, so 6.08 to 13.92. Every interval row
                                 // below follows this formula.
-                                report.Write(utilities[attidx] - plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
-                                report.Write(utilities[attidx] + plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
+                                report.Write(utilities[attidx] - plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
+                                report.Write(utilities[attidx] + plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
                                 report.LineFeed();
                                 attidx++;
                             }
@@ -706,11 +706,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         case AttributeCodingMethod.PickThenRank:
 
                             // Attribute/Level
-                            report.Write(model[i].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                            report.Write(utilities[attidx], horizontalAlign: ReportGridAlignment.Right);
-                            report.Write(plusminus[attidx], horizontalAlign: ReportGridAlignment.Right);
-                            report.Write(utilities[attidx] - plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
-                            report.Write(utilities[attidx] + plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
+                            report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                            report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);
+                            report.Write(plusminus[attidx], alignment: ReportGridAlignment.Right);
+                            report.Write(utilities[attidx] - plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
+                            report.Write(utilities[attidx] + plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
                             // Add double padding after each attribute/level pair
                             report.LineFeed(2);
                             attidx++;
@@ -726,11 +726,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     var labels = model.GetInteractionLabels(i).ToList();
                     for (var l = 0; l < labels.Count; l++)
                     {
-                        report.Write(labels[l], horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                        report.Write(utilities[attidx], horizontalAlign: ReportGridAlignment.Right);
-                        report.Write(plusminus[attidx], horizontalAlign: ReportGridAlignment.Right);
-                        report.Write(utilities[attidx] - plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
-                        report.Write(utilities[attidx] + plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
+                        report.Write(labels[l], alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                        report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);
+                        report.Write(plusminus[attidx], alignment: ReportGridAlignment.Right);
+                        report.Write(utilities[attidx] - plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
+                        report.Write(utilities[attidx] + plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
                         report.LineFeed();
                         attidx++;
                     }
@@ -739,11 +739,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
                 if(none)
                 {
-                    report.Write("None", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                    report.Write(utilities[attidx], horizontalAlign: ReportGridAlignment.Right);
-                    report.Write(plusminus[attidx], horizontalAlign: ReportGridAlignment.Right);
-                    report.Write(utilities[attidx] - plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
-                    report.Write(utilities[attidx] + plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
+                    report.Write("None", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                    report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);
+                    report.Write(plusminus[attidx], alignment: ReportGridAlignment.Right);
+                    report.Write(utilities[attidx] - plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
+                    report.Write(utilities[attidx] + plusminus[attidx] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
                     report.LineFeed(2);
                 }
 
@@ -777,14 +777,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         if (model.AttributeCodingMethods[i] != AttributeCodingMethod.Excluded)
                         {
-                            report.Write(model[i].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                            report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
                             // Importances are indexed by attribute position i, not by attidx.
                             // Excluded attributes keep their slot in the array and are only
                             // skipped when writing.
-                            report.Write(utils[i], horizontalAlign: ReportGridAlignment.Right);
-                            report.Write(pm[i], horizontalAlign: ReportGridAlignment.Right);
-                            report.Write(utils[i] - pm[i] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
-                            report.Write(utils[i] + pm[i] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), horizontalAlign: ReportGridAlignment.Right);
+                            report.Write(utils[i], alignment: ReportGridAlignment.Right);
+                            report.Write(pm[i], alignment: ReportGridAlignment.Right);
+                            report.Write(utils[i] - pm[i] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
+                            report.Write(utils[i] + pm[i] * 1.96 / Math.Sqrt(averages.SegmentedUtilityReports["Total@INTERNAL"].EffectiveSampleSize), alignment: ReportGridAlignment.Right);
                             report.LineFeed();
                         }
                     }
@@ -797,7 +797,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 report.LineFeed();
 
                 // Utility Scaling Method
-                report.Write("Utility Scaling Method", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                report.Write("Utility Scaling Method", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
                 report.Write(ScalingMethod);
 
                 report.LineFeed(2);
@@ -822,29 +822,29 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 report.LineFeed();
 
                 // Respondent Counts
-                report.Write("Respondent Count", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
                 foreach (var seglabel in segmentabels)
                 {
-                    report.Write(averages.SegmentedUtilityReports[seglabel].RespondentCount, horizontalAlign: ReportGridAlignment.Right);
+                    report.Write(averages.SegmentedUtilityReports[seglabel].RespondentCount, alignment: ReportGridAlignment.Right);
                 }
                 if (respondentWeightProvider is RespondentWeightingProvider)
                 {
                     report.LineFeed();
                     // Weighted Respondent Total
-                    report.Write("Weighted Respondent Total", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                    report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
                     foreach (var seglabel in segmentabels)
                     {
-                        report.Write(averages.SegmentedUtilityReports[seglabel].SumWeights, horizontalAlign: ReportGridAlignment.Right);
+                        report.Write(averages.SegmentedUtilityReports[seglabel].SumWeights, alignment: ReportGridAlignment.Right);
                     }
                     report.LineFeed();
                     // Effective Sample Size
-                    report.Write("Effective Sample Size", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                    report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
                     foreach (var seglabel in segmentabels)
                     {
-                        report.Write(averages.SegmentedUtilityReports[seglabel].EffectiveSampleSize, horizontalAlign: ReportGridAlignment.Right);
+                        report.Write(averages.SegmentedUtilityReports[seglabel].EffectiveSampleSize, alignment: ReportGridAlignment.Right);
                     }
                 }
                 report.LineFeed();
@@ -882,11 +882,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // Levels
                             for (var lvlidx = 0; lvlidx < model[i].Count; lvlidx++)
                             {
-                                report.Write(model[i][lvlidx].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                                report.Write(model[i][lvlidx].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
                                 foreach (var seglabel in segmentabels)
                                 {
-                                    report.Write(segmentPlusMinuses[seglabel][attidx], horizontalAlign: ReportGridAlignment.Right);
+                                    report.Write(segmentPlusMinuses[seglabel][attidx], alignment: ReportGridAlignment.Right);
                                 }
                                 report.LineFeed();
                                 attidx++;
@@ -900,12 +900,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         case AttributeCodingMethod.PickThenRank:
 
                             // Attribute/Level
-                            report.Write(model[i].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                            report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
                             foreach (var seglabel in segmentabels)
                             {
                                 report.Write(segmentPlusMinuses[seglabel][attidx],
-                                                            horizontalAlign: ReportGridAlignment.Right);
+                                                            alignment: ReportGridAlignment.Right);
                             }
                             // Add double padding after each attribute/level pair
                             report.LineFeed(2);
@@ -919,12 +919,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     var labels = model.GetInteractionLabels(i).ToList();
                     for (var l = 0; l < labels.Count; l++)
                     {
-                        report.Write(labels[l], horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                        report.Write(labels[l], alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
                         foreach (var seglabel in segmentabels)
                         {
                             report.Write(segmentPlusMinuses[seglabel][attidx],
-                                                        horizontalAlign: ReportGridAlignment.Right);
+                                                        alignment: ReportGridAlignment.Right);
                         }
                         report.LineFeed();
                         attidx++;
@@ -935,12 +935,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 if (none)
                 {
-                    report.Write("None", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                    report.Write("None", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
                     foreach (var seglabel in segmentabels)
                     {
                         report.Write(segmentPlusMinuses[seglabel][attidx],
-                                                    horizontalAlign: ReportGridAlignment.Right);
+                                                    alignment: ReportGridAlignment.Right);
                     }
                     report.LineFeed(2);
                 }
@@ -978,12 +978,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         if (model.AttributeCodingMethods[i] != AttributeCodingMethod.Excluded)
                         {
-                            report.Write(model[i].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                            report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
                             foreach (var seglabel in segmentabels)
                             {
                                 report.Write(segmentPercentages[seglabel][i],
-                                                            horizontalAlign: ReportGridAlignment.Right);
+                                                            alignment: ReportGridAlignment.Right);
                             }
                             report.LineFeed();
                         }
@@ -1035,7 +1035,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         for (var freq = 0; freq < hist.Histogram.Values[series].Length; freq++)
                         {
-                            report.Write(hist.Histogram.Values[series][freq], horizontalAlign: ReportGridAlignment.Right);
+                            report.Write(hist.Histogram.Values[series][freq], alignment: ReportGridAlignment.Right);
                         }
                         report.LineFeed();
                     }
@@ -1439,7 +1439,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             report.LineFeed();
 
             // Utility Scaling Method
-            report.Write("Utility Scaling Method", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+            report.Write("Utility Scaling Method", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
             report.Write(ScalingMethod);
             report.LineFeed(2);
 
@@ -1460,8 +1460,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // Levels
                         for (var lvlidx = 0; lvlidx < model[i].Count; lvlidx++)
                         {
-                            report.Write(model[i][lvlidx].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                            report.Write(utilities[attidx], horizontalAlign: ReportGridAlignment.Right);
+                            report.Write(model[i][lvlidx].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                            report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);
                             report.LineFeed();
                             attidx++;
                         }
@@ -1473,8 +1473,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     case AttributeCodingMethod.Exponential:
                     case AttributeCodingMethod.PickThenRank:
                         // Attribute/Level
-                        report.Write(model[i].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                        report.Write(utilities[attidx], horizontalAlign: ReportGridAlignment.Right);
+                        report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                        report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);
                         // Add double padding after each attribute/level pair
                         report.LineFeed(2);
                         attidx++;
@@ -1487,8 +1487,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 var labels = model.GetInteractionLabels(i).ToList();
                 for (var l = 0; l < labels.Count; l++)
                 {
-                    report.Write(labels[l], horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                    report.Write(utilities[attidx], horizontalAlign: ReportGridAlignment.Right);
+                    report.Write(labels[l], alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                    report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);
                     report.LineFeed();
                     attidx++;
                 }
@@ -1497,8 +1497,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
             if (none)
             {
-                report.Write("None", horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
-                report.Write(utilities[attidx], horizontalAlign: ReportGridAlignment.Right);
+                report.Write("None", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);
                 report.LineFeed(2);
             }
 
@@ -1520,9 +1520,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // Unlike the individual report, Excluded attributes are not skipped here.
                 for (var i = 0; i < model.Count; i++)
                 {
-                    report.Write(model[i].Label, horizontalAlign: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
+                    report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
                     report.Write(percentages[i],
-                        horizontalAlign: ReportGridAlignment.Right);
+                        alignment: ReportGridAlignment.Right);
                     report.LineFeed();
                 }
 

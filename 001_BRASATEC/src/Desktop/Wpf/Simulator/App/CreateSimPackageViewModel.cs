@@ -2,7 +2,7 @@ using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
-using BRASATEC.Data.XmlSerializers.Core;
+using BRASATEC.Data;
 using BRASATEC.Desktop.Licensing;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;

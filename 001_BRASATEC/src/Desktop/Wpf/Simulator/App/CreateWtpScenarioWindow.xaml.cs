@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Threading;
 using Prism.Events;
-using Prism.Ioc;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

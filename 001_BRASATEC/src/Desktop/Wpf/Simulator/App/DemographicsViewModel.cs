@@ -19,7 +19,6 @@ using System.Windows;
 using BRASATEC.Data.Abstractions;
 using BRASATEC.Desktop.Application;
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Diagnostics.Core;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

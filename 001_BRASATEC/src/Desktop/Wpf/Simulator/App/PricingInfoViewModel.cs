@@ -2,7 +2,6 @@ using Infragistics.Controls.Menus;
 using Infragistics.Windows.Controls.Events;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Ribbon;
 using Prism.Commands;
 using Prism.Mvvm;

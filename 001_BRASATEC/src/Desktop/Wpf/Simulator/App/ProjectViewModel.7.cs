@@ -33,13 +33,11 @@ using Infragistics.Documents.Excel;
 using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics;
-using Microsoft.Xaml.Behaviors.Core;
-using Prism.Regions;
 using System.Windows.Controls;
 using Infragistics.Windows.Ribbon;
 using Infragistics.Windows.Themes;
 using Spire.Presentation;
-using XmlSerializers = BRASATEC.Data.XmlSerializers.Core;
+using XmlSerializers = BRASATEC.Data;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

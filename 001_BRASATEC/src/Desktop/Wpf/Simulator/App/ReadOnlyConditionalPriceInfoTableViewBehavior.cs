@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using Infragistics.Windows.Editors.Events;
 using Microsoft.Xaml.Behaviors;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using Trace = System.Diagnostics.Trace;

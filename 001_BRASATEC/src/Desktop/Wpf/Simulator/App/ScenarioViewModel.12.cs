@@ -21,7 +21,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			var generateBootstrap = scenario.Settings.WtpSettings.UseBootstrapSamples;
 			report.AddTab("Results Summary");
 
-			report.Write("WTP (Willingness to Pay) Results", fontStyles: ReportGridFontStyles.Bold, height: 24);
+			report.Write("WTP (Willingness to Pay) Results", fontStyles: ReportGridFontStyles.Bold, fontSize: 24);
 			report.LineFeed(1);
 
 			if (SimulationResult.Warnings != null && SimulationResult.Warnings.Any())
@@ -95,12 +95,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				{
 					// The header order follows segmentLabels, and the count, weight and ESS rows
 					// below use the same order, so their columns line up.
-					report.Write(BRASATEC.Analysis.Segmentation.SegmentationProviderConstants.FixSegmentLabel(l, segmentLabels), formatStyle: ReportGridCellStyles.AlignCenter | ReportGridCellStyles.Border,
+					report.Write(BRASATEC.Analysis.Segmentation.SegmentationProviderConstants.FixSegmentLabel(l, segmentLabels), cellStyles: ReportGridCellStyles.AlignCenter | ReportGridCellStyles.Border,
 						fontStyles: ReportGridFontStyles.Bold);
 				}
 
 				report.LineFeed(1);
-				report.Write("Respondent Count", alignment: ReportGridAlignment.Right, formatStyle: ReportGridCellStyles.Border);
+				report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Border);
 				foreach (var l in segmentLabels)
 				{
 					report.Write(SimulationResult.SegmentCounts[l],
@@ -111,7 +111,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				{
 
 					report.LineFeed(1);
-					report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, formatStyle: ReportGridCellStyles.Border);
+					report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Border);
 					foreach (var l in segmentLabels)
 					{
 						report.Write(SimulationResult.SegmentWeights[l],
@@ -119,7 +119,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					}
 
 					report.LineFeed(1);
-					report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, formatStyle: ReportGridCellStyles.Border);
+					report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Border);
 					foreach (var l in segmentLabels)
 					{
 						report.Write(SimulationResult.SegmentESS[l],
@@ -144,7 +144,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						x => x);
 				foreach (var l in segmentLabels)
 				{
-					report.Write(BRASATEC.Analysis.Segmentation.SegmentationProviderConstants.FixSegmentLabel(l, segmentLabels), formatStyle: ReportGridCellStyles.Border,
+					report.Write(BRASATEC.Analysis.Segmentation.SegmentationProviderConstants.FixSegmentLabel(l, segmentLabels), cellStyles: ReportGridCellStyles.Border,
 						fontStyles: ReportGridFontStyles.Bold);
 					report.LineFeed(1);
 					WriteRespondentCounts(report, useWeightsForRespondents, l);

@@ -166,7 +166,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         }
                     }
 
-                    report.Write("Simulation Results", fontSize: 24, fontStyle: ReportGridFontStyles.Bold);
+                    report.Write("Simulation Results", fontSize: 24, fontStyles: ReportGridFontStyles.Bold);
                     report.LineFeed(2);
 
                     // The summary section is written when values line up across products, or for
@@ -181,12 +181,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // segment.
                             if (segmentsToReport.Count() == 1)
                             {
-                                report.Write("Summary", fontSize: 18, foreColor: null, fontStyle: ReportGridFontStyles.Bold);
+                                report.Write("Summary", fontSize: 18, foreColor: null, fontStyles: ReportGridFontStyles.Bold);
                                 report.LineFeed(2);
                             }
                             else
                             {
-                                report.Write($"Results Summary ({SegmentationProviderConstants.FixSegmentLabel(segment, segmentsToReport)})", fontSize: 18, foreColor: null, fontStyle: ReportGridFontStyles.Bold);
+                                report.Write($"Results Summary ({SegmentationProviderConstants.FixSegmentLabel(segment, segmentsToReport)})", fontSize: 18, foreColor: null, fontStyles: ReportGridFontStyles.Bold);
                                 report.LineFeed(1);
                             }
 

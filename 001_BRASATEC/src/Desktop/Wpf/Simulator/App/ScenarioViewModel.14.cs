@@ -52,41 +52,41 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // Repeated warnings are written once each, in dark red, above the title.
                 foreach (string line in SimulationResult.Warnings.Distinct())
                 {
-                    report.Write(line, color: Colors.DarkRed.ToDrawingColor());
+                    report.Write(line, foreColor: Colors.DarkRed.ToDrawingColor());
                     report.LineFeed(1);
                 }
                 report.LineFeed(1);
             }
-            report.Write("Simulation Results", style: ReportGridFontStyles.Bold, fontsize: 24);
+            report.Write("Simulation Results", fontStyles: ReportGridFontStyles.Bold, fontSize: 24);
             // Respondent counts, weights and sample sizes are shown only for fitted utilities.
             if (utilityType == UtilityType.FittedUtilities)
             {
                 report.LineFeed(2);
                 if (!showsegments)
                 {
-                    report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                    report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                     report.Write(SimulationResult.SegmentCounts["Total@INTERNAL"], alignment: ReportGridAlignment.Right);
                     if (using_weights)
                     {
                         report.LineFeed(1);
-                        report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                        report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                         report.Write(SimulationResult.SegmentWeights["Total@INTERNAL"], alignment: ReportGridAlignment.Right);
                         report.LineFeed(1);
-                        report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                        report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                         report.Write(SimulationResult.SegmentESS["Total@INTERNAL"], alignment: ReportGridAlignment.Right);
                     }
                     report.LineFeed(2);
                 }
                 else
                 {
-                    report.Write("Segment Sizes", style: ReportGridFontStyles.Bold);
+                    report.Write("Segment Sizes", fontStyles: ReportGridFontStyles.Bold);
                     report.LineFeed(1);  report.NextColumn(1);
                     foreach (string label in segmentlabels)
                     {
-                        report.Write(SegmentationProviderConstants.FixSegmentLabel(label, segmentlabels), cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);
+                        report.Write(SegmentationProviderConstants.FixSegmentLabel(label, segmentlabels), cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
                     }
                     report.LineFeed(1);
-                    report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                    report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                     foreach (string label in segmentlabels)
                     {
                         report.Write(SimulationResult.SegmentCounts[label], alignment: ReportGridAlignment.Right);
@@ -94,13 +94,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     if (using_weights)
                     {
                         report.LineFeed(1);
-                        report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                        report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                         foreach (string label in segmentlabels)
                         {
                             report.Write(SimulationResult.SegmentWeights[label], alignment: ReportGridAlignment.Right);
                         }
                         report.LineFeed(1);
-                        report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                        report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                         foreach (string label in segmentlabels)
                         {
                             report.Write(SimulationResult.SegmentESS[label], alignment: ReportGridAlignment.Right);
@@ -185,17 +185,17 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // concepts.
                     if (sensitivityinfo.ProhibitedConcepts != null && sensitivityinfo.ProhibitedConcepts.Any())
                     {
-                        report.Write("* Prohibited combinations are highlighted in red", color: Colors.Red.ToDrawingColor());
+                        report.Write("* Prohibited combinations are highlighted in red", foreColor: Colors.Red.ToDrawingColor());
                         report.LineFeed(1);
                     }
                     // Without segments the table has one value column and one error column; with
                     // segments each segment gets a pair.
                     if (!showsegments)
                     {
-                        report.Write("Label", cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);  report.Write(funcname, cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);
-                        report.Write("Standard Error", cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);
+                        report.Write("Label", cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);  report.Write(funcname, cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
+                        report.Write("Standard Error", cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
                         for (int a = 0; a < attinfo.Count; a++)
-                            report.Write(attinfo[a].Label, cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);
+                            report.Write(attinfo[a].Label, cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
                         report.LineFeed(1);
                         for (int o = 0; o < mainreportlabels.Length; o++)
                         {
@@ -209,15 +209,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 labelcolor = prohibitedCombinationsColor;
                             // A row with any changed attribute is bold across its label, value and
                             // error cells.
-                            report.Write(mainreportlabels[o], style: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, color: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                            report.Write(mainreportlabels[o], fontStyles: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, foreColor: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                             ValueErrorPair valueerrorpair = SimulationResult.Results["Total@INTERNAL", sensitivityinfo.ID, mainreportlabels[o]][objective];
-                            report.Write(valueerrorpair.Value, cellstyle, style: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, color: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
+                            report.Write(valueerrorpair.Value, cellstyle, fontStyles: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, foreColor: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
                             // An error equal to Double.Epsilon, or a total of one respondent or
                             // fewer, prints "N/A" instead of a standard error.
                             if (SimulationResult.SegmentCounts["Total@INTERNAL"] > 1 && valueerrorpair.Error != Double.Epsilon)
-                                report.Write(valueerrorpair.Error, cellstyle, style: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, color: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
+                                report.Write(valueerrorpair.Error, cellstyle, fontStyles: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, foreColor: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
                             else
-                                report.Write("N/A", cellstyle, style: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, color: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
+                                report.Write("N/A", cellstyle, fontStyles: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, foreColor: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
                             for (int a = 0; a < attinfo.Count; a++)
                             {
                                 var fontstyle = valuechanged[o][a] ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal;
@@ -227,21 +227,21 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 // Text cells keep default alignment, while numbers are
                                 // right-aligned.
                                 if (matrix[o][a] is string)
-                                    report.Write(matrix[o][a], style: fontstyle, color: vartextcolor.ToDrawingColor());
+                                    report.Write(matrix[o][a], fontStyles: fontstyle, foreColor: vartextcolor.ToDrawingColor());
                                 else
-                                    report.Write(matrix[o][a], style: fontstyle, color: vartextcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                                    report.Write(matrix[o][a], fontStyles: fontstyle, foreColor: vartextcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                             }
                             report.LineFeed(1);
                         }
                         foreach (string nettedvariable in summaryreportlabels)
                         {
-                            report.Write(nettedvariable, alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly, style: ReportGridFontStyles.Italics);
+                            report.Write(nettedvariable, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly, fontStyles: ReportGridFontStyles.Italics);
                             ValueErrorPair valueerrorpair = SimulationResult.Results["Total@INTERNAL", sensitivityinfo.ID, nettedvariable][objective];
-                            report.Write(valueerrorpair.Value, cellstyle, alignment: ReportGridAlignment.Right, style: ReportGridFontStyles.Italics);
+                            report.Write(valueerrorpair.Value, cellstyle, alignment: ReportGridAlignment.Right, fontStyles: ReportGridFontStyles.Italics);
                             if (SimulationResult.SegmentCounts["Total@INTERNAL"] > 1 && valueerrorpair.Error != Double.Epsilon)
-                                report.Write(valueerrorpair.Error, cellstyle, alignment: ReportGridAlignment.Right, style: ReportGridFontStyles.Italics);
+                                report.Write(valueerrorpair.Error, cellstyle, alignment: ReportGridAlignment.Right, fontStyles: ReportGridFontStyles.Italics);
                             else
-                                report.Write("N/A", cellstyle, alignment: ReportGridAlignment.Right, style: ReportGridFontStyles.Italics);
+                                report.Write("N/A", cellstyle, alignment: ReportGridAlignment.Right, fontStyles: ReportGridFontStyles.Italics);
                             report.LineFeed(1);
                         }
                         report.LineFeed(2);
@@ -253,18 +253,18 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         report.NextColumn(1);
                         foreach (string label in segmentlabels)
                         {
-                            report.Write(SegmentationProviderConstants.FixSegmentLabel(label, segmentlabels), cellstyle: ReportGridCellStyles.ForegroundTextOnly, style: ReportGridFontStyles.Bold, alignment: ReportGridAlignment.Center);
+                            report.Write(SegmentationProviderConstants.FixSegmentLabel(label, segmentlabels), cellStyles: ReportGridCellStyles.ForegroundTextOnly, fontStyles: ReportGridFontStyles.Bold, alignment: ReportGridAlignment.Center);
                             report.NextColumn(1);
                         }
                         report.LineFeed(1);
-                        report.Write("Label", cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);
+                        report.Write("Label", cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
                         foreach (string label in segmentlabels)
                         {
-                            report.Write(funcname, cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);
-                            report.Write("Standard Error", cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);
+                            report.Write(funcname, cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
+                            report.Write("Standard Error", cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
                         }
                         for (int a = 0; a < attinfo.Count; a++)
-                            report.Write(attinfo[a].Label, cellstyle: ReportGridCellStyles.FillBorderHeaders, style: ReportGridFontStyles.Bold);
+                            report.Write(attinfo[a].Label, cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
                         report.LineFeed(1);
                         for (int o = 0; o < mainreportlabels.Length; o++)
                         {
@@ -273,26 +273,26 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 labelcolor = Colors.Red;
                             else if (valuechanged[o].Any(x => x))
                                 labelcolor = prohibitedCombinationsColor;
-                            report.Write(mainreportlabels[o], style: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, color: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                            report.Write(mainreportlabels[o], fontStyles: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, foreColor: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                             foreach (string label in segmentlabels)
                             {
                                 ValueErrorPair valueerrorpair = SimulationResult.Results[label, sensitivityinfo.ID, mainreportlabels[o]][objective];
-                                report.Write(valueerrorpair.Value, cellstyle, style: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, color: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
+                                report.Write(valueerrorpair.Value, cellstyle, fontStyles: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, foreColor: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
                                 // The N/A rule is applied per segment, using that segment's own
                                 // respondent count.
                                 if (SimulationResult.SegmentCounts[label] > 1 && valueerrorpair.Error != Double.Epsilon)
-                                    report.Write(valueerrorpair.Error, cellstyle, style: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, color: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
+                                    report.Write(valueerrorpair.Error, cellstyle, fontStyles: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, foreColor: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
                                 else
-                                    report.Write("N/A", cellstyle, style: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, color: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
+                                    report.Write("N/A", cellstyle, fontStyles: valuechanged[o].Any(x => x) ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal, foreColor: labelcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right);
                             }
                             for (int a = 0; a < attinfo.Count; a++)
                             {
                                 var fontstyle = valuechanged[o][a] ? ReportGridFontStyles.Bold : ReportGridFontStyles.Normal;
                                 var vartextcolor = valuechanged[o][a] ? labelcolor : null;
                                 if (matrix[o][a] is string)
-                                    report.Write(matrix[o][a], style: fontstyle, color: vartextcolor.ToDrawingColor());
+                                    report.Write(matrix[o][a], fontStyles: fontstyle, foreColor: vartextcolor.ToDrawingColor());
                                 else
-                                    report.Write(matrix[o][a], style: fontstyle, color: vartextcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly);
+                                    report.Write(matrix[o][a], fontStyles: fontstyle, foreColor: vartextcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
                             }
                             report.LineFeed(1);
                         }
@@ -300,15 +300,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // attribute values.
                         foreach (string nettedvariable in summaryreportlabels)
                         {
-                            report.Write(nettedvariable, alignment: ReportGridAlignment.Right, cellstyle: ReportGridCellStyles.ForegroundTextOnly, style: ReportGridFontStyles.Italics);
+                            report.Write(nettedvariable, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly, fontStyles: ReportGridFontStyles.Italics);
                             foreach (string label in segmentlabels)
                             {
                                 ValueErrorPair valueerrorpair = SimulationResult.Results[label, sensitivityinfo.ID, nettedvariable][objective];
-                                report.Write(valueerrorpair.Value, cellstyle, alignment: ReportGridAlignment.Right, style: ReportGridFontStyles.Italics);
+                                report.Write(valueerrorpair.Value, cellstyle, alignment: ReportGridAlignment.Right, fontStyles: ReportGridFontStyles.Italics);
                                 if (SimulationResult.SegmentCounts[label] > 1 && valueerrorpair.Error != Double.Epsilon)
-                                    report.Write(valueerrorpair.Error, cellstyle, alignment: ReportGridAlignment.Right, style: ReportGridFontStyles.Italics);
+                                    report.Write(valueerrorpair.Error, cellstyle, alignment: ReportGridAlignment.Right, fontStyles: ReportGridFontStyles.Italics);
                                 else
-                                    report.Write("N/A", cellstyle, alignment: ReportGridAlignment.Right, style: ReportGridFontStyles.Italics);
+                                    report.Write("N/A", cellstyle, alignment: ReportGridAlignment.Right, fontStyles: ReportGridFontStyles.Italics);
                             }
                             report.LineFeed(1);
                         }

@@ -88,12 +88,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if(slabels.Count() == 1)
                 {
                     report.AddTab("Search Results");
-                    report.Write("Simulation Results", FontSize:24, FontStyle: FontStyles.Bold);
+                    report.Write("Simulation Results", fontSize:24, fontStyles: FontStyles.Bold);
                 }
                 else
                 {
                     report.AddTab($"Search Results ({SegmentationProviderConstants.FixSegmentLabel(segment,slabels)})");
-                    report.Write($"Simulation Results ({SegmentationProviderConstants.FixSegmentLabel(segment,slabels)})", FontSize:24, FontStyle: FontStyles.Bold);
+                    report.Write($"Simulation Results ({SegmentationProviderConstants.FixSegmentLabel(segment,slabels)})", fontSize:24, fontStyles: FontStyles.Bold);
                 }
                 if(SimulationResult.Warnings != null && SimulationResult.Warnings.Any())
                 {
@@ -109,7 +109,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         }
                         else
                         {
-                            report.Write(warning, Color: System.Windows.Media.Colors.DarkRed.ToDrawingColor());
+                            report.Write(warning, foreColor: System.Windows.Media.Colors.DarkRed.ToDrawingColor());
                         }
                     }
                 }
@@ -121,28 +121,28 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (results.First().OptionVariableValues.Select(k => k.Option).Distinct().Count() == 1)
                 {
                     report.LineFeed(2);
-                    report.Write("Summary", FontSize: 18, FontStyle: FontStyles.Bold);
+                    report.Write("Summary", fontSize: 18, fontStyles: FontStyles.Bold);
                     report.LineFeed(2);
                     if (searchobjectives.Count() > 1)
                     {
-                        report.Write("Domination Rank", Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
-                        report.Write("Result Index", Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write("Domination Rank", cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
+                        report.Write("Result Index", cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     else
                     {
-                        report.Write("Result", Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write("Result", cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     foreach (var s in searchobjectives)
                     {
-                        report.Write(s.ToReportTitle(scenario.Settings.SimulationMethod), Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write(s.ToReportTitle(scenario.Settings.SimulationMethod), cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     foreach (var ro in reportonlyobjectives)
                     {
-                        report.Write(ro.ToReportTitle(scenario.Settings.SimulationMethod), Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write(ro.ToReportTitle(scenario.Settings.SimulationMethod), cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     for (int i = 0; i < attinfo.Count; i++)
                     {
-                        report.Write(attinfo[i].Label, Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write(attinfo[i].Label, cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     report.LineFeed(1);
                     // Single() holds because the Distinct count above was 1. The option is then
@@ -158,12 +158,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // In multi-objective search, each row shows its dominance rank and its
                             // result index. With a single objective, rows are numbered 1, 2, 3 in
                             // sorted order.
-                            report.Write(domrankmap[result.ID], Alignment: ReportGridAlignment.Right);
-                            report.Write(result.Index, Alignment: ReportGridAlignment.Right);
+                            report.Write(domrankmap[result.ID], alignment: ReportGridAlignment.Right);
+                            report.Write(result.Index, alignment: ReportGridAlignment.Right);
                         }
                         else
                         {
-                            report.Write(domrank++, Alignment: ReportGridAlignment.Right);
+                            report.Write(domrank++, alignment: ReportGridAlignment.Right);
                         }
                         // Scores are positional: score a is paired with searchobjectives[a] for
                         // its cell style. This needs ObjectiveScores to be in the same order as
@@ -171,11 +171,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         var scores = result.ObjectiveScores[segment];
                         for (int a = 0; a < scores.Count(); a++)
                         {
-                            report.Write(scores[a], searchobjectives[a].ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right);
+                            report.Write(scores[a], searchobjectives[a].ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right);
                         }
                         foreach(var ro in reportonlyobjectives)
                         {
-                            report.Write(result.OptionResults.Get(segment,optionlabel)[ro].Value, ro.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right);
+                            report.Write(result.OptionResults.Get(segment,optionlabel)[ro].Value, ro.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right);
                         }
                         for (int a = 0; a < attinfo.Count; a++)
                         {
@@ -185,11 +185,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             if(result.OptionVariableValues.Any(x=>x.Option == optionidx && x.Variable == a))
                             {
                                 var levelValue = result.OptionVariableValues.Where(x=>x.Option == optionidx && x.Variable == a).Single().Value;
-                                report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), Color: interpolatedcolor.ToDrawingColor(), Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold, FontStyle: FontStyles.Bold);
+                                report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), foreColor: interpolatedcolor.ToDrawingColor(), alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold, fontStyles: FontStyles.Bold);
                             }
                             else
                             {
-                                report.Write(option[a], Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold);
+                                report.Write(option[a], alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
                             }
                         }
                         report.LineFeed(1);
@@ -197,37 +197,37 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.LineFeed(1);
                 } else {
                     report.LineFeed(2);
-                    report.Write("Summary", FontSize: 18, FontStyle: FontStyles.Bold);
+                    report.Write("Summary", fontSize: 18, fontStyles: FontStyles.Bold);
                     report.LineFeed(2);
                     if (searchobjectives.Count() > 1)
                     {
-                        report.Write("Domination Rank", Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
-                        report.Write("Result Index", Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write("Domination Rank", cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
+                        report.Write("Result Index", cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     else
                     {
-                        report.Write("Result", Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write("Result", cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     foreach (var s in searchobjectives)
                     {
-                        report.Write(s.ToReportTitle(scenario.Settings.SimulationMethod), Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write(s.ToReportTitle(scenario.Settings.SimulationMethod), cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     report.LineFeed(1);
                     foreach (var result in results)
                     {
                         if(searchobjectives.Count() > 1)
                         {
-                            report.Write(domrankmap[result.ID], Alignment: ReportGridAlignment.Right);
-                            report.Write(result.Index, Alignment: ReportGridAlignment.Right);
+                            report.Write(domrankmap[result.ID], alignment: ReportGridAlignment.Right);
+                            report.Write(result.Index, alignment: ReportGridAlignment.Right);
                         }
                         else
                         {
-                            report.Write(domrank++, Alignment: ReportGridAlignment.Right);
+                            report.Write(domrank++, alignment: ReportGridAlignment.Right);
                         }
                         var scores = result.ObjectiveScores[segment];
                         for (int a = 0; a < scores.Count(); a++)
                         {
-                            report.Write(scores[a], searchobjectives[a].ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right);
+                            report.Write(scores[a], searchobjectives[a].ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right);
                         }
                         report.LineFeed(1);
                     }
@@ -250,22 +250,22 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
                 // Resets the counter so detail headings restart at #1 after the summary used it.
                 domrank = 1;
-                report.Write("Details", FontSize: 18, FontStyle: FontStyles.Bold);
+                report.Write("Details", fontSize: 18, fontStyles: FontStyles.Bold);
                 // Respondent counts, weights and effective sample size are only shown for
                 // individual-draw utilities.
                 if(utilityType == UtilityType.IndividualDraws)
                 {                    
                     report.LineFeed(2);
-                    report.Write("Respondent Count", Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold);
-                    report.Write(SimulationResult.SegmentCounts[segment], Alignment: ReportGridAlignment.Right);
+                    report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
+                    report.Write(SimulationResult.SegmentCounts[segment], alignment: ReportGridAlignment.Right);
                     if(printweights)
                     {
                         report.LineFeed(1);
-                        report.Write("Weighted Respondent Total", Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold);
-                        report.Write(SimulationResult.SegmentWeights[segment], Alignment: ReportGridAlignment.Right);
+                        report.Write("Weighted Respondent Total", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
+                        report.Write(SimulationResult.SegmentWeights[segment], alignment: ReportGridAlignment.Right);
                         report.LineFeed(1);
-                        report.Write("Effective Sample Size", Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold);
-                        report.Write(SimulationResult.SegmentESS[segment], Alignment: ReportGridAlignment.Right);
+                        report.Write("Effective Sample Size", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
+                        report.Write(SimulationResult.SegmentESS[segment], alignment: ReportGridAlignment.Right);
                     }
                 }
                 foreach(var result in results)
@@ -273,28 +273,28 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.LineFeed(2);
                     if(searchobjectives.Count() > 1)
                     {
-                        report.Write($"Product Search Result #{result.Index} (Domination Rank {domrankmap[result.ID]})", FontStyle: FontStyles.Bold);
+                        report.Write($"Product Search Result #{result.Index} (Domination Rank {domrankmap[result.ID]})", fontStyles: FontStyles.Bold);
                     }
                     else
                     {
-                        report.Write($"Product Search Result #{domrank++}", FontStyle: FontStyles.Bold);
+                        report.Write($"Product Search Result #{domrank++}", fontStyles: FontStyles.Bold);
                     }
                     report.LineFeed(1);
-                    report.Write("Label", Alignment: ReportGridAlignment.Left, Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                    report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     foreach (var s in reportobjectives)
                     {
-                        report.Write(s.ToReportTitle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Left, Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write(s.ToReportTitle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     // With exactly one report objective, its standard error is an extra column in
                     // the same table. With several, a separate "Standard Errors" table follows
                     // below.
                     if(reportobjectives.Count() == 1)
                     {
-                        report.Write("Standard Error", Alignment: ReportGridAlignment.Left, Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write("Standard Error", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     for (int i = 0; i < attinfo.Count; i++)
                     {
-                        report.Write(attinfo[i].Label, Alignment: ReportGridAlignment.Left, Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write(attinfo[i].Label, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                     }
                     report.LineFeed(1);
                     foreach(var label in labels)
@@ -306,17 +306,17 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         {
                             if (reportobjectives.ContainsAny(ObjectiveFunction.VolumeShare, ObjectiveFunction.Share))
                             {
-                                report.Write(SimulationResult.NoneLabel, Style: ReportGridCellStyles.Bold);
+                                report.Write(SimulationResult.NoneLabel, cellStyles: ReportGridCellStyles.Bold);
                                 foreach(var s in reportobjectives)
                                 {
                                     var item = result.OptionResults.GetOrDefault(segment, SimulationResult.NoneLabel);
                                     if(item != null && item.ContainsKey(s))
                                     {
-                                        report.Write(item[s].Value, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right);
+                                        report.Write(item[s].Value, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right);
                                     }
                                     else
                                     {
-                                        report.Write("N/A", Alignment: ReportGridAlignment.Right);
+                                        report.Write("N/A", alignment: ReportGridAlignment.Right);
                                     }
                                 }
                                 if (reportobjectives.Count() == 1)
@@ -325,11 +325,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                     var item = result.OptionResults.GetOrDefault(segment, SimulationResult.NoneLabel);
                                     if(item != null && item.ContainsKey(s))
                                     {
-                                        report.Write(item[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right);
+                                        report.Write(item[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right);
                                     }
                                     else
                                     {
-                                        report.Write("N/A", Alignment: ReportGridAlignment.Right);
+                                        report.Write("N/A", alignment: ReportGridAlignment.Right);
                                     }
                                 }
                             }
@@ -344,19 +344,19 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             var interpolatedoption = result.OptionVariableValues.Any(k=>includedoptionindices.Contains(k.Option));
                             var optionColor = interpolatedoption ? FontStyles.Bold : FontStyles.Regular;
                             Color? fillColor = interpolatedoption ? interpolatedcolor : default(Color?);
-                            report.Write(label, Alignment: ReportGridAlignment.Left, FontStyle: optionColor, Color: fillColor.ToDrawingColor(), Style: ReportGridCellStyles.Bold);
+                            report.Write(label, alignment: ReportGridAlignment.Left, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor(), cellStyles: ReportGridCellStyles.Bold);
                             foreach (var s in reportobjectives)
                             {
-                                report.Write(result.OptionResults.Get(segment,label)[s].Value, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                report.Write(result.OptionResults.Get(segment,label)[s].Value, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                             }
                             if(reportobjectives.Count() == 1)
                             {
                                 var s = reportobjectives.First();
-                                report.Write(result.OptionResults.Get(segment,label)[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                report.Write(result.OptionResults.Get(segment,label)[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                             }
                             for (int i = 0; i < attinfo.Count; i++)
                             {
-                                report.Write("...", Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                report.Write("...", alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                             }
                         }
                         else
@@ -370,26 +370,26 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             var interpolatedoption = result.OptionVariableValues.Any(k=>k.Option == optionidx);
                             var optionColor = interpolatedoption ? FontStyles.Bold : FontStyles.Regular;
                             Color? fillColor = interpolatedoption ? interpolatedcolor : default(Color?);
-                            report.Write(label, Alignment: ReportGridAlignment.Left, FontStyle: optionColor, Color: fillColor.ToDrawingColor(), Style: ReportGridCellStyles.Bold);
+                            report.Write(label, alignment: ReportGridAlignment.Left, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor(), cellStyles: ReportGridCellStyles.Bold);
                             foreach (var s in reportobjectives)
                             {
-                                report.Write(result.OptionResults.Get(segment,label)[s].Value, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                report.Write(result.OptionResults.Get(segment,label)[s].Value, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                             }
                             if(reportobjectives.Count() == 1) 
                             {
                                 var s = reportobjectives.First();
-                                report.Write(result.OptionResults.Get(segment,label)[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                report.Write(result.OptionResults.Get(segment,label)[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                             }
                             for (int a = 0; a < attinfo.Count; a++)
                             {
                                 if(result.OptionVariableValues.Any(x=>x.Option == optionidx && x.Variable == a))
                                 {
                                     var levelValue = result.OptionVariableValues.Where(x=>x.Option == optionidx && x.Variable == a).Single().Value;
-                                    report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor(), Style: ReportGridCellStyles.Bold);
+                                    report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor(), cellStyles: ReportGridCellStyles.Bold);
                                 }
                                 else
                                 {
-                                    report.Write(option[a], Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold);
+                                    report.Write(option[a], alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
                                 }
                             }
                         }
@@ -403,7 +403,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         {
                             var includedoptionlabels = scenario.Settings.NettedShareVariables[optionlabel];
                             report.LineFeed(1);
-                            report.Write($"Netted Share: {optionlabel}", Style: ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                            report.Write($"Netted Share: {optionlabel}", cellStyles: ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                             // The blank cells extend the section heading across the table width:
                             // label column aside, objectives, plus the standard error column when
                             // there is one objective. For example, 2 objectives and 5 attributes
@@ -411,7 +411,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             var ncolumns = reportobjectives.Count() + attinfo.Count + (reportobjectives.Count() == 1 ? 1 : 0);
                             for(int i = 0; i < ncolumns; i++)
                             {
-                                report.Write(string.Empty, Style: ReportGridCellStyles.Sudden_End_Only);
+                                report.Write(string.Empty, cellStyles: ReportGridCellStyles.Sudden_End_Only);
                             }
                             report.LineFeed(1);
                             for(int labelidx = 0; labelidx < includedoptionlabels.Length; labelidx++)
@@ -423,26 +423,26 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 Color? fillColor = interpolatedoption ? interpolatedcolor : default(Color?);
                                 // Member labels are written without the fill color, unlike the
                                 // value cells that follow.
-                                report.Write(includedoptionlabels[labelidx], Alignment: ReportGridAlignment.Left, FontStyle: optionColor, Style: ReportGridCellStyles.Bold);
+                                report.Write(includedoptionlabels[labelidx], alignment: ReportGridAlignment.Left, fontStyles: optionColor, cellStyles: ReportGridCellStyles.Bold);
                                 foreach (var s in reportobjectives)
                                 {
-                                    report.Write(result.OptionResults.Get(segment,includedoptionlabels[labelidx])[s].Value, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                    report.Write(result.OptionResults.Get(segment,includedoptionlabels[labelidx])[s].Value, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                                 }
                                 if(reportobjectives.Count() == 1) 
                                 {
                                     var s = reportobjectives.First();
-                                    report.Write(result.OptionResults.Get(segment,includedoptionlabels[labelidx])[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                    report.Write(result.OptionResults.Get(segment,includedoptionlabels[labelidx])[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                                 }
                                 for (int a = 0; a < attinfo.Count; a++)
                                 {
                                     if(result.OptionVariableValues.Any(x=>x.Option == optionidx && x.Variable == a))
                                     {
                                         var levelValue = result.OptionVariableValues.Where(x=>x.Option == optionidx && x.Variable == a).Single().Value;
-                                        report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor(), Style: ReportGridCellStyles.Bold);
+                                        report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor(), cellStyles: ReportGridCellStyles.Bold);
                                     }
                                     else
                                     {
-                                        report.Write(option[a], Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold);
+                                        report.Write(option[a], alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
                                     }
                                 }
                                 report.LineFeed(1);
@@ -455,16 +455,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     if(reportobjectives.Count() > 1)
                     {
                         report.LineFeed(1);
-                        report.Write("Standard Errors", FontStyle: FontStyles.Bold);
+                        report.Write("Standard Errors", fontStyles: FontStyles.Bold);
                         report.LineFeed(1);
-                        report.Write("Label", Alignment: ReportGridAlignment.Left, Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                        report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                         foreach (var s in reportobjectives)
                         {
-                            report.Write(s.ToReportTitle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Left, Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                            report.Write(s.ToReportTitle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                         }
                         for (int i = 0; i < attinfo.Count; i++)
                         {
-                            report.Write(attinfo[i].Label, Alignment: ReportGridAlignment.Left, Style: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                            report.Write(attinfo[i].Label, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.Bold | ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                         }
                         report.LineFeed(1);
                         foreach(var label in labels)
@@ -474,17 +474,17 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             {
                                 if (reportobjectives.ContainsAny(ObjectiveFunction.VolumeShare, ObjectiveFunction.Share))
                                 {
-                                    report.Write(SimulationResult.NoneLabel, Style: ReportGridCellStyles.Bold);
+                                    report.Write(SimulationResult.NoneLabel, cellStyles: ReportGridCellStyles.Bold);
                                     foreach(var s in reportobjectives)
                                     {
                                         var item = result.OptionResults.GetOrDefault(segment, SimulationResult.NoneLabel);
                                         if(item != null && item.ContainsKey(s))
                                         {
-                                            report.Write(item[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right);
+                                            report.Write(item[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right);
                                         }
                                         else
                                         {
-                                            report.Write("N/A", Alignment: ReportGridAlignment.Right);
+                                            report.Write("N/A", alignment: ReportGridAlignment.Right);
                                         }
                                     }
                                 }
@@ -496,14 +496,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 var interpolatedoption = result.OptionVariableValues.Any(k=>includedoptionindices.Contains(k.Option));
                                 var optionColor =interpolatedoption ? FontStyles.Bold : FontStyles.Regular;
                                 Color? fillColor = interpolatedoption ? interpolatedcolor : default(Color?);
-                                report.Write(label, Alignment: ReportGridAlignment.Left, FontStyle: optionColor, Color: fillColor.ToDrawingColor(), Style: ReportGridCellStyles.Bold);
+                                report.Write(label, alignment: ReportGridAlignment.Left, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor(), cellStyles: ReportGridCellStyles.Bold);
                                 foreach (var s in reportobjectives)
                                 {
-                                    report.Write(result.OptionResults.Get(segment,label)[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                    report.Write(result.OptionResults.Get(segment,label)[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                                 }
                                 for (int i = 0; i < attinfo.Count; i++)
                                 {
-                                    report.Write("...", Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                    report.Write("...", alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                                 }
                             }
                             else
@@ -513,21 +513,21 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 var interpolatedoption = result.OptionVariableValues.Any(k=>k.Option == optionidx);
                                 var optionColor = interpolatedoption ? FontStyles.Bold : FontStyles.Regular;
                                 Color? fillColor = interpolatedoption ? interpolatedcolor : default(Color?);
-                                report.Write(label, Alignment: ReportGridAlignment.Left, FontStyle: optionColor, Color: fillColor.ToDrawingColor(), Style: ReportGridCellStyles.Bold);
+                                report.Write(label, alignment: ReportGridAlignment.Left, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor(), cellStyles: ReportGridCellStyles.Bold);
                                 foreach (var s in reportobjectives)
                                 {
-                                    report.Write(result.OptionResults.Get(segment,label)[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                    report.Write(result.OptionResults.Get(segment,label)[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                                 }
                                 for (int a = 0; a < attinfo.Count; a++)
                                 {
                                     if(result.OptionVariableValues.Any(x=>x.Option == optionidx && x.Variable == a))
                                     {
                                         var levelValue = result.OptionVariableValues.Where(x=>x.Option == optionidx && x.Variable == a).Single().Value;
-                                        report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor(), Style: ReportGridCellStyles.Bold);
+                                        report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor(), cellStyles: ReportGridCellStyles.Bold);
                                     }
                                     else
                                     {
-                                        report.Write(option[a], Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold);
+                                        report.Write(option[a], alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
                                     }
                                 }
                             }
@@ -539,13 +539,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             {
                                 var includedoptionlabels = scenario.Settings.NettedShareVariables[optionlabel];
                                 report.LineFeed(1);
-                                report.Write($"Netted Share: {optionlabel}", Style: ReportGridCellStyles.Sudden_End_Only, FontStyle: FontStyles.Bold);
+                                report.Write($"Netted Share: {optionlabel}", cellStyles: ReportGridCellStyles.Sudden_End_Only, fontStyles: FontStyles.Bold);
                                 // No extra standard error column here, because this table only
                                 // exists when there are several objectives.
                                 var ncolumns = reportobjectives.Count() + attinfo.Count;
                                 for(int i = 0; i < ncolumns; i++)
                                 {
-                                    report.Write(string.Empty, Style: ReportGridCellStyles.Sudden_End_Only);
+                                    report.Write(string.Empty, cellStyles: ReportGridCellStyles.Sudden_End_Only);
                                 }
                                 report.LineFeed(1);
                                 for(int labelidx = 0; labelidx < includedoptionlabels.Length; labelidx++)
@@ -555,21 +555,21 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                     var interpolatedoption = result.OptionVariableValues.Any(k=>k.Option == optionidx);
                                     var optionColor = interpolatedoption ? FontStyles.Bold : FontStyles.Regular;
                                     Color? fillColor = interpolatedoption ? interpolatedcolor : default(Color?);
-                                    report.Write(includedoptionlabels[labelidx], Alignment: ReportGridAlignment.Left, FontStyle: optionColor, Style: ReportGridCellStyles.Bold);
+                                    report.Write(includedoptionlabels[labelidx], alignment: ReportGridAlignment.Left, fontStyles: optionColor, cellStyles: ReportGridCellStyles.Bold);
                                     foreach (var s in reportobjectives)
                                     {
-                                        report.Write(result.OptionResults.Get(segment,includedoptionlabels[labelidx])[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor());
+                                        report.Write(result.OptionResults.Get(segment,includedoptionlabels[labelidx])[s].Error, s.ToCellStyle(scenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor());
                                     }
                                     for (int a = 0; a < attinfo.Count; a++)
                                     {
                                         if(result.OptionVariableValues.Any(x=>x.Option == optionidx && x.Variable == a))
                                         {
                                             var levelValue = result.OptionVariableValues.Where(x=>x.Option == optionidx && x.Variable == a).Single().Value;
-                                            report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), Alignment: ReportGridAlignment.Right, FontStyle: optionColor, Color: fillColor.ToDrawingColor(), Style: ReportGridCellStyles.Bold);
+                                            report.Write(FormatLevelValue(attinfo,a,levelValue,interpolated: uniqueVars.Contains(a)), alignment: ReportGridAlignment.Right, fontStyles: optionColor, foreColor: fillColor.ToDrawingColor(), cellStyles: ReportGridCellStyles.Bold);
                                         }
                                         else
                                         {
-                                            report.Write(option[a], Alignment: ReportGridAlignment.Right, Style: ReportGridCellStyles.Bold);
+                                            report.Write(option[a], alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
                                         }
                                     }
                                     report.LineFeed(1);

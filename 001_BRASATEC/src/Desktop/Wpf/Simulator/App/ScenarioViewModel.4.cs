@@ -19,7 +19,7 @@ using BRASATEC.Desktop.Licensing.LicenseManager;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.Data.Conjoint.Attributes;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
-using BRASATEC.Diagnostics.Core;
+using BRASATEC.Application;
 using BRASATEC.Extensions.Core;
 using static BRASATEC.Analysis.Simulation.Conjoint.Core.ScenarioOptionExtensions;
 

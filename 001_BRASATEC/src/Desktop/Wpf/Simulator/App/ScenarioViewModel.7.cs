@@ -45,13 +45,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 foreach (var wrn in SimulationResult.Warnings.Distinct())
                 {
-                    report.Write(wrn, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.None, color: Colors.DarkRed.ToDrawingColor());
+                    report.Write(wrn, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.None, foreColor: Colors.DarkRed.ToDrawingColor());
                     report.LineFeed();
                 }
                 report.LineFeed();
             }
 
-            report.Write("Simulation Results", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.None, fontSize: 24, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Simulation Results", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.None, fontSize: 24, fontStyles: ReportGridFontStyles.Bold);
 
             // Sample size rows appear only for latent utilities. The weighted total and effective
             // sample size are added only when respondent weights are in use.
@@ -78,13 +78,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // This skips the label column so the merged "Metric" header sits over the objective
             // columns only. The merge spans one column per objective.
             report.NextColumn();
-            report.Write("Metric", ReportGridContentType.FormattedText, null, ReportGridAlignment.Center, ReportGridCellStyles.None, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Metric", ReportGridContentType.FormattedText, null, ReportGridAlignment.Center, ReportGridCellStyles.None, fontStyles: ReportGridFontStyles.Bold);
             report.MergeCells(report.Row, 1, 1, objectives.Count());
             report.LineFeed();
-            report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
 
             foreach (var obj in objectives)
-                report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+                report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
             report.LineFeed();
 
             for (var i = 0; i < mainLabels.Length; i++)
@@ -106,13 +106,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // The standard error block mirrors the metric block, with the same columns and the
             // same "N/A" rule, but shows Error instead of Value.
             report.NextColumn();
-            report.Write("Standard Errors", ReportGridContentType.FormattedText, null, ReportGridAlignment.Center, ReportGridCellStyles.None, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Standard Errors", ReportGridContentType.FormattedText, null, ReportGridAlignment.Center, ReportGridCellStyles.None, fontStyles: ReportGridFontStyles.Bold);
             report.MergeCells(report.Row, 1, 1, objectives.Count());
             report.LineFeed();
-            report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
 
             foreach (var obj in objectives)
-                report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+                report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
             report.LineFeed();
 
             for (var i = 0; i < mainLabels.Length; i++)
@@ -130,14 +130,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             report.LineFeed(2); // give us some more spacing between sections
 
-            report.Write("Product Specifications", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Product Specifications", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded, fontStyles: ReportGridFontStyles.Bold);
 
             report.LineFeed();
-            report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
             // One header column is written per attribute, in table order, and option[attIndex]
             // below relies on the same order.
             for (var attIndex = 0; attIndex < attinfo.Count; attIndex++)
-                report.Write(attinfo[attIndex].Label, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+                report.Write(attinfo[attIndex].Label, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
             report.LineFeed();
 
             // Product specifications are written only for "Simulation" and "Solver" result types;
@@ -166,7 +166,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.Write(option.Label, ReportGridContentType.FormattedText, null, ReportGridAlignment.Right, ReportGridCellStyles.Shaded);
                     for (var attIndex = 0; attIndex < attinfo.Count; attIndex++)
                         if (prdIndex == SimulationResult.SolverProduct && attIndex == SimulationResult.SolverAttribute)
-                            report.Write(FormatLevelValue(attinfo, attIndex, SimulationResult.SolverValue, interpolatedValues.Contains(attIndex)), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.None, fontStyle: ReportGridFontStyles.Bold, color: c.ToDrawingColor());
+                            report.Write(FormatLevelValue(attinfo, attIndex, SimulationResult.SolverValue, interpolatedValues.Contains(attIndex)), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.None, fontStyles: ReportGridFontStyles.Bold, foreColor: c.ToDrawingColor());
                         else
                             report.Write(option[attIndex], ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.None);
                     report.LineFeed();
@@ -185,18 +185,18 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     var res = SimulationResult.GetSimulationResultsBySegment("Total@INTERNAL", obj);
                     var (lowerBound, upperBound) = obj.GetConfidenceIntervalBounds(scenario.Settings.SimulationMethod);
 
-                    report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+                    report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
                     // Four empty bordered cells extend the title's bottom border across the
                     // five-column table that follows.
                     for (var c = 0; c < 4; c++)
-                        report.Write(string.Empty, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Normal);
+                        report.Write(string.Empty, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Normal);
                     report.LineFeed(2);
 
-                    report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
-                    report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
-                    report.Write("Std Error", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
-                    report.Write(intervalLowerLabel, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
-                    report.Write(intervalUpperLabel, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+                    report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write("Std Error", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write(intervalLowerLabel, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write(intervalUpperLabel, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
                     report.LineFeed();
 
                     for (var i = 0; i < mainLabels.Length; i++)
@@ -248,16 +248,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             var nettedVariables = scenario.Settings.NettedShareVariables[label];
                             var r = SimulationResult.GetSimulationResultsBySegment("Total@INTERNAL", obj, nettedVariables);
 
-                            report.Write("Netted Share: " + label, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+                            report.Write("Netted Share: " + label, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
                             for (var c = 0; c < 4; c++)
-                                report.Write(string.Empty, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Normal);
+                                report.Write(string.Empty, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Normal);
                             report.LineFeed();
 
-                            report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
-                            report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
-                            report.Write("Std Error", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
-                            report.Write(intervalLowerLabel, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
-                            report.Write(intervalUpperLabel, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyle: ReportGridFontStyles.Bold);
+                            report.Write("Label", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+                            report.Write(obj.ToReportTitle(scenario.Settings.SimulationMethod, true), ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+                            report.Write("Std Error", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+                            report.Write(intervalLowerLabel, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
+                            report.Write(intervalUpperLabel, ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded | ReportGridCellStyles.BottomBorder, fontStyles: ReportGridFontStyles.Bold);
                             report.LineFeed();
 
                             // Rows follow the netted variable list, so r is expected to hold one

@@ -47,15 +47,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // above the title.
                 foreach (string warning in SimulationResult.Warnings.Distinct())
                 {
-                    report.Write(warning, alignment: ReportGridAlignment.Left, fontColor: System.Windows.Media.Colors.DarkRed.ToDrawingColor());
+                    report.Write(warning, alignment: ReportGridAlignment.Left, foreColor: System.Windows.Media.Colors.DarkRed.ToDrawingColor());
                     report.LineFeed(1);
                 }
                 report.LineFeed(1);
             }
-            report.Write("Simulation Results", alignment: ReportGridAlignment.Left, fontSize: 24, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Simulation Results", alignment: ReportGridAlignment.Left, fontSize: 24, fontStyles: ReportGridFontStyles.Bold);
             report.LineFeed(2);
 
-            report.Write("Segment Sizes", alignment: ReportGridAlignment.Left, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Segment Sizes", alignment: ReportGridAlignment.Left, fontStyles: ReportGridFontStyles.Bold);
             report.LineFeed(1);
 
             //Write segment labels
@@ -66,7 +66,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // FixSegmentLabel receives the whole filtered segment list, so labels are computed
                 // after "Other@INTERNAL" may have been removed; filtering later would change the
                 // columns it sees.
-                report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
             }
 
             report.LineFeed(1);
@@ -118,15 +118,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 bool useSegments = objective.IsOneOf(ObjectiveFunction.Maximum, ObjectiveFunction.Likeliest, ObjectiveFunction.Shares);
                 ReportGridContentType cellStyle = objective.ToCellStyle(scenario.Settings.SimulationMethod);
 
-                report.Write(title, alignment: ReportGridAlignment.Left, fontStyle: ReportGridFontStyles.Bold);
+                report.Write(title, alignment: ReportGridAlignment.Left, fontStyles: ReportGridFontStyles.Bold);
 
                 report.LineFeed(1);
 
-                report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
 
                 foreach (string seg in segments)
                 {
-                    report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                    report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
                 }
 
                 report.LineFeed(1);
@@ -151,15 +151,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
                 report.LineFeed(2);
 
-                report.Write("Standard Errors", alignment: ReportGridAlignment.Left, fontStyle: ReportGridFontStyles.Bold);
+                report.Write("Standard Errors", alignment: ReportGridAlignment.Left, fontStyles: ReportGridFontStyles.Bold);
 
                 report.LineFeed(1);
 
-                report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
 
                 foreach (string seg in segments)
                 {
-                    report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                    report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
                 }
 
                 report.LineFeed(1);
@@ -194,16 +194,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
 
             //Product Specifications Section
-            report.Write("Product Specifications", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Product Specifications", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder, fontStyles: ReportGridFontStyles.Bold);
 
             report.LineFeed(1);
 
             // 1: Write the header
-            report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+            report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
 
             for (int j = 0; j < attinfo.Count; j++)
             {
-                report.Write(attinfo[j].Label, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                report.Write(attinfo[j].Label, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
             }
 
             report.LineFeed(1);
@@ -245,7 +245,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // other cell prints the option's stored level.
                         if (j == SimulationResult.SolverProduct && i == SimulationResult.SolverAttribute)
                         {
-                            report.Write(FormatLevelValue(attinfo, i, SimulationResult.SolverValue, DiscreteAttributes.Contains(i)), alignment: ReportGridAlignment.Left, fontStyle: ReportGridFontStyles.Bold, fontColor: adjustedProductColor.ToDrawingColor());
+                            report.Write(FormatLevelValue(attinfo, i, SimulationResult.SolverValue, DiscreteAttributes.Contains(i)), alignment: ReportGridAlignment.Left, fontStyles: ReportGridFontStyles.Bold, foreColor: adjustedProductColor.ToDrawingColor());
                         }
                         else
                         {
@@ -268,7 +268,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             foreach (string seg in segments)
             {
                 report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left,
-                    fontStyle: ReportGridFontStyles.Bold);
+                    fontStyles: ReportGridFontStyles.Bold);
 
                 report.LineFeed(1);
                 report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.GrayBorder);
@@ -296,12 +296,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // reused for every row and every netted share of this objective.
                     var (ciLower, ciUpper) = objective.GetConfidenceIntervalBounds(scenario.Settings.SimulationMethod);
 
-                    report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
-                    report.Write(title, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                    report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write(title, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
 
-                    report.Write("Std Error", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
-                    report.Write(ci.GetLowerCILabel(), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
-                    report.Write(ci.GetUpperCILabel(), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                    report.Write("Std Error", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write(ci.GetLowerCILabel(), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write(ci.GetUpperCILabel(), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
                     report.LineFeed(1);
 
                     for (int i = 0; i < gl.Length; i++)
@@ -352,7 +352,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 scenario.Settings.NettedShareVariables[nsName]);
 
                             string nsLabel = "Netted Share: " + nsName;
-                            report.Write(nsLabel, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                            report.Write(nsLabel, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
                             // Four blank shaded cells extend the title band across the Value, Std
                             // Error and two bound columns that follow.
                             for (int i = 0; i < 4; i++)
@@ -361,12 +361,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             }
                             report.LineFeed(1);
 
-                            report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
-                            report.Write(title, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                            report.Write("Label", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                            report.Write(title, alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
 
-                            report.Write("Std Error", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
-                            report.Write(ci.GetLowerCILabel(), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
-                            report.Write(ci.GetUpperCILabel(), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyle: ReportGridFontStyles.Bold);
+                            report.Write("Std Error", alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                            report.Write(ci.GetLowerCILabel(), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                            report.Write(ci.GetUpperCILabel(), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
                             report.LineFeed(1);
 
                             // Each variable in the netted share is looked up by name in the

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using Prism.Commands;
 using Prism.Mvvm;
-using Prism.Regions;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;

@@ -5,7 +5,7 @@ using BRASATEC.Analysis.Utilities.Providers.Individual.Binary;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Data.Demographics.Abstractions;
-using BRASATEC.Data.XmlSerializers.Core;
+using BRASATEC.Data;
 using BRASATEC.Desktop.Data.Demographics;
 using BRASATEC.Extensions.File.Core;
 using BRASATEC.Files.Archive;
