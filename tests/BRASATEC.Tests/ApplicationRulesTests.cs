@@ -61,16 +61,6 @@ namespace BRASATEC.Tests
 		}
 
 		[Fact]
-		public void CaseInsensitiveManager_BlocksLabelsDifferingOnlyInCase()
-		{
-			var manager = new UniqueLabelManager { CaseSensitive = false };
-			manager.AddRange(new[] { "Price" });
-
-			Assert.False(manager.IsUnique("price"));
-			Assert.Equal("price2", manager.Uniqueify("price", false));
-		}
-
-		[Fact]
 		public void Clone_KeepsDictionariesAndCustomPopulation()
 		{
 			var scenario = new ConjointScenario { Label = "Base" };

@@ -4,6 +4,9 @@ using System.Linq;
 
 namespace BRASATEC.Analysis
 {
+    /// <summary>
+    /// Helpers for enumeration types.
+    /// </summary>
     public static class EnumerationExtensions
     {
         /// <summary>

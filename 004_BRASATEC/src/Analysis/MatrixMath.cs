@@ -1,5 +1,8 @@
 namespace BRASATEC.Analysis
 {
+    /// <summary>
+    /// Matrix operations on jagged arrays.
+    /// </summary>
     public static class MatrixMath
     {
         /// <summary>

@@ -3,6 +3,9 @@ using System.Linq;
 
 namespace BRASATEC.Analysis
 {
+    /// <summary>
+    /// Summary statistics of weighted values.
+    /// </summary>
     public static class Statistics
     {
         /// <summary>

@@ -29,8 +29,6 @@ namespace BRASATEC.Desktop.Wpf.NotificationBanners
 
         public ObservableCollection<NotificationBannerInfo> Banners { get; } = new ObservableCollection<NotificationBannerInfo>();
 
-        public bool HasBanners => Banners.Count > 0;
-
         /// <summary>
         /// Run with the banner's ID and the picked action.
         /// </summary>
@@ -42,7 +40,6 @@ namespace BRASATEC.Desktop.Wpf.NotificationBanners
             if (banner == null || Banners.Any(b => b.ID == banner.ID))
                 return;
             Banners.Add(banner);
-            RaisePropertyChanged(nameof(HasBanners));
         }
 
         private void OnAction(NotificationBannerActionParameters parameters)
@@ -54,10 +51,7 @@ namespace BRASATEC.Desktop.Wpf.NotificationBanners
             {
                 var banner = Banners.FirstOrDefault(b => b.ID == parameters.ID);
                 if (banner != null)
-                {
                     Banners.Remove(banner);
-                    RaisePropertyChanged(nameof(HasBanners));
-                }
             }
             _events.GetEvent<NotificationBannerActionEvent>().Publish(parameters);
         }
