@@ -107,37 +107,10 @@ namespace Infragistics.Documents.Excel
     /// <summary>
     /// The rows of a worksheet that have been reached, in index order.
     /// </summary>
-    public class WorksheetRowCollection : IEnumerable<WorksheetRow>
+    public class WorksheetRowCollection : WorksheetItemCollection<WorksheetRow>
     {
-        private readonly SortedDictionary<int, WorksheetRow> _rows = new SortedDictionary<int, WorksheetRow>();
-        private readonly Worksheet _worksheet;
-
-        internal WorksheetRowCollection(Worksheet worksheet)
+        internal WorksheetRowCollection(Worksheet worksheet) : base(index => new WorksheetRow(worksheet, index))
         {
-            _worksheet = worksheet;
-        }
-
-        /// <summary>The row at the index, made when it did not exist.</summary>
-        public WorksheetRow this[int index]
-        {
-            get
-            {
-                if (index < 0)
-                    throw new ArgumentOutOfRangeException(nameof(index));
-                if (!_rows.TryGetValue(index, out var row))
-                    _rows[index] = row = new WorksheetRow(_worksheet, index);
-                return row;
-            }
-        }
-
-        public IEnumerator<WorksheetRow> GetEnumerator()
-        {
-            return _rows.Values.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -168,37 +141,10 @@ namespace Infragistics.Documents.Excel
     /// <summary>
     /// The cells of a row that have been reached, in column order.
     /// </summary>
-    public class WorksheetCellCollection : IEnumerable<WorksheetCell>
+    public class WorksheetCellCollection : WorksheetItemCollection<WorksheetCell>
     {
-        private readonly SortedDictionary<int, WorksheetCell> _cells = new SortedDictionary<int, WorksheetCell>();
-        private readonly WorksheetRow _row;
-
-        internal WorksheetCellCollection(WorksheetRow row)
+        internal WorksheetCellCollection(WorksheetRow row) : base(index => new WorksheetCell(row.Index, index))
         {
-            _row = row;
-        }
-
-        /// <summary>The cell at the column index, made when it did not exist.</summary>
-        public WorksheetCell this[int index]
-        {
-            get
-            {
-                if (index < 0)
-                    throw new ArgumentOutOfRangeException(nameof(index));
-                if (!_cells.TryGetValue(index, out var cell))
-                    _cells[index] = cell = new WorksheetCell(_row.Index, index);
-                return cell;
-            }
-        }
-
-        public IEnumerator<WorksheetCell> GetEnumerator()
-        {
-            return _cells.Values.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -229,26 +175,42 @@ namespace Infragistics.Documents.Excel
     /// <summary>
     /// The columns of a worksheet that have been reached, in index order.
     /// </summary>
-    public class WorksheetColumnCollection : IEnumerable<WorksheetColumn>
+    public class WorksheetColumnCollection : WorksheetItemCollection<WorksheetColumn>
     {
-        private readonly SortedDictionary<int, WorksheetColumn> _columns = new SortedDictionary<int, WorksheetColumn>();
+        internal WorksheetColumnCollection() : base(index => new WorksheetColumn(index))
+        {
+        }
+    }
 
-        /// <summary>The column at the index, made when it did not exist.</summary>
-        public WorksheetColumn this[int index]
+    /// <summary>
+    /// Items reached by index, each made when it is first reached, and enumerated in index order.
+    /// </summary>
+    public class WorksheetItemCollection<T> : IEnumerable<T>
+    {
+        private readonly SortedDictionary<int, T> _items = new SortedDictionary<int, T>();
+        private readonly Func<int, T> _create;
+
+        internal WorksheetItemCollection(Func<int, T> create)
+        {
+            _create = create;
+        }
+
+        /// <summary>The item at the index, made when it did not exist.</summary>
+        public T this[int index]
         {
             get
             {
                 if (index < 0)
                     throw new ArgumentOutOfRangeException(nameof(index));
-                if (!_columns.TryGetValue(index, out var column))
-                    _columns[index] = column = new WorksheetColumn(index);
-                return column;
+                if (!_items.TryGetValue(index, out var item))
+                    _items[index] = item = _create(index);
+                return item;
             }
         }
 
-        public IEnumerator<WorksheetColumn> GetEnumerator()
+        public IEnumerator<T> GetEnumerator()
         {
-            return _columns.Values.GetEnumerator();
+            return _items.Values.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -64,14 +64,24 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 			return context.GetChild(0).GetText() == "-" ? -value : value;
 		}
 
+		/// <summary>
+		/// Visits the two operands of a binary expression (children 0 and 2); false when one of
+		/// them is an error, which is then given as the error.
+		/// </summary>
+		private bool TryVisitOperands(IParseTree context, out object left, out object right, out object error)
+		{
+			right = null;
+			left = error = Visit(context.GetChild(0));
+			if (IsError(left))
+				return false;
+			right = error = Visit(context.GetChild(2));
+			return !IsError(right);
+		}
+
 		public override object VisitMulDivPowModExpression([NotNull] ExcelScriptParser.MulDivPowModExpressionContext context)
 		{
-			object left = Visit(context.GetChild(0));
-			if (IsError(left))
-				return left;
-			object right = Visit(context.GetChild(2));
-			if (IsError(right))
-				return right;
+			if (!TryVisitOperands(context, out object left, out object right, out object error))
+				return error;
 			double a = ToNumber(left);
 			double b = ToNumber(right);
 			switch (context.GetChild(1).GetText())
@@ -90,23 +100,15 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 
 		public override object VisitAddSubExpression([NotNull] ExcelScriptParser.AddSubExpressionContext context)
 		{
-			object left = Visit(context.GetChild(0));
-			if (IsError(left))
-				return left;
-			object right = Visit(context.GetChild(2));
-			if (IsError(right))
-				return right;
+			if (!TryVisitOperands(context, out object left, out object right, out object error))
+				return error;
 			return context.GetChild(1).GetText() == "+" ? ToNumber(left) + ToNumber(right) : ToNumber(left) - ToNumber(right);
 		}
 
 		public override object VisitCompareExpression([NotNull] ExcelScriptParser.CompareExpressionContext context)
 		{
-			object left = Visit(context.GetChild(0));
-			if (IsError(left))
-				return left;
-			object right = Visit(context.GetChild(2));
-			if (IsError(right))
-				return right;
+			if (!TryVisitOperands(context, out object left, out object right, out object error))
+				return error;
 			double a = ToNumber(left);
 			double b = ToNumber(right);
 			switch (context.GetChild(1).GetText())
@@ -124,12 +126,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 
 		public override object VisitEqualCompareExpression([NotNull] ExcelScriptParser.EqualCompareExpressionContext context)
 		{
-			object left = Visit(context.GetChild(0));
-			if (IsError(left))
-				return left;
-			object right = Visit(context.GetChild(2));
-			if (IsError(right))
-				return right;
+			if (!TryVisitOperands(context, out object left, out object right, out object error))
+				return error;
 			// Two booleans are compared as booleans; otherwise both sides are compared as numbers.
 			bool equal = left is bool && right is bool ? (bool)left == (bool)right : ToNumber(left) == ToNumber(right);
 			return context.GetChild(1).GetText() == "=" ? equal : !equal;
