@@ -78,6 +78,11 @@ namespace BRASATEC.Data.Conjoint
 
       //********************************************************************
       [XmlIgnore]
+      public int Count
+         { get { return(LevelCount) ; } }
+
+      //********************************************************************
+      [XmlIgnore]
       public AttributeLevel this[int iLev]
          {
          get

@@ -3,8 +3,9 @@ namespace BRASATEC.Data.Conjoint
    //**********************************************************************
    /// <summary>
    /// How an attribute enters the utility model. Categorical, PartWorth, Dummy, Effects,
-   /// Piecewise, Discrete and Ordinal take one utility per level; ExcludeFromModel, Excluded,
-   /// Absent and NONE take none; every other method takes one utility for the whole attribute.
+   /// Piecewise, Discrete, Ordinal and FullRank take one utility per level; ExcludeFromModel,
+   /// Excluded, Absent and NONE take none; every other method takes one utility for the whole
+   /// attribute.
    /// </summary>
    public enum AttributeCodingMethod
       {
@@ -30,7 +31,9 @@ namespace BRASATEC.Data.Conjoint
       Exponential,
       NONE,
       Ordinal,
-      PickThenRank
+      PickThenRank,
+      FullRank,
+      Polynomial
       }
    //**********************************************************************
 
@@ -63,6 +66,7 @@ namespace BRASATEC.Data.Conjoint
             case AttributeCodingMethod.Effects:
             case AttributeCodingMethod.Discrete:
             case AttributeCodingMethod.Ordinal:
+            case AttributeCodingMethod.FullRank:
                return(bFullLevels ? iLevelCount : iLevelCount - 1) ;
 
             default:

@@ -1,5 +1,6 @@
 using System ;
 using System.Collections.Generic ;
+using System.Linq ;
 
 
 namespace BRASATEC.Data.Conjoint
@@ -100,6 +101,12 @@ namespace BRASATEC.Data.Conjoint
       public int UtilityCount
          {
          get { return(GetCodedParameterCount(VariableCodingMethod.PartWorth, true, false)) ; }
+         }
+
+      //********************************************************************
+      public IList<AttributeCodingMethod> AttributeCodingMethods
+         {
+         get { return(Enumerable.Range(0, AttributeCount).Select(GetAttributeCodingMethod).ToList()) ; }
          }
       }
    //**********************************************************************

@@ -8,7 +8,7 @@ using System.Xml.Serialization ;
 namespace BRASATEC.Data.Conjoint
    {
    //**********************************************************************
-   public class AttributeTable : IAttributeInfo, ISupportDirtyEvents, ISupportErrorQueries
+   public class AttributeTable : IAttributeInfo, IAttributeTable, ISupportDirtyEvents, ISupportErrorQueries
       {
       //********************************************************************
       protected List<Attribute> lstAttributes = new List<Attribute>() ;
@@ -171,6 +171,10 @@ namespace BRASATEC.Data.Conjoint
       //********************************************************************
       public int AttributeCount
          { get { return(lstAttributes.Count) ; } }
+
+      //********************************************************************
+      public int Count
+         { get { return(AttributeCount) ; } }
 
       //====================================================================
       //** Attribute label functions

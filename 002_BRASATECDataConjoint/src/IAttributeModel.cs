@@ -1,3 +1,6 @@
+using System.Collections.Generic ;
+
+
 namespace BRASATEC.Data.Conjoint
    {
    //**********************************************************************
@@ -5,7 +8,7 @@ namespace BRASATEC.Data.Conjoint
    /// An attribute table whose coding methods and interactions can be set, as estimated
    /// utilities describe them.
    /// </summary>
-   public interface IAttributeModel : IAttributeInfo
+   public interface IAttributeModel : IAttributeTable
       {
       //********************************************************************
       void SetAttributeCodingMethod(int iAtt, AttributeCodingMethod method) ;
@@ -19,6 +22,12 @@ namespace BRASATEC.Data.Conjoint
       /// attribute, interactions included and the none option not.
       /// </summary>
       int UtilityCount { get ; }
+
+      //********************************************************************
+      /// <summary>
+      /// The coding method of each attribute, in attribute order.
+      /// </summary>
+      IList<AttributeCodingMethod> AttributeCodingMethods { get ; }
       }
    //**********************************************************************
    }

@@ -1,4 +1,5 @@
 using BRASATEC.Data;
+using BRASATEC.Data.Demographics.Abstractions;
 using System.Collections.Generic;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
