@@ -17,6 +17,7 @@ using BRASATEC.Desktop.Wpf.Data.Segmentation;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using Infragistics.Controls.Charts;
 using Infragistics.Documents.Excel;
 using Microsoft.Win32;

@@ -4,6 +4,7 @@ using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC;
 using System;
 using System.Collections.Generic;

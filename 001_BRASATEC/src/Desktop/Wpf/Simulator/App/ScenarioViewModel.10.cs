@@ -6,6 +6,7 @@ using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Core;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using System;
 using System.Collections.Generic;

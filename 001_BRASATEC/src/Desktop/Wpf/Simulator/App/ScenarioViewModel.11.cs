@@ -15,6 +15,7 @@ using System.Windows.Media.Animation;
 using AttributeTable = BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute;
 using System.Drawing;
 using BRASATEC.Analysis.Segmentation;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using Color = System.Drawing.Color;
 using ColorValue = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;

@@ -5,6 +5,7 @@ using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Shared.ReportGrid.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using System;
 using System.Linq;
 using System.Windows.Media;

@@ -7,6 +7,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using BRASATEC.Data.Conjoint.Attributes.Abstractions;
     using BRASATEC.Desktop.Wpf.Extensions;
     using BRASATEC.Extensions.Core;
+    using BRASATEC.Analysis.Simulation.Conjoint;
     using BRASATEC.Shared.ReportGrid.Abstractions;
     using System.Collections.Generic;
     using System.Linq;

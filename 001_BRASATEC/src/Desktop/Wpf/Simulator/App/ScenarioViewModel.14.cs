@@ -16,6 +16,7 @@ using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Application.Telemetry;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC.Web.VersionChecker.DesktopClient.Core;
 

@@ -6,6 +6,7 @@ using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using System;
 using System.Collections.Generic;

@@ -6,6 +6,7 @@ using BRASATEC.Desktop.Wpf.Commands;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC.Shared.Serialization.Binary;
 using BRASATEC.Desktop.Wpf.Extensions;

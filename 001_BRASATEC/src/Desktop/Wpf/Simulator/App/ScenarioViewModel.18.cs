@@ -7,6 +7,7 @@ using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC;
 using System;

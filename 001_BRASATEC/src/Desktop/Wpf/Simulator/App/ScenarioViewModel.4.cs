@@ -21,6 +21,7 @@ using BRASATEC.Desktop.Wpf.Data.Conjoint.Attributes;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Application;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using static BRASATEC.Analysis.Simulation.Conjoint.Core.ScenarioOptionExtensions;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App

@@ -12,6 +12,7 @@ using BRASATEC.Desktop.Wpf.Extensions;
 
 
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using Prism.Mvvm;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 

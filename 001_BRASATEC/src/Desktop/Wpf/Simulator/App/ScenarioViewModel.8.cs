@@ -9,6 +9,7 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.Abstractions;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 
 

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using BRASATEC.Analysis.Mathematics;
 using BRASATEC.Analysis.Mathematics.Statistics;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Abstractions;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
