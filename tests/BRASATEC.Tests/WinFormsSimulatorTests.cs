@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -99,6 +100,21 @@ namespace BRASATEC.Tests
             Assert.Equal(new[] { "Product 1", "Product 2", "None" }, sheet.Skip(1).Take(3).Select(r => r[0]));
             Assert.Equal(1.0, sheet.Skip(1).Take(3).Sum(r => double.Parse(r[1], CultureInfo.InvariantCulture)), 2);
             Assert.Equal(new[] { "Product 1", "None" }, Sheet(1).Skip(1).Take(2).Select(r => r[0]));
+        }
+
+        [Fact]
+        public void SimulateWritesATabForEachScenarioTickedByAClick()
+        {
+            AddScenario();
+            AddScenario();
+            AddScenario();
+
+            // Scenario1 keeps the tick it had while it was alone; the other two are clicked in turn.
+            Tick(1);
+            Tick(2);
+            Simulate();
+
+            Assert.Equal(new[] { "Scenario1", "Scenario2", "Scenario3" }, Find<TabPage>(report).Select(p => p.Text));
         }
 
         [Fact]
@@ -241,6 +257,17 @@ namespace BRASATEC.Tests
             scenarios.ClearSelection();
             foreach (int row in rows)
                 scenarios.Rows[row].Selected = true;
+        }
+
+        /// <summary>
+        /// Clicks the tick box of a scenario as the mouse does: down, up and click at its centre.
+        /// </summary>
+        private void Tick(int row)
+        {
+            Rectangle box = scenarios.GetCellDisplayRectangle(0, row, false);
+            MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, box.X + box.Width / 2, box.Y + box.Height / 2, 0);
+            foreach (string step in new[] { "OnMouseDown", "OnMouseUp", "OnMouseClick" })
+                typeof(Control).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scenarios, new object[] { click });
         }
 
         /// <summary>

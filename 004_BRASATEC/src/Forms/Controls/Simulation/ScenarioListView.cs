@@ -107,6 +107,8 @@ namespace BRASATEC.Forms.Controls.Simulation {
             // Clicking the header box sets every row to the header's state.
             headerCheckBox.OnCheckBoxClicked += new DataGridViewCheckBoxHeaderCellClickedHandler(chkHeader_OnCheckBoxClicked);
             gridScenarios.Columns[0].HeaderCell = headerCheckBox;
+            // Mono raises no CurrentCellDirtyStateChanged, so the click that shows a tick also commits it.
+            gridScenarios.CellContentClick += (sender, e) => gridScenarios.EndEdit();
         }
         #endregion
 
@@ -296,7 +298,7 @@ namespace BRASATEC.Forms.Controls.Simulation {
         /// </summary>
         private void gridScenarios_CurrentCellDirtyStateChanged(object sender, EventArgs e) {
             // Committing on the dirty change makes a tick raise CellValueChanged at once rather
-            // than when the cell loses focus.
+            // than when the cell loses focus; under Mono the constructor's CellContentClick does it.
             if (gridScenarios.CurrentCellAddress.X  == 0) {
                 gridScenarios.CommitEdit(DataGridViewDataErrorContexts.Commit);
             }
