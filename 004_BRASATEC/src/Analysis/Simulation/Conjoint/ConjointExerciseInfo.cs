@@ -12,7 +12,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
     {
         private ConjointExerciseInfo() { }
 
-        public static ConjointExerciseInfo Create(string label, IAttributeInfo attributeinfo, bool noneparameter)
+        public static ConjointExerciseInfo Create(string label, IAttributeTable attributeinfo, bool noneparameter)
         {
             return new ConjointExerciseInfo()
             {
@@ -22,19 +22,19 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 ConditionalPriceInfo = new ConditionalPriceInfo(),
                 PricingInfo = BRASATEC.Analysis.Simulation.PricingInfo.CreateNew(),
                 DesignConstraintInfo = BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo.Create(),
-                Scenarios = new List<ConjointScenario>()
+                Scenarios = new List<IConjointScenario>()
             };
         }
 
         public string ExerciseLabel { get; set; }
 
-        public IAttributeInfo AttributeInfo { get; set; }
+        public IAttributeTable AttributeInfo { get; set; }
 
         public bool NoneParameter { get; set; }
 
-        public IConditionalPriceInfo ReadOnlyConditionalPriceInfo { get; set; }
+        public ConditionalPriceInfo ReadOnlyConditionalPriceInfo { get; set; }
 
-        public IConditionalPriceInfo ConditionalPriceInfo { get; set; }
+        public ConditionalPriceInfo ConditionalPriceInfo { get; set; }
 
         public IPricingInfo PricingInfo { get; set; }
 
@@ -48,8 +48,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
         public IUtilityRunManager UtilityManager { get; set; }
 
-        public IEnumerable<ConjointScenario> Scenarios { get; set; }
+        public IList<IConjointScenario> Scenarios { get; set; }
 
-        public SerializableDictionary<string, string> AdditionalSettings { get; } = new SerializableDictionary<string, string>();
+        public IDictionary<string, string> AdditionalSettings { get; } = new SerializableDictionary<string, string>();
     }
 }

@@ -81,6 +81,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
         public ConjointScenario()
         {
+            this.ID = Guid.NewGuid( ).ToString( );
             this.Settings = new ConjointScenarioSettings();
             // A new scenario includes the none option unless the caller turns it off.
             this.IncludeNoneOption = true;
@@ -111,6 +112,18 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             }
         }
 
+        /// <summary>
+        /// The interface view hands out the live list; it is left out of XML serialization, which
+        /// writes the array.
+        /// </summary>
+        [XmlIgnore]
+        IList<ScenarioOption> IConjointScenario.Options
+        {
+            get { return this.lstOptions; }
+            set { this.Options = value?.ToArray( ); }
+        }
+
+        public string ID { get; set; }
         public bool IncludeNoneOption { get; set; }
         public ConjointScenarioSettings Settings { get; set; }
         [XmlIgnore]

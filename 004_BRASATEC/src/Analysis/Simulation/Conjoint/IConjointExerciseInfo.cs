@@ -7,15 +7,15 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
     {
         string ExerciseLabel { get; }
 
-        IAttributeInfo AttributeInfo { get; }
+        IAttributeTable AttributeInfo { get; }
 
         bool NoneParameter { get; }
 
         /// <summary>
         /// The ReadOnly forms sit next to editable ones, so read-only callers should use them.
         /// </summary>
-        IConditionalPriceInfo ReadOnlyConditionalPriceInfo { get;}
-        IConditionalPriceInfo ConditionalPriceInfo { get; }
+        ConditionalPriceInfo ReadOnlyConditionalPriceInfo { get;}
+        ConditionalPriceInfo ConditionalPriceInfo { get; }
 
         IPricingInfo PricingInfo { get; }
 
@@ -30,11 +30,11 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// <summary>
         /// The setter replaces the exercise's whole list of scenarios.
         /// </summary>
-        IEnumerable<ConjointScenario> Scenarios { get;set; }
+        IList<IConjointScenario> Scenarios { get;set; }
         
         /// <summary>
         /// Holds free key-value settings that have no typed property.
         /// </summary>
-        SerializableDictionary<string, string> AdditionalSettings { get; }
+        IDictionary<string, string> AdditionalSettings { get; }
     }
 }

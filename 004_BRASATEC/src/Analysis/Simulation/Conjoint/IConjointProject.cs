@@ -1,6 +1,9 @@
 using BRASATEC.Data;
 using BRASATEC.Data.Demographics.Abstractions;
+using BRASATEC.Shared.Serialization.Binary;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
@@ -10,25 +13,26 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
         IDemographicProvider DemographicProvider { get; }
 
-        int ExerciseCount { get; }
-
-        IEnumerable<string> ExerciseLabels { get; }
+        IList<string> ExerciseLabels { get; }
 
         /// <summary>
-        /// Gets an exercise by position; the overload below gets one by label from ExerciseLabels.
+        /// Gets an exercise by its label from ExerciseLabels.
         /// </summary>
-        IConjointExerciseInfo GetExercise(int idx);
-
-        IConjointExerciseInfo GetExercise(string label);
+        Task<IConjointExerciseInfo> GetExercise(string label, CancellationToken cancellationToken);
 
         /// <summary>
         /// Holds a label, so it should name one of ExerciseLabels.
         /// </summary>
         string SelectedExerciseLabel { get; set; }
 
-        SerializableDictionary<string, string> AdditionalSettings
+        IDictionary<string, string> AdditionalSettings
         {
             get;
         }
+
+        /// <summary>
+        /// Keeps the scenarios' saved results beside the project.
+        /// </summary>
+        ISerializeBinaryInfo ResultsProvider { get; }
     }
 }

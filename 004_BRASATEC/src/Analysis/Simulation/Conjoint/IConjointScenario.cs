@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
     /// <summary>
@@ -6,7 +8,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
     /// </summary>
     public interface IConjointScenario : IScenario<ConjointScenarioSettings>, IScenario
     {
-        ScenarioOption[] Options { get; set; }
+        string ID { get; set; }
+        IList<ScenarioOption> Options { get; set; }
         bool IncludeNoneOption { get; set; }
     }
 }

@@ -1,4 +1,7 @@
+using BRASATEC.Analysis.Utilities.Abstractions;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
@@ -8,13 +11,14 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
         IEnumerable<string> RunLabels { get; }
 
-        string GetLabel(int idx);
-        IUtilityDataProvider GetRun(int idx);
+        Task AddRunAsync(string label, IConjointUtilityProvider provider, CancellationToken cancellationToken = default);
+
+        Task RemoveRunAsync(string label, CancellationToken cancellationToken = default);
 
         /// <summary>
-        /// Runs can be fetched by label as well as by index; SelectedUtilityRun also holds a label.
+        /// Runs are fetched by label; SelectedUtilityRun also holds a label.
         /// </summary>
-        IUtilityDataProvider GetRun(string label);
+        Task<IConjointUtilityProvider> GetRunAsync(string label, CancellationToken cancellationToken = default);
 
         string SelectedUtilityRun { get; set; }
     }

@@ -232,7 +232,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 // Base rows take each range field's default, so every sensitivity run starts from
                 // a fully specified scenario.
                 double[][] baseoptions = new double[optionvalues.Length][];
-                for (int i = 0; i < scenario.Options.Length; i++)
+                for (int i = 0; i < scenario.Options.Count; i++)
                 {
                     baseoptions[i] = new double[optionvalues[i].Length];
                     for (int j = 0; j < optionvalues[i].Length; j++)

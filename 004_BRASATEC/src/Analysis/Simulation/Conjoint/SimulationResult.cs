@@ -213,7 +213,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
             var optvalues = scenario.Options.Select(s => s.ToOptionValues(exercise, locale, false).ToArray()).ToArray();
             originaloptions = new double[optvalues.Length][];
-            for (int i = 0; i < scenario.Options.Length; ++i)
+            for (int i = 0; i < scenario.Options.Count; ++i)
             {
                 originaloptions[i] = new double[optvalues[i].Length];
                 for (int j = 0; j < optvalues[i].Length; ++j)

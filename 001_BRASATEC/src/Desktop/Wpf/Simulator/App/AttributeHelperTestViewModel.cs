@@ -3,11 +3,13 @@ using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Data.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Core;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
+using BRASATEC.Analysis.Simulation;
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
 	/// <summary>
@@ -74,7 +76,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			return table;
 		}
 
-		public IConjointExerciseSimulationInfo Exercise { get; private set; }
+		public IConjointExerciseInfo Exercise { get; private set; }
 
 		public ObservableCollection<BindableDynamicDictionary> Concepts { get; private set; }
 
@@ -95,7 +97,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 		/// Only AttributeInfo and NoneParameter are filled in; the getter-only info members stay
 		/// null.
 		/// </summary>
-		private class ExerciseImpl : IConjointExerciseSimulationInfo
+		private class ExerciseImpl : IConjointExerciseInfo
 		{
 			public IAttributeTable AttributeInfo { get; set; }
 
@@ -123,7 +125,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
 			public IHoldoutTaskInfo HoldoutTaskInfo { get; }
 
-			public IConjointUtilityRunManager UtilityManager { get; set; }
+			public IUtilityRunManager UtilityManager { get; set; }
 
 			public IList<IConjointScenario> Scenarios { get; set; }
 

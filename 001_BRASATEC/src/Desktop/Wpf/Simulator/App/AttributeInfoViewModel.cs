@@ -2,9 +2,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
     using Core;
     using Application;
-    using Data.Conjoint.Attributes.Abstractions;
-    using Data.Conjoint.Attributes.Core.Extensions;
+    using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
     using BRASATEC.Extensions.Core;
+    using BRASATEC.Data.Conjoint;
     using Prism.Commands;
     using Prism.Mvvm;
     using System;

@@ -10,12 +10,14 @@ using System.Windows.Input;
 using Infragistics.Controls.Grids;
 using Infragistics.Windows.DataPresenter;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Analysis.ScenarioScript.Core;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Analysis.Simulation;
 using System.Collections.ObjectModel;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App;
@@ -99,7 +101,7 @@ internal partial class AttributeLevelCellAdorner : XamDataPresenterFieldAdorner
             dynamicgrid.ItemsSource = _dynamicMatches;
     }
 
-    public void Initialize(IConjointExerciseSimulationInfo exercise, BindableDynamicDictionary row, int attributeIndex, bool allowNA, bool allowAllLevels, bool allowFunctions)
+    public void Initialize(IConjointExerciseInfo exercise, BindableDynamicDictionary row, int attributeIndex, bool allowNA, bool allowAllLevels, bool allowFunctions)
     {
         var atti = exercise.AttributeInfo;
 

@@ -1,6 +1,7 @@
 using Microsoft.Xaml.Behaviors;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
@@ -39,11 +40,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     public static readonly DependencyProperty ExerciseProperty =
       DependencyProperty.Register(
         "Exercise",
-        typeof(IConjointExerciseSimulationInfo),
+        typeof(IConjointExerciseInfo),
         typeof(AttributeLevelCellAdornerBehavior));
-    public IConjointExerciseSimulationInfo Exercise 
+    public IConjointExerciseInfo Exercise 
     {
-      get { return (IConjointExerciseSimulationInfo)GetValue(ExerciseProperty); }
+      get { return (IConjointExerciseInfo)GetValue(ExerciseProperty); }
       set { SetValue(ExerciseProperty, value); }
     }
 

@@ -1,5 +1,6 @@
 using BRASATEC.Analysis.Utilities.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Analysis;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Files.Readers.Csv;
 using System;
 using System.Collections.Generic;
@@ -168,5 +169,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         public IAttributeModel Model => _model;
 
         public bool ContainsNoneParameter => _containsNone;
+
+        /// <summary>
+        /// Deletes the temporary file made on opening.
+        /// </summary>
+        public void Dispose()
+        {
+            File.Delete(_mmfFileName);
+        }
     }
 }

@@ -1,10 +1,13 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Analysis;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Shared.Serialization.Binary;
+using BRASATEC.Analysis.Simulation;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,7 +21,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     /// <summary>
     /// Contains a project_simulator created from a CSV file.
     /// </summary>
-    class CSVProjectCreator : IConjointSimulationProject, IConjointExerciseSimulationInfo
+    class CSVProjectCreator : IConjointProject, IConjointExerciseInfo
     {
         /// <summary>
         /// Creates a Project from a CSV file.  No actual project file is created.
@@ -47,8 +50,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             // The two AdditionalSettings dictionaries are separate, explicitly implemented stores;
             // the casts pick which one is written.
-            IDictionary<string, string> projectSettings = ((IConjointSimulationProject)project).AdditionalSettings;
-            IDictionary<string, string> exerciseSettings = ((IConjointExerciseSimulationInfo)project).AdditionalSettings;
+            IDictionary<string, string> projectSettings = ((IConjointProject)project).AdditionalSettings;
+            IDictionary<string, string> exerciseSettings = ((IConjointExerciseInfo)project).AdditionalSettings;
 
             #region Hack previously created variables to be default choices
             // Settings are stored as strings; booleans use invariant culture so they read back as
@@ -68,19 +71,19 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             return project;
         }
 
-        #region IConjointSimulationProject Members 
+        #region IConjointProject Members 
         public string ProjectLabel { get; set; }
         public IDemographicProvider DemographicProvider { get; private set; }
         public IList<string> ExerciseLabels { get; private set; }
-        public Task<IConjointExerciseSimulationInfo> GetExercise(string exerciseLabel, CancellationToken cancellationToken)
+        public Task<IConjointExerciseInfo> GetExercise(string exerciseLabel, CancellationToken cancellationToken)
         {
             // This project has exactly one exercise, itself, so the label is ignored.
-            return Task.FromResult((IConjointExerciseSimulationInfo)this);
+            return Task.FromResult((IConjointExerciseInfo)this);
         }
 
         public string SelectedExerciseLabel { get; set; }
 
-        IDictionary<string, string> IConjointSimulationProject.AdditionalSettings { get; } = new Dictionary<string, string>();
+        IDictionary<string, string> IConjointProject.AdditionalSettings { get; } = new Dictionary<string, string>();
 
         public ISerializeBinaryInfo ResultsProvider { get; private set; }
         #endregion
@@ -101,10 +104,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         public IHoldoutTaskInfo HoldoutTaskInfo => _holdouttasks;
         public IDesignConstraintInfo ReadOnlyDesignConstraintInfo => null;
         public IDesignConstraintInfo DesignConstraintInfo => _designconstraints;
-        public IConjointUtilityRunManager UtilityManager { get; set; }
+        public IUtilityRunManager UtilityManager { get; set; }
         public IList<IConjointScenario> Scenarios { get; set; }
 
-        IDictionary<string, string> IConjointExerciseSimulationInfo.AdditionalSettings { get; } = new Dictionary<string, string>();
+        IDictionary<string, string> IConjointExerciseInfo.AdditionalSettings { get; } = new Dictionary<string, string>();
         #endregion
 
         #region Constructor and Private Members
@@ -116,7 +119,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         #region UtilityRunManager
 
-        public class UtilityRunManager : IConjointUtilityRunManager
+        public class UtilityRunManager : IUtilityRunManager
         {
             private readonly Dictionary<string, IConjointUtilityProvider> _runs = new Dictionary<string, IConjointUtilityProvider>();
 
@@ -132,7 +135,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
             }
 
-            #region IConjointUtilityRunManager Implementation
+            #region IUtilityRunManager Implementation
             public int RunCount => _runs.Count;
             public IEnumerable<string> RunLabels => _runs.Keys;
             public Task AddRunAsync(string label, IConjointUtilityProvider provider, CancellationToken cancellationToken)

@@ -1,5 +1,6 @@
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

@@ -7,8 +7,9 @@ using System.Windows;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Application;
 
@@ -45,7 +46,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             PricingTables       = new ObservableCollection<ConditionalPricingTableViewModel>();
         }
 
-        public static ConditionalPricingViewModel Create(IConjointExerciseSimulationInfo exercise, CultureInfo locale, bool isreadonly)
+        public static ConditionalPricingViewModel Create(IConjointExerciseInfo exercise, CultureInfo locale, bool isreadonly)
         {
             ConditionalPricingViewModel vm = new ConditionalPricingViewModel
             {
@@ -96,7 +97,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
         }
 
-        public IConjointExerciseSimulationInfo                        Exercise        { get; private set; }
+        public IConjointExerciseInfo                        Exercise        { get; private set; }
         public CultureInfo                                            Locale          { get; private set; }
         public ObservableCollection<ConditionalPricingTableViewModel> PricingTables   { get; set; }
 

@@ -1,5 +1,6 @@
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using System.Linq;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -16,7 +17,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// </summary>
         /// <param name="conjointExerciseInfo">conjoint exercise</param>
         /// <returns>most specific segmentation analysis method specified by the scenarios</returns>
-        public static SegmentationAnalysisMethod GetSegmentationAnalysisMethodFromScenarios(this IConjointExerciseSimulationInfo conjointExerciseInfo)
+        public static SegmentationAnalysisMethod GetSegmentationAnalysisMethodFromScenarios(this IConjointExerciseInfo conjointExerciseInfo)
         {
             // default to ConstantSum (0) as we want to grab utilities and convert them
             SegmentationAnalysisMethod method = SegmentationAnalysisMethod.ConstantSum;
@@ -43,7 +44,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// <param name="exercise">conjoint exercise simulation info</param>
         /// <param name="att">the attribute</param>
         /// <returns>conditional price info or null</returns>
-        public static ConditionalPriceInfo GetConditionalPriceInfo(this IConjointExerciseSimulationInfo exercise, int att)
+        public static ConditionalPriceInfo GetConditionalPriceInfo(this IConjointExerciseInfo exercise, int att)
         {
             // The read-only info wins when both list the attribute.
             if (exercise.ReadOnlyConditionalPriceInfo != null && exercise.ReadOnlyConditionalPriceInfo.EnabledPriceAttributes.Contains(att)) return exercise.ReadOnlyConditionalPriceInfo;

@@ -4,7 +4,8 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using BRASATEC.Analysis.Utilities.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Analysis;
+using BRASATEC.Data.Conjoint;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

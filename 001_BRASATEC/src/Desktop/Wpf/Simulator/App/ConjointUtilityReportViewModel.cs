@@ -6,9 +6,10 @@ using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Weighting;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
@@ -32,10 +33,11 @@ using System.Windows;
 using System.IO;
 using System.Windows.Media.Imaging;
 using System.Drawing;
-using static BRASATEC.Analysis.Simulation.Conjoint.Core.UtilityHistogramInfo;
+using static BRASATEC.Analysis.Simulation.Conjoint.UtilityHistogramInfo;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using DrawingColor = System.Drawing.Color;
 using BRASATEC;
+using BRASATEC.Analysis.Simulation;
 using InfragisticsColor = Infragistics.Documents.Excel.Color;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -117,7 +119,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             private set;
         }
 
-        public IConjointExerciseSimulationInfo Exercise
+        public IConjointExerciseInfo Exercise
         {
             get;
             private set;

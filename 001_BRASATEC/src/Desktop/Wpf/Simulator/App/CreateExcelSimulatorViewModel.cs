@@ -1,5 +1,6 @@
 using Prism.Commands;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
 using System;

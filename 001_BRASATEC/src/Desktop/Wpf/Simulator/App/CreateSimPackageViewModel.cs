@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data;
 using BRASATEC.Desktop.Licensing;
 using BRASATEC.Desktop.Wpf.Application;

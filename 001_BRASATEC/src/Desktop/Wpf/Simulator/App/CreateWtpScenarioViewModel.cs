@@ -1,8 +1,9 @@
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
 using System;
@@ -10,7 +11,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using Attribute = BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute;
+using Attribute = BRASATEC.Data.Conjoint.Attribute;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -78,7 +79,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// Builds the scenario rows: one "My Product" row first, then one row per competitor, all
         /// sharing the same column template.
         /// </summary>
-        public DynamicDictionaryCollection CreateOptions(IConjointExerciseSimulationInfo exerciseInfo)
+        public DynamicDictionaryCollection CreateOptions(IConjointExerciseInfo exerciseInfo)
         {
             var attributeTable = exerciseInfo.AttributeInfo;
 

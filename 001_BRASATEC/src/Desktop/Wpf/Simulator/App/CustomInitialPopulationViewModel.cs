@@ -9,15 +9,17 @@ using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Data.VariableCoding.Core;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Files.Readers.Csv;
 using BRASATEC;
-using Attribute = BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute;
+using BRASATEC.Analysis.Simulation;
+using Attribute = BRASATEC.Data.Conjoint.Attribute;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -75,7 +77,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             CloseWindowCancelCommand = new DelegateCommand<Window>(CloseWindowCancel);
         }
 
-        internal static CustomInitialPopulationViewModel Create(IConjointExerciseSimulationInfo exercise, IConjointScenario scenario, MultikeyDictionary<int, double>[] custominitialpopulation, CultureInfo locale, bool isreadonly)
+        internal static CustomInitialPopulationViewModel Create(IConjointExerciseInfo exercise, IConjointScenario scenario, MultikeyDictionary<int, double>[] custominitialpopulation, CultureInfo locale, bool isreadonly)
         {
             // The locale is applied to CSV reading and to number parsing in validation and
             // conversion.
@@ -183,7 +185,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             return _productattpairs.Contains((product, attribute));
         }
-        public IConjointExerciseSimulationInfo Exercise { get; private set; }
+        public IConjointExerciseInfo Exercise { get; private set; }
         public IAttributeTable AttributeInfo => Exercise.AttributeInfo;
         public int SelectedIndex
         {

@@ -2,6 +2,7 @@ using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Data.Demographics;
 using BRASATEC.Desktop.Wpf.Progress;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Extensions.Core;

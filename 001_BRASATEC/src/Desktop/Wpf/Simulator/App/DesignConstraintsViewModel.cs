@@ -1,12 +1,14 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Data.VariableCoding.Core;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.AltSpecRules;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation;
 using Prism.Commands;
 using Prism.Mvvm;
 using System;
@@ -49,7 +51,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         #region Public Static Members
 
         #region Factory
-        public static DesignConstraintsViewModel Create(IConjointExerciseSimulationInfo exercise, bool isreadonly)
+        public static DesignConstraintsViewModel Create(IConjointExerciseInfo exercise, bool isreadonly)
         {
             var vm = new DesignConstraintsViewModel() { ExerciseInfo = exercise, _isReadOnly = isreadonly };
 
@@ -170,7 +172,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         #endregion Public Static Members
         #region Public Bindable Properties
-        public IConjointExerciseSimulationInfo ExerciseInfo { get; private set; }
+        public IConjointExerciseInfo ExerciseInfo { get; private set; }
 
         public void AltSpecVMDirty()
         {

@@ -4,6 +4,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 	using System.Windows;
 	using BRASATEC.Desktop.Wpf.Application;
 	using BRASATEC.Extensions.Core;
+	using BRASATEC.Analysis.Simulation.Conjoint;
 	using Prism.Mvvm;
 	using Prism.Commands;
 	using Analysis.Simulation.Conjoint.Abstractions;
@@ -93,7 +94,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 		/// Stored bounds are fractions and shown as percentages, so a stored 0.25 appears as 25;
 		/// defaults are 0 to 100.
 		/// </summary>
-		public static GraphOptionsViewModel Create(IConjointExerciseSimulationInfo exercise, ScenarioViewModel scenariovm)
+		public static GraphOptionsViewModel Create(IConjointExerciseInfo exercise, ScenarioViewModel scenariovm)
 		{
 			return new GraphOptionsViewModel
 				{
@@ -132,7 +133,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 		/// Divides by 100 to return to fractions, inverting Create; values are written in invariant
 		/// culture so they read back the same anywhere.
 		/// </summary>
-		public void ToModel(IConjointExerciseSimulationInfo exercise, ScenarioViewModel scenariovm)
+		public void ToModel(IConjointExerciseInfo exercise, ScenarioViewModel scenariovm)
 		{
 			exercise.AdditionalSettings[scenariovm.Label + ".ResultGraphMinimumValue.Auto"] = AutoMin.ToString(CultureInfo.InvariantCulture);
 			exercise.AdditionalSettings[scenariovm.Label + ".ResultGraphMinimumValue"] = (MinimumValue/100.0).ToString(CultureInfo.InvariantCulture);

@@ -1,10 +1,13 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Shared.Serialization.Binary;
+using BRASATEC.Analysis.Simulation;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,9 +22,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     /// Builds a single-exercise project from one utility file; the project acts as its own
     /// exercise, so GetExercise returns this for any label.
     /// </summary>
-    internal class HbuProjectCreator : IConjointSimulationProject, IConjointExerciseSimulationInfo
+    internal class HbuProjectCreator : IConjointProject, IConjointExerciseInfo
     {
-        public class UtilityRunManager : IConjointUtilityRunManager
+        public class UtilityRunManager : IUtilityRunManager
         {
             private readonly Dictionary<string, IConjointUtilityProvider> _runs = new Dictionary<string, IConjointUtilityProvider>();
 
@@ -116,14 +119,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // Taken from the file's provider even when an external attribute table is supplied.
             project.NoneParameter = provider.ContainsNoneParameter;
 
-            ((IConjointSimulationProject)project).AdditionalSettings["Precision"] = "1";
-            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShareRFCSettings"] = true.ToString(CultureInfo.InvariantCulture);
-            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShareSoPSettings"] = true.ToString(CultureInfo.InvariantCulture);
-            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShareExponent"] = true.ToString(CultureInfo.InvariantCulture);
-            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShareReportingObjectives"] = true.ToString(CultureInfo.InvariantCulture);
-            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShowErrorForProhibitions"] = true.ToString(CultureInfo.InvariantCulture);
-            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ExcludeProhibitionsFromSearch"] = true.ToString(CultureInfo.InvariantCulture);
-            ((IConjointExerciseSimulationInfo)project).AdditionalSettings["ShowRFCAttributeCorrelatedErrorWarning"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointProject)project).AdditionalSettings["Precision"] = "1";
+            ((IConjointExerciseInfo)project).AdditionalSettings["ShareRFCSettings"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseInfo)project).AdditionalSettings["ShareSoPSettings"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseInfo)project).AdditionalSettings["ShareExponent"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseInfo)project).AdditionalSettings["ShareReportingObjectives"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseInfo)project).AdditionalSettings["ShowErrorForProhibitions"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseInfo)project).AdditionalSettings["ExcludeProhibitionsFromSearch"] = true.ToString(CultureInfo.InvariantCulture);
+            ((IConjointExerciseInfo)project).AdditionalSettings["ShowRFCAttributeCorrelatedErrorWarning"] = true.ToString(CultureInfo.InvariantCulture);
 
             // A fresh empty demographic provider is created when none is passed.
             project.DemographicProvider = demographics ?? BasicDemographicProvider.CreateNew();
@@ -138,14 +141,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         public IList<string> ExerciseLabels { get; private set; }
 
-        public Task<IConjointExerciseSimulationInfo> GetExercise(string _, CancellationToken cancellationToken)
+        public Task<IConjointExerciseInfo> GetExercise(string _, CancellationToken cancellationToken)
         {
-            return Task.FromResult<IConjointExerciseSimulationInfo>(this);
+            return Task.FromResult<IConjointExerciseInfo>(this);
         }
 
         public string SelectedExerciseLabel { get; set; }
 
-        IDictionary<string, string> IConjointSimulationProject.AdditionalSettings { get; } = new Dictionary<string, string>();
+        IDictionary<string, string> IConjointProject.AdditionalSettings { get; } = new Dictionary<string, string>();
 
         public ISerializeBinaryInfo ResultsProvider { get; private set; }
 
@@ -183,9 +186,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         private readonly HoldoutTaskInfo _holdouttasks = new HoldoutTaskInfo();
 
-        public IConjointUtilityRunManager UtilityManager { get; set; }
+        public IUtilityRunManager UtilityManager { get; set; }
         public IList<IConjointScenario> Scenarios { get; set; }
 
-        IDictionary<string, string> IConjointExerciseSimulationInfo.AdditionalSettings { get; } = new Dictionary<string, string>();
+        IDictionary<string, string> IConjointExerciseInfo.AdditionalSettings { get; } = new Dictionary<string, string>();
     }
 }

@@ -1,6 +1,8 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +16,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     public static class HoldoutTaskConverter
     {
         public static List<IConjointScenario> Convert(
-            IConjointExerciseSimulationInfo exercise)
+            IConjointExerciseInfo exercise)
         {
             var scenarios = new List<IConjointScenario>();
 
@@ -36,7 +38,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// attribute.
         /// </summary>
         public static IConjointScenario ConvertTask(
-            IConjointExerciseSimulationInfo exercise, int[][] task, bool includenone)
+            IConjointExerciseInfo exercise, int[][] task, bool includenone)
         {
             if (task.ColumnCount() != exercise.AttributeInfo.Count)
             {
@@ -89,7 +91,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// copied.
         /// </summary>
         public static IConjointScenario ConvertTask(
-            IConjointExerciseSimulationInfo exercise, string[][] task, bool includenone)
+            IConjointExerciseInfo exercise, string[][] task, bool includenone)
         {
             if (task.ColumnCount() != exercise.AttributeInfo.Count)
             {

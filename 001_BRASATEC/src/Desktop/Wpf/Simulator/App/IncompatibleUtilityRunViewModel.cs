@@ -1,7 +1,7 @@
 using Prism.Commands;
 using System.Collections.ObjectModel;
 using Prism.Mvvm;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

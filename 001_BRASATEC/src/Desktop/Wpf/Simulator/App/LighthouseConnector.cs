@@ -1,4 +1,5 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Desktop.Application.Telemetry;
 using BRASATEC.Desktop.Licensing.LicenseManager;
 using System;
@@ -18,7 +19,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             ILicenseManager licenseManager,
             bool appMenuVisible,
             string windowtitle,
-            IConjointSimulationProject project,
+            IConjointProject project,
             ISimulatorApplicationSettings applicationSettings,
             ISimulatorConfiguration simulatorConfiguration,
             ITelemetry telemetry,

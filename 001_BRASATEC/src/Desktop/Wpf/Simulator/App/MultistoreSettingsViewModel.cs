@@ -1,4 +1,5 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Files.Readers.Csv;
 using Microsoft.Win32;
@@ -7,6 +8,7 @@ using Prism.Mvvm;
 using BRASATEC;
 using BRASATEC.Application;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,7 @@ using System.Linq;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

@@ -6,9 +6,11 @@ using System.Windows;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Application;
+using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
 using BRASATEC.Desktop.Application.Abstractions;
@@ -13,6 +14,7 @@ using BRASATEC.Desktop.Wpf.Progress;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Files.Readers.Conjoint.LegacyVal;
 using BRASATEC.Files.Readers.Csv;
+using BRASATEC.Data.Conjoint;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -110,8 +112,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // is absent or incompatible, the import fails.
                 List<int> attributesWithoutLabelValues = new List<int>();
                 for (int i = 0; i < attributeModel.Count; i++) {
-                    if(attributeModel.AttributeCodingMethods[i] == BRASATEC.Data.Conjoint.Attributes.Abstractions.AttributeCodingMethod.ANA ||
-                        (attributeModel.AttributeCodingMethods[i] == BRASATEC.Data.Conjoint.Attributes.Abstractions.AttributeCodingMethod.NONE && attributeModel[i].Count == 0)) {
+                    if(attributeModel.AttributeCodingMethods[i] == BRASATEC.Data.Conjoint.AttributeCodingMethod.ANA ||
+                        (attributeModel.AttributeCodingMethods[i] == BRASATEC.Data.Conjoint.AttributeCodingMethod.NONE && attributeModel[i].Count == 0)) {
 
                         attributesWithoutLabelValues.Add(i);
                     }
@@ -158,8 +160,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             if (attributesWithoutLabelValues.Contains (i)) {
                                 double min = levelValuesFileReader.LevelValues[i].Min ();
                                 double max = levelValuesFileReader.LevelValues[i].Max ();
-                                attributeModel[i].Add (new BRASATEC.Data.Conjoint.Attributes.Abstractions.AttributeLevel (min.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), min));
-                                attributeModel[i].Add (new BRASATEC.Data.Conjoint.Attributes.Abstractions.AttributeLevel (max.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), max));
+                                attributeModel[i].Add (new BRASATEC.Data.Conjoint.AttributeLevel (min.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), min));
+                                attributeModel[i].Add (new BRASATEC.Data.Conjoint.AttributeLevel (max.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), max));
                             } else {
                                 // Level values are matched to existing levels by position, which
                                 // the count check above guarantees is in range.
@@ -284,7 +286,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
         }
 
-        public BRASATEC.Data.Conjoint.Attributes.Abstractions.IAttributeModel CSVAttributeModel {
+        public BRASATEC.Data.Conjoint.IAttributeModel CSVAttributeModel {
             get {
                 // Throws if no CSV model has been created yet, so this should only be bound once a
                 // CSV file is being imported.

@@ -1,4 +1,5 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 

@@ -1,7 +1,7 @@
 using Spire.Presentation;
 using Spire.Presentation.Charts;
 using BRASATEC.Analysis.Segmentation;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
@@ -15,13 +15,14 @@ using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Weighting;
 using System.Drawing;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Providers;
-using BRASATEC.Data.Conjoint.Attributes.Core;
+using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -70,7 +71,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// Each result in scenarioresults is keyed by the scenario name. That key is also the slide
         /// title, and section 9 uses it to look up the base case label.
         /// </summary>
-        public static async Task<Spire.Presentation.Presentation> CreateAsync(IConjointExerciseSimulationInfo exercise, IDemographicProvider demographics, string utilityrun, Dictionary<string, PowerPointReportItem> scenarioresults, PowerPointReportSettingsViewModel settingsvm)
+        public static async Task<Spire.Presentation.Presentation> CreateAsync(IConjointExerciseInfo exercise, IDemographicProvider demographics, string utilityrun, Dictionary<string, PowerPointReportItem> scenarioresults, PowerPointReportSettingsViewModel settingsvm)
         {
             // This flag is static, so it must be reset on every call. If it kept the value from
             // the last report, the first section would append a slide after the empty slide a new

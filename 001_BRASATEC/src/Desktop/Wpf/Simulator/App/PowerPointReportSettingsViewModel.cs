@@ -1,6 +1,7 @@
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Data.Abstractions;
 using BRASATEC.Data.Demographics.Abstractions;
@@ -87,7 +88,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// <summary>
         /// Fills the segment and weight options from the current Project's demographic variables.
         /// </summary>
-        private void LoadSegmentAndWeightInfo(IConjointSimulationProject project)
+        private void LoadSegmentAndWeightInfo(IConjointProject project)
         {
             // Both collections are always recreated, so they are empty rather than null when the
             // project has no demographic variables.

@@ -5,13 +5,15 @@ using System.Linq;
 using System.Windows;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core.Attributes.Simulation.RealWorld;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Application;
+using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -28,7 +30,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             BasePrice = 10
         }
 
-        private readonly IConjointExerciseSimulationInfo _exercise;
+        private readonly IConjointExerciseInfo _exercise;
 
         private string _label;
         private PricingTableVMType _type;
@@ -37,7 +39,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         private DynamicDictionaryCollection _tuplerows;
         private bool _isdirty;
 
-        private PricingInfoTableViewModel(PricingInfoViewModel pricinginfovm, IConjointExerciseSimulationInfo exercise)
+        private PricingInfoTableViewModel(PricingInfoViewModel pricinginfovm, IConjointExerciseInfo exercise)
         {
             _exercise = exercise;
             _label = string.Empty;
@@ -48,7 +50,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// A price attribute of -1 means a cost table; any other value makes an incremental price
         /// table for that attribute.
         /// </summary>
-        public static PricingInfoTableViewModel CreateNew(PricingInfoViewModel pricinginfovm, IConjointExerciseSimulationInfo exercise, string label, int priceattribute, int[] participatingattindices)
+        public static PricingInfoTableViewModel CreateNew(PricingInfoViewModel pricinginfovm, IConjointExerciseInfo exercise, string label, int priceattribute, int[] participatingattindices)
         {
             var vm = new PricingInfoTableViewModel(pricinginfovm, exercise)
             {
@@ -125,7 +127,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// <para>This gets all of the attributes that are conditional under alternative specific rules.</para>
         /// <para>The rules are 1 based; the returned indices are 0 based.</para>
         /// </summary>
-        private static int[] GetAltSpecConditionalAttributes(IConjointExerciseSimulationInfo exercise)
+        private static int[] GetAltSpecConditionalAttributes(IConjointExerciseInfo exercise)
         {
             var levelset = new HashSet<int>();
             // Both the read-only and the editable constraint sets are merged; the HashSet removes
@@ -155,7 +157,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             return levelset.Select(x => x - 1).OrderBy(x => x).ToArray();
         }
 
-        public static PricingInfoTableViewModel FromModel(PricingTable table, PricingInfoViewModel pricinginfovm, IConjointExerciseSimulationInfo exercise)
+        public static PricingInfoTableViewModel FromModel(PricingTable table, PricingInfoViewModel pricinginfovm, IConjointExerciseInfo exercise)
         {
             PricingInfoTableViewModel vm = new PricingInfoTableViewModel(pricinginfovm, exercise)
             {
@@ -223,7 +225,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// A base price table has one row per level of a single attribute, prefilled with the
         /// level's own value; no change handler is attached, so edits here never set IsDirty.
         /// </summary>
-        internal static PricingInfoTableViewModel CreateBasePrice(PricingInfoViewModel pricinginfovm, IConjointExerciseSimulationInfo exercise, int att)
+        internal static PricingInfoTableViewModel CreateBasePrice(PricingInfoViewModel pricinginfovm, IConjointExerciseInfo exercise, int att)
         {
             var vm = new PricingInfoTableViewModel(pricinginfovm, exercise);
             var label = exercise.AttributeInfo[att].Label;

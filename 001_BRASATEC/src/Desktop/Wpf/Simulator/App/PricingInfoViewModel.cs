@@ -6,14 +6,16 @@ using Infragistics.Windows.Ribbon;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.BoxPlots.Views;
 using BRASATEC.Desktop.Wpf.Simulator.App.Models;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Application;
+using BRASATEC.Analysis.Simulation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -23,7 +25,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using UIServices = BRASATEC.Desktop.Wpf.Application.UIServices;
-using PricingInfoModel = BRASATEC.Analysis.Simulation.Conjoint.Core.PricingInfo;
+using PricingInfoModel = BRASATEC.Analysis.Simulation.PricingInfo;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -70,7 +72,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// incremental and cost tables, then the reserved market size, the price checker row and
         /// the user variables.
         /// </summary>
-        internal static PricingInfoViewModel Create(IConjointExerciseSimulationInfo exercise, CultureInfo locale, bool isreadonly)
+        internal static PricingInfoViewModel Create(IConjointExerciseInfo exercise, CultureInfo locale, bool isreadonly)
         {
             var vm = new PricingInfoViewModel
             {
@@ -318,7 +320,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             return printinfo;
         }
 
-        private static int[] GetAltSpecConditionalAttributes(IConjointExerciseSimulationInfo exercise)
+        private static int[] GetAltSpecConditionalAttributes(IConjointExerciseInfo exercise)
         {
             var results = new HashSet<int>();
 
@@ -354,7 +356,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         }
 
         public int SelectedTabIndex { get; set; }
-        public IConjointExerciseSimulationInfo ExerciseInfo { get; private set; }
+        public IConjointExerciseInfo ExerciseInfo { get; private set; }
 
         #region Attribute Data
 

@@ -11,6 +11,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using Microsoft.Win32;
 
     using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+    using BRASATEC.Analysis.Simulation.Conjoint;
 
     using Prism.Commands;
     using Prism.Mvvm;

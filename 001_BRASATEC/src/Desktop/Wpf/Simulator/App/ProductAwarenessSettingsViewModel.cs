@@ -10,6 +10,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using Prism.Commands;
     using Prism.Mvvm;
     using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+    using BRASATEC.Analysis.Simulation.Conjoint;
     using BRASATEC.Desktop.Wpf.Application;
     using BRASATEC.Extensions.Core;
     using BRASATEC.Shared.Serialization.Binary;
@@ -35,7 +36,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         #region Private Fields
 
         private ScenarioViewModel _scenariovm;
-        private IConjointExerciseSimulationInfo _exercise;
+        private IConjointExerciseInfo _exercise;
 
         private UniqueLabelManager _labelmanager;
 
@@ -89,7 +90,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         }
 
         //factory method
-        public static ProductAwarenessSettingsViewModel Create(IConjointExerciseSimulationInfo exercise, ScenarioViewModel scenariovm, bool isreadonly)
+        public static ProductAwarenessSettingsViewModel Create(IConjointExerciseInfo exercise, ScenarioViewModel scenariovm, bool isreadonly)
         {
             //construct vm
             var viewmodel = new ProductAwarenessSettingsViewModel()

@@ -30,8 +30,9 @@ using System.Reflection;
 using System.Security.Policy;
 
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Demographics.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 
 using BRASATEC.Files.Writers.Conjoint.LegacyHbu;
@@ -39,6 +40,7 @@ using BRASATEC.Files.Readers.Conjoint.LegacyVal;
 using BRASATEC.Files.Readers.Csv;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Application;

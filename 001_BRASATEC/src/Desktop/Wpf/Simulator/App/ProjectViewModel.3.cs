@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
@@ -27,7 +28,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             #region Project Data
 
             #region Project File
-            internal IConjointSimulationProject Project
+            internal IConjointProject Project
             {
                 get => _project;
                 set
@@ -113,7 +114,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // attempt save from lightweight simulator to external app
                         foreach (string exLabel in Project.ExerciseLabels)
                         {
-                            IConjointExerciseSimulationInfo oExInfo = await Project.GetExercise(exLabel, CancellationToken.None);
+                            IConjointExerciseInfo oExInfo = await Project.GetExercise(exLabel, CancellationToken.None);
 
                             if (oExInfo != null)
                             {
@@ -468,7 +469,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             /// </summary>
             public ObservableCollection<string> ExerciseLabels => Project == null ? null : new ObservableCollection<string>(Project.ExerciseLabels);
 
-            public IConjointExerciseSimulationInfo Exercise { get => _exercise; private set => SetProperty(ref _exercise, value); }
+            public IConjointExerciseInfo Exercise { get => _exercise; private set => SetProperty(ref _exercise, value); }
 
             public string SelectedExerciseLabel
             {

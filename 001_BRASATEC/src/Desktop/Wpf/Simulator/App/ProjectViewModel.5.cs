@@ -3,11 +3,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using Prism.Commands;
     using Prism.Mvvm;
     using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+    using BRASATEC.Analysis.Simulation.Conjoint;
     using BRASATEC.Analysis.Simulation.Conjoint.Core;
-    using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+    using BRASATEC.Data.Conjoint;
     using BRASATEC.Desktop.Application.Abstractions;
     using BRASATEC.Application;
     using BRASATEC.Desktop.Wpf.Application;
+    using BRASATEC.Analysis.Simulation;
 
     using System;
     using System.IO;

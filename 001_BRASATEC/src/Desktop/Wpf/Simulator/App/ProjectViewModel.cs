@@ -16,9 +16,9 @@ using Prism.Events;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Eval.ConjointSimulations;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Core;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Data.Conjoint.Demographic.Abstractions;
 using BRASATEC.Data.Conjoint.Demographic.Core;
@@ -36,7 +36,7 @@ using BRASATEC.Desktop.Wpf.Simulator.App.Licensing;
 using BRASATEC.Desktop.Wpf.Simulator.App.Properties;
 using BRASATEC.Desktop.Wpf.Simulator.App.ValueObjects;
 using BRASATEC.Extensions.Core;
-using Attribute = BRASATEC.Data.Conjoint.Attributes.Abstractions.Attribute;
+using Attribute = BRASATEC.Data.Conjoint.Attribute;
 using Color = System.Windows.Media.Color;
 using GalleryItem = Infragistics.Windows.Ribbon.GalleryItem;
 using MessageBox = System.Windows.MessageBox;
@@ -55,10 +55,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 		private string _windowtitle = DefaultWindowTitle;
 		private int _projectdataselectedtabidx;
 		private bool _recentprojectloadinprogress;
-		private IConjointSimulationProject _project;
+		private IConjointProject _project;
 		private bool _isdirty;
 		private DemographicsViewModel _demographicsvm;
-		private IConjointExerciseSimulationInfo _exercise;
+		private IConjointExerciseInfo _exercise;
 		private string _selectedExerciseLabel;
 		private ScenarioViewModel _selectedscenario;
 		private ObservableCollection<GalleryItem> _confidenceintervallevels;
@@ -257,13 +257,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
 
 		/// <summary>
-		/// Creates a new ProjectViewModel from an instance of <see cref="IConjointSimulationProject"/>
+		/// Creates a new ProjectViewModel from an instance of <see cref="IConjointProject"/>
 		/// </summary>
 		/// <param name="appMenuVisible">Whether or not the Application Menu button should be visible on the ribbon.</param>
 		/// <param name="windowTitle">The title of the window.</param>
 		/// <param name="project">An instance of a project.</param>
 		/// <returns></returns>
-		public static ProjectViewModel CreateFromInterface(bool appMenuVisible, string windowTitle, IConjointSimulationProject project, IUserInteraction userInteraction = null)
+		public static ProjectViewModel CreateFromInterface(bool appMenuVisible, string windowTitle, IConjointProject project, IUserInteraction userInteraction = null)
 		{
 			// A project must contain at least one exercise, because the selected label falls back
 			// to the first one below.

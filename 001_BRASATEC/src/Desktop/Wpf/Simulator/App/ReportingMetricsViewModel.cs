@@ -6,6 +6,7 @@ using System.Windows;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;

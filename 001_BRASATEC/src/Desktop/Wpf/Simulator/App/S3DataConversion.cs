@@ -4,13 +4,16 @@ using System.Linq;
 using BRASATEC;
 using BRASATEC.Extensions.Core;
 using System.Xml.Serialization;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using System.Xml;
 using System.Xml.Schema;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
+using BRASATEC.Data;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

@@ -2,7 +2,7 @@ using Prism.Mvvm;
 using BRASATEC.Analysis.Mathematics;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Core;
 using BRASATEC.Extensions.Core;

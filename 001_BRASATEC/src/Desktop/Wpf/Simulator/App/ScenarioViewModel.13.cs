@@ -4,7 +4,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
     using BRASATEC.Analysis.Simulation.Conjoint.Core;
     using BRASATEC.Analysis.Utilities.Abstractions;
-    using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+    using BRASATEC.Analysis;
+    using BRASATEC.Data.Conjoint;
     using BRASATEC.Desktop.Wpf.Extensions;
     using BRASATEC.Extensions.Core;
     using BRASATEC.Analysis.Simulation.Conjoint;

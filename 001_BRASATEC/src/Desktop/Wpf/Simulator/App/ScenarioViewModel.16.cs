@@ -3,11 +3,13 @@ using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Analysis;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
+using BRASATEC.Analysis.Simulation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -238,12 +240,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // appears only when a limit was set and fewer results came back than requested.
                 if (Settings.SearchSettings.LimitResults && results.Count() < Settings.SearchSettings.SetsToReport)
                 {
-                    if (Settings.SearchSettings.SearchAlgorithm == Analysis.Simulation.Conjoint.Abstractions.SearchAlgorithm.Explode)
+                    if (Settings.SearchSettings.SearchAlgorithm == Analysis.Simulation.Conjoint.SearchAlgorithm.Explode)
                     {
                         report.Write("Note: the number of requested solutions exceeded the total possible combinations.  All feasible results are displayed.");
                         report.LineFeed(2);
                     }
-                    else if (Settings.SearchSettings.SearchAlgorithm == Analysis.Simulation.Conjoint.Abstractions.SearchAlgorithm.GeneticAlgorithm)
+                    else if (Settings.SearchSettings.SearchAlgorithm == Analysis.Simulation.Conjoint.SearchAlgorithm.GeneticAlgorithm)
                     {
                         report.Write("Note: the number of requested solutions exceeded the population size.  The results for the population in the final generation are displayed.");
                         report.LineFeed(2);

@@ -14,6 +14,8 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Simulation.Conjoint.Core.SearchResultList;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
+using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -25,7 +27,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// showing values and then standard errors. Every row must write the same number of cells
         /// as its header, so the shown cell-count rules hold for every branch.
         /// </summary>
-        private void GenerateGridSearchReport(IReportGrid report, IConjointScenario scenario, BRASATEC.Data.Conjoint.Attributes.Abstractions.IAttributeTable attinfo, UtilityType utilityType)
+        private void GenerateGridSearchReport(IReportGrid report, IConjointScenario scenario, BRASATEC.Data.Conjoint.IAttributeTable attinfo, UtilityType utilityType)
         {
             var mainlabels = SimulationResult.MainReportLabels.ToArray();
             var segmentcount = SimulationResult.SegmentLabels.Count();

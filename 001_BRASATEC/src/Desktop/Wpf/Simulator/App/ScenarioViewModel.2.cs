@@ -12,9 +12,10 @@ using Application_ = BRASATEC.Desktop.Wpf.Application;
 using Analysis_ = BRASATEC.Analysis.Simulation.Conjoint;
 using Attributes_ = BRASATEC.Data.Conjoint.Attributes;
 using System.Globalization;
-using BRASATEC.Data.Conjoint.Attributes;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
 using BRASATEC.Desktop.Wpf.Data.CSVUtilities;
+using BRASATEC.Analysis.Simulation.Conjoint;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -56,7 +57,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
 
                 // Any other simulation method opens no dialog, and nothing is changed.
-                if (SelectedSimulationMethod == Analysis_::Abstractions.SimulationMethod.RandomizedFirstChoice)
+                if (SelectedSimulationMethod == Analysis_::SimulationMethod.RandomizedFirstChoice)
                 {
                     // The sharing and warning flags are stored per exercise, not per scenario.
                     // Both default to true when the key is absent.
@@ -89,7 +90,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                     }
                 }
-                else if (SelectedSimulationMethod == Analysis_::Abstractions.SimulationMethod.SoP)
+                else if (SelectedSimulationMethod == Analysis_::SimulationMethod.SoP)
                 {
                     // Only UseProductLimit and ProductLimit are copied back from this dialog. Any
                     // other SoP setting keeps its current value.
@@ -126,7 +127,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// Setting the same algorithm again does nothing: no change notification is raised and the
         /// scenario is not marked dirty.
         /// </summary>
-        public Analysis_::Abstractions.SearchAlgorithm SelectedSearchAlgorithm
+        public Analysis_::SearchAlgorithm SelectedSearchAlgorithm
         {
             get
             {
@@ -175,7 +176,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // The scenario is built once before branching, because the willingness-to-pay and
                 // general dialogs both need its product options.
                 ConjointScenario scenario = this.ToScenario(this.AttributeInfo, false);
-                if (SelectedSearchAlgorithm == BRASATEC.Analysis.Simulation.Conjoint.Abstractions.SearchAlgorithm.Sensitivity)
+                if (SelectedSearchAlgorithm == BRASATEC.Analysis.Simulation.Conjoint.SearchAlgorithm.Sensitivity)
                 {
                     SensitivitySettingsViewModel sensitivitySettingsViewModel = SensitivitySettingsViewModel.Create(Settings.SearchSettings, searchmethodReadyOnly);
                     Application_::WindowViewLoadService.ShowWindow(sensitivitySettingsViewModel, true, wapObject.Window);
@@ -185,7 +186,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         IsDirty |= sensitivitySettingsViewModel.IsDirty;
                     }
                 }
-                else if (SelectedSearchAlgorithm == BRASATEC.Analysis.Simulation.Conjoint.Abstractions.SearchAlgorithm.WillingnessToPay)
+                else if (SelectedSearchAlgorithm == BRASATEC.Analysis.Simulation.Conjoint.SearchAlgorithm.WillingnessToPay)
                 {
                     // Willingness to pay needs a price attribute. If there is none, the user may
                     // jump to the attribute window, and this dialog is not opened in either case.
@@ -730,7 +731,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// The previous result is disposed before the new one is stored, so nothing may keep using
         /// an old result after it has been replaced.
         /// </summary>
-        public Analysis_::Core.SimulationResult SimulationResult
+        public Analysis_::SimulationResult SimulationResult
         {
             get
             {

@@ -6,9 +6,10 @@ using System.Linq;
 using Prism.Mvvm;
 
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
@@ -76,7 +77,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 
 			return true;
 		}
-		private double CalculateSampleSize(BRASATEC.Analysis.Simulation.Conjoint.Core.ScenarioOptionValue[][] optionvalues) {
+		private double CalculateSampleSize(BRASATEC.Analysis.Simulation.ScenarioOptionValue[][] optionvalues) {
 			var samplesize = 1d;
 			foreach (var optionvalue in optionvalues) {
 				foreach (var val in optionvalue) {
@@ -89,7 +90,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 			return samplesize;
 		}
 
-		void IdentifyDuplicate(int i, BRASATEC.Analysis.Simulation.Conjoint.Core.ScenarioOptionValue[][] optionvalues, ConcurrentBag<string> duplicatewarnings) {
+		void IdentifyDuplicate(int i, BRASATEC.Analysis.Simulation.ScenarioOptionValue[][] optionvalues, ConcurrentBag<string> duplicatewarnings) {
 			var o1 = optionvalues[i];
 			// Only fully fixed products are compared here; any product containing a range is
 			// handled by IdentifyDuplicateWithRanges instead.
@@ -114,7 +115,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 			}
 		}
 
-		void IdentifyDuplicateWithRanges(int i, BRASATEC.Analysis.Simulation.Conjoint.Core.ScenarioOptionValue[][] optionvalues, ConcurrentBag<string> duplicatewarnings) {
+		void IdentifyDuplicateWithRanges(int i, BRASATEC.Analysis.Simulation.ScenarioOptionValue[][] optionvalues, ConcurrentBag<string> duplicatewarnings) {
 			var o1 = optionvalues[i];
 			if (o1.Any(v => v.IsRange)) {
 				for (var j = i + 1; j < optionvalues.Length; j++) {

@@ -6,6 +6,7 @@ using Infragistics.Documents.Excel;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.AltSpecRules;
 using BRASATEC.Desktop.Wpf.BoxPlots;

@@ -11,7 +11,7 @@ using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Simulation.Conjoint.SimulationScenarioHelpers;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Data.Conjoint.Attributes.Core.Writers;
 using BRASATEC.Desktop.Licensing.Core.Exceptions;
@@ -22,7 +22,8 @@ using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Application;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using static BRASATEC.Analysis.Simulation.Conjoint.Core.ScenarioOptionExtensions;
+using BRASATEC.Analysis.Simulation;
+using static BRASATEC.Analysis.Simulation.Conjoint.ScenarioOptionExtensions;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

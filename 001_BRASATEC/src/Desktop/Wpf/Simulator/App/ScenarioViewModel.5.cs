@@ -8,13 +8,15 @@ using Prism.Mvvm;
 using System.Threading.Tasks;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Weighting;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Application;
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
 using BRASATEC.Desktop.Wpf.Progress;
@@ -31,6 +33,7 @@ using BRASATEC;
 using System.Collections;
 using System.Globalization;
 using BRASATEC.Extensions.Core;
+using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

@@ -4,6 +4,7 @@ using System.Windows.Media;
 
 using BRASATEC.Analysis.Mathematics;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 
@@ -14,7 +15,7 @@ using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using Prism.Mvvm;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

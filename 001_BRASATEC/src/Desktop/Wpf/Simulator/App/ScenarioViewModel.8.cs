@@ -6,11 +6,12 @@ using BRASATEC.Analysis.Mathematics.Statistics;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
+using BRASATEC.Analysis.Simulation;
 
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App

@@ -7,14 +7,16 @@ using Infragistics.Documents.Excel;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.Data.Segmentation;
 using BRASATEC.Desktop.Wpf.Progress;
 using BRASATEC.Extensions.Core;
 using BRASATEC;
+using BRASATEC.Analysis.Simulation;
 
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -27,7 +29,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         private string _label = string.Empty;
 
 
-        private IConjointSimulationProject _project;
+        private IConjointProject _project;
         private IDemographicProvider _demographicProvider;
         private ISimulatorPermissions _permissionsManager;
 
@@ -102,7 +104,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             SimulationResult = null;
         }
 
-        public static ScenarioViewModel FromScenario(IConjointScenario scenario, IConjointSimulationProject project, IConjointExerciseSimulationInfo exercise, IDemographicProvider demographics, ISimulatorPermissions permissions,
+        public static ScenarioViewModel FromScenario(IConjointScenario scenario, IConjointProject project, IConjointExerciseInfo exercise, IDemographicProvider demographics, ISimulatorPermissions permissions,
             EventHandler dirtychanged, EventHandler simulatingchanged)
         {
             var vm = CreateNew(project, exercise, demographics, permissions);
@@ -416,7 +418,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         public bool DirtySinceSimulation { get; private set; }
 
-        public IConjointExerciseSimulationInfo Exercise { get; private set; }
+        public IConjointExerciseInfo Exercise { get; private set; }
 
         public IAttributeTable AttributeInfo => Exercise?.AttributeInfo;
 

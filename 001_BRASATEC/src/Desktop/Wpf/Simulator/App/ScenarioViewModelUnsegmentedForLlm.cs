@@ -1,6 +1,6 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using System;
@@ -11,6 +11,7 @@ using BRASATEC.Analysis.Mathematics.Statistics;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

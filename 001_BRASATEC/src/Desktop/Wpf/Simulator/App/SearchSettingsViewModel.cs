@@ -7,11 +7,13 @@ using System.Windows;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
 using BRASATEC;
+using BRASATEC.Analysis.Simulation;
 
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -19,7 +21,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
   internal class SearchSettingsViewModel : BindableBase, IPersistUIStateInfo
   {
     private bool _isreadonly;
-    private IConjointExerciseSimulationInfo _exercise;
+    private IConjointExerciseInfo _exercise;
     private IConjointScenario _scenario;
     private MultikeyDictionary<int, double>[] _custominitialpopulation;
     private CultureInfo _locale = CultureInfo.InvariantCulture;
@@ -67,7 +69,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     /// Builds the dialog state from the scenario's current search settings; nothing is written back
     /// until ToModel is called.
     /// </summary>
-    public static SearchSettingsViewModel Create(IConjointExerciseSimulationInfo exercise, IConjointScenario scenario, CultureInfo locale, bool isreadonly)
+    public static SearchSettingsViewModel Create(IConjointExerciseInfo exercise, IConjointScenario scenario, CultureInfo locale, bool isreadonly)
     {
       SearchSettingsViewModel vm = new SearchSettingsViewModel()
       {

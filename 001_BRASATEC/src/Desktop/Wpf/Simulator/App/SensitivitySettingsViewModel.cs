@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Extensions.Core;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App

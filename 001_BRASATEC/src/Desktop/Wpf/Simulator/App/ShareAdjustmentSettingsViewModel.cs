@@ -2,11 +2,14 @@ using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Weighting;
 using BRASATEC.Desktop.Application;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.Data.CSVUtilities;
+using BRASATEC.Analysis.Simulation;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -18,7 +21,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     internal class ShareAdjustmentSettingsViewModel : BindableBase
     {
         private IConjointScenario _scenario;
-        private IConjointExerciseSimulationInfo _exercise;
+        private IConjointExerciseInfo _exercise;
         private IRespondentWeightingProvider _weightprovider;
 
         private bool _isreadonly;
@@ -189,7 +192,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             SolveShareAdjustmentsCommand = new DelegateCommand<Window>(SolveShareAdjustmentsAsync);
         }
 
-        public static ShareAdjustmentSettingsViewModel Create(IConjointScenario scenario, IConjointExerciseSimulationInfo exercise, IRespondentWeightingProvider weightprovider, string selectedutilityrun, bool isreadonly)
+        public static ShareAdjustmentSettingsViewModel Create(IConjointScenario scenario, IConjointExerciseInfo exercise, IRespondentWeightingProvider weightprovider, string selectedutilityrun, bool isreadonly)
         {
             ShareAdjustmentSettingsViewModel vm = new ShareAdjustmentSettingsViewModel
             {

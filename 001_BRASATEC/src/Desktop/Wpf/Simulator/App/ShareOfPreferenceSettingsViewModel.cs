@@ -3,6 +3,7 @@ using System.Windows;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App

@@ -1,3 +1,4 @@
+using BRASATEC.Analysis.Simulation.Conjoint;
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
     /// <summary>

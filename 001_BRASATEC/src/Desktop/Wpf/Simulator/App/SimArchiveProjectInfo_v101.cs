@@ -1,4 +1,5 @@
 using System.Linq;
+using BRASATEC.Analysis.Simulation.Conjoint;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

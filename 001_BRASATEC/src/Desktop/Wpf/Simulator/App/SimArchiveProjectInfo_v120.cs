@@ -1,5 +1,7 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
+using BRASATEC.Analysis.Simulation;
 using System.Linq;
 using System.Windows.Media;
 

@@ -1,6 +1,8 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC;
+using BRASATEC.Analysis.Simulation;
 using System.Linq;
 using System.Windows.Media;
 

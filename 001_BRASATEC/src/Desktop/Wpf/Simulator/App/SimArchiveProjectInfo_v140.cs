@@ -1,7 +1,9 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Application;
 using BRASATEC;
+using BRASATEC.Analysis.Simulation;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;

@@ -1,6 +1,8 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC;
+using BRASATEC.Analysis.Simulation;
 using System.Linq;
 using System.Windows.Media;
 
@@ -70,7 +72,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			public string Label { get; set; }
 			public SerializableAttributeTable AttributeInfo { get; set; }
 			public bool NoneParameter { get; set; }
-			public Analysis.Simulation.Conjoint.Abstractions.ConditionalPriceInfo ConditionalPriceInfo { get; set; }
+			public Analysis.Simulation.Conjoint.ConditionalPriceInfo ConditionalPriceInfo { get; set; }
 			public PricingInfo PricingInfo { get; set; }
 			public HoldoutTaskInfo HoldoutTasks { get; set; }
 			public DesignConstraintInfo DesignConstraints { get; set; }
@@ -93,7 +95,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				{
 					SelectedUtilityRun = source.SelectedUtilityRun,
 					AttributeInfo = source.AttributeInfo,
-					ConditionalPriceInfo = (Analysis.Simulation.Conjoint.Abstractions.ConditionalPriceInfo)source.ConditionalPriceInfo,
+					ConditionalPriceInfo = (Analysis.Simulation.Conjoint.ConditionalPriceInfo)source.ConditionalPriceInfo,
 					PricingInfo = source.PricingInfo,
 					HoldoutTasks = (HoldoutTaskInfo)source.HoldoutTasks,
 					Label = source.Label,

@@ -1,4 +1,5 @@
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {

@@ -1,8 +1,10 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Providers.Aggregate.Binary;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Binary;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Data;
@@ -12,6 +14,7 @@ using BRASATEC.Files.Archive;
 using BRASATEC.Shared.Serialization.Binary;
 using BRASATEC;
 using BRASATEC.Application;
+using BRASATEC.Analysis.Simulation;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -25,7 +28,7 @@ using System.Windows.Media.Imaging;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
-    internal class SimulatorArchive : IConjointSimulationProject, IDisposable
+    internal class SimulatorArchive : IConjointProject, IDisposable
     {
         public SimulatorPermissionsManager Permissions { get; set; }
 
@@ -74,7 +77,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// Writes a new archive from any project, keeping only the exercises, utility runs and
         /// scenarios named in the optional filters. A null filter keeps everything.
         /// </summary>
-        public static async Task CreateAsync(string strFile, IConjointSimulationProject project, IEnumerable<string> exercisefilter = null, IEnumerable<string> utilitiesfilter = null, IEnumerable<string> scenariosfilter = null, ISimulatorPermissions permissions = null, BitmapImage brandimage = null, Color? brandcolor = null, Desktop.Licensing.LicenseManager.ILicenseManager licenseManager = null)
+        public static async Task CreateAsync(string strFile, IConjointProject project, IEnumerable<string> exercisefilter = null, IEnumerable<string> utilitiesfilter = null, IEnumerable<string> scenariosfilter = null, ISimulatorPermissions permissions = null, BitmapImage brandimage = null, Color? brandcolor = null, Desktop.Licensing.LicenseManager.ILicenseManager licenseManager = null)
         {
             // This one manager is shared across every exercise, so run file names stay unique
             // across the whole archive and not just within one exercise.
@@ -148,7 +151,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     if (exercise.ConditionalPriceInfo != null)
                         exerciseinfo.ConditionalPriceInfo.AddRange(exercise.ConditionalPriceInfo);
 
-                    exerciseinfo.PricingInfo = new BRASATEC.Analysis.Simulation.Conjoint.Core.PricingInfo(exercise.PricingInfo);
+                    exerciseinfo.PricingInfo = new BRASATEC.Analysis.Simulation.PricingInfo(exercise.PricingInfo);
 
                     exerciseinfo.HoldoutTasks = new BRASATEC.Analysis.Simulation.Conjoint.Core.HoldoutTaskInfo();
                     if (exercise.ReadOnlyHoldoutTaskInfo != null)
@@ -160,7 +163,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // The Enforce, Minimum and Maximum values from the editable set overwrite the
                     // read-only ones, and an editable null-level entry replaces a read-only entry
                     // for the same attribute index.
-                    exerciseinfo.DesignConstraints = new BRASATEC.Analysis.Simulation.Conjoint.Core.DesignConstraintInfo();
+                    exerciseinfo.DesignConstraints = new BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo();
                     if (exercise.ReadOnlyDesignConstraintInfo != null)
                     {
                         exerciseinfo.DesignConstraints.AlternativeSpecificRuleInfo.AddRange(exercise.ReadOnlyDesignConstraintInfo.AlternativeSpecificRuleInfo);
@@ -428,7 +431,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             _archive.Save();
         }
 
-        #region IConjointSimulationProject Members
+        #region IConjointProject Members
 
         public string ProjectLabel { get; set; }
 
@@ -440,17 +443,17 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// </summary>
         public IList<string> ExerciseLabels => _exercises.Keys.ToArray();
 
-        public Task<IConjointExerciseSimulationInfo> GetExercise(string exerciseLabel, CancellationToken cancellationToken)
+        public Task<IConjointExerciseInfo> GetExercise(string exerciseLabel, CancellationToken cancellationToken)
         {
             // An unknown label throws KeyNotFoundException from the dictionary indexer.
-            return Task.FromResult<IConjointExerciseSimulationInfo>(_exercises[exerciseLabel]);
+            return Task.FromResult<IConjointExerciseInfo>(_exercises[exerciseLabel]);
         }
 
         public string SelectedExerciseLabel { get; set; }
 
         public ISerializeBinaryInfo ResultsProvider { get; private set; }
 
-        #endregion IConjointSimulationProject Members
+        #endregion IConjointProject Members
 
         #region IDisposable Members
 
@@ -483,7 +486,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// An exercise read from the archive. It has no read-only layer, because the read-only
         /// properties always return null. Saving it back therefore stores only the editable parts.
         /// </summary>
-        private class ExerciseSource : IConjointExerciseSimulationInfo, IDisposable
+        private class ExerciseSource : IConjointExerciseInfo, IDisposable
         {
             private SimArchiveProjectInfo_v150.SimArchiveExerciseInfo _info;
             public string ExerciseLabel { get; set; }
@@ -515,7 +518,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             public IHoldoutTaskInfo HoldoutTaskInfo { get; set; }
 
-            public IConjointUtilityRunManager UtilityManager { get; set; }
+            public IUtilityRunManager UtilityManager { get; set; }
 
             public IList<IConjointScenario> Scenarios { get; set; }
 
@@ -585,7 +588,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (ConditionalPriceInfo != null)
                     exinfo.ConditionalPriceInfo.AddRange(ConditionalPriceInfo);
 
-                exinfo.PricingInfo = new BRASATEC.Analysis.Simulation.Conjoint.Core.PricingInfo(PricingInfo);
+                exinfo.PricingInfo = new BRASATEC.Analysis.Simulation.PricingInfo(PricingInfo);
 
                 exinfo.HoldoutTasks = new BRASATEC.Analysis.Simulation.Conjoint.Core.HoldoutTaskInfo();
                 if (ReadOnlyHoldoutTaskInfo != null)
@@ -593,7 +596,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (HoldoutTaskInfo != null)
                     exinfo.HoldoutTasks.AddRange(HoldoutTaskInfo);
 
-                exinfo.DesignConstraints = new BRASATEC.Analysis.Simulation.Conjoint.Core.DesignConstraintInfo();
+                exinfo.DesignConstraints = new BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo();
                 if (ReadOnlyDesignConstraintInfo != null)
                 {
                     exinfo.DesignConstraints.AlternativeSpecificRuleInfo.AddRange(ReadOnlyDesignConstraintInfo.AlternativeSpecificRuleInfo);
@@ -653,7 +656,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// Keeps utility run metadata keyed by label. The run data itself lives as files inside the
         /// owning archive.
         /// </summary>
-        public class UtilityRunManagerSource : IConjointUtilityRunManager
+        public class UtilityRunManagerSource : IUtilityRunManager
         {
             private readonly SimulatorArchive _project;
             private readonly Dictionary<string, SimArchiveUtilityRunInfo> _providerInfo = new Dictionary<string, SimArchiveUtilityRunInfo>();
@@ -670,7 +673,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 this.SelectedUtilityRun = selectedUtilityRun;
             }
 
-            #region IConjointUtilityRunManager Members
+            #region IUtilityRunManager Members
 
             public int RunCount => _providerInfo.Count;
 
@@ -743,7 +746,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             public string SelectedUtilityRun { get; set; }
 
-            #endregion IConjointUtilityRunManager Members
+            #endregion IUtilityRunManager Members
         }
 
         #endregion class UtilityRunManagerSource

@@ -1,4 +1,5 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis;
+using BRASATEC.Analysis.Simulation.Conjoint;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -10,9 +12,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     /// Hands out one handle per GetRunAsync call over a single provider per label, counting handles
     /// so the shared provider is disposed only when the count for its label returns to zero.
     /// </summary>
-    internal class UtilityRunManagerConcurrencyDecorator : IConjointUtilityRunManager, IDisposable
+    internal class UtilityRunManagerConcurrencyDecorator : IUtilityRunManager, IDisposable
     {
-        private readonly IConjointUtilityRunManager _runManager;
+        private readonly IUtilityRunManager _runManager;
         /// <summary>
         /// Both dictionaries hold the same labels; a label is added to and removed from them
         /// together under the semaphore.
@@ -25,14 +27,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// </summary>
         private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
 
-        public UtilityRunManagerConcurrencyDecorator(IConjointUtilityRunManager runManager)
+        public UtilityRunManagerConcurrencyDecorator(IUtilityRunManager runManager)
         {
             _runManager = runManager;
             _referenceCounts = new Dictionary<string, int>();
             _referenceProviders = new Dictionary<string, IConjointUtilityProvider>();
         }
 
-        public IConjointUtilityRunManager RunManager => _runManager;
+        public IUtilityRunManager RunManager => _runManager;
 
         public int RunCount => _runManager.RunCount;
 

@@ -1,7 +1,8 @@
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
-using BRASATEC.Data.Conjoint.Attributes.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;
 using System;
 using System.Collections.Generic;
@@ -13,6 +14,7 @@ using System.Windows.Controls;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Extensions.Core;
 using BRASATEC;
+using BRASATEC.Analysis.Simulation;
 
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
@@ -48,7 +50,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// found at the saved index. Exercise must be set before PriceAttributes and the reference
         /// level grid, which both read its attribute table.
         /// </summary>
-        public WtpSettingsViewModel(WillingnessToPaySettings settings, ScenarioOption[] options, IConjointExerciseSimulationInfo exerciseInfo, CultureInfo locale, bool isReadOnly)
+        public WtpSettingsViewModel(WillingnessToPaySettings settings, ScenarioOption[] options, IConjointExerciseInfo exerciseInfo, CultureInfo locale, bool isReadOnly)
             : this()
         {
             this._locale = locale;
@@ -183,7 +185,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// <summary>
         /// List of all of the available attributes information
         /// </summary>
-        public IConjointExerciseSimulationInfo Exercise { get; }
+        public IConjointExerciseInfo Exercise { get; }
 
         /// <summary>
         /// Drop down selection of attributes
