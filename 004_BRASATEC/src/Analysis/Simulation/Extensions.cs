@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace BRASATEC.Analysis.Simulation
 {
-    internal static class Extensions
+    public static class Extensions
     {
         public static double[] Multiply(this double[] ad, double val)
         {
@@ -123,7 +123,7 @@ namespace BRASATEC.Analysis.Simulation
             return pointa.Select((x, i) => Math.Abs(x - pointb[i])).Sum();
         }
 
-        public static T GetValueAsType<T>(this IDictionary<string, string> dictionary, string key, T defaultvalue)
+        public static T GetValueAsType<T>(this IDictionary<string, string> dictionary, string key, T defaultvalue = default)
         {
             if (dictionary.ContainsKey(key) == false)
             {

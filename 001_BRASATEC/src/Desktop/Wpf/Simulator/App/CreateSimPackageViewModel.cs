@@ -3,6 +3,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Data;
 using BRASATEC.Desktop.Licensing;
 using BRASATEC.Desktop.Wpf.Application;

@@ -5,6 +5,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 	using BRASATEC.Desktop.Wpf.Application;
 	using BRASATEC.Extensions.Core;
 	using BRASATEC.Analysis.Simulation.Conjoint;
+	using BRASATEC.Analysis.Simulation;
 	using Prism.Mvvm;
 	using Prism.Commands;
 	using Analysis.Simulation.Conjoint.Abstractions;

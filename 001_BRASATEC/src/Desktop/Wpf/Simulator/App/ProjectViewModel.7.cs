@@ -15,6 +15,7 @@ using Prism.Mvvm;
 
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Simulation.Conjoint.ExcelSimulator;
 using BRASATEC.Data.Conjoint;

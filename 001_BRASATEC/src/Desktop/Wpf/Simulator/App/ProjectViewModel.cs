@@ -17,6 +17,7 @@ using Prism.Mvvm;
 using BRASATEC.Analysis.Eval.ConjointSimulations;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Data.Abstractions;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;

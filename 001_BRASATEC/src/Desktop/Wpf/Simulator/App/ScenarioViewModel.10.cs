@@ -7,6 +7,7 @@ using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Core;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using System;
 using System.Collections.Generic;

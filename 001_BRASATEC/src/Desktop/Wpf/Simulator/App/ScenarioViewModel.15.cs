@@ -13,6 +13,7 @@ using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC;
 using System;

@@ -7,6 +7,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.AltSpecRules;
 using BRASATEC.Desktop.Wpf.BoxPlots;

@@ -4,6 +4,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;

@@ -14,6 +14,7 @@ using BRASATEC.Desktop.Wpf.Extensions;
 
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using Prism.Mvvm;
 using BRASATEC.Data.Conjoint;
 

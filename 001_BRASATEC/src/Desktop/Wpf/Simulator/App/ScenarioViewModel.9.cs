@@ -39,6 +39,7 @@ using BRASATEC.Desktop.Wpf.Simulator.App.Simulation;
 using BRASATEC.Desktop.Wpf.Simulator.Common;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Shared.FeatureFlags;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using BRASATEC;

@@ -10,6 +10,7 @@ using BRASATEC.Analysis.Mathematics;
 using BRASATEC.Analysis.Mathematics.Statistics;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
 
