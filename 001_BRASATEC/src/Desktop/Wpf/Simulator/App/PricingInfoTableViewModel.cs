@@ -6,7 +6,6 @@ using System.Windows;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Analysis.Simulation.Conjoint.Core.Attributes.Simulation.RealWorld;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Desktop.Application.Abstractions;

@@ -12,7 +12,6 @@ using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.BoxPlots.Views;
-using BRASATEC.Desktop.Wpf.Simulator.App.Models;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Application;
 using BRASATEC.Analysis.Simulation;

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prism.Mvvm;
-using BRASATEC.Analysis.Conjoint.Abstractions.Models;
-using BRASATEC.Analysis.Conjoint.Abstractions.Sensitivity;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Telemetry;
 using BRASATEC.Desktop.Wpf.BoxPlots.ViewModels;
-using BRASATEC.Desktop.Wpf.Simulator.AppSettings;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -19,7 +16,6 @@ using BRASATEC.Analysis.Simulation.Conjoint;
 using Color = System.Drawing.Color;
 using ColorValue = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
-using static BRASATEC.Desktop.Wpf.Simulator.App.StringInterpolation;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App {
 	internal partial class ScenarioViewModel : BindableBase {

@@ -7,7 +7,6 @@ using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Weighting;
-using BRASATEC.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.InfragisticsExtensions;

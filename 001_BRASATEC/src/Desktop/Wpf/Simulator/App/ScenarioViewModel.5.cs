@@ -27,8 +27,6 @@ using System.Windows.Media;
 using System.Threading;
 using Infragistics.Documents.Excel;
 using System.IO;
-using BRASATEC.Analysis.Simulation.Conjoint.Core.ResultsViews;
-using BRASATEC.Desktop.Wpf.Reporting;
 using BRASATEC;
 using System.Collections;
 using System.Globalization;
