@@ -1,3 +1,5 @@
+using BRASATEC.Analysis.Segmentation;
+using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data;
 using System;
 using System.Collections.Generic;
@@ -25,6 +27,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         public SerializableDictionary<String, String[]> SegmentationVariables { get; set; }
         public SerializableDictionary<String, String[]> NettedShareVariables { get; set; }
         public ObjectiveFunction[] ReportObjectives { get; set; }
+        public WillingnessToPaySettings WtpSettings { get; set; }
+        public SegmentationAnalysisMethod SegmentationAnalysisMethod { get; set; }
         /// <summary>
         /// Every reference member starts non-null, so Clone can copy each one without null checks.
         /// </summary>
@@ -40,6 +44,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             SegmentationVariables = new SerializableDictionary<string, string[]>();
             NettedShareVariables = new SerializableDictionary<string, string[]>();
             ReportObjectives = new[] { ObjectiveFunction.Share };
+            WtpSettings = new WillingnessToPaySettings();
+            SegmentationAnalysisMethod = SegmentationAnalysisMethod.ConstantSum;
         }
 
         /// <summary>
@@ -61,6 +67,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 SegmentationVariables = this.SegmentationVariables.Copy(),
                 NettedShareVariables = this.NettedShareVariables.Copy(),
                 ReportObjectives = this.ReportObjectives.Copy(),
+                WtpSettings = this.WtpSettings.Clone(),
+                SegmentationAnalysisMethod = this.SegmentationAnalysisMethod,
             };
         }
     }
