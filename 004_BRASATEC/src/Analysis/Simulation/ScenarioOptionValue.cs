@@ -23,6 +23,22 @@ namespace BRASATEC.Analysis.Simulation
         public double? Increment { get; private set; }
 
         /// <summary>
+        /// The function the field's formula calls, in upper case, e.g. "RANGE" for
+        /// "=RANGE(1,5,1)"; null for a value, a simple range or N/A.
+        /// </summary>
+        public string ExpressionType { get; private set; }
+
+        /// <summary>
+        /// The smallest value of a range; null for a single value.
+        /// </summary>
+        public double? LowerBound { get { return this.Values?.Min(); } }
+
+        /// <summary>
+        /// The largest value of a range; null for a single value.
+        /// </summary>
+        public double? UpperBound { get { return this.Values?.Max(); } }
+
+        /// <summary>
         /// A range is any value without a single Value, including one built only from Values.
         /// </summary>
         public bool IsRange { get { return !this.Value.HasValue; } }
@@ -60,7 +76,7 @@ namespace BRASATEC.Analysis.Simulation
                 }
             }
 
-            var op = new ScenarioOptionValue();
+            var op = new ScenarioOptionValue { ExpressionType = result.ExpressionType };
 
             if (result.Value != null)
             {

@@ -15,6 +15,10 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 		public double? Increment { get; private set; }
 		public double? Value { get; private set; }
 		public double[] Values { get; private set; }
+		/// <summary>
+		/// The function the formula calls, in upper case; null when it calls none.
+		/// </summary>
+		public string ExpressionType { get; internal set; }
 
 		public string Error { get; private set; }
 
@@ -84,8 +88,9 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 
 				// Exactly one value comes back as Value; anything else, including no values, comes
 				// back through Values, which is deduplicated and sorted.
-				if (output.Values?.Count() == 1) return ScenarioSpecExpressionResult.Create(output.Values.Single());
-				else return ScenarioSpecExpressionResult.Create(output.Values, output.Increment, output.DefaultValue);
+				var result = output.Values?.Count() == 1 ? ScenarioSpecExpressionResult.Create(output.Values.Single()) : ScenarioSpecExpressionResult.Create(output.Values, output.Increment, output.DefaultValue);
+				result.ExpressionType = output.FunctionName;
+				return result;
 			}
 			catch (Exception ex)
 			{
@@ -256,6 +261,7 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 			public double[] Values { get; set; }
 			public double? DefaultValue { get; set; }
 			public double? Increment { get; set; }
+			public string FunctionName { get; set; }
 		}
 
 		private class ScenarioSpecEvalVisitor : ScenarioSpecBaseVisitor<ScenarioSpecVisitorResult>
@@ -364,7 +370,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 
 								return new ScenarioSpecVisitorResult()
 								{
-									Values = values.ToArray()
+									Values = values.ToArray(),
+									FunctionName = functionName.ToUpperInvariant()
 								};
 							}
 							else if (argumentcount == 3 || argumentcount == 4)
@@ -395,7 +402,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 								{
 									Values = values.ToArray(),
 									Increment = increment,
-									DefaultValue = defaultvalue
+									DefaultValue = defaultvalue,
+									FunctionName = functionName.ToUpperInvariant()
 								};
 							}
 							else
@@ -409,7 +417,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 							{
 								return new ScenarioSpecVisitorResult()
 								{
-									DefaultValue = visitResult.Values.Single()
+									DefaultValue = visitResult.Values.Single(),
+									FunctionName = functionName.ToUpperInvariant()
 								};
 							}
 							else throw new ScenarioSpecException("The DefaultValue function requires exactly 1 argument.", context);
@@ -449,6 +458,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 				}
 				if (nextResult.DefaultValue.HasValue) result.DefaultValue = nextResult.DefaultValue;
 				if (nextResult.Increment.HasValue) result.Increment = nextResult.Increment;
+				// The first function of a formula list names the whole field.
+				result.FunctionName = aggregate.FunctionName ?? nextResult.FunctionName;
 
 				return result;
 			}
