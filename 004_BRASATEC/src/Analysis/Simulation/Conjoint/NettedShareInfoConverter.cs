@@ -39,7 +39,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             return nsinfo;
         }
 
-        class NetShareDictionary : Dictionary<string, int[]>, INettedShareInfo { }
+        internal class NetShareDictionary : Dictionary<string, int[]>, INettedShareInfo { }
     }
 
 }

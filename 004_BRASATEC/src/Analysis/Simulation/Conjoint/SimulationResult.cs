@@ -2,9 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data;
 using System.Runtime.Serialization;
+using ProtoBuf;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
@@ -130,6 +133,20 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         public IEnumerable<string> MainReportLabels { get; private set; }
 
         public bool HasNoneOption { get; private set; }
+
+        /// <summary>
+        /// The rows of the main report before the None row: the options reported on their own and
+        /// the netted shares.
+        /// </summary>
+        public int MainReportOptionCount => MainReportLabels.Count() - (HasNoneOption ? 1 : 0);
+
+        /// <summary>
+        /// The scenario's report objectives, without Volume when the simulation method does not
+        /// allow it.
+        /// </summary>
+        public ObjectiveFunction[] ReportObjectives => reportobjectives;
+
+        public ObjectiveFunction[] SearchObjectives => searchobjectives;
 
         /// <summary>
         /// List of tuples where item1 is an option index (0 based) and item2 is an option variable index (0 based)
@@ -572,6 +589,23 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         {
             return GetSimulationResultsBySegment(segment, function, optionlabels).Select(x => x.Value).ToArray();
         }
+
+        #endregion
+
+        #region Solver and willingness-to-pay results
+
+        /// <summary>
+        /// For a "Solver" result: the product and the attribute (0 based) whose value was solved
+        /// for, and the value found.
+        /// </summary>
+        public int SolverProduct { get; internal set; }
+        public int SolverAttribute { get; internal set; }
+        public double SolverValue { get; internal set; }
+
+        /// <summary>
+        /// For a "WTP" result: one item per segment, attribute and level.
+        /// </summary>
+        public IEnumerable<WillingnessToPayResultInfoItem> WillingnessToPayInfo { get; internal set; } = new WillingnessToPayResultInfoItem[0];
 
         #endregion
 
@@ -1087,6 +1121,168 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             return Results[key].ContainsKey(function);
         }
 
+        #region Storage
+
+        /// <summary>
+        /// Writes the whole result, with its individual, sensitivity and search runs, to the
+        /// stream as a protocol buffer that Deserialize reads back. The cached domination ranks
+        /// are left out; they are worked out again when asked for.
+        /// </summary>
+        public void Serialize(Stream stream)
+        {
+            var stored = new StoredResult
+            {
+                ResultType = ResultType,
+                Success = Success,
+                ErrorMessage = ErrorMessage,
+                Warnings = warnings.ToArray(),
+                // Each value keeps its type; a double is written in round-trip form.
+                SummaryInfo = summaryinfo.Select(p => new StoredSummaryItem
+                {
+                    Key = p.Key,
+                    Type = Convert.GetTypeCode(p.Value),
+                    Value = p.Value is double d ? d.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(p.Value, CultureInfo.InvariantCulture)
+                }).ToList(),
+                StartTime = StartTime,
+                FinishTime = FinishTime,
+                NoneLabel = NoneLabel,
+                MarketSize = MarketSize,
+                UtilityType = UtilityType,
+                OptionLabels = OptionLabels?.ToArray(),
+                NettedShareLabels = NettedShareLabels?.ToArray(),
+                MainReportLabels = MainReportLabels?.ToArray(),
+                HasNoneOption = HasNoneOption,
+                InterpolatedValues = withinterpolatedvalues.Select(t => new StoredRow { Values = new[] { t.Item1, t.Item2 } }).ToList(),
+                OriginalOptions = originaloptions?.Select(o => new StoredRow { Values = o }).ToList(),
+                ReportObjectives = reportobjectives,
+                SearchObjectives = searchobjectives,
+                NettedShareInfo = nettedshareinfo == null ? null : new Dictionary<string, int[]>(nettedshareinfo),
+                SimulationMethod = simmethod,
+                SearchResultLimit = searchresultlimit,
+                ExpectedSearchResultCount = expectedsearchresultcount,
+                SegmentLabels = SegmentLabels?.ToArray(),
+                UsingRespondentWeights = UsingRespondentWeights,
+                SegmentCounts = new Dictionary<string, int>(SegmentCounts),
+                SegmentWeights = new Dictionary<string, double>(SegmentWeights),
+                SegmentESS = new Dictionary<string, double>(SegmentESS),
+                IndividualResults = lstIndividualResults?.ToList(),
+                IndividualIndices = dicIndividualIndices,
+                SensitivityRuns = lstSensitivityRuns?.ToList(),
+                SensitivityIDLookup = dicSensitivityIDLookup,
+                HasSearchRuns = lstSearchRuns != null,
+                SearchRuns = lstSearchRuns?.ToList(),
+                WillingnessToPayInfo = WillingnessToPayInfo.ToList(),
+                SolverProduct = SolverProduct,
+                SolverAttribute = SolverAttribute,
+                SolverValue = SolverValue
+            };
+            // Search results are read through the search list, so only the other kinds store the
+            // result provider's entries.
+            if (Results is DefaultObjectResultProvider provider)
+            {
+                stored.Results = provider.Select(p => new StoredResultItem { Key = p.Key, Value = p.Value }).ToList();
+            }
+
+            Serializer.Serialize(stream, stored);
+        }
+
+        /// <summary>
+        /// Reads a result that Serialize wrote. A protocol buffer stores an empty list as no list,
+        /// so empty label lists come back empty rather than null.
+        /// </summary>
+        public static SimulationResult Deserialize(Stream stream)
+        {
+            var stored = Serializer.Deserialize<StoredResult>(stream);
+
+            var result = new SimulationResult
+            {
+                ResultType = stored.ResultType,
+                Success = stored.Success,
+                ErrorMessage = stored.ErrorMessage,
+                StartTime = stored.StartTime,
+                FinishTime = stored.FinishTime,
+                NoneLabel = stored.NoneLabel,
+                MarketSize = stored.MarketSize,
+                UtilityType = stored.UtilityType,
+                OptionLabels = stored.OptionLabels ?? new string[0],
+                NettedShareLabels = stored.NettedShareLabels ?? new string[0],
+                MainReportLabels = stored.MainReportLabels ?? new string[0],
+                HasNoneOption = stored.HasNoneOption,
+                originaloptions = stored.OriginalOptions?.Select(r => r.Values ?? new double[0]).ToArray(),
+                reportobjectives = stored.ReportObjectives ?? new ObjectiveFunction[0],
+                searchobjectives = stored.SearchObjectives ?? new ObjectiveFunction[0],
+                simmethod = stored.SimulationMethod,
+                searchresultlimit = stored.SearchResultLimit,
+                expectedsearchresultcount = stored.ExpectedSearchResultCount,
+                SegmentLabels = stored.SegmentLabels ?? new string[0],
+                UsingRespondentWeights = stored.UsingRespondentWeights,
+                dicIndividualIndices = stored.IndividualIndices,
+                dicSensitivityIDLookup = stored.SensitivityIDLookup ?? new Dictionary<string, int>(),
+                WillingnessToPayInfo = (IEnumerable<WillingnessToPayResultInfoItem>)stored.WillingnessToPayInfo ?? new WillingnessToPayResultInfoItem[0],
+                SolverProduct = stored.SolverProduct,
+                SolverAttribute = stored.SolverAttribute,
+                SolverValue = stored.SolverValue
+            };
+
+            result.AddWarnings(stored.Warnings ?? new string[0]);
+            foreach (var item in stored.SummaryInfo ?? new List<StoredSummaryItem>())
+            {
+                result.summaryinfo[item.Key] = Convert.ChangeType(item.Value ?? string.Empty, item.Type, CultureInfo.InvariantCulture);
+            }
+            foreach (var row in stored.InterpolatedValues ?? new List<StoredRow>())
+            {
+                result.withinterpolatedvalues.Add(new Tuple<double, double>(row.Values[0], row.Values[1]));
+            }
+            if (stored.NettedShareInfo != null)
+            {
+                var nettedshareinfo = new NettedShareInfoConverter.NetShareDictionary();
+                foreach (var entry in stored.NettedShareInfo)
+                {
+                    nettedshareinfo[entry.Key] = entry.Value ?? new int[0];
+                }
+                result.nettedshareinfo = nettedshareinfo;
+            }
+            foreach (var entry in stored.SegmentCounts ?? new Dictionary<string, int>())
+                result.SegmentCounts[entry.Key] = entry.Value;
+            foreach (var entry in stored.SegmentWeights ?? new Dictionary<string, double>())
+                result.SegmentWeights[entry.Key] = entry.Value;
+            foreach (var entry in stored.SegmentESS ?? new Dictionary<string, double>())
+                result.SegmentESS[entry.Key] = entry.Value;
+
+            if (stored.IndividualResults != null)
+            {
+                result.lstIndividualResults = new MemoryMappedList<IndividualShareInfo>();
+                result.lstIndividualResults.AddRange(stored.IndividualResults);
+            }
+            if (stored.SensitivityRuns != null)
+            {
+                result.lstSensitivityRuns = new MemoryMappedList<SensitivityRunInfo>();
+                result.lstSensitivityRuns.AddRange(stored.SensitivityRuns);
+            }
+
+            if (stored.HasSearchRuns)
+            {
+                // The list is built as the search built it, so it keeps the same limit and
+                // storage; re-adding the sorted items keeps their order.
+                result.InitializeSearchResults(result.expectedsearchresultcount, result.SegmentLabels);
+                foreach (var item in stored.SearchRuns ?? new List<SearchResultList.SearchResultListItem>())
+                {
+                    result.lstSearchRuns.Add(item);
+                }
+            }
+            else
+            {
+                foreach (var item in stored.Results ?? new List<StoredResultItem>())
+                {
+                    result.Results[item.Key ?? new string[0]] = item.Value ?? new ObjectivesResultItem();
+                }
+            }
+
+            return result;
+        }
+
+        #endregion
+
         /// <summary>
         /// Each list is disposed only if it was created; the finalizer also calls this method.
         /// </summary>
@@ -1101,10 +1297,14 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         }
 
         [Serializable()]
+        [ProtoContract]
         public class SensitivityRunInfo : ISerializable
         {
+            [ProtoMember(1)]
             public string ID { get; private set; }
+            [ProtoMember(2)]
             public OptionVariableValueTuple[] OptionVariableValues { get; set; }
+            [ProtoMember(3)]
             public int[] ProhibitedConcepts { get; set; }
 
             public SensitivityRunInfo()
@@ -1133,6 +1333,83 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 info.AddValue("OptionVariableValues", XmlSerializer<OptionVariableValueTuple[]>.WriteToString(this.OptionVariableValues, ""));
                 info.AddValue("ProhibitedConcepts", this.ProhibitedConcepts);
             }
+        }
+
+        /// <summary>
+        /// The stored form of a result, written by Serialize. Protobuf field numbers identify
+        /// members in stored results; changing them breaks reading stored data.
+        /// </summary>
+        [ProtoContract]
+        private class StoredResult
+        {
+            [ProtoMember(1)] public string ResultType { get; set; }
+            [ProtoMember(2)] public bool Success { get; set; }
+            [ProtoMember(3)] public string ErrorMessage { get; set; }
+            [ProtoMember(4)] public string[] Warnings { get; set; }
+            [ProtoMember(5)] public List<StoredSummaryItem> SummaryInfo { get; set; }
+            [ProtoMember(6)] public DateTime StartTime { get; set; }
+            [ProtoMember(7)] public DateTime FinishTime { get; set; }
+            [ProtoMember(8)] public string NoneLabel { get; set; }
+            [ProtoMember(9)] public double MarketSize { get; set; }
+            [ProtoMember(10)] public UtilityType UtilityType { get; set; }
+            [ProtoMember(11)] public string[] OptionLabels { get; set; }
+            [ProtoMember(12)] public string[] NettedShareLabels { get; set; }
+            [ProtoMember(13)] public string[] MainReportLabels { get; set; }
+            [ProtoMember(14)] public bool HasNoneOption { get; set; }
+            /// <summary>
+            /// Pairs of option index and option variable index.
+            /// </summary>
+            [ProtoMember(15)] public List<StoredRow> InterpolatedValues { get; set; }
+            [ProtoMember(16)] public List<StoredRow> OriginalOptions { get; set; }
+            [ProtoMember(17)] public ObjectiveFunction[] ReportObjectives { get; set; }
+            [ProtoMember(18)] public ObjectiveFunction[] SearchObjectives { get; set; }
+            [ProtoMember(19)] public Dictionary<string, int[]> NettedShareInfo { get; set; }
+            [ProtoMember(20)] public SimulationMethod SimulationMethod { get; set; }
+            [ProtoMember(21)] public int SearchResultLimit { get; set; }
+            [ProtoMember(22)] public int ExpectedSearchResultCount { get; set; }
+            [ProtoMember(23)] public string[] SegmentLabels { get; set; }
+            [ProtoMember(24)] public bool UsingRespondentWeights { get; set; }
+            [ProtoMember(25)] public Dictionary<string, int> SegmentCounts { get; set; }
+            [ProtoMember(26)] public Dictionary<string, double> SegmentWeights { get; set; }
+            [ProtoMember(27)] public Dictionary<string, double> SegmentESS { get; set; }
+            [ProtoMember(28)] public List<StoredResultItem> Results { get; set; }
+            [ProtoMember(29)] public List<IndividualShareInfo> IndividualResults { get; set; }
+            [ProtoMember(30)] public Dictionary<int, int> IndividualIndices { get; set; }
+            [ProtoMember(31)] public List<SensitivityRunInfo> SensitivityRuns { get; set; }
+            [ProtoMember(32)] public Dictionary<string, int> SensitivityIDLookup { get; set; }
+            [ProtoMember(33)] public bool HasSearchRuns { get; set; }
+            [ProtoMember(34)] public List<SearchResultList.SearchResultListItem> SearchRuns { get; set; }
+            [ProtoMember(35)] public List<WillingnessToPayResultInfoItem> WillingnessToPayInfo { get; set; }
+            [ProtoMember(36)] public int SolverProduct { get; set; }
+            [ProtoMember(37)] public int SolverAttribute { get; set; }
+            [ProtoMember(38)] public double SolverValue { get; set; }
+        }
+
+        /// <summary>
+        /// A summary entry with the type of its value, the value written in the invariant culture.
+        /// </summary>
+        [ProtoContract]
+        private class StoredSummaryItem
+        {
+            [ProtoMember(1)] public string Key { get; set; }
+            [ProtoMember(2)] public TypeCode Type { get; set; }
+            [ProtoMember(3)] public string Value { get; set; }
+        }
+
+        /// <summary>
+        /// One row of numbers; a protocol buffer holds no array of arrays.
+        /// </summary>
+        [ProtoContract]
+        private class StoredRow
+        {
+            [ProtoMember(1)] public double[] Values { get; set; }
+        }
+
+        [ProtoContract]
+        private class StoredResultItem
+        {
+            [ProtoMember(1)] public string[] Key { get; set; }
+            [ProtoMember(2)] public ObjectivesResultItem Value { get; set; }
         }
     }
 }

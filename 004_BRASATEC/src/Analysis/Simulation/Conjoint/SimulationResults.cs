@@ -12,10 +12,14 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
     /// match those read in the deserializing constructor.
     /// </summary>
     [Serializable]
+    [ProtoContract]
     class IndividualShareInfo : ISerializable
     {
+        [ProtoMember(1)]
         public string ID { get; set; }
+        [ProtoMember(2)]
         public bool[] SegmentMembership { get; set; }
+        [ProtoMember(3)]
         public double[] Shares { get; set; }
 
         public IndividualShareInfo() { }

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using BRASATEC.Analysis.Simulation;
+using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Data.Conjoint;
+using BRASATEC.Data.Simulation;
+using Xunit;
+using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
+
+namespace BRASATEC.Tests
+{
+    /// <summary>
+    /// Results of ScenarioAnalysis.Run written by SimulationResult.Serialize, as the app stores
+    /// them in a project, and read back by SimulationResult.Deserialize. The exercise has a brand
+    /// attribute with three levels, a second attribute with two, a None parameter and three
+    /// respondents.
+    /// </summary>
+    public class SimulationResultTests : IDisposable
+    {
+        // Columns: brand levels 1-3, attribute 2 levels 1-2, None.
+        private static readonly double[][] Utilities =
+        {
+            new[] { 1.0, 0.0, -1.0, 0.5, -0.5, 0.0 },
+            new[] { -1.0, 0.5, 0.5, 0.0, 0.0, 0.2 },
+            new[] { 0.0, 1.0, -1.0, 1.0, -1.0, -0.5 },
+        };
+
+        private readonly string folder;
+        private readonly ConjointExerciseInfo exercise;
+        private readonly RandomCSVUtilityProvider utilities;
+
+        public SimulationResultTests()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "brasatec-result-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+
+            AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
+            exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
+
+            string path = Path.Combine(folder, "utilities.csv");
+            File.WriteAllLines(path, new[] { "ID,Fit,U1,U2,U3,U4,U5,U6" }
+                .Concat(Utilities.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture))))));
+            utilities = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null);
+            AttributeModel model = AttributeModel.Create(table);
+            for (int a = 0; a < model.AttributeCount; a++)
+            {
+                model.SetAttributeCodingMethod(a, AttributeCodingMethod.PartWorth);
+            }
+            utilities.AttributeModel = model;
+            utilities.ContainsNoneParameter = true;
+        }
+
+        public void Dispose()
+        {
+            utilities.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        private static ConjointScenario CreateScenario(SimulationMethod method, bool includenone, params string[][] products)
+        {
+            var scenario = new ConjointScenario()
+            {
+                Label = "Scenario",
+                IncludeNoneOption = includenone,
+                Options = products.Select((p, i) => new ScenarioOption() { Label = "P" + (i + 1), Variables = p }).ToArray()
+            };
+            scenario.Settings.SimulationMethod = method;
+            return scenario;
+        }
+
+        private SimulationResult Run(ConjointScenario scenario)
+        {
+            SimulationResult result = scenario.Run(utilities, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
+            Assert.True(result.Success, result.ErrorMessage);
+            return result;
+        }
+
+        private static SimulationResult StoreAndRead(SimulationResult result)
+        {
+            using (var stream = new MemoryStream())
+            {
+                result.Serialize(stream);
+                stream.Seek(0, SeekOrigin.Begin);
+                return SimulationResult.Deserialize(stream);
+            }
+        }
+
+        [Fact]
+        public void Deserialize_GivesBackTheSimulationSharesLabelsAndSummary()
+        {
+            ConjointScenario scenario = CreateScenario(SimulationMethod.RandomizedFirstChoice, true, new[] { "1", "1" }, new[] { "2", "2" });
+            scenario.Settings.SaveIndividualResults = true;
+            SimulationResult result = Run(scenario);
+
+            SimulationResult read = StoreAndRead(result);
+
+            Assert.Equal(result.ResultType, read.ResultType);
+            Assert.Equal(new[] { "P1", "P2", "None" }, read.MainReportLabels);
+            Assert.Equal(2, read.MainReportOptionCount);
+            Assert.Equal(result.SegmentLabels, read.SegmentLabels);
+            Assert.Equal(3, read.SegmentCounts["Total"]);
+            Assert.Equal(result.GetSimulationResultsBySegment("Total").Select(p => p.Error), read.GetSimulationResultsBySegment("Total").Select(p => p.Error));
+            Assert.Equal(result.GetSimulationObjectivesBySegment("Total"), read.GetSimulationObjectivesBySegment("Total"));
+            // Summary values keep their types; the iteration count stays an int.
+            Assert.Equal(result.SummaryInfo.OrderBy(p => p.Key), read.SummaryInfo.OrderBy(p => p.Key));
+            Assert.Equal(3, read.IndividualResultCount);
+            string id = null, readid = null;
+            bool[] segments = null, readsegments = null;
+            Dictionary<string, ObjectivesResultItem> shares = null, readshares = null;
+            result.GetIndividualResult(1, exercise, null, CultureInfo.InvariantCulture, ref id, ref segments, ref shares);
+            read.GetIndividualResult(1, exercise, null, CultureInfo.InvariantCulture, ref readid, ref readsegments, ref readshares);
+            Assert.Equal(id, readid);
+            Assert.Equal(shares["P1"][ObjectiveFunction.Share].Value, readshares["P1"][ObjectiveFunction.Share].Value);
+        }
+
+        [Fact]
+        public void Deserialize_GivesBackTheSensitivityRuns()
+        {
+            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, true, new[] { "1-3", "1" }, new[] { "2", "2" }));
+
+            SimulationResult read = StoreAndRead(result);
+
+            Assert.Equal(3, read.SensitivityResultCount);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(result.GetSensitivityRunInfo(i).ID, read.GetSensitivityRunInfo(i).ID);
+                Assert.Equal(result.GetSensitivityRunInfo(i).OptionVariableValues.Single().Value, read.GetSensitivityRunInfo(i).OptionVariableValues.Single().Value);
+                Assert.Equal(result.GetSensitivityObjectivesBySegment(i, "Total"), read.GetSensitivityObjectivesBySegment(i, "Total"));
+            }
+            Assert.Equal(result.OptionVariablesWithInterpolatedValues, read.OptionVariablesWithInterpolatedValues);
+        }
+
+        [Fact]
+        public void Deserialize_GivesBackTheSearchResultsInTheirOrder()
+        {
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
+            scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Exhaustive;
+            SimulationResult result = Run(scenario);
+
+            SimulationResult read = StoreAndRead(result);
+
+            Assert.Equal(result.SearchObjectives, read.SearchObjectives);
+            var expected = result.GetSortedSearchResults("Total", result.SearchObjectives).ToArray();
+            var actual = read.GetSortedSearchResults("Total", read.SearchObjectives).ToArray();
+            // Three brands times two levels of the second attribute.
+            Assert.Equal(6, actual.Length);
+            Assert.Equal(expected.Select(r => r.ID), actual.Select(r => r.ID));
+            Assert.Equal(expected.Select(r => r.ObjectiveScores["Total"][0]), actual.Select(r => r.ObjectiveScores["Total"][0]));
+            Assert.Equal(expected.Select(r => r.OptionResults.Count), actual.Select(r => r.OptionResults.Count));
+        }
+    }
+}
