@@ -1,0 +1,147 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using BRASATEC.Analysis.Simulation;
+using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Data.Conjoint;
+using BRASATEC.Data.Simulation;
+using Xunit;
+using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
+
+namespace BRASATEC.Tests
+{
+    /// <summary>
+    /// The randomized first choice and share of preference settings that the app's settings
+    /// dialogs write into a scenario, each reaching the simulation method through
+    /// ScenarioAnalysis.Run. The exercise has a brand attribute with three levels and a second
+    /// attribute with two; of three respondents, two prefer product P1 (1, 1) and one P2 (2, 2).
+    /// </summary>
+    public class ScenarioSettingsTests : IDisposable
+    {
+        // Columns: brand levels 1-3, attribute 2 levels 1-2, None.
+        private static readonly double[][] Utilities =
+        {
+            new[] { 1.0, 0.0, -1.0, 0.5, -0.5, 0.0 },
+            new[] { -1.0, 0.5, 0.5, 0.0, 0.0, 0.2 },
+            new[] { 0.0, 1.0, -1.0, 1.0, -1.0, -0.5 },
+        };
+
+        private readonly string folder;
+        private readonly ConjointExerciseInfo exercise;
+        private readonly RandomCSVUtilityProvider utilities;
+
+        public ScenarioSettingsTests()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "brasatec-settings-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+
+            AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
+            exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
+
+            string path = Path.Combine(folder, "utilities.csv");
+            File.WriteAllLines(path, new[] { "ID,Fit,U1,U2,U3,U4,U5,U6" }
+                .Concat(Utilities.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture))))));
+            utilities = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null);
+            AttributeModel model = AttributeModel.Create(table);
+            for (int a = 0; a < model.AttributeCount; a++)
+            {
+                model.SetAttributeCodingMethod(a, AttributeCodingMethod.PartWorth);
+            }
+            utilities.AttributeModel = model;
+            utilities.ContainsNoneParameter = true;
+        }
+
+        public void Dispose()
+        {
+            utilities.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        private static ConjointScenario CreateScenario(SimulationMethod method)
+        {
+            var scenario = new ConjointScenario()
+            {
+                Label = "Scenario",
+                IncludeNoneOption = false,
+                Options = new[]
+                {
+                    new ScenarioOption() { Label = "P1", Variables = new[] { "1", "1" } },
+                    new ScenarioOption() { Label = "P2", Variables = new[] { "2", "2" } }
+                }
+            };
+            scenario.Settings.SimulationMethod = method;
+            return scenario;
+        }
+
+        /// <summary>
+        /// RFC settings with a fixed attribute variability and no product variability.
+        /// </summary>
+        private static ConjointScenario CreateRFCScenario(double attributeerror)
+        {
+            ConjointScenario scenario = CreateScenario(SimulationMethod.RandomizedFirstChoice);
+            scenario.Settings.RFCSettings.AutoComputeIterations = false;
+            scenario.Settings.RFCSettings.IterationsPerRespondent = 1000;
+            scenario.Settings.RFCSettings.AutoCalibrateAttributeError = false;
+            scenario.Settings.RFCSettings.AttributeErrorMultiplier = attributeerror;
+            scenario.Settings.RFCSettings.AttributesUsingCorrelatedError = new int[0];
+            return scenario;
+        }
+
+        private SimulationResult Run(ConjointScenario scenario)
+        {
+            SimulationResult result = scenario.Run(utilities, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
+            Assert.True(result.Success, result.ErrorMessage);
+            return result;
+        }
+
+        [Fact]
+        public void ShareOfPreference_WithAProductLimitOfOne_GivesEachRespondentToTheBestProduct()
+        {
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference);
+            scenario.Settings.SoPSettings.UseProductLimit = true;
+            scenario.Settings.SoPSettings.ProductLimit = 1;
+
+            double[] shares = Run(scenario).GetSimulationObjectivesBySegment("Total");
+
+            Assert.Equal(2.0 / 3, shares[0], 10);
+            Assert.Equal(1.0 / 3, shares[1], 10);
+        }
+
+        [Fact]
+        public void RandomizedFirstChoice_WithoutAttributeOrProductVariability_GivesTheFirstChoiceShares()
+        {
+            double[] shares = Run(CreateRFCScenario(0)).GetSimulationObjectivesBySegment("Total");
+
+            Assert.Equal(2.0 / 3, shares[0], 10);
+            Assert.Equal(1.0 / 3, shares[1], 10);
+        }
+
+        [Fact]
+        public void RandomizedFirstChoice_WithLargeProductVariability_BringsTheSharesTowardsAHalf()
+        {
+            ConjointScenario scenario = CreateRFCScenario(0);
+            scenario.Settings.RFCSettings.ApplyProductError = true;
+            scenario.Settings.RFCSettings.ProductErrorMultiplier = 100;
+
+            double[] shares = Run(scenario).GetSimulationObjectivesBySegment("Total");
+
+            // The utility gaps (at most 2) are small against noise scaled by 100.
+            Assert.InRange(shares[0], 0.45, 0.55);
+            Assert.Equal(1.0, shares.Sum(), 10);
+        }
+
+        [Fact]
+        public void RandomizedFirstChoice_WithoutAutomaticIterations_DrawsTheIterationsSetPerRespondent()
+        {
+            ConjointScenario scenario = CreateRFCScenario(0.5);
+            scenario.Settings.RFCSettings.IterationsPerRespondent = 40;
+
+            SimulationResult result = Run(scenario);
+
+            Assert.Equal(40, result.SummaryInfo["Iterations Per Respondent"]);
+            // Each respondent's share is a count of draws out of 40.
+            Assert.Equal(0, Math.Round(result.GetSimulationObjectivesBySegment("Total")[0] * 3 * 40, 10) % 1);
+        }
+    }
+}
