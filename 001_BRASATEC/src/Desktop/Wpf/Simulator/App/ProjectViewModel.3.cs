@@ -707,19 +707,19 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (Scenarios.Count > 0)
                 {
                     // Check for settings shared between scenarios
-                    if (Exercise.AdditionalSettings.GetValueAsType<bool>(nameof(ApplicationSettings.ShareRFCSettings), true))
+                    if (Exercise.AdditionalSettings.GetValueAsType<bool>("ShareRFCSettings", true))
                     {
                         scenario.Settings.RFCSettings = Scenarios[0].Settings.RFCSettings.Clone();
                     }
-                    if (Exercise.AdditionalSettings.GetValueAsType<bool>(nameof(ApplicationSettings.ShareSoPSettings), true))
+                    if (Exercise.AdditionalSettings.GetValueAsType<bool>("ShareSoPSettings", true))
                     {
                         scenario.Settings.SoPSettings = Scenarios[0].Settings.SoPSettings.Clone();
                     }
-                    if (Exercise.AdditionalSettings.GetValueAsType<bool>(nameof(ApplicationSettings.ShareExponent), true))
+                    if (Exercise.AdditionalSettings.GetValueAsType<bool>("ShareExponent", true))
                     {
                         scenario.Settings.Exponent = Scenarios[0].Settings.Exponent;
                     }
-                    if (Exercise.AdditionalSettings.GetValueAsType<bool>(nameof(ApplicationSettings.ShareReportingObjectives), true))
+                    if (Exercise.AdditionalSettings.GetValueAsType<bool>("ShareReportingObjectives", true))
                     {
                         scenario.Settings.ReportObjectives = Scenarios[0].Settings.ReportObjectives.Copy();
                     }

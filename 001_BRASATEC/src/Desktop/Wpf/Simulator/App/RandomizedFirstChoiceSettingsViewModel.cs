@@ -276,7 +276,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// Builds the view model from stored settings, then resets IsDirty, because the initializer
         /// and the property assignments below all go through setters that mark it dirty.
         /// </summary>
-        public static RandomizedFirstChoiceSettingsViewModel Create(IAttributeTable attinfo, RandomizedFirstChoiceSettings settings, bool sharesettings, bool showcorrelatederrorwarning, bool isreadonly)
+        public static RandomizedFirstChoiceSettingsViewModel Create(IAttributeTable attinfo, RandomizedFirstChoiceMethod.RFCSettings settings, bool sharesettings, bool showcorrelatederrorwarning, bool isreadonly)
         {
             var vm = new RandomizedFirstChoiceSettingsViewModel()
             {
@@ -314,7 +314,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             vm.IsDirty = false;
             return vm;
         }
-        public void FromViewModel(RandomizedFirstChoiceSettings settings)
+        public void FromViewModel(RandomizedFirstChoiceMethod.RFCSettings settings)
         {
             settings.AutoComputeIterations = this.AutoDetermineIterations;
             settings.IterationsPerRespondent = this.AutoDetermineIterations ? 500 : Convert.ToInt32(this.ItersPerRespondent);

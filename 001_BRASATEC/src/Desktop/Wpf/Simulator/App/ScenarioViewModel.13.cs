@@ -453,7 +453,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                         // Every non-None, non-net label in OptionLabels is
                                         // expected to match an option.
                                         var opt = scenario.Options.Where(o => string.Compare(o.Label, astrOptionLabels[k]) == 0).First();
-                                        var myvals = opt.ToOptionValues(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, defaultFromCore: false).ToList();
+                                        var myvals = opt.ToOptionValues(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, blankisna: false).ToList();
                                         for (int a = 0; a < attinfo.Count; a++)
                                         {
                                             // A ranged attribute shows its formatted default. A

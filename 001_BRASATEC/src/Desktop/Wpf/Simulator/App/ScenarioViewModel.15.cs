@@ -96,7 +96,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // Keeps just the indices in the trailing block of
                             // MainReportOptionCount that holds netted rows, so the net is charted
                             // from its own row rather than its member products.
-                            dicNetsToReport[net] = absoluteNetIndex.Where(i => i >= (SimulationResult.MainReportOptionCount - SimulationResult.NettedShareLabels.Length)).ToArray();
+                            dicNetsToReport[net] = absoluteNetIndex.Where(i => i >= (SimulationResult.MainReportOptionCount - SimulationResult.NettedShareLabels.Count())).ToArray();
                         }
                     }
                 }

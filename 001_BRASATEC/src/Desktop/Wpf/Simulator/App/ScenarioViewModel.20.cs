@@ -33,7 +33,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 				if (!String.IsNullOrEmpty(error2)) errs.Add(error2);
 
 				//	validate the scenario
-				var bCheckForExtrapolation = SelectedSimulationRule == SimulationRule.FCOV;
+				var bCheckForExtrapolation = SelectedSimulationMethod == SimulationMethod.RandomizedFirstChoice;
 				for (int i = 0; i < scenario.Options.Count; i++) {
 					var option = scenario.Options[i];
 					var optionidx = this.SimulationStockpile.Options.IndexOf(v => v.ContainsKey("LABEL@INTERNAL") && v["LABEL@INTERNAL"] != null && v["LABEL@INTERNAL"].Equals(option.Label));

@@ -119,7 +119,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     var analysisMethod = scenario.Settings.SearchSettings.SearchAlgorithm.ToDescription();
                     // Usage data reports the method as "Simulation" whenever any product uses a
                     // range value, whatever search algorithm is configured.
-                    if (scenario.Options.Select(s => s.ToOptionValues(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, ignoreCheckboxes: true)).ToArray().Any(o => o.Any(v => v.IsRange)))
+                    if (scenario.Options.Select(s => s.ToOptionValues(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, blankisna: true)).ToArray().Any(o => o.Any(v => v.IsRange)))
                     {
                         analysisMethod = "Simulation";
                     }

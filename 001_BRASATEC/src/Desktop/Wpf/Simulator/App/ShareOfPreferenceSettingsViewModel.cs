@@ -81,7 +81,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             IsDirty = false;
         }
-        public ShareOfPreferenceSettingsViewModel(ShareOfPreferenceSettings settings, bool sharesettings, bool isreadonly) : this()
+        public ShareOfPreferenceSettingsViewModel(ShareOfPreferenceMethod.SoPSettings settings, bool sharesettings, bool isreadonly) : this()
         {
             ShareSettings = sharesettings;
             _isreadonly = isreadonly;

@@ -153,7 +153,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // The strings are parsed through ToOptionValues using the dialog locale. This call can
             // throw, and CanCloseWindowSave runs the same conversion beforehand to catch such
             // failures.
-            var options = new ScenarioOption() { Label="converting", Variables=vector}.ToOptionValues(this.Exercise, _locale);
+            var options = new ScenarioOption() { Label="converting", Variables=vector}.ToOptionValues(this.Exercise, _locale).ToArray();
             SerializableDictionary<int, double> customReferenceLevels = new SerializableDictionary<int, double>();
             for (int i = 0; i < this.Exercise.AttributeInfo.Count; i++)
             {
