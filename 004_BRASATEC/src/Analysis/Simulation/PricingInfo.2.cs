@@ -85,8 +85,8 @@ namespace BRASATEC.Analysis.Simulation
     /// results from an earlier pass are not carried over. The overloads of EvaluateSingle that
     /// leave out share are meant for tables with no share reference; where
     /// HasShareReferenceInTables is true, use the overload that takes share. For
-    /// EvaluatePriceCheck, share and market size matter only when the tables depend on share, and
-    /// otherwise they are placeholders. Each entry of its result maps an attribute slot to an array
+    /// EvaluatePriceCheck, the reference values and market size matter only when the tables depend
+    /// on share, and otherwise they are placeholders. Each entry of its result maps an attribute slot to an array
     /// holding the original price and the new price. The cost and price parameters are passed by
     /// ref and carry the results back to the caller.
     /// </summary>
@@ -139,14 +139,14 @@ namespace BRASATEC.Analysis.Simulation
         /// Evaluates prices for the supplied variable values (for price check simulators)
         /// </summary>
         /// <param name="variablevalues">Array (indexed as in data import) that contains the variables as collected</param>
-        /// <param name="share">For calculations involving share, the initial share before the change. If no share change, just a dummy value.</param>
+        /// <param name="referencevalues">The values the table formulas reach by name, such as the initial share before the change (Reserved_Share_Value). If no share change, just dummy values.</param>
         /// <param name="marketsize">For calculations involving share, the initial overall market size before the change. If no share change, just a dummy value.</param>
         /// <param name="exercise">The exercise information</param>   
         /// <param name="locale">Culture info used to locate the file</param>
         /// <returns>
         /// A mapping of attribute slot #/original price/new price for price check 
         /// </returns>
-        Dictionary<String, Double[]> EvaluatePriceCheck(Double[] variablevalues, Double share, Double marketsize, IConjointExerciseInfo exercise, System.Globalization.CultureInfo locale);
+        Dictionary<String, Double[]> EvaluatePriceCheck(Double[] variablevalues, Dictionary<String, Double> referencevalues, Double marketsize, IConjointExerciseInfo exercise, System.Globalization.CultureInfo locale);
     }
 
 }

@@ -116,16 +116,24 @@ namespace BRASATEC.Analysis.Simulation
 
 		public IPricingTable AddTable(string label,int[] participatingattributes,int priceattribute,SSD.Conjoint.IAttributeInfo attinfo)
 		{
-			// Labels must be unique ignoring case, while lookups by label are case-sensitive.
-			if (TableLabels.Contains(label,StringComparer.InvariantCultureIgnoreCase))
-				throw new Exception(string.Format("A table with the label '{0}' already exists.", label));
-
 			PricingTable table = PricingTable.Create(label, participatingattributes, priceattribute,attinfo);
+			Add(table);
+			return table;
+		}
+
+		/// <summary>
+		/// Adds a table built by the caller, after the tables already held.
+		/// </summary>
+		public void Add(PricingTable table)
+		{
+			// Labels must be unique ignoring case, while lookups by label are case-sensitive.
+			if (TableLabels.Contains(table.Label,StringComparer.InvariantCultureIgnoreCase))
+				throw new Exception(string.Format("A table with the label '{0}' already exists.", table.Label));
+
 			tables.Add(table);
             // Any change to the tables clears cached combination results, since they depend on the
             // table contents.
             evaluatedcombos.Clear();
-			return table;
 		}
 
 		public void RemoveTable(int idx)
@@ -299,7 +307,7 @@ namespace BRASATEC.Analysis.Simulation
             double[] opts = variablevalues.Copy();
             AdjustForConditionalPrice(ref opts);
 
-            double[] varcodes = opts.Select((v, a) => v.ToLevelCode(exercise.AttributeInfo.GetAttributeLevelValues(a))).ToArray();
+            double[] varcodes = opts.Select((v, a) => v == double.Epsilon ? v : v.ToLevelCode(exercise.AttributeInfo.GetAttributeLevelValues(a))).ToArray();
 
 			lock(evallock)
 			{
@@ -334,12 +342,13 @@ namespace BRASATEC.Analysis.Simulation
         /// <summary>
         /// Breaks a configuration down for display. Each entry is keyed by a price-attribute or
         /// table label and holds {price, cost}: incremental tables fill the price slot, Cost
-        /// tables the cost slot. Reset runs first, so the given market size is always applied.
+        /// tables the cost slot. Reset runs first, so the given market size is always applied. The
+        /// reference values (such as the share under Reserved_Share_Value) reach the table
+        /// formulas by name.
         /// </summary>
-        public Dictionary<string, double[]> EvaluatePriceCheck(double[] variablevalues, double share, double marketsize, Conjoint.IConjointExerciseInfo exercise, System.Globalization.CultureInfo locale)
+        public Dictionary<string, double[]> EvaluatePriceCheck(double[] variablevalues, Dictionary<string, double> referencevalues, double marketsize, Conjoint.IConjointExerciseInfo exercise, System.Globalization.CultureInfo locale)
         {
             Reset(exercise);
-            Dictionary<string, double> referencevalues = new Dictionary<string, double>() { { "Reserved_Share_Value", share } };
             
             Dictionary<string, double[]> results = new Dictionary<string, double[]>();
             EvaluateSymbols(locale,marketsize);//locale for parsing things like 3,23
@@ -347,7 +356,7 @@ namespace BRASATEC.Analysis.Simulation
             double[] opts = variablevalues.Copy();
             AdjustForConditionalPrice(ref opts);
 
-            double[] varcodes = opts.Select((v, a) => v.ToLevelCode(exercise.AttributeInfo.GetAttributeLevelValues(a))).ToArray();
+            double[] varcodes = opts.Select((v, a) => v == double.Epsilon ? v : v.ToLevelCode(exercise.AttributeInfo.GetAttributeLevelValues(a))).ToArray();
 
             foreach (int priceatt in this.priceattributes)
                 if (variablevalues[priceatt] != double.Epsilon)
@@ -384,7 +393,7 @@ namespace BRASATEC.Analysis.Simulation
 			AdjustForConditionalPrice(ref opts);
 
             //scalar evaluation
-            double[] varcodes = opts.Select((v, a) => v.ToLevelCode(exercise.AttributeInfo.GetAttributeLevelValues(a))).ToArray();
+            double[] varcodes = opts.Select((v, a) => v == double.Epsilon ? v : v.ToLevelCode(exercise.AttributeInfo.GetAttributeLevelValues(a))).ToArray();
 
             double[] orgcombovalues;
 
@@ -447,12 +456,15 @@ namespace BRASATEC.Analysis.Simulation
 		/// <summary>
 		/// Blends a table's value for fractional level codes by multilinear interpolation over the
 		/// surrounding integer levels. If any participating code equals double.Epsilon (the "not
-		/// available" marker), the value stays 0 and the table contributes nothing.
+		/// available" marker), the value stays 0 and the table contributes nothing, unless the
+		/// table holds rows for the not-available level (-1) of that attribute, which are then read.
 		/// </summary>
 		private void CalculateValue(double[] variablecodes, IPricingTable table, Conjoint.IConjointExerciseInfo exercise, Dictionary<string, double> referencevalues, System.Globalization.CultureInfo locale, ref double value)
         {
             value = 0;
 
+            // A copy, so that the caller's codes, which key the cache, keep the marker.
+            variablecodes = variablecodes.Copy();
             double[] samples = new double[table.AttributeCount];
             for (int i = 0; i < table.AttributeCount; i++)
             {
@@ -460,7 +472,13 @@ namespace BRASATEC.Analysis.Simulation
 
                 //If price =NA, return NA, scalar, not PI
                 if (val == double.Epsilon)
-                    return;
+                {
+                    // Tables for attributes that alternative-specific rules can leave out hold
+                    // rows for the not-available level.
+                    if (!Enumerable.Range(0, table.TupleCount).Any(t => table.GetTuple(t)[i] == -1))
+                        return;
+                    val = variablecodes[table.ParticipatingAttributes[i]] = -1;
+                }
                 // The fractional part of the code is the blend weight toward the next level, e.g.
                 // 2.25 gives 0.25.
                 samples[i] = val - Math.Floor(val);

@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BRASATEC.Application;
 using BRASATEC.Data.Conjoint;
 
 namespace BRASATEC.Analysis.Simulation
 {
     /// <summary>
-    /// One cell of a pricing table: the levels (1-based, one per participating attribute) and the
-    /// value, a number or a formula kept as text.
+    /// One cell of a pricing table: the levels (1-based, or -1 where the attribute is not
+    /// available; one per participating attribute) and the value, a number or a formula kept as
+    /// text.
     /// </summary>
     public class PricingTableCell
     {
@@ -38,9 +40,11 @@ namespace BRASATEC.Analysis.Simulation
         /// <summary>
         /// With attribute information, the table gets a cell of value 0 for every combination of
         /// levels of the participating attributes. Without it the table starts empty and cells are
-        /// added by SetValue.
+        /// added by SetValue. A participating attribute among the conditional attributes (those
+        /// that alternative-specific rules can leave out) also takes the not-available level -1,
+        /// ahead of its first level.
         /// </summary>
-        public static PricingTable Create(string label, int[] participatingattributes, int priceattribute, IAttributeInfo attinfo)
+        public static PricingTable Create(string label, int[] participatingattributes, int priceattribute, IAttributeInfo attinfo, int[] conditionalattributes = null)
         {
             PricingTable table = new PricingTable()
             {
@@ -55,22 +59,14 @@ namespace BRASATEC.Analysis.Simulation
                 int[] levelcounts = participatingattributes.Select(a => attinfo.GetAttributeLevelCount(a)).ToArray();
                 if (levelcounts.All(c => c > 0))
                 {
-                    // Odometer over the level combinations, last attribute changing fastest.
-                    int[] levels = Enumerable.Repeat(1, levelcounts.Length).ToArray();
-                    while (true)
+                    int[][] levels = participatingattributes.Select((a, i) =>
+                        (conditionalattributes != null && conditionalattributes.Contains(a) ? new[] { -1 } : new int[0])
+                            .Concat(Enumerable.Range(1, levelcounts[i])).ToArray()).ToArray();
+
+                    // The last attribute changes fastest.
+                    foreach (int[] combination in CombinationEnumerator<int>.Create(levels).GetCombinations())
                     {
-                        table.Cells.Add(new PricingTableCell() { Levels = levels.ToArray(), Value = "0" });
-                        int i = levels.Length - 1;
-                        while (i >= 0 && levels[i] == levelcounts[i])
-                        {
-                            levels[i] = 1;
-                            i--;
-                        }
-                        if (i < 0)
-                        {
-                            break;
-                        }
-                        levels[i]++;
+                        table.Cells.Add(new PricingTableCell() { Levels = combination, Value = "0" });
                     }
                 }
             }

@@ -111,9 +111,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         #endregion
 
         #region Constructor and Private Members
-        private readonly DesignConstraintInfo _designconstraints = new DesignConstraintInfo();
+        private readonly DesignConstraintInfo _designconstraints = BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo.Create();
         private readonly ConditionalPriceInfo _conditionalprice = new ConditionalPriceInfo();
-        private readonly PricingInfo _pricinginfo = new PricingInfo();
+        private readonly PricingInfo _pricinginfo = BRASATEC.Analysis.Simulation.PricingInfo.CreateNew();
         private readonly HoldoutTaskInfo _holdouttasks = new HoldoutTaskInfo();
         #endregion
 

@@ -182,7 +182,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// </summary>
         private readonly ConditionalPriceInfo _conditionalprice;
 
-        private readonly PricingInfo _pricinginfo = new PricingInfo();
+        private readonly PricingInfo _pricinginfo = BRASATEC.Analysis.Simulation.PricingInfo.CreateNew();
 
         private readonly HoldoutTaskInfo _holdouttasks = new HoldoutTaskInfo();
 

@@ -49,7 +49,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// A price attribute of -1 means a cost table; any other value makes an incremental price
         /// table for that attribute.
         /// </summary>
-        public static PricingInfoTableViewModel CreateNew(PricingInfoViewModel pricinginfovm, IConjointExerciseInfo exercise, string label, int priceattribute, int[] participatingattindices)
+        public static PricingInfoTableViewModel CreateNew(PricingInfoViewModel pricinginfovm, IConjointExerciseInfo exercise, string label, int priceattribute, params int[] participatingattindices)
         {
             var vm = new PricingInfoTableViewModel(pricinginfovm, exercise)
             {
@@ -137,7 +137,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     foreach (var sets in rule.ConditionalAttsByLevel.Values)
                     {
-                        levelset.AddRange(sets);
+                        levelset.UnionWith(sets);
                     }
                 }
             }
@@ -147,7 +147,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     foreach (var sets in rule.ConditionalAttsByLevel.Values)
                     {
-                        levelset.AddRange(sets);
+                        levelset.UnionWith(sets);
                     }
                 }
             }
@@ -156,7 +156,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             return levelset.Select(x => x - 1).OrderBy(x => x).ToArray();
         }
 
-        public static PricingInfoTableViewModel FromModel(PricingTable table, PricingInfoViewModel pricinginfovm, IConjointExerciseInfo exercise)
+        public static PricingInfoTableViewModel FromModel(IPricingTable table, PricingInfoViewModel pricinginfovm, IConjointExerciseInfo exercise)
         {
             PricingInfoTableViewModel vm = new PricingInfoTableViewModel(pricinginfovm, exercise)
             {
@@ -197,7 +197,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             };
             // Unlike CreateNew, rows come only from tuples stored in the table, so combinations
             // that were never saved have no row.
-            for (int i = 0; i < table.Count; ++i)
+            for (int i = 0; i < table.TupleCount; ++i)
             {
                 var tuple = table.GetTuple(i);
                 var row = columns.EmptyCopy();

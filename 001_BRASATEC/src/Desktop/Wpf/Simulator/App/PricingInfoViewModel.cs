@@ -90,9 +90,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
             }
 
-            for (var i = 0; i < vm.PricingInfo.Count; ++i)
+            for (var i = 0; i < vm.PricingInfo.TableCount; ++i)
             {
-                var table = PricingInfoTableViewModel.FromModel(vm.PricingInfo[i], vm, vm.ExerciseInfo);
+                var table = PricingInfoTableViewModel.FromModel(vm.PricingInfo.GetTable(i), vm, vm.ExerciseInfo);
 
                 if (table.Type == PricingInfoTableViewModel.PricingTableVMType.IncrementalPrice)
                 {
@@ -212,7 +212,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// </summary>
         internal IPricingInfo ToModel()
         {
-            var printinfo = new PricingInfoModel();
+            var printinfo = PricingInfoModel.CreateNew();
 
             var cattcat1 = GetAltSpecConditionalAttributes(ExerciseInfo);
 
@@ -226,16 +226,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     continue;
                 }
 
-                var model = new PricingTable(
+                var model = PricingTable.Create(
                     table.Label,
                     table.ParticipatingAttributes,
                     table.PriceAttribute,
                     AttributeInfo,
                     cattcat1);
 
-                if (model.Count == table.TupleRows.Count())
+                if (model.TupleCount == table.TupleRows.Count())
                 {
-                    for (int i = 0; i < model.Count; i++)
+                    for (int i = 0; i < model.TupleCount; i++)
                     {
                         // Fast path: when the row count matches the model's tuple count, rows are
                         // assumed to be in the model's tuple order and are copied by position. Any
@@ -259,7 +259,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             foreach (var table in CostTables)
             {
-                var model = new PricingTable(
+                var model = PricingTable.Create(
                     table.Label,
                     table.ParticipatingAttributes,
                     table.PriceAttribute,
@@ -268,9 +268,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 // Same positional copy as for price tables, but reading the cost column. It relies
                 // on rows and model tuples being in the same order whenever the counts match.
-                if (model.Count == table.TupleRows.Count())
+                if (model.TupleCount == table.TupleRows.Count())
                 {
-                    for (int i = 0; i < model.Count; i++)
+                    for (int i = 0; i < model.TupleCount; i++)
                     {
                         var value = table.TupleRows[i]["COST@INTERNAL"] as string;
                         var tuple = model.GetTuple(i);
@@ -331,7 +331,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     foreach (var att in rule.ConditionalAttsByLevel.Values)
                     {
-                        results.AddRange(att);
+                        results.UnionWith(att);
                     }
                 }
             }
@@ -343,7 +343,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     foreach (var att in rule.ConditionalAttsByLevel.Values)
                     {
-                        results.AddRange(att);
+                        results.UnionWith(att);
                     }
                 }
             }

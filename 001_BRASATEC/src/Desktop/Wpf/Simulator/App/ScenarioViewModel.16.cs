@@ -62,9 +62,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // that attribute is formatted as interpolated too.
             if(Exercise.PricingInfo.HasIncrementalPricingTables)
             {
-                for(int i = 0; i < Exercise.PricingInfo.Count; i++)
+                for(int i = 0; i < Exercise.PricingInfo.TableCount; i++)
                 {
-                    var pricinginfo = Exercise.PricingInfo[i];
+                    var pricinginfo = Exercise.PricingInfo.GetTable(i);
                     if(pricinginfo.Type == PricingTableType.SPP)
                     {
                         uniqueVars.Add((double)pricinginfo.PriceAttribute);

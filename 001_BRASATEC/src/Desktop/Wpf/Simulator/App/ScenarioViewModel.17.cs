@@ -66,9 +66,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             if (Exercise.PricingInfo.HasIncrementalPricingTables)
             {
-                for (int i = 0; i < Exercise.PricingInfo.Count; i++)
+                for (int i = 0; i < Exercise.PricingInfo.TableCount; i++)
                 {
-                    var pricingtable = Exercise.PricingInfo[i];
+                    var pricingtable = Exercise.PricingInfo.GetTable(i);
 
                     // The price attribute of an additive-with-constraints pricing table is treated
                     // as interpolated. Its values are then formatted as continuous numbers instead

@@ -88,7 +88,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					SelectedUtilityRun = source.SelectedUtilityRun,
 					AttributeInfo = source.AttributeInfo,
 					ConditionalPriceInfo = source.ConditionalPriceInfo,
-					PricingInfo = new PricingInfo(),
+					PricingInfo = PricingInfo.CreateNew(),
 					HoldoutTasks = source.HoldoutTasks,
 					Label = source.Label,
 					NoneParameter = source.NoneParameter,

@@ -18,9 +18,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             SolidColorBrush returnBrush;
             PricingInfoTableViewModel tableVm = (value as PricingInfoTableViewModel);
             if (tableVm.Type == PricingInfoTableViewModel.PricingTableVMType.BasePrice)
-                returnBrush = (SolidColorBrush)App.Current.FindResource("BRASATEC_Brush_Gray_5");
+                returnBrush = (SolidColorBrush)SimulatorApp.Current.FindResource("BRASATEC_Brush_Gray_5");
             else 
-                returnBrush = (SolidColorBrush)App.Current.FindResource("BRASATEC_Brush_White");
+                returnBrush = (SolidColorBrush)SimulatorApp.Current.FindResource("BRASATEC_Brush_White");
                 
             return returnBrush;
         }
