@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
+using System.Xml.Schema;
 using System.Xml.Serialization;
 
+using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
@@ -10,9 +14,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
     /// <summary>
     /// Parallel lists, one entry per table: enabled flag, price attribute, tuple table and
     /// include-missing flag. Every add and remove touches all four so that their indexes stay
-    /// aligned.
+    /// aligned. The info is also a list of its tables, each seen as a ConditionalPriceTable.
     /// </summary>
-    public class ConditionalPriceInfo : IConditionalPriceInfo
+    public class ConditionalPriceInfo : IConditionalPriceInfo, IEnumerable<ConditionalPriceTable>, IXmlSerializable
     {
         public class PriceInfo
         {
@@ -73,6 +77,128 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     lstIncludeMissingValues = value.ToList();
             }
         } 
+        #endregion
+
+        #region IXmlSerializable
+
+        private static readonly XmlSerializer TupleTableSerializer = new XmlSerializer(typeof(TupleTable<Int32, Int32, PriceInfo>), new XmlRootAttribute("TupleTable"));
+
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Reads the elements WriteXml writes, in any order, and sets the lists through the
+        /// serialization properties.
+        /// </summary>
+        public void ReadXml(XmlReader reader)
+        {
+            List<Boolean> enabled = new List<bool>();
+            List<Int32> priceattributes = new List<Int32>();
+            List<TupleTable<Int32, Int32, PriceInfo>> tables = new List<TupleTable<int, int, PriceInfo>>();
+            List<Boolean> includemissing = new List<bool>();
+
+            bool empty = reader.IsEmptyElement;
+            reader.ReadStartElement();
+            if (!empty)
+            {
+                reader.MoveToContent();
+                while (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "Enabled":
+                            enabled.Add(reader.ReadElementContentAsBoolean());
+                            break;
+                        case "PriceAttribute":
+                            priceattributes.Add(reader.ReadElementContentAsInt());
+                            break;
+                        case "TupleTable":
+                            tables.Add((TupleTable<Int32, Int32, PriceInfo>)TupleTableSerializer.Deserialize(reader));
+                            break;
+                        case "IncludeMissing":
+                            includemissing.Add(reader.ReadElementContentAsBoolean());
+                            break;
+                        default:
+                            reader.Skip();
+                            break;
+                    }
+                    reader.MoveToContent();
+                }
+                reader.ReadEndElement();
+            }
+
+            XmlEnabled = enabled.ToArray();
+            XmlPriceAttributes = priceattributes.ToArray();
+            XmlTupleTables = tables.ToArray();
+            XmlIncludeMissing = includemissing.ToArray();
+        }
+
+        /// <summary>
+        /// Writes the lists element by element, under the names of the serialization properties,
+        /// as the XmlSerializer wrote them before the info became a list of its tables.
+        /// </summary>
+        public void WriteXml(XmlWriter writer)
+        {
+            var namespaces = new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty });
+            foreach (Boolean enabled in XmlEnabled)
+                writer.WriteElementString("Enabled", XmlConvert.ToString(enabled));
+            foreach (Int32 priceattribute in XmlPriceAttributes)
+                writer.WriteElementString("PriceAttribute", XmlConvert.ToString(priceattribute));
+            foreach (TupleTable<Int32, Int32, PriceInfo> table in XmlTupleTables)
+                TupleTableSerializer.Serialize(writer, table, namespaces);
+            foreach (Boolean includemissing in XmlIncludeMissing)
+                writer.WriteElementString("IncludeMissing", XmlConvert.ToString(includemissing));
+        }
+
+        #endregion
+
+        #region List of tables
+
+        /// <summary>
+        /// The table at the index, seen through this info: its changes are this info's changes.
+        /// </summary>
+        public ConditionalPriceTable this[Int32 idx]
+        {
+            get { return new ConditionalPriceTable(this, idx); }
+        }
+
+        /// <summary>
+        /// Adds a copy of the table, with its enabled and include-missing flags, after the tables
+        /// already held.
+        /// </summary>
+        public void Add(ConditionalPriceTable table)
+        {
+            Int32 priceattribute = -1;
+            Int32[] participatingattributes = null;
+            Int32[][] tuples = null;
+            Double[] values = null;
+            String[] labels = null;
+            table.Info.GetTable(table.Index, ref priceattribute, ref participatingattributes, ref tuples, ref values, ref labels);
+
+            Int32 idx = AddTable(priceattribute, participatingattributes, tuples, values, labels);
+            SetTableEnabled(idx, table.Info.IsTableEnabled(table.Index));
+            SetMissingsIncluded(idx, table.Info.IsMissingsIncluded(table.Index));
+        }
+
+        public void AddRange(IEnumerable<ConditionalPriceTable> tables)
+        {
+            foreach (ConditionalPriceTable table in tables)
+                Add(table);
+        }
+
+        public IEnumerator<ConditionalPriceTable> GetEnumerator()
+        {
+            for (Int32 i = 0; i < TableCount; i++)
+                yield return this[i];
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
         #endregion
 
         #region IConditionalPriceInfo Properties

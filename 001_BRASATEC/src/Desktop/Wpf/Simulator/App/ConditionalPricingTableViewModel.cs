@@ -326,7 +326,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // double.Epsilon is the stored marker for a blank value; ToModel writes it for
                 // empty or non-numeric text, so it round-trips back to an empty cell here instead
                 // of a tiny number.
-                newRowDictionary[ValueInternalLabel] = values[m] == double.Epsilon ? string.Empty : values[m].NoScientificNotation(true, GlobalApplicationProperties.AppSettings.CurrentCulture);
+                newRowDictionary[ValueInternalLabel] = values[m] == double.Epsilon ? string.Empty : values[m].NoScientificNotation(GlobalApplicationProperties.AppSettings.CurrentCulture);
                 newRowDictionary[SelectedInternalLabel] = false;
                 newRowDictionary[AltSpecInternalLabel] = designConstraintsMgr.HideRow(tuple);
                 priceRows.Add(newRowDictionary);

@@ -307,13 +307,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // The lists are cleared from the end, one RemoveAt at a time.
                 while (externalcpinfo.Any())
                 {
-                    externalcpinfo.RemoveAt(externalcpinfo.Count() - 1);
+                    externalcpinfo.RemoveTable(externalcpinfo.Count() - 1);
                 }
             }
 
             while (localcpinfo.Any())
             {
-                localcpinfo.RemoveAt(localcpinfo.Count()-1);
+                localcpinfo.RemoveTable(localcpinfo.Count()-1);
             }
 
             int nexternaltables = 0;

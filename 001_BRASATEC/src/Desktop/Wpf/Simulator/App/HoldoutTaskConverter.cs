@@ -71,7 +71,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     int priceatt = exercise.ReadOnlyConditionalPriceInfo[cp].PriceAttribute;
                     int[] part = exercise.ReadOnlyConditionalPriceInfo[cp].ParticipatingAttributes;
                     var atts = task[i].Where((x, j) => part.Contains(j)).ToArray();
-                    variables[priceatt] = exercise.ReadOnlyConditionalPriceInfo[cp][atts].Price;
+                    variables[priceatt] = exercise.ReadOnlyConditionalPriceInfo[cp][atts].Label;
                 }
 
                 options.Add(new ScenarioOption

@@ -51,7 +51,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (Exercise.ReadOnlyConditionalPriceInfo?.EnabledPriceAttributes?.Any() == true ||
                     Exercise.ConditionalPriceInfo?.EnabledPriceAttributes?.Any() == true)
                 {
-                    var win = ConditionalPricingViewModel.Create(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, useOriginal: false);
+                    var win = ConditionalPricingViewModel.Create(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, isreadonly: false);
                     // CanExecute is called only for its side effect of filling ErrorText. The
                     // command is never executed.
                     win.CloseWindowSaveCommand.CanExecute(null); // force the validation
