@@ -162,6 +162,25 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 return false;
         }
 
+        /// <summary>
+        /// Adds each rule through AddRule, so a rule already held is not added again.
+        /// </summary>
+        public void AddRange(IEnumerable<AlternativeSpecificRule> source)
+        {
+            foreach (AlternativeSpecificRule rule in source)
+                AddRule(rule);
+        }
+
+        public IEnumerator<AlternativeSpecificRule> GetEnumerator()
+        {
+            return rules.GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
         public System.Xml.Schema.XmlSchema GetSchema()
         {
             return null;

@@ -1,6 +1,11 @@
+using System.Collections.Generic;
+
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
-    public interface IAlternativeSpecificRuleInfo
+    /// <summary>
+    /// The rules in order; enumerating gives the same rules as GetRule for 0 to Count - 1.
+    /// </summary>
+    public interface IAlternativeSpecificRuleInfo : IEnumerable<AlternativeSpecificRule>
     {
         int Count { get; }
 

@@ -1,6 +1,12 @@
+using System.Collections.Generic;
+
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
-    public interface IProhibitedCombinationInfo
+    /// <summary>
+    /// The prohibitions in order; enumerating gives the same prohibitions as GetProhibition for 0
+    /// to Count - 1.
+    /// </summary>
+    public interface IProhibitedCombinationInfo : IEnumerable<ProhibitedCombination>
     {
         int Count { get; }
 

@@ -181,6 +181,26 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 return false;
         }
 
+        /// <summary>
+        /// Adds each prohibition through AddProhibition, so one equal to a prohibition already held
+        /// is not added again.
+        /// </summary>
+        public void AddRange(IEnumerable<ProhibitedCombination> prohibitions)
+        {
+            foreach (ProhibitedCombination prohibition in prohibitions)
+                AddProhibition(prohibition);
+        }
+
+        public IEnumerator<ProhibitedCombination> GetEnumerator()
+        {
+            return lstProhibitions.GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
         public System.Xml.Schema.XmlSchema GetSchema()
         {
             return null;

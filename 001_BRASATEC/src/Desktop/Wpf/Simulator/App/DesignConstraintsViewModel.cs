@@ -103,7 +103,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 for (int i = 0; i < prohibitioninfo.Count; i++)
                 {
                     //Get prohibited combination of concepts
-                    ProhibitedCombination pc = prohibitioninfo[i];
+                    ProhibitedCombination pc = prohibitioninfo.GetProhibition(i);
 
                     //Get concepts
                     for (int con = 0; con < pc.Concepts.Length; con++)
@@ -562,7 +562,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 // Empties the saved list first. ToModel rewrites every prohibition from the grid,
                 // in grid order.
-                designconstraints.ProhibitionInfo.RemoveAt(0);
+                designconstraints.ProhibitionInfo.RemoveProhibition(0);
             }
 
             //Convert prohibition VM to simulator model
@@ -611,7 +611,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
 
                     // Add prohibition to list
-                    designconstraints.ProhibitionInfo.Add(pi);
+                    designconstraints.ProhibitionInfo.AddProhibition(pi);
 
                     //Skip over processed rows
                     i = j - 1;
@@ -640,7 +640,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     pi.Concepts = new ProhibitedCombination.AttributeLevelPair[1][];
                     pi.Concepts[0] = pairs.ToArray();
 
-                    designconstraints.ProhibitionInfo.Add(pi);
+                    designconstraints.ProhibitionInfo.AddProhibition(pi);
                 }
             }
             

@@ -57,7 +57,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             participatingattributes = table.Sources;
             // Rows are read back in the dictionary's key order, and the values and labels arrays
             // are filled in that same order, so the three outputs line up row for row.
-            tuples = ((System.Collections.Generic.Dictionary<int[], ConditionalPriceInfo_pre150.PriceInfo>)table).Keys.ToArray();
+            tuples = table.Keys.ToArray();
 
             values = new double[tuples.RowCount()];
             labels = new string[tuples.RowCount()];
@@ -175,14 +175,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             ConditionalPriceInfo info = new ConditionalPriceInfo();
             for (int idx = 0; idx < source._enabled.Count(); idx++)
             {
-                // Keys, labels and values come from separate enumerations of the same dictionary
-                // with no change in between, so entry k in each array belongs to the same tuple.
-                int[][] tuples = ((Dictionary<int[], PriceInfo>)source._tables[idx]).Keys.AsArray();
+                // Labels and values are read by key, so entry k in each array belongs to the same
+                // tuple.
+                int[][] tuples = source._tables[idx].Keys.AsArray();
 
-                string[] labels = ((System.Collections.Generic.Dictionary<int[], ConditionalPriceInfo_pre150.PriceInfo>)source._tables[idx]).Values
-                    .Select(v => v.Label).ToArray();
-                double[] values = ((System.Collections.Generic.Dictionary<int[], ConditionalPriceInfo_pre150.PriceInfo>)source._tables[idx]).Values
-                    .Select(v => v.Value).ToArray();
+                string[] labels = tuples
+                    .Select(t => source._tables[idx][t].Label).ToArray();
+                double[] values = tuples
+                    .Select(t => source._tables[idx][t].Value).ToArray();
                 ConditionalPriceTable table = new ConditionalPriceTable(
                     source._priceAttributes[idx],
                     source._tables[idx].Sources,
@@ -314,7 +314,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         public static explicit operator DesignConstraintInfo(DesignConstraintInfo_pre150 source)
         {
             // source must not be null here; its properties are read with no check.
-            return new DesignConstraintInfo(source.AlternativeSpecificRuleInfo, (ProhibitedCombinationInfo)source.ProhibitionInfo, source.NullLevelProhibitionInfo);
+            return DesignConstraintInfo.Create(source.AlternativeSpecificRuleInfo, (ProhibitedCombinationInfo)source.ProhibitionInfo, source.NullLevelProhibitionInfo);
         }
     }
 

@@ -151,7 +151,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     if (exercise.ConditionalPriceInfo != null)
                         exerciseinfo.ConditionalPriceInfo.AddRange(exercise.ConditionalPriceInfo);
 
-                    exerciseinfo.PricingInfo = new BRASATEC.Analysis.Simulation.PricingInfo(exercise.PricingInfo);
+                    exerciseinfo.PricingInfo = BRASATEC.Analysis.Simulation.PricingInfo.CreateFromInterface(exercise.PricingInfo);
 
                     exerciseinfo.HoldoutTasks = new BRASATEC.Analysis.Simulation.Conjoint.Core.HoldoutTaskInfo();
                     if (exercise.ReadOnlyHoldoutTaskInfo != null)
@@ -163,7 +163,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // The Enforce, Minimum and Maximum values from the editable set overwrite the
                     // read-only ones, and an editable null-level entry replaces a read-only entry
                     // for the same attribute index.
-                    exerciseinfo.DesignConstraints = new BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo();
+                    exerciseinfo.DesignConstraints = BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo.Create();
                     if (exercise.ReadOnlyDesignConstraintInfo != null)
                     {
                         exerciseinfo.DesignConstraints.AlternativeSpecificRuleInfo.AddRange(exercise.ReadOnlyDesignConstraintInfo.AlternativeSpecificRuleInfo);
@@ -588,7 +588,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (ConditionalPriceInfo != null)
                     exinfo.ConditionalPriceInfo.AddRange(ConditionalPriceInfo);
 
-                exinfo.PricingInfo = new BRASATEC.Analysis.Simulation.PricingInfo(PricingInfo);
+                exinfo.PricingInfo = BRASATEC.Analysis.Simulation.PricingInfo.CreateFromInterface(PricingInfo);
 
                 exinfo.HoldoutTasks = new BRASATEC.Analysis.Simulation.Conjoint.Core.HoldoutTaskInfo();
                 if (ReadOnlyHoldoutTaskInfo != null)
@@ -596,7 +596,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (HoldoutTaskInfo != null)
                     exinfo.HoldoutTasks.AddRange(HoldoutTaskInfo);
 
-                exinfo.DesignConstraints = new BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo();
+                exinfo.DesignConstraints = BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo.Create();
                 if (ReadOnlyDesignConstraintInfo != null)
                 {
                     exinfo.DesignConstraints.AlternativeSpecificRuleInfo.AddRange(ReadOnlyDesignConstraintInfo.AlternativeSpecificRuleInfo);
