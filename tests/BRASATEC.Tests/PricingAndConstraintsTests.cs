@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using BRASATEC.Analysis.Simulation;
+using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation.Conjoint.Core;
+using BRASATEC.Data.Conjoint;
+using BRASATEC.Data.Simulation;
+using Xunit;
+using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
+
+namespace BRASATEC.Tests
+{
+    /// <summary>
+    /// Pricing tables, conditional price tables and design constraints as the app's view models
+    /// fill them: through the list view of the conditional price info, tables built with
+    /// not-available rows, and prohibitions copied into the exercise.
+    /// </summary>
+    public class PricingAndConstraintsTests : IDisposable
+    {
+        // Columns: brand levels 1-2, price levels 1-3.
+        private static readonly double[][] Utilities =
+        {
+            new[] { 1.0, -1.0, 0.8, 0.0, -0.8 },
+            new[] { -0.5, 0.5, 1.5, 0.2, -1.7 },
+            new[] { 0.2, -0.2, 0.4, 0.1, -0.5 },
+        };
+
+        private readonly string folder;
+
+        public PricingAndConstraintsTests()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "brasatec-pricing-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        private RandomCSVUtilityProvider OpenUtilities(IAttributeInfo table)
+        {
+            string path = Path.Combine(folder, "utilities.csv");
+            var lines = new[] { "ID,Fit," + string.Join(",", Enumerable.Range(1, Utilities[0].Length).Select(i => "U" + i)) }
+                .Concat(Utilities.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture)))));
+            File.WriteAllLines(path, lines);
+
+            RandomCSVUtilityProvider provider = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null);
+            AttributeModel model = AttributeModel.Create(table);
+            for (int a = 0; a < model.AttributeCount; a++)
+            {
+                model.SetAttributeCodingMethod(a, AttributeCodingMethod.PartWorth);
+            }
+            provider.AttributeModel = model;
+            provider.ContainsNoneParameter = false;
+            return provider;
+        }
+
+        private static SimulationResult Run(ConjointExerciseInfo exercise, RandomCSVUtilityProvider utilities, params string[][] products)
+        {
+            var scenario = new ConjointScenario()
+            {
+                Label = "Scenario",
+                IncludeNoneOption = false,
+                Options = products.Select((p, i) => new ScenarioOption() { Label = "P" + (i + 1), Variables = p }).ToArray()
+            };
+            scenario.Settings.SimulationMethod = SimulationMethod.ShareOfPreference;
+            return scenario.Run(utilities, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
+        }
+
+        private static double Logistic(double x)
+        {
+            return 1 / (1 + Math.Exp(-x));
+        }
+
+        [Fact]
+        public void ConditionalPriceTableAddedThroughTheList_CodesThePriceOfAProductInASimulation()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 3 }, areprices: new[] { false, true });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            // Brand 1 sells at 100, 200 or 300, brand 2 at 1000, 2000 or 3000.
+            int[][] tuples = { new[] { 1, 1 }, new[] { 1, 2 }, new[] { 1, 3 }, new[] { 2, 1 }, new[] { 2, 2 }, new[] { 2, 3 } };
+            double[] prices = { 100, 200, 300, 1000, 2000, 3000 };
+            exercise.ConditionalPriceInfo.Add(new ConditionalPriceTable(1, new[] { 0, 1 }, tuples, prices.Select(p => "$" + p).ToArray(), prices));
+
+            using (RandomCSVUtilityProvider utilities = OpenUtilities(table))
+            {
+                SimulationResult result = Run(exercise, utilities, new[] { "1", "200" }, new[] { "2", "1000" });
+
+                Assert.True(result.Success, result.ErrorMessage);
+                // 200 is brand 1's second price and 1000 brand 2's first.
+                double expected = Utilities.Average(u => Logistic((u[0] + u[3]) - (u[1] + u[2])));
+                Assert.Equal(expected, result.GetSimulationObjectivesBySegment("Total")[0], 10);
+            }
+        }
+
+        [Fact]
+        public void GetTupleMatches_LeavesOutRowsGivingAConditionalAttributeALevelItsPrimaryDoesNotShow()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 2, 2 });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            // Attribute 2 is shown only with level 1 of attribute 1.
+            exercise.DesignConstraintInfo.AlternativeSpecificRuleInfo.AddRule(new AlternativeSpecificRule()
+            {
+                PrimaryAttribute = 1,
+                ConditionalAttsByLevel = new SortedDictionary<int, SortedSet<int>>() { { 1, new SortedSet<int>() { 2 } } }
+            });
+            int[][] tuples = { new[] { 2, 0, 1 }, new[] { 2, 0, 2 }, new[] { 2, 1, 1 }, new[] { 2, 1, 2 } };
+            var cptable = new ConditionalPriceTable(2, new[] { 0, 1, 2 }, tuples, new[] { "a", "b", "c", "d" }, new[] { 10.0, 20, 30, 40 });
+
+            var matches = cptable.GetTupleMatches(exercise, new[] { 2, 0, 0 });
+
+            Assert.Equal(new[] { "a", "b" }, matches.Values.Select(m => m.label));
+        }
+
+        [Fact]
+        public void ReorderAttributes_PutsThePriceAttributeLastAndMovesEachRowsLevelsWithIt()
+        {
+            var cptable = new ConditionalPriceTable(0, new[] { 0, 2, 1 }, new[] { new[] { 3, 1, 2 } }, new[] { "$5" }, new[] { 5.0 }) { Enabled = false };
+
+            ConditionalPriceTable reordered = cptable.ReorderAttributes();
+
+            Assert.Equal(new[] { 1, 2, 0 }, reordered.ParticipatingAttributes);
+            Assert.Equal(new[] { 2, 1, 3 }, reordered.Tuples.Single());
+            Assert.Equal(("$5", 5.0), reordered.Values.Single());
+            Assert.False(reordered.Enabled);
+        }
+
+        [Fact]
+        public void ConditionalPriceInfo_WrittenAsXmlAndReadBack_KeepsItsTablesInTheirElements()
+        {
+            var info = new ConditionalPriceInfo();
+            info.Add(new ConditionalPriceTable(1, new[] { 0, 1 }, new[] { new[] { 1, 1 }, new[] { 1, 2 } }, new[] { "$1", "$2" }, new[] { 1.0, 2.0 }));
+            info[0].Enabled = false;
+
+            var serializer = new XmlSerializer(typeof(ConditionalPriceInfo));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, info);
+            var read = (ConditionalPriceInfo)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Contains("<Enabled>false</Enabled>", writer.ToString());
+            Assert.Contains("<PriceAttribute>1</PriceAttribute>", writer.ToString());
+            ConditionalPriceTable table = read.Single();
+            Assert.False(table.Enabled);
+            Assert.Equal(new[] { 0, 1 }, table.ParticipatingAttributes);
+            Assert.Equal("$2", table[new[] { 1, 2 }].Label);
+        }
+
+        [Fact]
+        public void PricingTableWithAConditionalAttribute_PricesItsNotAvailableLevelFromItsRow()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 2 });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            PricingTable cost = PricingTable.Create("Cost", new[] { 0 }, -1, table, conditionalattributes: new[] { 0 });
+            cost.SetValue(new[] { -1 }, "5");
+            cost.SetValue(new[] { 1 }, "10");
+            PricingInfo pricing = PricingInfo.CreateNew();
+            pricing.Add(cost);
+            pricing.Reset(exercise);
+
+            double costvalue = 0, price = 0;
+            pricing.EvaluateSingle(new[] { double.Epsilon, 1 }, exercise, false, CultureInfo.InvariantCulture, ref costvalue, ref price);
+
+            Assert.Equal(5.0, costvalue);
+        }
+
+        [Fact]
+        public void EvaluatePriceCheck_GivesTheTableFormulasTheCallersReferenceValues()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 2 });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            PricingInfo pricing = PricingInfo.CreateNew();
+            pricing.AddTable("Cost", new[] { 0 }, -1, table).SetValue(new[] { 1 }, "=Reserved_Netted_Share_Value*100");
+
+            var references = new Dictionary<string, double>() { { "Reserved_Share_Value", 0.5 }, { "Reserved_Netted_Share_Value", 0.25 } };
+            Dictionary<string, double[]> results = pricing.EvaluatePriceCheck(new[] { 1.0, 1.0 }, references, 1, exercise, CultureInfo.InvariantCulture);
+
+            Assert.Equal(25.0, results["Cost"][1], 10);
+        }
+
+        [Fact]
+        public void ProhibitionsCopiedThroughAddRange_StopASimulationOfAProhibitedProduct()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 3 });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            exercise.AdditionalSettings["ShowErrorForProhibitions"] = "True";
+            var source = new ProhibitedCombinationInfo();
+            source.AddProhibition(new ProhibitedCombination()
+            {
+                Concepts = new[] { new[] { new ProhibitedCombination.AttributeLevelPair() { Attribute = 1, Level = 2 }, new ProhibitedCombination.AttributeLevelPair() { Attribute = 2, Level = 3 } } }
+            });
+            ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddRange(source);
+
+            using (RandomCSVUtilityProvider utilities = OpenUtilities(table))
+            {
+                Assert.True(Run(exercise, utilities, new[] { "1", "3" }, new[] { "2", "2" }).Success);
+                SimulationResult result = Run(exercise, utilities, new[] { "1", "3" }, new[] { "2", "3" });
+
+                Assert.False(result.Success);
+                Assert.Contains("prohibited combinations from the simulator settings", result.ErrorMessage);
+            }
+        }
+    }
+}
