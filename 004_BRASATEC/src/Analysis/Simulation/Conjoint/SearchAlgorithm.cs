@@ -15,6 +15,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         [Description("Search (Genetic)")]
         Genetic,
         [Description("Search (Grid)")]
-        Grid
+        Grid,
+        WillingnessToPay
     }
 }
