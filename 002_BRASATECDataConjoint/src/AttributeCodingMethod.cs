@@ -3,9 +3,8 @@ namespace BRASATEC.Data.Conjoint
    //**********************************************************************
    /// <summary>
    /// How an attribute enters the utility model. Categorical, PartWorth, Dummy, Effects,
-   /// Piecewise, Discrete, Ordinal and FullRank take one utility per level; ExcludeFromModel,
-   /// Excluded, Absent and NONE take none; every other method takes one utility for the whole
-   /// attribute.
+   /// Piecewise, Discrete and Ordinal take one utility per level; ExcludeFromModel, Excluded,
+   /// Absent and NONE take none; every other method takes one utility for the whole attribute.
    /// </summary>
    public enum AttributeCodingMethod
       {
@@ -24,16 +23,10 @@ namespace BRASATEC.Data.Conjoint
       Dummy,
       Effects,
       Quadratic,
-      ANA,
-      Binary,
       Discrete,
       Excluded,
-      Exponential,
       NONE,
-      Ordinal,
-      PickThenRank,
-      FullRank,
-      Polynomial
+      Ordinal
       }
    //**********************************************************************
 
@@ -66,7 +59,6 @@ namespace BRASATEC.Data.Conjoint
             case AttributeCodingMethod.Effects:
             case AttributeCodingMethod.Discrete:
             case AttributeCodingMethod.Ordinal:
-            case AttributeCodingMethod.FullRank:
                return(bFullLevels ? iLevelCount : iLevelCount - 1) ;
 
             default:

@@ -3,8 +3,8 @@ namespace BRASATEC.Analysis
     /// <summary>
     /// The kind of utilities a provider presents. Individual and Aggregate tell the shape of the
     /// data (a set per respondent, or one set); Raw, Coded, Zero, ZeroMinimum, Probability and
-    /// ShareOfPreference tell the scale a simulation method accepts; the rest name the study type
-    /// the utilities came from.
+    /// ShareOfPreference tell the scale a simulation method accepts; IndividualDraws are several
+    /// sampled sets per respondent.
     /// </summary>
     public enum UtilityType
     {
@@ -16,13 +16,6 @@ namespace BRASATEC.Analysis
         Raw,
         Probability,
         ShareOfPreference,
-        AggregateLogit,
-        ChoiceBased,
-        FittedUtilities,
-        FullProfile,
-        IndividualDraws,
-        Latent,
-        Respondent,
-        StandardConjoint
+        IndividualDraws
     }
 }

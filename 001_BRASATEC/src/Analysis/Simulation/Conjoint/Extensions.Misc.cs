@@ -158,15 +158,15 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         {
             var mainEffectsByAttribute = new double[model.Count][];
             int k = 0;
-            // Example: an effects-coded attribute with 3 levels followed by a linear attribute
+            // Example: a categorical attribute with 3 levels followed by a linear attribute
             // reads utilities[0..2] and then utilities[3]. A coding method not listed below leaves
             // a null entry and consumes nothing.
             for (int i = 0; i < model.Count; i++)
             {
                 switch (model.AttributeCodingMethods[i])
                 {
-                    case AttributeCodingMethod.FullRank:
-                    case AttributeCodingMethod.Effects:
+                    case AttributeCodingMethod.Categorical:
+                    case AttributeCodingMethod.Piecewise:
                         {
                             var alist = new List<double>();
                             for (int j = 0; j < model[i].Count; j++)
@@ -177,8 +177,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                             mainEffectsByAttribute[i] = alist.ToArray();
                         }
                         break;
-                    case AttributeCodingMethod.Dummy:
-                    case AttributeCodingMethod.Polynomial:
+                    case AttributeCodingMethod.MustHave:
+                    case AttributeCodingMethod.Log:
                     case AttributeCodingMethod.Linear:
                         // These codings contribute one coefficient per attribute, whatever the
                         // number of levels.

@@ -61,13 +61,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			brand.Add(new AttributeLevel("BrandC", 3.0));
 			table.Add(brand);
 
-			var size = new Attribute("Size", AttributeRankOrder.WorstToBest, false, VariableType.Numeric, null);
+			var size = new Attribute("Size", AttributeRankOrder.None, false, VariableType.Numeric, null);
 			size.Add(new AttributeLevel("Small", 1.0));
 			size.Add(new AttributeLevel("Medium", 2.0));
 			size.Add(new AttributeLevel("Large", 3.0));
 			table.Add(size);
 
-			var price = new Attribute("Price", AttributeRankOrder.BestToWorst, true, VariableType.Numeric, null);
+			var price = new Attribute("Price", AttributeRankOrder.None, true, VariableType.Numeric, null);
 			price.Add(new AttributeLevel("Cheap", 1.1));
 			price.Add(new AttributeLevel("Average", 2.22));
 			price.Add(new AttributeLevel("Expensive", 3.333));

@@ -530,15 +530,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     switch (model.AttributeCodingMethods[attidx])
                     {
                         // Create label lists for layouting graphs and setting options
-                        case AttributeCodingMethod.Effects:
-                        case AttributeCodingMethod.Discrete:
+                        case AttributeCodingMethod.Categorical:
+                        case AttributeCodingMethod.Piecewise:
                             _boxPlotAttLabels.Add(model[attidx].Label);
                             _levelLabels[model[attidx].Label] = model[attidx].GetLevelLabels().ToArray();
                             continue;
                         // Create label lists for layouting graphs and setting options
                         case AttributeCodingMethod.Linear:
-                        case AttributeCodingMethod.Exponential:
-                        case AttributeCodingMethod.PickThenRank:
+                        case AttributeCodingMethod.Log:
+                        case AttributeCodingMethod.MustHave:
                             _boxPlotAttLabels.Add(model[attidx].Label);
                             _levelLabels[model[attidx].Label] = new[] { "All [linear]" };
                             continue;
@@ -679,8 +679,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     switch (model.AttributeCodingMethods[i])
                     {
-                        case AttributeCodingMethod.Effects:
-                        case AttributeCodingMethod.Discrete:
+                        case AttributeCodingMethod.Categorical:
+                        case AttributeCodingMethod.Piecewise:
                             // Attributes
                             report.Write(model[i].Label, cellStyles: ReportGridCellStyles.AutoFit, fontStyles: ReportGridFontStyles.Bold);
                             report.LineFeed();
@@ -705,8 +705,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             continue;
 
                         case AttributeCodingMethod.Linear:
-                        case AttributeCodingMethod.Exponential:
-                        case AttributeCodingMethod.PickThenRank:
+                        case AttributeCodingMethod.Log:
+                        case AttributeCodingMethod.MustHave:
 
                             // Attribute/Level
                             report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
@@ -778,7 +778,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                     for (var i = 0; i < model.Count; i++)
                     {
-                        if (model.AttributeCodingMethods[i] != AttributeCodingMethod.Excluded)
+                        if (model.AttributeCodingMethods[i] != AttributeCodingMethod.ExcludeFromModel)
                         {
                             report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
                             // Importances are indexed by attribute position i, not by attidx.
@@ -880,8 +880,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     switch (model.AttributeCodingMethods[i])
                     {
-                        case AttributeCodingMethod.Effects:
-                        case AttributeCodingMethod.Discrete:
+                        case AttributeCodingMethod.Categorical:
+                        case AttributeCodingMethod.Piecewise:
                             // Levels
                             for (var lvlidx = 0; lvlidx < model[i].Count; lvlidx++)
                             {
@@ -899,8 +899,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             continue;
 
                         case AttributeCodingMethod.Linear:
-                        case AttributeCodingMethod.Exponential:
-                        case AttributeCodingMethod.PickThenRank:
+                        case AttributeCodingMethod.Log:
+                        case AttributeCodingMethod.MustHave:
 
                             // Attribute/Level
                             report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
@@ -979,7 +979,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                     for (var i = 0; i < model.Count; i++)
                     {
-                        if (model.AttributeCodingMethods[i] != AttributeCodingMethod.Excluded)
+                        if (model.AttributeCodingMethods[i] != AttributeCodingMethod.ExcludeFromModel)
                         {
                             report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
 
@@ -1112,8 +1112,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 switch (model.AttributeCodingMethods[i])
                 {
-                    case AttributeCodingMethod.Effects:
-                    case AttributeCodingMethod.Discrete:
+                    case AttributeCodingMethod.Categorical:
+                    case AttributeCodingMethod.Piecewise:
                         // Levels
                         for (var lvlidx = 0; lvlidx < model[i].Count; lvlidx++)
                         {
@@ -1122,8 +1122,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         continue;
 
                     case AttributeCodingMethod.Linear:
-                    case AttributeCodingMethod.Exponential:
-                    case AttributeCodingMethod.PickThenRank:
+                    case AttributeCodingMethod.Log:
+                    case AttributeCodingMethod.MustHave:
                         // Attribute/Level
                         report.Write(model[i].Label, cellStyles: ReportGridCellStyles.AutoFit, fontStyles: ReportGridFontStyles.Bold);
                         continue;
@@ -1153,7 +1153,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 report.NextColumn(1);
                 for (var i = 0; i < model.Count; i++)
                 {
-                    if (model.AttributeCodingMethods[i] != AttributeCodingMethod.Excluded)
+                    if (model.AttributeCodingMethods[i] != AttributeCodingMethod.ExcludeFromModel)
                     {
                         report.Write(model[i].Label, cellStyles: ReportGridCellStyles.AutoFit, fontStyles: ReportGridFontStyles.Bold);
                     }
@@ -1190,7 +1190,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.NextColumn(1);
                     for (var i = 0; i < model.Count; i++)
                     {
-                        if (model.AttributeCodingMethods[i] != AttributeCodingMethod.Excluded)
+                        if (model.AttributeCodingMethods[i] != AttributeCodingMethod.ExcludeFromModel)
                         {
                             report.Write(importances[i],
                                 contentType: ReportGridContentType.Percent);
@@ -1458,8 +1458,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 switch (model.AttributeCodingMethods[i])
                 {
-                    case AttributeCodingMethod.Effects:
-                    case AttributeCodingMethod.Discrete:
+                    case AttributeCodingMethod.Categorical:
+                    case AttributeCodingMethod.Piecewise:
                         // Levels
                         for (var lvlidx = 0; lvlidx < model[i].Count; lvlidx++)
                         {
@@ -1473,8 +1473,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         continue;
 
                     case AttributeCodingMethod.Linear:
-                    case AttributeCodingMethod.Exponential:
-                    case AttributeCodingMethod.PickThenRank:
+                    case AttributeCodingMethod.Log:
+                    case AttributeCodingMethod.MustHave:
                         // Attribute/Level
                         report.Write(model[i].Label, alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.AutoFit);
                         report.Write(utilities[attidx], alignment: ReportGridAlignment.Right);

@@ -107,13 +107,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 var attributeModel = utilProvider.Model;
                 _utilityProvider = utilProvider;
 
-                // Attributes coded ANA, or NONE with zero levels, carry no level values in the
+                // Attributes coded MustHave (user-specified), or Linear with zero levels, carry no level values in the
                 // utilities file and can only get them from a matching .val file; if the .val file
                 // is absent or incompatible, the import fails.
                 List<int> attributesWithoutLabelValues = new List<int>();
                 for (int i = 0; i < attributeModel.Count; i++) {
-                    if(attributeModel.AttributeCodingMethods[i] == BRASATEC.Data.Conjoint.AttributeCodingMethod.ANA ||
-                        (attributeModel.AttributeCodingMethods[i] == BRASATEC.Data.Conjoint.AttributeCodingMethod.NONE && attributeModel[i].Count == 0)) {
+                    if(attributeModel.AttributeCodingMethods[i] == BRASATEC.Data.Conjoint.AttributeCodingMethod.MustHave ||
+                        (attributeModel.AttributeCodingMethods[i] == BRASATEC.Data.Conjoint.AttributeCodingMethod.Linear && attributeModel[i].Count == 0)) {
 
                         attributesWithoutLabelValues.Add(i);
                     }
@@ -121,7 +121,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 string valFilename = Path.ChangeExtension(UtilitiesFile, ".val");
                 if(File.Exists(valFilename)) {
-                    //Read file. Use .val file, but only for ANA attributes.
+                    //Read file. Use .val file, but only for attributes without level values.
                     LegacyLevelValuesFileReader levelValuesFileReader = new LegacyLevelValuesFileReader(valFilename);
                     // The .val file must describe exactly as many attributes as the utilities
                     // file, and its attribute labels must be unique ignoring case, or it is

@@ -123,7 +123,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             //3 and 4
             if (settingsvm.IncludeUtilities)
             {
-                if (utiltype == UtilityType.ChoiceBased)
+                if (utiltype == UtilityType.Individual)
                 {
                     //chart
                     ISegmentationProvider segmentprovider = null;
@@ -167,9 +167,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         
 
                         // The means vector is flat, with one run of values per attribute in
-                        // attribute order. Part-worth and ordinal attributes take one value per
-                        // level; binary, linear and exponential attributes take one value.
-                        // Example: part-worth with 3 levels, then linear, then ordinal with 4
+                        // attribute order. Categorical and piecewise attributes take one value per
+                        // level; must-have, linear and log attributes take one value.
+                        // Example: categorical with 3 levels, then linear, then piecewise with 4
                         // levels gives slices 0–2, 3 and 4–7. pos must advance exactly like this,
                         // or every later attribute reads the wrong values.
                         double[][] graphsvals = new double[attribs.Count][];
@@ -179,14 +179,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         {
                             switch (attribs.AttributeCodingMethods[i])
                             {
-                                case AttributeCodingMethod.PartWorth:
-                                case AttributeCodingMethod.Ordinal:
+                                case AttributeCodingMethod.Categorical:
+                                case AttributeCodingMethod.Piecewise:
                                     graphsvals[i] = means.Skip(pos).Take(attribs[i].Count).ToArray();
                                     pos += attribs[i].Count;
                                     break;
-                                case AttributeCodingMethod.Binary:
+                                case AttributeCodingMethod.MustHave:
                                 case AttributeCodingMethod.Linear:
-                                case AttributeCodingMethod.Exponential:
+                                case AttributeCodingMethod.Log:
                                     graphsvals[i] = means.Skip(pos).Take(1).ToArray();
                                     pos++;
                                     break;
@@ -215,8 +215,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         slidechrt.AddTextArea(exercise.AttributeInfo[i].Label, new RectangleF(SlidePadding, SlidePadding, slidesize.Width - SlidePadding*2, TitleHeight));
                         switch (attribs.AttributeCodingMethods[i])
                         {
-                            case AttributeCodingMethod.PartWorth:
-                            case AttributeCodingMethod.Ordinal:
+                            case AttributeCodingMethod.Categorical:
+                            case AttributeCodingMethod.Piecewise:
                                 var levellabels = attribs[i].GetLevelLabels();
                                 // Rows are levels and columns are segments. Each segment becomes
                                 // one series in the utility chart.
@@ -230,9 +230,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 }
                                 slidechrt.AddUtilityChart(segmentlabels.Select(s => s.FixSegmentLabel(segmentlabels)), levellabels, mtx, settingsvm.Precision, new RectangleF(SlidePadding, TitleHeight + SlidePadding * 2, slidesize.Width - SlidePadding * 2, slidesize.Height - TitleHeight - SlidePadding * 3));
                                 break;
-                            case AttributeCodingMethod.Binary:
+                            case AttributeCodingMethod.MustHave:
                             case AttributeCodingMethod.Linear:
-                            case AttributeCodingMethod.Exponential:
+                            case AttributeCodingMethod.Log:
                                 // A single-value attribute gets one category, labelled with the
                                 // attribute's name.
                                 string[] labels = new string[] { attribs[i].Label };
@@ -252,16 +252,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                     
                 }
-                else if (utiltype == UtilityType.StandardConjoint)
+                else if (utiltype == UtilityType.Aggregate)
                 {
                     var underling = await util.GetUtilitiesAsync().ConfigureAwait(false);
-                    // Standard conjoint has no segments. Utilities are rescaled with the selected
+                    // Aggregate utilities have no segments. Utilities are rescaled with the selected
                     // scaling method and shown under a single "Total" column.
                     var values = ConjointUtilityRescaler.Rescale(settingsvm.ScalingMethod, attribs, containsnonparam, underling.Utilities);
                     var importances = ConjointUtilityRescaler.GetImportances(attribs, underling.Utilities);
                     utilitiesmap["Total"] = importances.Select(x => x * 100).ToArray();
 
-                    // The same flat-vector split as in the choice-based branch, using the same
+                    // The same flat-vector split as in the individual branch, using the same
                     // rules for advancing pos.
                     var values2 = new double[attribs.Count][];
                     var pos = 0;
@@ -270,14 +270,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         switch (attribs.AttributeCodingMethods[idx])
                         {
-                            case AttributeCodingMethod.PartWorth:
-                            case AttributeCodingMethod.Ordinal:
+                            case AttributeCodingMethod.Categorical:
+                            case AttributeCodingMethod.Piecewise:
                                 values2[idx] = values.Skip(pos).Take(attribs[idx].Count).ToArray();
                                 pos += attribs[idx].Count;
                                 break;
-                            case AttributeCodingMethod.Binary:
+                            case AttributeCodingMethod.MustHave:
                             case AttributeCodingMethod.Linear:
-                            case AttributeCodingMethod.Exponential:
+                            case AttributeCodingMethod.Log:
                                 values2[idx] = values.Skip(pos).Take(1).ToArray();
                                 pos++;
                                 break;
@@ -292,8 +292,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         slidechrt.AddTextArea(exercise.AttributeInfo[i].Label, new RectangleF(SlidePadding, SlidePadding, slidesize.Width - SlidePadding * 2, TitleHeight));
                         switch (attribs.AttributeCodingMethods[i])
                         {
-                            case AttributeCodingMethod.PartWorth:
-                            case AttributeCodingMethod.Ordinal:
+                            case AttributeCodingMethod.Categorical:
+                            case AttributeCodingMethod.Piecewise:
                                 var levellabels = attribs[i].GetLevelLabels();
                                 var mtx = new double[levellabels.Count(), 1];
                                 for (int l = 0; l < levellabels.Count(); l++)
@@ -302,9 +302,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 }
                                 slidechrt.AddUtilityChart(new string[] { "Total" }, levellabels, mtx, settingsvm.Precision, new RectangleF(SlidePadding, TitleHeight + SlidePadding * 2, slidesize.Width - SlidePadding * 2, slidesize.Height - TitleHeight - SlidePadding * 3));
                                 break;
-                            case AttributeCodingMethod.Binary:
+                            case AttributeCodingMethod.MustHave:
                             case AttributeCodingMethod.Linear:
-                            case AttributeCodingMethod.Exponential:
+                            case AttributeCodingMethod.Log:
                                 string[] labels = new string[] { attribs[i].Label };
                                 var mtx2 = new double[labels.Count(), 1];
                                 for (int l = 0; l < labels.Count(); l++)
@@ -328,7 +328,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // work from the same segments.
                 if (utilitiesmap.Count == 0)
                 {
-                    if (utiltype == UtilityType.ChoiceBased)
+                    if (utiltype == UtilityType.Individual)
                     {
                         ISegmentationProvider segmentprovider = null;
                         if (settingsvm.SegmentOptions.Any())
@@ -364,7 +364,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             utilitiesmap[s] = means;
                         }
                     }
-                    else if (utiltype == UtilityType.StandardConjoint)
+                    else if (utiltype == UtilityType.Aggregate)
                     {
                         var underling = await util.GetUtilitiesAsync().ConfigureAwait(false);
                         var importances = ConjointUtilityRescaler.GetImportances(attribs, underling.Utilities);
@@ -425,7 +425,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                     // Total shares for each report row. Like every share below, they are
                     // multiplied by 100 so they read as percentages.
-                    double[] values = result.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Utility, null);
+                    double[] values = result.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                     // Columns start with one column per attribute, followed by the segment
                     // columns. An index below attributelabels.Count therefore means an attribute
                     // column.
@@ -471,7 +471,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             else
                             {
                                 var segmentlabel = collabs[col];
-                                values = result.GetSimulationObjectivesBySegment(segmentlabel, ObjectiveFunction.Utility, null);
+                                values = result.GetSimulationObjectivesBySegment(segmentlabel, ObjectiveFunction.Share, null);
                                 for (int row = 0; row < rowlabels.Count(); row++)
                                 {
                                     mtx3[row, col] = values[row] * 100;
@@ -503,7 +503,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     SimulationResult result = scenarioresults[name].Result;
 
                     // Total shares for each report row, read again by index with ElementAt below.
-                    IEnumerable<double> values = result.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Utility, null);
+                    IEnumerable<double> values = result.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                     rowlabels = result.MainReportLabels.ToArray();
                     // The first slide of each scenario shows only the option descriptions. The
                     // shares go on a second slide.
@@ -551,7 +551,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         if (col != matchindex)
                         {
                             var segmentlabel = columnlabels[col];
-                            values = result.GetSimulationObjectivesBySegment(segmentlabel, ObjectiveFunction.Utility, null);
+                            values = result.GetSimulationObjectivesBySegment(segmentlabel, ObjectiveFunction.Share, null);
                             for (int row = 0; row < rowlabels.Count(); row++)
                             {
                                 mtx4[row, col] = values.ElementAt(row) * 100;
@@ -596,7 +596,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         ConjointScenario scenario5 = scenarioresults[baseCase].ScenarioVM.ToScenario(exercise.AttributeInfo, false);
 
                         string[] attributelabels1 = result4.MainReportLabels.AsArray();
-                        double[] values2 = result4.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Utility, null);
+                        double[] values2 = result4.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                         for (int row = 0; row < values2.Length; row++)
                         {
                             values[strarr(baseCase, attributelabels1[row])] = values2[row];
@@ -610,7 +610,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             ConjointScenario scenario = nametmp2.ScenarioVM.ToScenario(exercise.AttributeInfo, false);
 
                             string[] attributelabels2 = result2.MainReportLabels.AsArray();
-                            double[] values4 = result2.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Utility, null);
+                            double[] values4 = result2.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                             for (int row = 0; row < values4.Length; row++)
                             {
                                 values[strarr(nametmp, attributelabels2[row])] = values4[row];
@@ -713,7 +713,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     ConjointScenario scenario = scenarioresults[name].ScenarioVM.ToScenario(exercise.AttributeInfo, false);
                     SimulationResult result = scenarioresults[name].Result;
 
-                    IEnumerable<double> values = result.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Utility, null);
+                    IEnumerable<double> values = result.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                     segmentlabels = result.SegmentLabels.AsArray();
                     if (segmentlabels.Contains("Other@INTERNAL") && result.SegmentCounts["Other@INTERNAL"] == 0)
                     {
@@ -739,7 +739,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         if (col != matchindex)
                         {
                             var segmentlabel = collabs1[col];
-                            values = result.GetSimulationObjectivesBySegment(segmentlabel, ObjectiveFunction.Utility, null);
+                            values = result.GetSimulationObjectivesBySegment(segmentlabel, ObjectiveFunction.Share, null);
                             for (int row = 0; row < rowlabels.Count(); row++)
                             {
                                 mtx3[rowlabels.Count() - row - 1, col] = values.ElementAt(row) * 100;
