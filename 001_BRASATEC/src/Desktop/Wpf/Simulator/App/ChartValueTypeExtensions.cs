@@ -19,25 +19,25 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             switch (objectiveFunction)
             {
-                case ObjectiveFunction.PurchaseLikelihood:
+                case ObjectiveFunction.Share:
                     switch (simulationMethod)
                     {
-                        case SimulationMethod.FCM:
-                            // FCM likelihoods plot as share of total, RFC likelihoods against the
+                        case SimulationMethod.PurchaseLikelihood:
+                            // Purchase likelihoods plot as share of total, total utilities against the
                             // maximum.
                             return ChartValueType.PercentageOfTotal;
-                        case SimulationMethod.RFC:
+                        case SimulationMethod.TotalUtility:
                             return ChartValueType.PercentageOfMaximum;
                         default:
                             break;
                     }
                     // Other methods fall through to the shared default below.
                     break;
-                case ObjectiveFunction.ExpectedSales:
+                case ObjectiveFunction.Volume:
                     return ChartValueType.PercentageOfMaximum;
-                case ObjectiveFunction.PrefShareBTL:
-                case ObjectiveFunction.PrefShareBTH:
-                case ObjectiveFunction.Margin:
+                case ObjectiveFunction.Revenue:
+                case ObjectiveFunction.Cost:
+                case ObjectiveFunction.Profit:
                     return ChartValueType.PercentageOfHighestAlternative;
                 default:
                     break;

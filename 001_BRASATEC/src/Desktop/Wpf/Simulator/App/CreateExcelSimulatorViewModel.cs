@@ -326,8 +326,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             get
             {
-                // An exponent applies only to share of preference and consumer-elicited prices.
-                return SelectedSimulationMethod == SimulationMethod.ShareOfPreference || SelectedSimulationMethod == SimulationMethod.ConsumerElicitedPrices
+                // An exponent applies only to share of preference and randomized first choice.
+                return SelectedSimulationMethod == SimulationMethod.ShareOfPreference || SelectedSimulationMethod == SimulationMethod.RandomizedFirstChoice
                     ? Visibility.Visible
                     : Visibility.Collapsed;
             }

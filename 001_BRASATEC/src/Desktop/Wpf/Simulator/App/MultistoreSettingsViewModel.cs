@@ -82,7 +82,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             var settings = vm._scenariovm.Settings.ExternalEffectsSettings;
             vm.SimulatedRespondentTripCount = settings.MultiStoreSettings.TripCount.ToString();
-            vm.UseMarginalProbabilities = settings.MultiStoreSettings.Type == MultiStoreSimulatorSettings.DataType.SummaryLevel;
+            vm.UseMarginalProbabilities = settings.MultiStoreSettings.Type == MultiStoreSimulatorSettings.DataType.Marginal;
             vm.UseGranularStoreInfo = !vm.UseMarginalProbabilities;
             var mpaLength = settings.MultiStoreSettings.MarginalProductAvailability == null ? 0 : settings.MultiStoreSettings.MarginalProductAvailability.Length;
             var prodLabels = new List<string>();
@@ -875,8 +875,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             output.UseRespondentStoreHitProbabilities = UseGranularRespondentStoreProbabilities;
             output.Type = UseGranularStoreInfo ?
-                MultiStoreSimulatorSettings.DataType.IndividualLevel :
-                MultiStoreSimulatorSettings.DataType.SummaryLevel;
+                MultiStoreSimulatorSettings.DataType.Granular :
+                MultiStoreSimulatorSettings.DataType.Marginal;
             return output;
         }
 

@@ -57,7 +57,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			if (command.Contains("Cost"))
 				vm.Type = PricingTableType.Cost;
 			else
-				vm.Type = PricingTableType.Incremental;
+				vm.Type = PricingTableType.IncrementalPrice;
 
 			vm.PerLevel = command.Contains("PerLevel");
 

@@ -13,7 +13,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     class ObjectivesToVolumeInfoVisibilityConverter : IValueConverter
     {
         /// <summary>
-        /// Volume info shows only when an included row uses the Count objective; a null, empty or
+        /// Volume info shows only when an included row uses the Volume objective; a null, empty or
         /// other-typed value collapses it.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -21,7 +21,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             var items = value as ObservableCollection<ReportingMetricsViewModel.ObjFuncRowItem>;
             if (items != null)
             {
-                if (items.Any(o => o.Objective == ObjectiveFunction.Count && o.Include))
+                if (items.Any(o => o.Objective == ObjectiveFunction.Volume && o.Include))
                 {
                     return "Visible";
                 }

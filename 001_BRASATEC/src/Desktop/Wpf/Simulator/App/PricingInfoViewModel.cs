@@ -740,7 +740,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 UniqueTableLabelManager.AddRange(PricingTables.Select(t => t.Label));
                 UniqueTableLabelManager.AddRange(CostTables.Select(t => t.Label));
 
-                var isAdditive = vm.Type == PricingTableType.Additive;
+                var isAdditive = vm.Type == PricingTableType.Cost;
 
                 if (vm.PerLevel)
                 {
@@ -756,7 +756,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         int priceAttributeIndex;
                         var extratext = "[Cost]";
 
-                        if (vm.Type == PricingTableType.Incremental)
+                        if (vm.Type == PricingTableType.IncrementalPrice)
                         {
                             // The selected position refers to AvailablePriceAttributes, and its
                             // Value holds the price attribute's index in AttributeInfo.
@@ -814,7 +814,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // This single-table path uses vm.Label as given, without passing it through
                     // the unique label manager.
                     var selectedIndex = -1;
-                    if (vm.Type == PricingTableType.Incremental)
+                    if (vm.Type == PricingTableType.IncrementalPrice)
                     {
                         selectedIndex = (int)vm.AvailablePriceAttributes.ToArray()[vm.PriceAttributeSelectedIndex].Value;
                     }

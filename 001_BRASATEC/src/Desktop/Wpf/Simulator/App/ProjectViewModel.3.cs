@@ -360,11 +360,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     if( Project == null )
                     {
-                        return SimulationMethod.Exact.ToDescription();
+                        return SimulationMethod.RandomizedFirstChoice.ToDescription();
                     }
                     // The method is stored as its description text in AdditionalSettings, and
-                    // Exact is used when no value is present.
-                    return Project.AdditionalSettings.GetValueAsType<string>(nameof(DefaultSimulationMethod), SimulationMethod.Exact.ToDescription());
+                    // Randomized First Choice is used when no value is present.
+                    return Project.AdditionalSettings.GetValueAsType<string>(nameof(DefaultSimulationMethod), SimulationMethod.RandomizedFirstChoice.ToDescription());
                 }
                 set
                 {

@@ -198,15 +198,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     scenario.IsDirtyChanged += (sender, e) => { this.IsDirty |= scenario.IsDirty; };
                     scenario.IsSimulatingChanged += (sender, args) => { RaisePropertyChanged("AnyScenarioRunning"); };
                     scenario.Label = uniq.Uniqueify("My WTP Scenario");
-                    // WTP scenarios always use BTL and a price search, unlike imported scenarios,
+                    // WTP scenarios always use Share of Preference and a willingness-to-pay search, unlike imported scenarios,
                     // which use the configured default method.
-                    scenario.Settings.SimulationMethod = SimulationMethod.BTL;
+                    scenario.Settings.SimulationMethod = SimulationMethod.ShareOfPreference;
 
                     foreach (var opt in optionsCollection)
                     {
                         scenario.Options.Add(opt);
                     }
-                    scenario.SelectedSearchAlgorithm = SearchAlgorithm.Price;
+                    scenario.SelectedSearchAlgorithm = SearchAlgorithm.WillingnessToPay;
                     if (Scenarios.Any())
                     {
                         if (Exercise.AdditionalSettings.GetValueAsType("ShareRFCSettings", true))

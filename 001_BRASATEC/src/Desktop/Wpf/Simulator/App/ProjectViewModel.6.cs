@@ -158,13 +158,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                         // labels[i]; the loop runs on the value count and relies on there being at
                         // least as many labels.
                         var labels = baseCaseSimulationResult.MainReportLabels.AsArray();
-                        var summaryValues = baseCaseSimulationResult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.None);
+                        var summaryValues = baseCaseSimulationResult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share);
                         for (int i = 0; i < summaryValues.Length; i++) {
                             summaryByScenario[new string[] { basecaselabel, labels[i] }] = summaryValues[i];
                         }
                         // Only the base case's simulation method decides the number format for the
                         // whole comparison, so all columns share one format.
-                        writeAsPercent = baseCaseScenario.Settings.SimulationMethod != SimulationMethod.OutOpt;
+                        writeAsPercent = baseCaseScenario.Settings.SimulationMethod != SimulationMethod.TotalUtility;
 
                         // Only standard simulations that are checked join the comparison; the base
                         // case is skipped here because its values are already stored.
@@ -175,7 +175,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                                 var simulationResult = exelreportvm.Result;
                                 var currentScenario = exelreportvm.Scenario;
                                 labels = simulationResult.MainReportLabels.AsArray();
-                                summaryValues = simulationResult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.None);
+                                summaryValues = simulationResult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share);
                                 for (int i = 0; i < summaryValues.Length; i++) {
                                     summaryByScenario[new string[] { scenarioname, labels[i] }] = summaryValues[i];
                                 }
@@ -280,12 +280,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                                     reportGridWorkbook.LineFeed();
 
                                     var labels = simulationResult.MainReportLabels.ToArray();
-                                    var summaryValues = simulationResult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.None);
+                                    var summaryValues = simulationResult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share);
                                     // The loop runs on the label count and indexes summaryValues
                                     // with it, so there must be at least as many values as labels.
                                     for (int i = 0; i < labels.Count(); i++) {
                                         reportGridWorkbook.Write(labels[i], ReportGridContentType.Normal, alignment: ReportGridAlignment.Center, styles: ReportGridCellStyles.Logical, fontStyles: ReportGridFontStyles.Normal);
-                                        reportGridWorkbook.Write(summaryValues[i], SimulatorGridCellStyleExtensions.ToCellStyle(ObjectiveFunction.None, currentScenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Center, styles: ReportGridCellStyles.Logical, fontStyles: ReportGridFontStyles.Normal);
+                                        reportGridWorkbook.Write(summaryValues[i], SimulatorGridCellStyleExtensions.ToCellStyle(ObjectiveFunction.Share, currentScenario.Settings.SimulationMethod), alignment: ReportGridAlignment.Center, styles: ReportGridCellStyles.Logical, fontStyles: ReportGridFontStyles.Normal);
                                         reportGridWorkbook.LineFeed();
                                     }
                                     reportGridWorkbook.LineFeed(2);
@@ -294,7 +294,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                                     reportGridWorkbook.LineFeed();
                                     // Exhaustive sensitivity results are not tabulated here; only
                                     // a notice is written.
-                                    if (currentScenario.Settings.SearchSettings.SensitivityMethod == SensitivityMethod.ExhaustiveSearch) {
+                                    if (currentScenario.Settings.SearchSettings.SensitivityMethod == SensitivityMethod.Exhaustive) {
                                         reportGridWorkbook.Write("No summary is available for exhaustive sensitivity results", ReportGridContentType.Normal, alignment: 0, styles: ReportGridCellStyles.Logical);
                                         reportGridWorkbook.LineFeed();
                                     } else {

@@ -204,7 +204,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					// The package has to be written with the chosen simulation method as the
 					// project default, so the current value is kept here and put back once the
 					// archive has been created.
-					var currentDefaultSimMethod = Project.AdditionalSettings.GetValueAsType<string>("DefaultSimulationMethod", Analysis.Simulation.Conjoint.Abstractions.SimulationMethod.SampleWeighted.ToDescription());
+					var currentDefaultSimMethod = Project.AdditionalSettings.GetValueAsType<string>("DefaultSimulationMethod", Analysis.Simulation.Conjoint.SimulationMethod.RandomizedFirstChoice.ToDescription());
 					Project.AdditionalSettings["DefaultSimulationMethod"] = packagesettings.SelectedSimulationMethod.ToDescription();
 					Project.AdditionalSettings["ClientSimDefaultSimulationMethod"] = packagesettings.SelectedSimulationMethod.ToDescription();
 					await SimulatorArchive.CreateAsync(packagesettings.PackageFileName, Project, labelselection, urunselection, scenarioselection, SimulatorPermissionsManager.FromProfile(permissions), brandingImage, brandingColor, GlobalApplicationProperties.LicenseManager);

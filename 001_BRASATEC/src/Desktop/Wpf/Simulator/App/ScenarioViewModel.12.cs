@@ -199,7 +199,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			var reportObjectives = SimulationResult.ReportObjectives;
 
 			// Any method other than Exhaustive falls back to the basic sensitivity run.
-			if (scenario.Settings.SearchSettings.SensitivityMethod == BRASATEC.Analysis.Simulation.Conjoint.Abstractions.SensitivityMethod.Exhaustive)
+			if (scenario.Settings.SearchSettings.SensitivityMethod == BRASATEC.Analysis.Simulation.Conjoint.SensitivityMethod.Exhaustive)
 			{
 				ExhaustiveSensitivity(report, scenario, attinfo, reportObjectives, utilityType);
 			}

@@ -172,9 +172,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.LineFeed(2);
 
                     // The summary section is written when values line up across products, or for
-                    // any sensitivity method other than LocalSearch. Under LocalSearch with uneven
+                    // any sensitivity method other than Parallel. Under Parallel with uneven
                     // values, only the details section follows.
-                    if (orderedValues || scenario.Settings.SearchSettings.SensitivityMethod != SensitivityMethod.LocalSearch)
+                    if (orderedValues || scenario.Settings.SearchSettings.SensitivityMethod != SensitivityMethod.Parallel)
                     {
                         foreach (var segment in segmentsToReport)
                         {
@@ -198,13 +198,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                                 string[] astrOptionLabels = SimulationResult.OptionLabels.ToArray();
 
-                                // The None option keeps its row label only for FirstChoice and
-                                // MAXDIFF_Probability. For every other objective the label "None"
+                                // The None option keeps its row label only for Share and
+                                // Volume. For every other objective the label "None"
                                 // is removed from the list before rows are looked up.
                                 switch (dps)
                                 {
-                                    case ObjectiveFunction.FirstChoice:
-                                    case ObjectiveFunction.MAXDIFF_Probability:
+                                    case ObjectiveFunction.Share:
+                                    case ObjectiveFunction.Volume:
                                         break;
                                     default:
                                         astrOptionLabels = astrOptionLabels.Where(t => t != "None").ToArray();
@@ -350,8 +350,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.Write("Details", ReportGridContentType.Default, null, ReportGridAlignment.Default, ReportGridCellStyles.Default, fontSize: 18, ReportGridFontStyles.Bold);
                     report.LineFeed(2);
 
-                    // Segment sizes are reported only for aggregate-logit utilities.
-                    if (utilityType == UtilityType.AggregateLogit)
+                    // Segment sizes are reported only for individual utilities.
+                    if (utilityType == UtilityType.Individual)
                     {
                         // With a single segment, sizes come from the internal total rather than
                         // from the segment label.
@@ -558,9 +558,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                         report.LineFeed(1);
                                     }
 
-                                    // The None row is listed separately and only for FirstChoice
-                                    // and MAXDIFF_Probability objectives.
-                                    if (SimulationResult.HasNoneOption && dps.IsOneOf(ObjectiveFunction.FirstChoice, ObjectiveFunction.MAXDIFF_Probability))
+                                    // The None row is listed separately and only for Share
+                                    // and Volume objectives.
+                                    if (SimulationResult.HasNoneOption && dps.IsOneOf(ObjectiveFunction.Share, ObjectiveFunction.Volume))
                                     {
                                         report.Write(SimulationResult.NoneLabel, ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold, fontSize: null, ReportGridFontStyles.Default);
                                         ValueErrorPair pair = SimulationResult.Results["Total@INTERNAL", run_info.ID, SimulationResult.NoneLabel][dps];
@@ -673,7 +673,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                         report.LineFeed(1);
                                     }
 
-                                    if (SimulationResult.HasNoneOption && dps.IsOneOf(ObjectiveFunction.FirstChoice, ObjectiveFunction.MAXDIFF_Probability))
+                                    if (SimulationResult.HasNoneOption && dps.IsOneOf(ObjectiveFunction.Share, ObjectiveFunction.Volume))
                                     {
                                         report.Write(SimulationResult.NoneLabel, ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold, fontSize: null, ReportGridFontStyles.Default);
                                         foreach (string segment in segmentsToReport)

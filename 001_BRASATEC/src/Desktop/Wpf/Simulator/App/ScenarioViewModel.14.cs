@@ -61,8 +61,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 report.LineFeed(1);
             }
             report.Write("Simulation Results", fontStyles: ReportGridFontStyles.Bold, fontSize: 24);
-            // Respondent counts, weights and sample sizes are shown only for fitted utilities.
-            if (utilityType == UtilityType.FittedUtilities)
+            // Respondent counts, weights and sample sizes are shown only for individual utilities.
+            if (utilityType == UtilityType.Individual)
             {
                 report.LineFeed(2);
                 if (!showsegments)
@@ -119,17 +119,17 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 SimulationResult.SensitivityRunInfo sensitivityinfo = SimulationResult.GetSensitivityRunInfo(i);
                 foreach (ObjectiveFunction objective in objectives)
                 {
-                    string funcname = objective.ToReportTitle(scenario.Settings.SimulationMethod, alternative: true);
+                    string funcname = objective.ToReportTitle(scenario.Settings.SimulationMethod, pluralshares: true);
                     // Copied afresh for each objective because the filter below depends on the
                     // objective.
                     string[] mainreportlabels = SimulationResult.MainReportLabels.ToArray();
                     switch (objective)
                     {
-                    case ObjectiveFunction.FirstChoiceShares:
-                    case ObjectiveFunction.WeightedFirstChoiceShares:
+                    case ObjectiveFunction.Share:
+                    case ObjectiveFunction.Volume:
                         break;
                     default:
-                        // Objectives other than the two first-choice kinds drop the "None" row, so
+                        // Objectives other than Share and Volume drop the "None" row, so
                         // row indices here can differ from those of the unfiltered label list.
                         mainreportlabels = mainreportlabels.Where(t => t != "None").ToArray();
                         break;

@@ -138,7 +138,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     string[] optionlabels = SimulationResult.OptionLabels.ToArray();
                     // The None option is kept only for share objectives; for other objectives its
                     // row is filtered out, so optionlabels is indexed without it.
-                    if (objective != ObjectiveFunction.Share && objective != ObjectiveFunction.ShareHighest)
+                    if (objective != ObjectiveFunction.Share && objective != ObjectiveFunction.Volume)
                         optionlabels = optionlabels.Where(t => t != "None").ToArray(); //remove "none" option from graphs
                     foreach (var segment in segmentlabels)
                     {
@@ -196,14 +196,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// Generate search report
         private void GenerateSearchReport(IReportGrid report, IConjointScenario scenario, IAttributeTable attinfo, UtilityType utilityType)
         {
-            // Local search shares the exhaustive report layout.
+            // Genetic search shares the exhaustive report layout.
             switch (scenario.Settings.SearchSettings.SearchAlgorithm)
             {
-                case SearchAlgorithm.LocalSearch:
+                case SearchAlgorithm.Genetic:
                 case SearchAlgorithm.Exhaustive:
                     GenerateExhaustiveSearchReport(report, scenario, attinfo, utilityType);
                     break;
-                case SearchAlgorithm.GridSearch:
+                case SearchAlgorithm.Grid:
                     GenerateGridSearchReport(report, scenario, attinfo, utilityType);
                     break;
                 default:

@@ -47,25 +47,25 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // duplicated.
             var reportobjectives = SimulationResult.SearchObjectives.Join(SimulationResult.ReportObjectives, true).ToArray();
             var reportonlyobjectives = SimulationResult.ReportObjectives.Except(searchobjectives).ToArray();
-            // When the simulation method does not allow volume, volume share is removed from both
-            // column lists, so no "Volume Share" column appears even if it was requested.
+            // When the simulation method does not allow volume, volume is removed from both
+            // column lists, so no Volume column appears even if it was requested.
             if(!scenario.Settings.SimulationMethod.AllowsVolume())
             {
-                reportobjectives = reportobjectives.Except(new[]{ObjectiveFunction.VolumeShare}).AsArray();
-                reportonlyobjectives = reportonlyobjectives.Except(new[]{ObjectiveFunction.VolumeShare}).AsArray();
+                reportobjectives = reportobjectives.Except(new[]{ObjectiveFunction.Volume}).AsArray();
+                reportonlyobjectives = reportonlyobjectives.Except(new[]{ObjectiveFunction.Volume}).AsArray();
             }
             // These are the variable indices whose values may be interpolated; FormatLevelValue
             // marks them when it formats a level. The Item2 values are compared against int
             // attribute indices through Contains, so they must hold whole numbers.
             var uniqueVars = SimulationResult.OptionVariablesWithInterpolatedValues.Select(x=>x.Item2).Distinct().ToList();
-            // SPP incremental pricing tables add their price attribute to the interpolated set, so
+            // Incremental price tables add their price attribute to the interpolated set, so
             // that attribute is formatted as interpolated too.
             if(Exercise.PricingInfo.HasIncrementalPricingTables)
             {
                 for(int i = 0; i < Exercise.PricingInfo.Count; i++)
                 {
                     var pricinginfo = Exercise.PricingInfo[i];
-                    if(pricinginfo.Type == PricingTableType.SPP)
+                    if(pricinginfo.Type == PricingTableType.IncrementalPrice)
                     {
                         uniqueVars.Add((double)pricinginfo.PriceAttribute);
                     }
@@ -240,12 +240,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // appears only when a limit was set and fewer results came back than requested.
                 if (Settings.SearchSettings.LimitResults && results.Count() < Settings.SearchSettings.SetsToReport)
                 {
-                    if (Settings.SearchSettings.SearchAlgorithm == Analysis.Simulation.Conjoint.SearchAlgorithm.Explode)
+                    if (Settings.SearchSettings.SearchAlgorithm == Analysis.Simulation.Conjoint.SearchAlgorithm.Exhaustive)
                     {
                         report.Write("Note: the number of requested solutions exceeded the total possible combinations.  All feasible results are displayed.");
                         report.LineFeed(2);
                     }
-                    else if (Settings.SearchSettings.SearchAlgorithm == Analysis.Simulation.Conjoint.SearchAlgorithm.GeneticAlgorithm)
+                    else if (Settings.SearchSettings.SearchAlgorithm == Analysis.Simulation.Conjoint.SearchAlgorithm.Genetic)
                     {
                         report.Write("Note: the number of requested solutions exceeded the population size.  The results for the population in the final generation are displayed.");
                         report.LineFeed(2);
@@ -255,8 +255,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 domrank = 1;
                 report.Write("Details", fontSize: 18, fontStyles: FontStyles.Bold);
                 // Respondent counts, weights and effective sample size are only shown for
-                // individual-draw utilities.
-                if(utilityType == UtilityType.IndividualDraws)
+                // individual utilities.
+                if(utilityType == UtilityType.Individual)
                 {                    
                     report.LineFeed(2);
                     report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.Bold);
@@ -303,11 +303,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     foreach(var label in labels)
                     {
                         bool netted = SimulationResult.NettedShareLabels.Contains(label);
-                        // The None row is shown only when share or volume share is reported.
+                        // The None row is shown only when share or volume is reported.
                         // Values missing for None are written as "N/A", not thrown.
                         if(label == SimulationResult.NoneLabel)
                         {
-                            if (reportobjectives.ContainsAny(ObjectiveFunction.VolumeShare, ObjectiveFunction.Share))
+                            if (reportobjectives.ContainsAny(ObjectiveFunction.Volume, ObjectiveFunction.Share))
                             {
                                 report.Write(SimulationResult.NoneLabel, cellStyles: ReportGridCellStyles.Bold);
                                 foreach(var s in reportobjectives)
@@ -398,9 +398,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         }
                         report.LineFeed(1);
                     }
-                    // Member breakdowns of netted shares are skipped for BestOption and SVS
+                    // Member breakdowns of netted shares are skipped for Purchase Likelihood and Total Utility
                     // methods.
-                    if(scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.BestOption && scenario.Settings.SimulationMethod != SimulationMethod.SVS)
+                    if(scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.PurchaseLikelihood && scenario.Settings.SimulationMethod != SimulationMethod.TotalUtility)
                     {
                         foreach(var optionlabel in SimulationResult.NettedShareLabels)
                         {
@@ -475,7 +475,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             bool netted = SimulationResult.NettedShareLabels.Contains(label);
                             if(label == SimulationResult.NoneLabel)
                             {
-                                if (reportobjectives.ContainsAny(ObjectiveFunction.VolumeShare, ObjectiveFunction.Share))
+                                if (reportobjectives.ContainsAny(ObjectiveFunction.Volume, ObjectiveFunction.Share))
                                 {
                                     report.Write(SimulationResult.NoneLabel, cellStyles: ReportGridCellStyles.Bold);
                                     foreach(var s in reportobjectives)
@@ -536,7 +536,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             }
                             report.LineFeed(1);
                         }
-                        if(scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.BestOption && scenario.Settings.SimulationMethod != SimulationMethod.SVS)
+                        if(scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.PurchaseLikelihood && scenario.Settings.SimulationMethod != SimulationMethod.TotalUtility)
                         {
                             foreach(var optionlabel in SimulationResult.NettedShareLabels)
                             {

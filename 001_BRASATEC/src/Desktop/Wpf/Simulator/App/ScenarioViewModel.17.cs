@@ -70,10 +70,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     var pricingtable = Exercise.PricingInfo[i];
 
-                    // The price attribute of an additive-with-constraints pricing table is treated
+                    // The price attribute of an incremental price table is treated
                     // as interpolated. Its values are then formatted as continuous numbers instead
                     // of level labels.
-                    if (pricingtable.Type == PricingTableType.AdditivePricesWithConstraints)
+                    if (pricingtable.Type == PricingTableType.IncrementalPrice)
                         interpolatedlevelvalues.Add(pricingtable.PriceAttribute);
                 }
             }
@@ -254,9 +254,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     report.Write("Details", ReportGridContentType.Main, null, ReportGridAlignment.Left, ReportGridCellStyles.None, 18, ReportGridFontStyles.Bold);
                 }
-                // Respondent counts apply only to respondent-level utilities. Aggregate utilities
+                // Respondent counts apply only to individual utilities. Aggregate utilities
                 // have no per-respondent base.
-                if (utilityType == UtilityType.Respondent)
+                if (utilityType == UtilityType.Individual)
                 {
                     report.LineFeed(2);
                     report.Write("Respondent Count", ReportGridContentType.Main, null, ReportGridAlignment.Right, ReportGridCellStyles.Shaded, null, ReportGridFontStyles.Regular);
@@ -410,8 +410,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         report.LineFeed();
                     }
 
-                    // only need to output Netted Shares for Utility methods that are not constant sum.
-                    if (scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.Share_ConstantSum && scenario.Settings.SimulationMethod != SimulationMethod.Volume_ConstantSum)
+                    // only need to output Netted Shares for share methods, not for purchase likelihood or total utility.
+                    if (scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.PurchaseLikelihood && scenario.Settings.SimulationMethod != SimulationMethod.TotalUtility)
                     {
                         // output values for each netted share
                         foreach (var key in SimulationResult.NettedShareLabels)
@@ -574,7 +574,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         }
 
                         // generate rows for target Netted Shares
-                        if (scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.Share_ConstantSum && scenario.Settings.SimulationMethod != SimulationMethod.Volume_ConstantSum)
+                        if (scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.PurchaseLikelihood && scenario.Settings.SimulationMethod != SimulationMethod.TotalUtility)
                         {
                             // output values for each netted share
                             foreach (var key in SimulationResult.NettedShareLabels)

@@ -242,11 +242,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         report.LineFeed(1);
 
-        // When the method is Random First Choice and more than three trips are configured, the
+        // When the method is Randomized First Choice and more than three trips are configured, the
         // report shows 3 and a note instead of the configured count. The configured setting itself
         // is left unchanged here. For example, a TripCount of 5 under RFC is shown as "3
         // (Automatically reduced by RFC for performance)".
-        if (scenario.Settings.SimulationMethod == SimulationMethod.RandomFirstChoice &&
+        if (scenario.Settings.SimulationMethod == SimulationMethod.RandomizedFirstChoice &&
             scenario.Settings.ExternalEffectsSettings.MultiStoreSettings.TripCount > 3)
         {
           report.Write(
@@ -300,8 +300,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           report.LineFeed(1);
         }
         // The store count and respondent store info rows apply only to the
-        // stores-and-probabilities availability type.
-        if (scenario.Settings.ExternalEffectsSettings.MultiStoreSettings.Type == MultiStoreSimulatorSettings.DataType.UsingStoresAndProbabilities)
+        // granular availability type.
+        if (scenario.Settings.ExternalEffectsSettings.MultiStoreSettings.Type == MultiStoreSimulatorSettings.DataType.Granular)
         {
           report.Write(
            "Store Count",
@@ -483,8 +483,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         report.LineFeed(1);
 
-        // The replication count is shown only for the exhaustive grid search.
-        if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.ExhaustiveGridSearch)
+        // The replication count is shown only for the grid search.
+        if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.Grid)
         {
           report.Write(
           "Replication Count",

@@ -91,7 +91,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                     }
                 }
-                else if (SelectedSimulationMethod == Analysis_::SimulationMethod.SoP)
+                else if (SelectedSimulationMethod == Analysis_::SimulationMethod.ShareOfPreference)
                 {
                     // Only UseProductLimit and ProductLimit are copied back from this dialog. Any
                     // other SoP setting keeps its current value.

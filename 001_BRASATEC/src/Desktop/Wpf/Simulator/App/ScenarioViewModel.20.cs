@@ -164,9 +164,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 				}
 				labels = levellabels;
 			}
-			// With a custom sensitivity method across several tables, numbered simulation labels
+			// With the parallel sensitivity method across several tables, numbered simulation labels
 			// replace the value-based ones, keeping the same count.
-			if (!singletable && scenario.Settings.SearchSettings.SensitivityMethod == SensitivityMethod.Custom) {
+			if (!singletable && scenario.Settings.SearchSettings.SensitivityMethod == SensitivityMethod.Parallel) {
 				labels = Enumerable.Range(1, labels.Count()).Select(x => $"Simulation {x}").ToList();
 			}
 			return labels;

@@ -234,8 +234,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         ScenarioOptionValue[][] optionvalues = scenario.Options.Select(s => s.ToOptionValues(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, true).ToArray()).ToArray();
                         // All search and licensing checks apply only when some product has a
-                        // searched range and the algorithm is not PermutedIteration.
-                        if (optionvalues.Any(o => o.Any(v => v.IsRange)) && scenario.Settings.SearchSettings.SearchAlgorithm != SearchAlgorithm.PermutedIteration)
+                        // searched range and the algorithm is not Sensitivity.
+                        if (optionvalues.Any(o => o.Any(v => v.IsRange)) && scenario.Settings.SearchSettings.SearchAlgorithm != SearchAlgorithm.Sensitivity)
                         {
                             // A license tier in this list is enough by itself. Otherwise a client
                             // simulator archive may grant access through its own verified license
@@ -264,7 +264,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                         errors.Add($"{scenario.Settings.SimulationMethod.ToDescription()} requires that there be at least one non-searched product (or a none option) when performing an optimization search.");
                                     }
                                 }
-                                if (!SelectedSimulationMethod.AllowsPricing() && scenario.Settings.SearchSettings.Objectives.ContainsAny(new[] { ObjectiveFunction.MaximizeRevenue, ObjectiveFunction.MaximizeProfit }))
+                                if (!SelectedSimulationMethod.AllowsPricing() && scenario.Settings.SearchSettings.Objectives.ContainsAny(new[] { ObjectiveFunction.Revenue, ObjectiveFunction.Profit }))
                                 {
                                     errors.Add($"{scenario.Settings.SimulationMethod.ToDescription()} does not allow Revenue or Profit as an objective in an optimization search.");
                                 }

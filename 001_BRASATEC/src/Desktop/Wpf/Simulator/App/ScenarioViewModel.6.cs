@@ -343,16 +343,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         break;
 
                     case "Sensitivity":
-                        // Two-dimensional sensitivity and full-factorial search get no graphs, so
+                        // Exhaustive sensitivity and grid search get no graphs, so
                         // ResultGraphs is set to null and no earlier graphs are kept.
-                        if (scenario.Settings.SearchSettings.SensitivityMethod != SensitivityMethod.TwoDimensional)
+                        if (scenario.Settings.SearchSettings.SensitivityMethod != SensitivityMethod.Exhaustive)
                             BasicSensitivityGraphs(scenario, attinfo);
                         else
                             ResultGraphs = null;
                         break;
 
                     case "Search":
-                        if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.FullFactorial)
+                        if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.Grid)
                             ResultGraphs = null;
                         else
                             GenerateSearchGraphs(scenario, attinfo);

@@ -56,9 +56,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             report.Write("Simulation Results", ReportGridContentType.FormattedText, null, ReportGridAlignment.Left, ReportGridCellStyles.None, fontSize: 24, fontStyles: ReportGridFontStyles.Bold);
 
-            // Sample size rows appear only for latent utilities. The weighted total and effective
+            // Sample size rows appear only for individual utilities. The weighted total and effective
             // sample size are added only when respondent weights are in use.
-            if (utilityType == UtilityType.Latent)
+            if (utilityType == UtilityType.Individual)
             {
                 report.LineFeed();
                 report.Write("Respondent Count", ReportGridContentType.FormattedText, null, ReportGridAlignment.Right, ReportGridCellStyles.Shaded);
@@ -204,11 +204,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                     for (var i = 0; i < mainLabels.Length; i++)
                     {
-                        // Lower-confidence-interval objectives skip the row whose label equals
+                        // Revenue, cost and profit objectives skip the row whose label equals
                         // SimulationResult.NoneLabel; every other objective writes all main
                         // labels. The index i still advances, so res[i] stays aligned with
                         // mainLabels[i] even when a row is skipped.
-                        if (!obj.IsOneOf(ObjectiveFunction.ER_LowerConfidenceInterval, ObjectiveFunction.NONE_LowerConfidenceInterval, ObjectiveFunction.SIMULATOR_LowerConfidenceInterval) || mainLabels[i] != SimulationResult.NoneLabel)
+                        if (!obj.IsOneOf(ObjectiveFunction.Revenue, ObjectiveFunction.Cost, ObjectiveFunction.Profit) || mainLabels[i] != SimulationResult.NoneLabel)
                         {
                             report.Write(mainLabels[i], ReportGridContentType.FormattedText, null, ReportGridAlignment.Right, ReportGridCellStyles.Shaded);
                             report.Write(res[i].Value, objType, null, ReportGridAlignment.Right, ReportGridCellStyles.None);
@@ -240,8 +240,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.LineFeed(2);
 
                     // Netted shares are reported only when at least one netted variable set is
-                    // configured and the method is neither BuyAtFirstChoice nor BuyAtLeastOnce.
-                    if (scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.BuyAtFirstChoice && scenario.Settings.SimulationMethod != SimulationMethod.BuyAtLeastOnce)
+                    // configured and the method is neither PurchaseLikelihood nor TotalUtility.
+                    if (scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.PurchaseLikelihood && scenario.Settings.SimulationMethod != SimulationMethod.TotalUtility)
                     {
                         foreach (var label in SimulationResult.NettedShareLabels)
                         {

@@ -108,7 +108,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // both with one column per remaining segment.
             foreach (ObjectiveFunction objective in objectives)
             {
-                string title = objective.ToReportTitle(scenario.Settings.SimulationMethod, objectivePrefix: true);
+                string title = objective.ToReportTitle(scenario.Settings.SimulationMethod, pluralshares: true);
 
                 // The "Metric: " prefix is added only when more than one objective is reported, to
                 // tell the stacked tables apart; a single objective keeps the plain title.
@@ -117,7 +117,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     title = "Metric: " + title;
                 }
 
-                bool useSegments = objective.IsOneOf(ObjectiveFunction.Maximum, ObjectiveFunction.Likeliest, ObjectiveFunction.Shares);
+                bool useSegments = objective.IsOneOf(ObjectiveFunction.Revenue, ObjectiveFunction.Cost, ObjectiveFunction.Profit);
                 ReportGridContentType cellStyle = objective.ToCellStyle(scenario.Settings.SimulationMethod);
 
                 report.Write(title, alignment: ReportGridAlignment.Left, fontStyles: ReportGridFontStyles.Bold);
@@ -135,7 +135,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 for (int i = 0; i < gl.Length; i++)
                 {
-                    // For the Maximum, Likeliest and Shares objectives the NoneLabel row is
+                    // For the Revenue, Cost and Profit objectives the NoneLabel row is
                     // skipped, so the value table and the standard error table below must apply
                     // the same rule to keep their rows matched.
                     if (gl[i] == SimulationResult.NoneLabel && useSegments) continue;
@@ -291,8 +291,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 foreach (ObjectiveFunction objective in objectives)
                 {
-                    string title = objective.ToReportTitle(scenario.Settings.SimulationMethod, objectivePrefix: true);
-                    bool useSegments = objective.IsOneOf(ObjectiveFunction.Maximum, ObjectiveFunction.Likeliest, ObjectiveFunction.Shares);
+                    string title = objective.ToReportTitle(scenario.Settings.SimulationMethod, pluralshares: true);
+                    bool useSegments = objective.IsOneOf(ObjectiveFunction.Revenue, ObjectiveFunction.Cost, ObjectiveFunction.Profit);
                     ReportGridContentType cellStyle = objective.ToCellStyle(scenario.Settings.SimulationMethod);
                     // The bounds depend on both the objective and the simulation method, and are
                     // reused for every row and every netted share of this objective.
@@ -341,8 +341,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.LineFeed(2);
 
                     // Netted shares are written only when at least one is defined and the method
-                    // is neither VariantSimulation nor VariantSimulationLite.
-                    if (scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.VariantSimulation && scenario.Settings.SimulationMethod != SimulationMethod.VariantSimulationLite)
+                    // is neither PurchaseLikelihood nor TotalUtility.
+                    if (scenario.Settings.NettedShareVariables.Count > 0 && scenario.Settings.SimulationMethod != SimulationMethod.PurchaseLikelihood && scenario.Settings.SimulationMethod != SimulationMethod.TotalUtility)
                     {
                         // write netted share labels
                         foreach (string nsName in SimulationResult.NettedShareLabels)

@@ -58,12 +58,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
       #region Setup Headers
 
-      // Average is dropped from both the header rows and the data columns, because every later
+      // Volume is dropped from both the header rows and the data columns, because every later
       // loop reads the reduced array.
-      if (objectives.Contains(ObjectiveFunction.Average))
+      if (objectives.Contains(ObjectiveFunction.Volume))
       {
         // don't want this in the headings
-        objectives = objectives.Except(new[] { ObjectiveFunction.Average }).ToArray();
+        objectives = objectives.Except(new[] { ObjectiveFunction.Volume }).ToArray();
       }
 
       // The condensed row is written only when there are two or more objectives, to tell apart the
@@ -93,9 +93,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         foreach (var obj in objectives)
         {
           var title = obj.ToReportTitle(scenario.Settings.SimulationMethod, true);
-          // The None column is written only under Frequency, so the other blocks are one column
+          // The None column is written only under Share, so the other blocks are one column
           // narrower. With a width of 6, this merges 5 cells.
-          if ((obj != ObjectiveFunction.Frequency) && SimulationResult.HasNoneOption)
+          if ((obj != ObjectiveFunction.Share) && SimulationResult.HasNoneOption)
           {
             // none of these should show up on the single line
             report.Write(title, ReportGridContentType.Title1, null, ReportGridAlignment.Center, ReportGridCellStyles.Total);
@@ -128,7 +128,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           }
         }
       }
-      // The header order here (options, netted shares, then None for Frequency only) must match
+      // The header order here (options, netted shares, then None for Share only) must match
       // the label list built for each respondent below.
       foreach (var obj in objectives)
       {
@@ -142,7 +142,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           report.Write("[Netted Share] " + nettedLabel, ReportGridContentType.Title1, null, 0, ReportGridCellStyles.Total | ReportGridCellStyles.ThickBottomBorder);
         }
         if (SimulationResult.HasNoneOption
-          && obj == ObjectiveFunction.Frequency)
+          && obj == ObjectiveFunction.Share)
         {
           report.Write(SimulationResult.NoneLabel, ReportGridContentType.Title1, null, 0, ReportGridCellStyles.Total | ReportGridCellStyles.ThickBottomBorder);
         }
@@ -183,7 +183,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           var labels = SimulationResult.OptionLabels.ToList();
           labels.AddRange(SimulationResult.NettedShareLabels);
           if (SimulationResult.HasNoneOption
-            && objective == ObjectiveFunction.Frequency)
+            && objective == ObjectiveFunction.Share)
           {
             labels.Add(SimulationResult.NoneLabel);
           }
@@ -220,11 +220,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
       IEnumerable<string> segments = SimulationResult.SegmentLabels;
       MultikeyDictionary<string, CategoricalChartDataCollection> barChartDataCollection = null;
-      // Rule-based methods get no categorical bar data, and barChartDataCollection stays null. The
+      // Purchase likelihood and total utility get no categorical bar data, and barChartDataCollection stays null. The
       // empty Other segment is removed only in this branch, so for those methods it still reaches
       // the series below.
-      if (scenario.Settings.SimulationMethod != SimulationMethod.ChoiceRule
-        && scenario.Settings.SimulationMethod != SimulationMethod.UtilityRule)
+      if (scenario.Settings.SimulationMethod != SimulationMethod.PurchaseLikelihood
+        && scenario.Settings.SimulationMethod != SimulationMethod.TotalUtility)
       {
         barChartDataCollection = new MultikeyDictionary<string, CategoricalChartDataCollection>(2);
         if (segments.Contains("Other@INTERNAL")
@@ -234,7 +234,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         }
         foreach (var obj in reportObjectives)
         {
-          if (obj == ObjectiveFunction.Frequency)
+          if (obj == ObjectiveFunction.Share)
           {
             var objective = obj.ToReportTitle(scenario.Settings.SimulationMethod, true);
             foreach (var label in segments)
@@ -255,8 +255,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       {
         var objective = obj.ToReportTitle(scenario.Settings.SimulationMethod, true);
         var reportLabels = SimulationResult.MainReportLabels.ToList();
-        // None stays in the chart only for Frequency and Average.
-        if (!obj.IsOneOf(ObjectiveFunction.Frequency, ObjectiveFunction.Average))
+        // None stays in the chart only for Share and Volume.
+        if (!obj.IsOneOf(ObjectiveFunction.Share, ObjectiveFunction.Volume))
         {
           // We don't want NONE showing up in the chart
           reportLabels.RemoveAll(x => x == SimulationResult.NoneLabel);

@@ -69,9 +69,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             MoveRowUpCommand = new DelegateCommand(MoveRowUp, CanMoveRowUp);
             MoveRowDownCommand = new DelegateCommand(MoveRowDown, CanMoveRowDown);
 
-            // Method settings are available only for MMNL and RFC; ObservesProperty re-evaluates
+            // Method settings are available only for Share of Preference and RFC; ObservesProperty re-evaluates
             // this when the method changes.
-            ShowSimMethodSettingsCommand = new DelegateCommand<WindowAndProjectObject>(ShowSimMethodSettings, o => SelectedSimulationMethod == SimulationMethod.MMNL || SelectedSimulationMethod == SimulationMethod.RFC).ObservesProperty(() => SelectedSimulationMethod);
+            ShowSimMethodSettingsCommand = new DelegateCommand<WindowAndProjectObject>(ShowSimMethodSettings, o => SelectedSimulationMethod == SimulationMethod.ShareOfPreference || SelectedSimulationMethod == SimulationMethod.RandomizedFirstChoice).ObservesProperty(() => SelectedSimulationMethod);
             ShowSearchMethodSettingsCommand = new DelegateCommand<WindowAndProjectObject>(ShowSearchMethodSettings);
             MetricsSettingsCommand = new DelegateCommand<WindowAndProjectObject>(MetricsSettings);
             NettedSharesCommand = new DelegateCommand<WindowAndProjectObject>(NettedShares);

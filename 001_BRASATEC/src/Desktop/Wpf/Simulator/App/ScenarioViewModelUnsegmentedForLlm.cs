@@ -54,8 +54,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 ReportGridContentType.None, null, ReportGridAlignment.Left,
                 ReportGridCellStyles.None, 24, ReportGridFontStyles.Bold, null);
 
-            // Respondent counts are shown only for full profile utilities.
-            if (utilityType == UtilityType.FullProfile)
+            // Respondent counts are shown only for individual utilities.
+            if (utilityType == UtilityType.Individual)
             {
                 report.LineFeed();
                 report.Write("Respondent Count",
@@ -126,8 +126,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // For these objectives the None option is left out of the grid, so rows here can
                 // be fewer than labels; the index still walks the full label array so labels and
                 // results stay paired by position.
-                if (objective.IsOneOf(ObjectiveFunction.LogitShare, ObjectiveFunction.FirstChoice,
-                        ObjectiveFunction.HbOptOut) && simMainReportLabels[i] == SimulationResult.NoneLabel)
+                if (objective.IsOneOf(ObjectiveFunction.Revenue, ObjectiveFunction.Cost,
+                        ObjectiveFunction.Profit) && simMainReportLabels[i] == SimulationResult.NoneLabel)
                     continue;
 
                 report.Write(simMainReportLabels[i],
@@ -185,10 +185,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             report.LineFeed(2);
             // Netted shares are written only when netting variables exist and the method is
-            // neither first choice nor rank order.
+            // neither purchase likelihood nor total utility.
             if (scenario.Settings.NettedShareVariables.Count > 0 &&
-                scenario.Settings.SimulationMethod != SimulationMethod.FirstChoice &&
-                scenario.Settings.SimulationMethod != SimulationMethod.RankOrder)
+                scenario.Settings.SimulationMethod != SimulationMethod.PurchaseLikelihood &&
+                scenario.Settings.SimulationMethod != SimulationMethod.TotalUtility)
             {
                 // Add netting report results
                 foreach (var nettingVariableName in SimulationResult.NettedShareLabels)

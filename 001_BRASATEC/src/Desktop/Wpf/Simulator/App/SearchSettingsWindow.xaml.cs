@@ -45,7 +45,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             if (value is ObservableCollection<SearchSettingsViewModel.ObjectiveLimitItem> objectiveLimits)
             {
                 // Check if any objective limit has the Volume objective function
-                if (objectiveLimits.Any(o => o.Objective == BRASATEC.Analysis.Simulation.Conjoint.Abstractions.ObjectiveFunction.Volume))
+                if (objectiveLimits.Any(o => o.Objective == BRASATEC.Analysis.Simulation.Conjoint.ObjectiveFunction.Volume))
                 {
                     // Returns the visibility as a string, which XAML converts to Visibility when
                     // binding.

@@ -209,7 +209,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             var settings = vm._scenario.Settings.ExternalEffectsSettings;
 
-            vm.AdjustmentTypeIndex = settings.ShareAdjustmentMethod == ShareAdjustmentMethod.Multipliers ? 1 : 0;
+            vm.AdjustmentTypeIndex = settings.ShareAdjustmentMethod == ShareAdjustmentMethod.Multiplier ? 1 : 0;
 
             // A None row is added only when the exercise estimated a None parameter and the
             // scenario includes it; it is always the last row.
@@ -450,8 +450,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// </summary>
         public void FromViewModel(ExternalEffectsSettings settings)
         {
-            settings.ShareAdjustmentMethod = AdjustmentTypeIndex == 1 ? ShareAdjustmentMethod.Multipliers
-                : ShareAdjustmentMethod.Utilities;
+            settings.ShareAdjustmentMethod = AdjustmentTypeIndex == 1 ? ShareAdjustmentMethod.Multiplier
+                : ShareAdjustmentMethod.Utility;
 
             // Both adjustment kinds are saved whatever the active method, so switching type keeps
             // the other values.
