@@ -2,15 +2,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.Ribbon;
-using Simulator.Properties;
-using BRASATEC.Windows;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Desktop.Wpf.Data.Segmentation
 {
     /// <summary>
     /// Interaction logic for WeightingMenuTool.xaml
     /// </summary>
-    internal partial class WeightingMenuTool : MenuTool
+    public partial class WeightingMenuTool : MenuTool
     {
         #region Dependency Properties
         #region SettingsCommand

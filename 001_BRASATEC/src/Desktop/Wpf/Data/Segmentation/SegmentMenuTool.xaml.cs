@@ -2,14 +2,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.Ribbon;
-using Simulator.Properties;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Desktop.Wpf.Data.Segmentation
 {
     /// <summary>
     /// Interaction logic for SegmentMenuTool.xaml
     /// </summary>
-    internal partial class SegmentMenuTool : MenuTool
+    public partial class SegmentMenuTool : MenuTool
     {
         #region Dependency Properties
         #region SettingsCommand
