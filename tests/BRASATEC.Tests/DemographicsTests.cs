@@ -10,7 +10,6 @@ using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Weighting;
 using BRASATEC.Data.Abstractions;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Data.Conjoint.Demographic.Core;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Data.Simulation;
 using BRASATEC.Desktop.Data.Demographics;

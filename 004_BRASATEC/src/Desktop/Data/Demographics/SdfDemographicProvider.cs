@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using BRASATEC.Data.Abstractions;
+using BRASATEC.Data.Conjoint.Demographic.Core;
 using BRASATEC.Data.Demographics.Abstractions;
 
-namespace BRASATEC.Data.Conjoint.Demographic.Core
+namespace BRASATEC.Desktop.Data.Demographics
 {
     /// <summary>
     /// Demographics read from a project's demographics store (.sdf), which SdfDemographicFileWriter

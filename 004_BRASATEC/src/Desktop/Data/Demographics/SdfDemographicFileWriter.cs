@@ -3,7 +3,7 @@ using System.Linq;
 using System.Xml.Linq;
 using BRASATEC.Data.Demographics.Abstractions;
 
-namespace BRASATEC.Data.Conjoint.Demographic.Core
+namespace BRASATEC.Desktop.Data.Demographics
 {
     /// <summary>
     /// Writes a project's demographics store (.sdf): a plain XML file holding the variables with
