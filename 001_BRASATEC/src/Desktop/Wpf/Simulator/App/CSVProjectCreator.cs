@@ -4,6 +4,7 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
 using BRASATEC.Data.Conjoint;
+using BRASATEC.Data.Conjoint.Demographic.Core;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Shared.Serialization.Binary;

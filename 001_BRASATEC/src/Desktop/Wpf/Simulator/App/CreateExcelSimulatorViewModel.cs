@@ -134,11 +134,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 };
                 foreach (var varInfo in vm._projectvm.DemographicProvider.DemographicVariables)
                 {
-                    if (varInfo.VariableType == Data.Abstractions.VariableType.Weight)
+                    if (varInfo.VariableType == BRASATEC.Data.Abstractions.VariableType.Continuous)
                     {
                         vm.WeightingVariables.Add(new SelectableItem(varInfo.Label, vm.WeightRadioSelected));
                     }
-                    else if (varInfo.VariableType == Data.Abstractions.VariableType.Segment)
+                    else if (varInfo.VariableType == BRASATEC.Data.Abstractions.VariableType.Categorical)
                     {
                         // A null handler means checking a segment affects no other item, so
                         // several segments can be chosen.

@@ -3,6 +3,7 @@ using BRASATEC.Desktop.Data.Demographics;
 using BRASATEC.Desktop.Wpf.Progress;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Extensions.Core;
@@ -116,9 +117,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// <summary>
         /// Factory for an existing project. The result starts clean and is not a new project.
         /// </summary>
-        public static DemographicsViewModel Create(IDemographicProvider demographics, ISimulatorPermissions permissions, ProjectViewModel projectvm)
+        public static DemographicsViewModel Create(IDemographicProvider demographicProvider, ISimulatorPermissions permissionsManager, ProjectViewModel simulatorVM)
         {
-            DemographicsViewModel vm = new DemographicsViewModel(demographics, permissions, projectvm);
+            DemographicsViewModel vm = new DemographicsViewModel(demographicProvider, permissionsManager, simulatorVM);
             return vm;
         }
 

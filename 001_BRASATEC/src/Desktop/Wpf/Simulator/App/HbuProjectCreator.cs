@@ -5,6 +5,7 @@ using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
 using BRASATEC.Data.Conjoint;
+using BRASATEC.Data.Conjoint.Demographic.Core;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Shared.Serialization.Binary;
 using BRASATEC.Analysis.Simulation;

@@ -53,8 +53,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					}
 
 					// Any variableType other than "coded" or "number", or none at all, stays
-					// Unknown.
-					VariableType varType = VariableType.Unknown;
+					// String.
+					VariableType varType = VariableType.String;
 					if (node.Attributes["variableType"] != null)
 					{
 						switch (node.Attributes["variableType"].Value)
@@ -63,7 +63,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 								varType = VariableType.Categorical;
 								break;
 							case "number":
-								varType = VariableType.Number;
+								varType = VariableType.Continuous;
 								break;
 							default:
 								break;

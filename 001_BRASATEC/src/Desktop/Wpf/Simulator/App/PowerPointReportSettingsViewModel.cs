@@ -104,7 +104,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 this.WeightOptions.Add(new CheckBoxOption("None", true));
                 foreach (var demovar in ((IDemographicVariableInfo)project.DemographicProvider).DemographicVariables)
                 {
-                    if (demovar.VariableType == VariableType.Integer)
+                    if (demovar.VariableType == VariableType.Continuous)
                     {
                         WeightOptions.Add(new CheckBoxOption(demovar.Label));
                     }

@@ -16,7 +16,6 @@ using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.BoxPlots.Abstractions;
-using BRASATEC.Desktop.Wpf.Data.Segmentation.Abstractions;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Desktop.Wpf.Simulator.App;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;

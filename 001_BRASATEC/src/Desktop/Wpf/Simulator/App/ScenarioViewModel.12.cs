@@ -97,7 +97,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				{
 					// The header order follows segmentLabels, and the count, weight and ESS rows
 					// below use the same order, so their columns line up.
-					report.Write(BRASATEC.Analysis.Segmentation.SegmentationProviderConstants.FixSegmentLabel(l, segmentLabels), cellStyles: ReportGridCellStyles.AlignCenter | ReportGridCellStyles.Border,
+					report.Write(l.FixSegmentLabel(segmentLabels), cellStyles: ReportGridCellStyles.AlignCenter | ReportGridCellStyles.Border,
 						fontStyles: ReportGridFontStyles.Bold);
 				}
 
@@ -146,7 +146,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						x => x);
 				foreach (var l in segmentLabels)
 				{
-					report.Write(BRASATEC.Analysis.Segmentation.SegmentationProviderConstants.FixSegmentLabel(l, segmentLabels), cellStyles: ReportGridCellStyles.Border,
+					report.Write(l.FixSegmentLabel(segmentLabels), cellStyles: ReportGridCellStyles.Border,
 						fontStyles: ReportGridFontStyles.Bold);
 					report.LineFeed(1);
 					WriteRespondentCounts(report, useWeightsForRespondents, l);

@@ -188,7 +188,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             }
                             else
                             {
-                                report.Write($"Results Summary ({SegmentationProviderConstants.FixSegmentLabel(segment, segmentsToReport)})", fontSize: 18, foreColor: null, fontStyles: ReportGridFontStyles.Bold);
+                                report.Write($"Results Summary ({segment.FixSegmentLabel(segmentsToReport)})", fontSize: 18, foreColor: null, fontStyles: ReportGridFontStyles.Bold);
                                 report.LineFeed(1);
                             }
 
@@ -379,7 +379,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             report.NextColumn(1);
                             foreach (string segment in segmentsToReport)
                             {
-                                report.Write(SegmentationProviderConstants.FixSegmentLabel(segment, segmentsToReport), ReportGridContentType.Default, null, ReportGridAlignment.Default, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
+                                report.Write(segment.FixSegmentLabel(segmentsToReport), ReportGridContentType.Default, null, ReportGridAlignment.Default, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
                             }
                             report.LineFeed(1);
                             report.Write("Respondent Count", ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold, fontSize: null, ReportGridFontStyles.Default);
@@ -606,7 +606,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                     report.NextColumn(1);
                                     foreach (string segment in segmentsToReport)
                                     {
-                                        report.Write(SegmentationProviderConstants.FixSegmentLabel(segment, segmentsToReport), ReportGridContentType.Default, null, ReportGridAlignment.Center, ReportGridCellStyles.Bold, fontSize: null, ReportGridFontStyles.Bold);
+                                        report.Write(segment.FixSegmentLabel(segmentsToReport), ReportGridContentType.Default, null, ReportGridAlignment.Center, ReportGridCellStyles.Bold, fontSize: null, ReportGridFontStyles.Bold);
                                         report.NextColumn(1);
                                         report.MergeCells(report.Row, report.Column - 2, 1, 2);
                                     }

@@ -86,7 +86,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     report.LineFeed(1);  report.NextColumn(1);
                     foreach (string label in segmentlabels)
                     {
-                        report.Write(SegmentationProviderConstants.FixSegmentLabel(label, segmentlabels), cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
+                        report.Write(label.FixSegmentLabel(segmentlabels), cellStyles: ReportGridCellStyles.FillBorderHeaders, fontStyles: ReportGridFontStyles.Bold);
                     }
                     report.LineFeed(1);
                     report.Write("Respondent Count", alignment: ReportGridAlignment.Right, cellStyles: ReportGridCellStyles.ForegroundTextOnly);
@@ -256,7 +256,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         report.NextColumn(1);
                         foreach (string label in segmentlabels)
                         {
-                            report.Write(SegmentationProviderConstants.FixSegmentLabel(label, segmentlabels), cellStyles: ReportGridCellStyles.ForegroundTextOnly, fontStyles: ReportGridFontStyles.Bold, alignment: ReportGridAlignment.Center);
+                            report.Write(label.FixSegmentLabel(segmentlabels), cellStyles: ReportGridCellStyles.ForegroundTextOnly, fontStyles: ReportGridFontStyles.Bold, alignment: ReportGridAlignment.Center);
                             report.NextColumn(1);
                         }
                         report.LineFeed(1);

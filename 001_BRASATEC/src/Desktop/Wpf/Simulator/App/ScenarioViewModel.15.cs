@@ -144,7 +144,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         // Every segment gets an empty series collection up front, so a chart key
                         // exists even when no product or net later adds a series to it.
-                        dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, SegmentationProviderConstants.FixSegmentLabel(segment, segmentlabels) }] = new ObservableCollection<CategoricalChartSeries>();
+                        dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, segment.FixSegmentLabel(segmentlabels) }] = new ObservableCollection<CategoricalChartSeries>();
                     }
                     foreach (var prod in prods)
                     {
@@ -157,7 +157,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // Each run item carries its own segment order, so the segment is
                             // looked up per item rather than reusing one index across runs.
                             var valueData = allValues.Select(x => x.Vector[x.SegmentLabels.IndexOf(segment)]).ToArray();
-                            dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, SegmentationProviderConstants.FixSegmentLabel(segment, segmentlabels) }].Add(new CategoricalChartSeries()
+                            dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, segment.FixSegmentLabel(segmentlabels) }].Add(new CategoricalChartSeries()
                             {
                                 SeriesLabel = optionlabels[prod],
                                 Type = ChartType.Line,
@@ -177,7 +177,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         foreach (var segment in segmentlabels)
                         {
                             var valueData = allValues.Select(x => x.Vector[x.SegmentLabels.IndexOf(segment)]).ToArray();
-                            dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, SegmentationProviderConstants.FixSegmentLabel(segment, segmentlabels) }].Add(new CategoricalChartSeries()
+                            dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, segment.FixSegmentLabel(segmentlabels) }].Add(new CategoricalChartSeries()
                             {
                                 SeriesLabel = net,
                                 Type = ChartType.Line,

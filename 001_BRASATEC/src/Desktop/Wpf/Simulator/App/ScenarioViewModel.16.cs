@@ -95,8 +95,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
                 else
                 {
-                    report.AddTab($"Search Results ({SegmentationProviderConstants.FixSegmentLabel(segment,slabels)})");
-                    report.Write($"Simulation Results ({SegmentationProviderConstants.FixSegmentLabel(segment,slabels)})", fontSize:24, fontStyles: FontStyles.Bold);
+                    report.AddTab($"Search Results ({segment.FixSegmentLabel(slabels)})");
+                    report.Write($"Simulation Results ({segment.FixSegmentLabel(slabels)})", fontSize:24, fontStyles: FontStyles.Bold);
                 }
                 if(SimulationResult.Warnings != null && SimulationResult.Warnings.Any())
                 {

@@ -100,12 +100,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (labels.Count() == 1)
                     report.AddTab("Search Results");
                 else
-                    report.AddTab($"Search Results ({BRASATEC.Analysis.Segmentation.SegmentationProviderConstants.FixSegmentLabel(segment, labels)})");
+                    report.AddTab($"Search Results ({segment.FixSegmentLabel(labels)})");
 
                 if (labels.Count() == 1)
                     report.Write("Simulation Results", ReportGridContentType.Main, null, ReportGridAlignment.Left, ReportGridCellStyles.None, 24, ReportGridFontStyles.Bold);
                 else
-                    report.Write($"Simulation Results ({BRASATEC.Analysis.Segmentation.SegmentationProviderConstants.FixSegmentLabel(segment, labels)})", ReportGridContentType.Main, null, ReportGridAlignment.Left, ReportGridCellStyles.None, 24, ReportGridFontStyles.Bold);
+                    report.Write($"Simulation Results ({segment.FixSegmentLabel(labels)})", ReportGridContentType.Main, null, ReportGridAlignment.Left, ReportGridCellStyles.None, 24, ReportGridFontStyles.Bold);
 
                 if (SimulationResult.Warnings != null && SimulationResult.Warnings.Any())
                 {

@@ -603,7 +603,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 // The weighting stays null when there are no weight options or when "None" is the
                 // checked one, and the dialog then runs unweighted.
-                Analysis.Weighting.IRespondentWeightingProvider weightingProvider = null;
+                Analysis.Simulation.IRespondentWeightingProvider weightingProvider = null;
                 if (SegmentationViewModel.WeightOptions != null && SegmentationViewModel.WeightOptions.Count > 0)
                 {
                     // Single requires exactly one checked option. With zero or several checked it

@@ -68,7 +68,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // FixSegmentLabel receives the whole filtered segment list, so labels are computed
                 // after "Other@INTERNAL" may have been removed; filtering later would change the
                 // columns it sees.
-                report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                report.Write(seg.FixSegmentLabel(segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
             }
 
             report.LineFeed(1);
@@ -128,7 +128,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 foreach (string seg in segments)
                 {
-                    report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write(seg.FixSegmentLabel(segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
                 }
 
                 report.LineFeed(1);
@@ -161,7 +161,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 foreach (string seg in segments)
                 {
-                    report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
+                    report.Write(seg.FixSegmentLabel(segments), alignment: ReportGridAlignment.Left, cellStyles: ReportGridCellStyles.GrayBorder | ReportGridCellStyles.BackgroundColor, fontStyles: ReportGridFontStyles.Bold);
                 }
 
                 report.LineFeed(1);
@@ -269,7 +269,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // per objective, so segments and objectives nest in that order.
             foreach (string seg in segments)
             {
-                report.Write(SegmentationProviderConstants.FixSegmentLabel(seg, segments), alignment: ReportGridAlignment.Left,
+                report.Write(seg.FixSegmentLabel(segments), alignment: ReportGridAlignment.Left,
                     fontStyles: ReportGridFontStyles.Bold);
 
                 report.LineFeed(1);
