@@ -51,14 +51,20 @@ namespace BRASATEC.Data.Conjoint.Demographic.Core
 
         /// <summary>
         /// A copy of the respondent's answers, so that changing it leaves the provider as it was
-        /// until SetRespondent.
+        /// until SetRespondent. Like a row of a table it has an answer for every variable, empty
+        /// where none was given.
         /// </summary>
         public Dictionary<string, string> GetRespondent(string id)
         {
             Dictionary<string, string> values;
             if (id != null && respondents.TryGetValue(id, out values))
             {
-                return new Dictionary<string, string>(values);
+                var answers = new Dictionary<string, string>(values);
+                foreach (DemographicVariable variable in variables.Where(v => !answers.ContainsKey(v.Label)))
+                {
+                    answers[variable.Label] = string.Empty;
+                }
+                return answers;
             }
             return null;
         }
