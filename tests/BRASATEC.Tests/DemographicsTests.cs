@@ -106,9 +106,9 @@ namespace BRASATEC.Tests
 
             SimulationResult result = Simulate(segments, null);
 
-            Assert.Equal(new[] { "Total", "Male", "Other@INTERNAL" }, result.SegmentLabels);
+            Assert.Equal(new[] { "Total@INTERNAL", "Male", "Other@INTERNAL" }, result.SegmentLabels);
             // Male: respondents 1 (P1) and 2 (P2); the other is respondent 3 (P1).
-            Assert.Equal(new[] { 2.0 / 3, 1.0 / 3 }, result.GetSimulationObjectivesBySegment("Total"));
+            Assert.Equal(new[] { 2.0 / 3, 1.0 / 3 }, result.GetSimulationObjectivesBySegment("Total@INTERNAL"));
             Assert.Equal(new[] { 0.5, 0.5 }, result.GetSimulationObjectivesBySegment("Male"));
             Assert.Equal(new[] { 1.0, 0.0 }, result.GetSimulationObjectivesBySegment("Other@INTERNAL"));
         }
@@ -119,7 +119,7 @@ namespace BRASATEC.Tests
             SimulationResult result = Simulate(null, RespondentWeightingProvider.Create(demographics, "Weight", CultureInfo.InvariantCulture));
 
             // P1: respondents 1 and 3, (0.5 + 1.5) / (0.5 + 2 + 1.5).
-            Assert.Equal(new[] { 0.5, 0.5 }, result.GetSimulationObjectivesBySegment("Total"));
+            Assert.Equal(new[] { 0.5, 0.5 }, result.GetSimulationObjectivesBySegment("Total@INTERNAL"));
         }
 
         [Fact]
@@ -130,9 +130,9 @@ namespace BRASATEC.Tests
             var constantsum = SegmentationProvider.Create(demographics, variables, CultureInfo.InvariantCulture, SegmentationAnalysisMethod.ConstantSum);
             var individual = SegmentationProvider.Create(demographics, variables, CultureInfo.InvariantCulture, SegmentationAnalysisMethod.Individual);
 
-            Assert.Equal(new[] { "Total", "Male & Young", "Female & Young", "Other@INTERNAL" }, constantsum.SegmentLabels);
+            Assert.Equal(new[] { "Total@INTERNAL", "Male & Young", "Female & Young", "Other@INTERNAL" }, constantsum.SegmentLabels);
             Assert.Equal(new[] { true, false, false, true }, constantsum.GetRespSegments("2"));
-            Assert.Equal(new[] { "Total", "Male", "Female", "Young", "Other@INTERNAL" }, individual.SegmentLabels);
+            Assert.Equal(new[] { "Total@INTERNAL", "Male", "Female", "Young", "Other@INTERNAL" }, individual.SegmentLabels);
             Assert.Equal(new[] { true, true, false, true, false }, individual.GetRespSegments("1"));
         }
     }

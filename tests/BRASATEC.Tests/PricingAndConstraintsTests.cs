@@ -94,7 +94,7 @@ namespace BRASATEC.Tests
                 Assert.True(result.Success, result.ErrorMessage);
                 // 200 is brand 1's second price and 1000 brand 2's first.
                 double expected = Utilities.Average(u => Logistic((u[0] + u[3]) - (u[1] + u[2])));
-                Assert.Equal(expected, result.GetSimulationObjectivesBySegment("Total")[0], 10);
+                Assert.Equal(expected, result.GetSimulationObjectivesBySegment("Total@INTERNAL")[0], 10);
             }
         }
 

@@ -102,7 +102,7 @@ namespace BRASATEC.Tests
             scenario.Settings.SoPSettings.UseProductLimit = true;
             scenario.Settings.SoPSettings.ProductLimit = 1;
 
-            double[] shares = Run(scenario).GetSimulationObjectivesBySegment("Total");
+            double[] shares = Run(scenario).GetSimulationObjectivesBySegment("Total@INTERNAL");
 
             Assert.Equal(2.0 / 3, shares[0], 10);
             Assert.Equal(1.0 / 3, shares[1], 10);
@@ -111,7 +111,7 @@ namespace BRASATEC.Tests
         [Fact]
         public void RandomizedFirstChoice_WithoutAttributeOrProductVariability_GivesTheFirstChoiceShares()
         {
-            double[] shares = Run(CreateRFCScenario(0)).GetSimulationObjectivesBySegment("Total");
+            double[] shares = Run(CreateRFCScenario(0)).GetSimulationObjectivesBySegment("Total@INTERNAL");
 
             Assert.Equal(2.0 / 3, shares[0], 10);
             Assert.Equal(1.0 / 3, shares[1], 10);
@@ -124,7 +124,7 @@ namespace BRASATEC.Tests
             scenario.Settings.RFCSettings.ApplyProductError = true;
             scenario.Settings.RFCSettings.ProductErrorMultiplier = 100;
 
-            double[] shares = Run(scenario).GetSimulationObjectivesBySegment("Total");
+            double[] shares = Run(scenario).GetSimulationObjectivesBySegment("Total@INTERNAL");
 
             // The utility gaps (at most 2) are small against noise scaled by 100.
             Assert.InRange(shares[0], 0.45, 0.55);
@@ -141,7 +141,7 @@ namespace BRASATEC.Tests
 
             Assert.Equal(40, result.SummaryInfo["Iterations Per Respondent"]);
             // Each respondent's share is a count of draws out of 40.
-            Assert.Equal(0, Math.Round(result.GetSimulationObjectivesBySegment("Total")[0] * 3 * 40, 10) % 1);
+            Assert.Equal(0, Math.Round(result.GetSimulationObjectivesBySegment("Total@INTERNAL")[0] * 3 * 40, 10) % 1);
         }
     }
 }

@@ -101,9 +101,9 @@ namespace BRASATEC.Tests
             Assert.Equal(new[] { "P1", "P2", "None" }, read.MainReportLabels);
             Assert.Equal(2, read.MainReportOptionCount);
             Assert.Equal(result.SegmentLabels, read.SegmentLabels);
-            Assert.Equal(3, read.SegmentCounts["Total"]);
-            Assert.Equal(result.GetSimulationResultsBySegment("Total").Select(p => p.Error), read.GetSimulationResultsBySegment("Total").Select(p => p.Error));
-            Assert.Equal(result.GetSimulationObjectivesBySegment("Total"), read.GetSimulationObjectivesBySegment("Total"));
+            Assert.Equal(3, read.SegmentCounts["Total@INTERNAL"]);
+            Assert.Equal(result.GetSimulationResultsBySegment("Total@INTERNAL").Select(p => p.Error), read.GetSimulationResultsBySegment("Total@INTERNAL").Select(p => p.Error));
+            Assert.Equal(result.GetSimulationObjectivesBySegment("Total@INTERNAL"), read.GetSimulationObjectivesBySegment("Total@INTERNAL"));
             // Summary values keep their types; the iteration count stays an int.
             Assert.Equal(result.SummaryInfo.OrderBy(p => p.Key), read.SummaryInfo.OrderBy(p => p.Key));
             Assert.Equal(3, read.IndividualResultCount);
@@ -128,7 +128,7 @@ namespace BRASATEC.Tests
             {
                 Assert.Equal(result.GetSensitivityRunInfo(i).ID, read.GetSensitivityRunInfo(i).ID);
                 Assert.Equal(result.GetSensitivityRunInfo(i).OptionVariableValues.Single().Value, read.GetSensitivityRunInfo(i).OptionVariableValues.Single().Value);
-                Assert.Equal(result.GetSensitivityObjectivesBySegment(i, "Total"), read.GetSensitivityObjectivesBySegment(i, "Total"));
+                Assert.Equal(result.GetSensitivityObjectivesBySegment(i, "Total@INTERNAL"), read.GetSensitivityObjectivesBySegment(i, "Total@INTERNAL"));
             }
             Assert.Equal(result.OptionVariablesWithInterpolatedValues, read.OptionVariablesWithInterpolatedValues);
         }
@@ -143,12 +143,12 @@ namespace BRASATEC.Tests
             SimulationResult read = StoreAndRead(result);
 
             Assert.Equal(result.SearchObjectives, read.SearchObjectives);
-            var expected = result.GetSortedSearchResults("Total", result.SearchObjectives).ToArray();
-            var actual = read.GetSortedSearchResults("Total", read.SearchObjectives).ToArray();
+            var expected = result.GetSortedSearchResults("Total@INTERNAL", result.SearchObjectives).ToArray();
+            var actual = read.GetSortedSearchResults("Total@INTERNAL", read.SearchObjectives).ToArray();
             // Three brands times two levels of the second attribute.
             Assert.Equal(6, actual.Length);
             Assert.Equal(expected.Select(r => r.ID), actual.Select(r => r.ID));
-            Assert.Equal(expected.Select(r => r.ObjectiveScores["Total"][0]), actual.Select(r => r.ObjectiveScores["Total"][0]));
+            Assert.Equal(expected.Select(r => r.ObjectiveScores["Total@INTERNAL"][0]), actual.Select(r => r.ObjectiveScores["Total@INTERNAL"][0]));
             Assert.Equal(expected.Select(r => r.OptionResults.Count), actual.Select(r => r.OptionResults.Count));
         }
     }

@@ -101,7 +101,7 @@ namespace BRASATEC.Tests
         private static double[] Shares(SimulationResult result)
         {
             Assert.True(result.Success, result.ErrorMessage);
-            return result.GetSimulationObjectivesBySegment("Total");
+            return result.GetSimulationObjectivesBySegment("Total@INTERNAL");
         }
 
         [Fact]
@@ -201,7 +201,7 @@ namespace BRASATEC.Tests
                 Assert.Equal(0, change.Variable);
                 int brand = (int)change.Value;
                 double expected = Enumerable.Range(0, 3).Average(r => Logistic(Utility(r, brand, 1) - Utility(r, 2, 2)));
-                Assert.Equal(expected, result.GetSensitivityObjectivesBySegment(i, "Total")[0], 10);
+                Assert.Equal(expected, result.GetSensitivityObjectivesBySegment(i, "Total@INTERNAL")[0], 10);
             }
             Assert.Equal(new[] { 1.0, 2.0, 3.0 }, Enumerable.Range(0, 3).Select(i => result.GetSensitivityRunInfo(i).OptionVariableValues.Single().Value).OrderBy(v => v));
         }
@@ -215,7 +215,7 @@ namespace BRASATEC.Tests
             SimulationResult result = Run(scenario);
 
             Assert.True(result.Success, result.ErrorMessage);
-            var best = result.GetSortedSearchResults("Total", new[] { ObjectiveFunction.Share }).First();
+            var best = result.GetSortedSearchResults("Total@INTERNAL", new[] { ObjectiveFunction.Share }).First();
             // Brand 2 with level 1 beats every other combination against P2 (about 0.704).
             Assert.Equal(2.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 0).Value);
             Assert.Equal(1.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 1).Value);

@@ -20,7 +20,7 @@ namespace BRASATEC.Analysis.Segmentation
         /// <summary>
         /// The whole sample, labelled as SingleSegmentProvider labels it.
         /// </summary>
-        private const string TotalLabel = "Total";
+        private const string TotalLabel = "Total@INTERNAL";
 
         /// <summary>
         /// The respondents in no chosen segment.

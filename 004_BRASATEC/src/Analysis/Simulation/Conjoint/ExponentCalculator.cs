@@ -184,7 +184,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     if( results.Success )
                     {
                         //get the shares
-                        var shares = results.SharesBySegment["Total"].Shares;
+                        var shares = results.SharesBySegment["Total@INTERNAL"].Shares;
                         error.Add( Targets[i].EuclideanDistance( shares ) );
                     }
                     else

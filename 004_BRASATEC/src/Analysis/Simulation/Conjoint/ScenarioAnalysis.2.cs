@@ -318,7 +318,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             private SimulationResult GridSearch()
             {
                 var objectives = settings.SearchSettings.Objectives;
-                // Each hill-climbing step compares the single "Total" score, so only one objective
+                // Each hill-climbing step compares the single "Total@INTERNAL" score, so only one objective
                 // can be ranked.
                 if(objectives.Count() > 1)
                 {
@@ -419,7 +419,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                                 // Only a strict improvement counts, so ties keep the
                                                 // earlier combination and a pass of only ties ends
                                                 // the replication.
-                                                if (scorecomparetest(score["Total"][0], startscore["Total"][0]))
+                                                if (scorecomparetest(score["Total@INTERNAL"][0], startscore["Total@INTERNAL"][0]))
                                                 {
                                                     improved = true;
                                                     startscore = score;

@@ -301,7 +301,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     {
                         // Share is used only when the simulation method allows pricing; otherwise
                         // 1.0 is used, so totals become per-unit values scaled by market size.
-                        double marketsize = settings.SimulationMethod.AllowsPricing() ? result.SharesBySegment["Total"].Shares[p] : 1.0;
+                        double marketsize = settings.SimulationMethod.AllowsPricing() ? result.SharesBySegment["Total@INTERNAL"].Shares[p] : 1.0;
                         double totalmarketsize = pricingevaluator.EvaluateMarketSize(locale);
 
                         double[] option = optionset[p];

@@ -497,7 +497,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             if (ValidationPostSimCheck(solution, results))
             {
               var objectives = ToScore(solution, results);
-              org.Evaluation = objectives["Total"].Single();
+              org.Evaluation = objectives["Total@INTERNAL"].Single();
             }
           }
         }
@@ -517,7 +517,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             if (ValidationPostSimCheck(solution, results))
             {
               var objectives = ToScore(solution, results);
-              org.Evaluation = new MultiObjectiveEvaluation() { Scores = objectives["Total"] };
+              org.Evaluation = new MultiObjectiveEvaluation() { Scores = objectives["Total@INTERNAL"] };
             }
           }
         }

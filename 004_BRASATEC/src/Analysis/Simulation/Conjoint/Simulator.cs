@@ -30,7 +30,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// <summary>
         /// The segment label and respondent ID used for aggregate utilities.
         /// </summary>
-        private const string AggregateLabel = "Total";
+        private const string AggregateLabel = "Total@INTERNAL";
 
         private IConjointExerciseInfo exercise;
 
@@ -55,7 +55,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
         /// <summary>
         /// Simulates the products against one set of utilities. The method sees it as a single
-        /// respondent of weight 1, and its shares are reported under "Total".
+        /// respondent of weight 1, and its shares are reported under "Total@INTERNAL".
         /// </summary>
         public static SimulatorOutput Simulate(double[][] products, IAggregateUtilities utilities, IAttributeInfo attributes, bool includenone, double exponent,
             ISimulationMethod method, IConjointExerciseInfo exercise, INettedShareInfo netshareinfo = null)
