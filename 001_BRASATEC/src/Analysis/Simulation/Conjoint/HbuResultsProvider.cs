@@ -2,10 +2,24 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
+using BRASATEC.Shared.Serialization.Binary;
+
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
-    internal class HbuResultsProvider : IPersistResultInfo
+    /// <summary>
+    /// Keeps the results of a project that has no project file of its own (one made from an .hbu
+    /// or a CSV file) as files in the temporary folder. Its keys are (scenario key, item key).
+    /// </summary>
+    public class HbuResultsProvider : ISerializeBinaryInfo
     {
+        bool ISerializeBinaryInfo.ContainsData(params string[] keys) => DoResultsExist(keys[0], keys[1]);
+
+        void ISerializeBinaryInfo.RemoveData(params string[] keys) => RemoveResults(keys[0], keys[1]);
+
+        byte[] ISerializeBinaryInfo.GetData(params string[] keys) => LoadResults(keys[0], keys[1]);
+
+        void ISerializeBinaryInfo.SetData(byte[] data, params string[] keys) => SaveResults(keys[0], keys[1], data);
+
         /// <summary>
         /// Results are keyed only by item key in the shared temp folder; the scenario key is not
         /// part of the path.

@@ -2,8 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 
 using BRASATEC.Analysis;
+using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
@@ -13,7 +17,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
     /// </summary>
     internal class HbuUtilityManager : IUtilityRunManager
     {
-        private List<IUtilityDataProvider> _runs = new List<IUtilityDataProvider>();
+        private List<IConjointUtilityProvider> _runs = new List<IConjointUtilityProvider>();
         private List<string> _runLabels = new List<string>();
         private List<double> _exponents = new List<double>();
 
@@ -24,7 +28,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         {
             if (File.Exists(file))
             {
-                var hbu = LegacyUtilityFileDataProvider.Open(file);
+                var hbu = new LegacyUtilityFileDataProvider(file);
 
                 var label = Path.GetFileNameWithoutExtension(file);
 
@@ -35,20 +39,20 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             }
         }
 
-        public void Add(IUtilityDataProvider provider, string runlabel)
+        public void Add(IConjointUtilityProvider provider, string runlabel)
         {
             _runs.Add(provider);
             _runLabels.Add(runlabel);
             _exponents.Add(1);
         }
 
-        public void Remove(IUtilityDataProvider provider)
+        public void Remove(IConjointUtilityProvider provider)
         {
             var runidx = _runs.IndexOf(provider);
 
             if (runidx == -1)
             {
-                throw new Exception(string.Format("Utility Run '{0}' not found.", provider.Name));
+                throw new Exception("Utility Run not found.");
             }
 
             RemoveAt(runidx);
@@ -143,14 +147,31 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             SetExponent(_runLabels.IndexOf(s => s == label), exponent);
         }
 
-        public IUtilityDataProvider GetRun(int idx)
+        public IConjointUtilityProvider GetRun(int idx)
         {
             return _runs[idx];
         }
 
-        public IUtilityDataProvider GetRun(string label)
+        public IConjointUtilityProvider GetRun(string label)
         {
             return GetRun(_runLabels.IndexOf(s => s == label));
+        }
+
+        public Task AddRunAsync(string label, IConjointUtilityProvider provider, CancellationToken cancellationToken = default)
+        {
+            Add(provider, label);
+            return Task.CompletedTask;
+        }
+
+        public Task RemoveRunAsync(string label, CancellationToken cancellationToken = default)
+        {
+            Remove(label);
+            return Task.CompletedTask;
+        }
+
+        public Task<IConjointUtilityProvider> GetRunAsync(string label, CancellationToken cancellationToken = default)
+        {
+            return Task.FromResult(GetRun(label));
         }
 
         public string SelectedUtilityRun { get; set; }
