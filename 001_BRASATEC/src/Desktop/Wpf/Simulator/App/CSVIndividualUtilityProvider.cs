@@ -53,9 +53,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             int count = 2;
                             int index = 0;
 
-                            // A row shorter than the header throws IndexOutOfRange here, reported
-                            // through the generic catch with the line number; extra columns are
-                            // ignored.
+                            // Every row is as wide as the header: the reader rejects a row of
+                            // another width, and the outer catch reports it with its record number.
                             while (count < nColumns)
                             {
                                 // Blank cells become NaN rather than failing, so missing utilities

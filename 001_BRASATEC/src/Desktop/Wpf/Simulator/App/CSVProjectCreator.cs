@@ -67,7 +67,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             #endregion
             // Without demographics an empty provider is created so callers never see null.
             project.DemographicProvider = demographics ?? BasicDemographicProvider.CreateNew();
-            project.ResultsProvider = new BasicResultsProvider();           
+            project.ResultsProvider = new HbuResultsProvider();           
             return project;
         }
 

@@ -130,7 +130,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             // A fresh empty demographic provider is created when none is passed.
             project.DemographicProvider = demographics ?? BasicDemographicProvider.CreateNew();
-            project.ResultsProvider = new BasicResultsProvider();
+            project.ResultsProvider = new HbuResultsProvider();
 
             return project;
         }

@@ -103,11 +103,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         if (scenariosfilter != null)
                         {
-                            exerciseinfo.Scenarios = exercise.Scenarios.Where(x => scenariosfilter.Contains(x.Label)).Select(x => new ConjointScenario(x, convertWeight: true)).ToArray();
+                            exerciseinfo.Scenarios = exercise.Scenarios.Where(x => scenariosfilter.Contains(x.Label)).Select(x => new ConjointScenario(x, copyId: true)).ToArray();
                         }
                         else
                         {
-                            exerciseinfo.Scenarios = exercise.Scenarios.Select(x => new ConjointScenario(x, convertWeight: true)).ToArray();
+                            exerciseinfo.Scenarios = exercise.Scenarios.Select(x => new ConjointScenario(x, copyId: true)).ToArray();
                         }
                     }
 
@@ -333,10 +333,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// Opens an archive and keeps it open for the life of this object. Utility runs,
         /// demographics and results are read from the archive's working files.
         /// </summary>
-        public static SimulatorArchive Open(string strFile)
+        public static SimulatorArchive Open(string file)
         {
             var result = new SimulatorArchive();
-            result._archive = BRASATECArchive.Open(strFile);
+            result._archive = BRASATECArchive.Open(file);
             SimArchiveProjectInfo_v150 info = null;
             var oinfo = XmlSerialization.ReadVersionedObjectFromString(result._archive.ExtractFile("projectinfo.xml"));
             // Older project info is upgraded one version at a time through the explicit
@@ -538,7 +538,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     HoldoutTaskInfo = info.HoldoutTasks,
                     Scenarios = info.Scenarios,
                     UtilityManager = new UtilityRunManagerConcurrencyDecorator(new UtilityRunManagerSource(project, info.UtilityRuns, info.SelectedUtilityRun)),
-                    AdditionalSettings = info.AdditionalSettings != null ? info.AdditionalSettings.Clone() : new SerializableDictionary<string, string>(),
+                    AdditionalSettings = info.AdditionalSettings != null ? info.AdditionalSettings.Copy() : new SerializableDictionary<string, string>(),
                 };
                 return result;
             }
@@ -557,7 +557,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 };
                 if (Scenarios != null)
                 {
-                    exinfo.Scenarios = Scenarios.Select(x => new ConjointScenario(x, convertWeight: true)).ToArray();
+                    exinfo.Scenarios = Scenarios.Select(x => new ConjointScenario(x, copyId: true)).ToArray();
                 }
 
                 var lstUtilityRuns = new List<SimArchiveUtilityRunInfo>();
