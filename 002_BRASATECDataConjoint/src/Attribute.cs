@@ -13,6 +13,18 @@ namespace BRASATEC.Data.Conjoint
    public class AttributeLevel
       {
       //********************************************************************
+      public AttributeLevel()
+         {
+         }
+
+      //********************************************************************
+      public AttributeLevel(string label, double value)
+         {
+         Label = label ;
+         Value = value ;
+         }
+
+      //********************************************************************
       [XmlAttribute("Label")]
       public string Label { get ; set ; }
 
@@ -36,12 +48,13 @@ namespace BRASATEC.Data.Conjoint
          }
 
       //********************************************************************
-      public Attribute(string label, VariableDataType vartype, AttributeRankOrder order, bool isprice, IEnumerable<AttributeLevel> levels)
+      public Attribute(string label, VariableDataType variableType, AttributeRankOrder rankOrder = AttributeRankOrder.None,
+            bool isPrice = false, IEnumerable<AttributeLevel> levels = null)
          {
          Label = label ;
-         VariableType = vartype ;
-         RankOrder = order ;
-         IsPrice = isprice ;
+         VariableType = variableType ;
+         RankOrder = rankOrder ;
+         IsPrice = isPrice ;
          if(levels != null)
             lstLevels.AddRange(levels) ;
          }

@@ -88,6 +88,36 @@ namespace BRASATEC.Data.Conjoint
          }
 
       //********************************************************************
+      public IEnumerable<string> GetInteractionLabels(int iInteraction)
+         {
+         int iAtt1 = -1, iAtt2 = -1 ;
+         GetInteraction(iInteraction, ref iAtt1, ref iAtt2) ;
+
+         List<string> lstLabels = new List<string>() ;
+         foreach(string strLabel1 in GetParameterLabels(iAtt1))
+            {
+            foreach(string strLabel2 in GetParameterLabels(iAtt2))
+               lstLabels.Add(strLabel1 + " x " + strLabel2) ;
+            }
+         return(lstLabels) ;
+         }
+
+      //********************************************************************
+      /// <summary>
+      /// The label of each utility the attribute takes with full levels: its level labels when it
+      /// is coded per level, its own label when it takes one utility, none when it is excluded.
+      /// </summary>
+      private IEnumerable<string> GetParameterLabels(int iAtt)
+         {
+         AttributeCodingMethod method = GetAttributeCodingMethod(iAtt) ;
+         if(method.GetParameterCount(GetAttributeLevelCount(iAtt), true) == 0)
+            return(Enumerable.Empty<string>()) ;
+         if(method.IsPerLevel())
+            return(this[iAtt].Levels.Select(l => l.Label)) ;
+         return(new string[] { GetAttributeLabel(iAtt) }) ;
+         }
+
+      //********************************************************************
       public void AddInteraction(int iAtt1, int iAtt2)
          {
          if(iAtt1 < 0 || iAtt1 >= AttributeCount || iAtt2 < 0 || iAtt2 >= AttributeCount)

@@ -176,6 +176,12 @@ namespace BRASATEC.Data.Conjoint
       public int Count
          { get { return(AttributeCount) ; } }
 
+      //********************************************************************
+      public IEnumerator<Attribute> GetEnumerator()
+         {
+         return(lstAttributes.GetEnumerator()) ;
+         }
+
       //====================================================================
       //** Attribute label functions
       //====================================================================

@@ -28,6 +28,14 @@ namespace BRASATEC.Data.Conjoint
       /// The coding method of each attribute, in attribute order.
       /// </summary>
       IList<AttributeCodingMethod> AttributeCodingMethods { get ; }
+
+      //********************************************************************
+      /// <summary>
+      /// One label per utility of an interaction, in the order of its utilities: the first
+      /// attribute outer, the second inner. A side coded per level gives its level labels, any
+      /// other side its attribute label; the two are joined by " x ".
+      /// </summary>
+      IEnumerable<string> GetInteractionLabels(int iInteraction) ;
       }
    //**********************************************************************
    }

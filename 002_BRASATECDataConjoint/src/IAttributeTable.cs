@@ -1,3 +1,6 @@
+using System.Collections.Generic ;
+
+
 namespace BRASATEC.Data.Conjoint
    {
    //**********************************************************************
@@ -11,6 +14,14 @@ namespace BRASATEC.Data.Conjoint
 
       //********************************************************************
       Attribute this[int iIdx] { get ; }
+
+      //********************************************************************
+      /// <summary>
+      /// The attributes in table order, for foreach. The table is not an IEnumerable, so that
+      /// XmlSerializer keeps writing AttributeTable as an object with its Attributes element and
+      /// not as a bare list.
+      /// </summary>
+      IEnumerator<Attribute> GetEnumerator() ;
       }
    //**********************************************************************
    }

@@ -35,9 +35,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			var vm = new AttributeHelperTestViewModel { Exercise = new ExerciseImpl() };
 			var concepts = new ObservableCollection<BindableDynamicDictionary>();
 			var concept = new BindableDynamicDictionary();
-			// The cast assumes the table is also an IList of Attribute, which holds for the
-			// AttributeTable built here.
-			var attributes = (IList<Attribute>) vm.Exercise.AttributeInfo;
+			var attributes = vm.Exercise.AttributeInfo;
 			for (int i = 0; i < attributes.Count; i++)
 			{
 				concept[attributes[i].Label] = string.Empty;
@@ -55,23 +53,23 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 		{
 			var table = new AttributeTable();
 
-			var brand = new Attribute("Brand", AttributeRankOrder.None, false, VariableType.Numeric, null);
-			brand.Add(new AttributeLevel("BrandA", 1.0));
-			brand.Add(new AttributeLevel("BrandB", 2.0));
-			brand.Add(new AttributeLevel("BrandC", 3.0));
-			table.Add(brand);
+			var brand = new Attribute("Brand", rankOrder: AttributeRankOrder.None, isPrice: false, variableType: VariableType.Numeric, levels: null);
+			brand.AddLevel(new AttributeLevel("BrandA", 1.0));
+			brand.AddLevel(new AttributeLevel("BrandB", 2.0));
+			brand.AddLevel(new AttributeLevel("BrandC", 3.0));
+			table.AddAttribute(brand);
 
-			var size = new Attribute("Size", AttributeRankOrder.WorstToBest, false, VariableType.Numeric, null);
-			size.Add(new AttributeLevel("Small", 1.0));
-			size.Add(new AttributeLevel("Medium", 2.0));
-			size.Add(new AttributeLevel("Large", 3.0));
-			table.Add(size);
+			var size = new Attribute("Size", rankOrder: AttributeRankOrder.WorstToBest, isPrice: false, variableType: VariableType.Numeric, levels: null);
+			size.AddLevel(new AttributeLevel("Small", 1.0));
+			size.AddLevel(new AttributeLevel("Medium", 2.0));
+			size.AddLevel(new AttributeLevel("Large", 3.0));
+			table.AddAttribute(size);
 
-			var price = new Attribute("Price", AttributeRankOrder.BestToWorst, true, VariableType.Numeric, null);
-			price.Add(new AttributeLevel("Cheap", 1.1));
-			price.Add(new AttributeLevel("Average", 2.22));
-			price.Add(new AttributeLevel("Expensive", 3.333));
-			table.Add(price);
+			var price = new Attribute("Price", rankOrder: AttributeRankOrder.BestToWorst, isPrice: true, variableType: VariableType.Numeric, levels: null);
+			price.AddLevel(new AttributeLevel("Cheap", 1.1));
+			price.AddLevel(new AttributeLevel("Average", 2.22));
+			price.AddLevel(new AttributeLevel("Expensive", 3.333));
+			table.AddAttribute(price);
 
 			return table;
 		}

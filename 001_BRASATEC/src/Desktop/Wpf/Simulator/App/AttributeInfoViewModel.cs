@@ -75,7 +75,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 var levels = new ObservableCollection<AttributeLevelViewModel>();
                 var labels = model[i].GetLevelLabels().Select(l => l.Trim()).ToList();
-                var values = model[i].GetLevelValues().ToList();
+                var values = model[i].GetLevelValues(false).ToList();
                 for (int j = 0; j < labels.Count; j++)
                 {
                     var levelvm = new AttributeLevelViewModel();

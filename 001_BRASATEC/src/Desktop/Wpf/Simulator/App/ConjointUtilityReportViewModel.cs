@@ -724,7 +724,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // Interaction terms follow all main-effect entries in the utility array, and the
                 // None parameter comes after the interactions. This loop and the None block must
                 // keep that order for attidx to line up.
-                for (var i = 0; i < model.Interactions.Count; i++)
+                for (var i = 0; i < model.InteractionCount; i++)
                 {
                     var labels = model.GetInteractionLabels(i).ToList();
                     for (var l = 0; l < labels.Count; l++)
@@ -917,7 +917,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                 }
 
-                for (var i = 0; i < model.Interactions.Count; i++)
+                for (var i = 0; i < model.InteractionCount; i++)
                 {
                     var labels = model.GetInteractionLabels(i).ToList();
                     for (var l = 0; l < labels.Count; l++)
@@ -1130,7 +1130,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
             }
 
-            for (var i = 0; i < model.Interactions.Count; i++)
+            for (var i = 0; i < model.InteractionCount; i++)
             {
                 var labels = model.GetInteractionLabels(i).ToList();
                 for (var l = 0; l < labels.Count; l++)
@@ -1485,7 +1485,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
             }
 
-            for (var i = 0; i < model.Interactions.Count; i++)
+            for (var i = 0; i < model.InteractionCount; i++)
             {
                 var labels = model.GetInteractionLabels(i).ToList();
                 for (var l = 0; l < labels.Count; l++)

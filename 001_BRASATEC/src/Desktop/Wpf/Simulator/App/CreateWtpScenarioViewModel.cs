@@ -258,7 +258,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             public string Label => _attribute.Label;
 
-            public IList<AttributeLevel> Levels => _attribute;
+            public IList<AttributeLevel> Levels => _attribute.Levels;
         }
 
         #region Commands

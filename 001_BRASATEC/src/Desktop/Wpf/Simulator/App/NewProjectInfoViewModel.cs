@@ -160,8 +160,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             if (attributesWithoutLabelValues.Contains (i)) {
                                 double min = levelValuesFileReader.LevelValues[i].Min ();
                                 double max = levelValuesFileReader.LevelValues[i].Max ();
-                                attributeModel[i].Add (new BRASATEC.Data.Conjoint.AttributeLevel (min.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), min));
-                                attributeModel[i].Add (new BRASATEC.Data.Conjoint.AttributeLevel (max.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), max));
+                                attributeModel[i].AddLevel (new BRASATEC.Data.Conjoint.AttributeLevel (min.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), min));
+                                attributeModel[i].AddLevel (new BRASATEC.Data.Conjoint.AttributeLevel (max.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), max));
                             } else {
                                 // Level values are matched to existing levels by position, which
                                 // the count check above guarantees is in range.

@@ -33,7 +33,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 
 using BRASATEC.Files.Writers.Conjoint.LegacyHbu;
 using BRASATEC.Files.Readers.Conjoint.LegacyVal;
@@ -281,9 +280,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                         // The interaction row is added only when at least one interaction exists,
                         // so runs without interactions show no zero count.
-                        if (model.Interactions.Count > 0)
+                        if (model.InteractionCount > 0)
                         {
-                            propertydbase.Add("Interaction Count", model.Interactions.Count.ToString());
+                            propertydbase.Add("Interaction Count", model.InteractionCount.ToString());
                         }
                     }
 

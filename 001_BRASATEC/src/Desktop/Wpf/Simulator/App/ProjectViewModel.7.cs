@@ -19,7 +19,6 @@ using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Simulation.Conjoint.ExcelSimulator;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Application;

@@ -66,16 +66,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						// same level count for each attribute, and no two attribute labels equal
 						// ignoring case; any failure leaves the model's labels and values as the
 						// .hbu provider supplied them.
-						bool useValFile = ((ICollection<BRASATEC.Data.Conjoint.Attribute>)model).Count == legacyLevelValuesFileReader.LevelValues.Length;
+						bool useValFile = model.Count == legacyLevelValuesFileReader.LevelValues.Length;
 						if (useValFile)
 						{
-							for (int i = 0; i < ((ICollection<BRASATEC.Data.Conjoint.Attribute>)model).Count; i++)
+							for (int i = 0; i < model.Count; i++)
 							{
-								if (((List<BRASATEC.Data.Conjoint.AttributeLevel>)((IList<BRASATEC.Data.Conjoint.Attribute>)model)[i]).Count != legacyLevelValuesFileReader.LevelValues[i].Length)
+								if (model[i].Count != legacyLevelValuesFileReader.LevelValues[i].Length)
 								{
 									useValFile = false;
 								}
-								for (int j = i + 1; j < ((ICollection<BRASATEC.Data.Conjoint.Attribute>)model).Count; j++)
+								for (int j = i + 1; j < model.Count; j++)
 								{
 									if (string.Compare(legacyLevelValuesFileReader.AttributeLabels[i], legacyLevelValuesFileReader.AttributeLabels[j], ignoreCase: true) == 0)
 									{
@@ -86,12 +86,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						}
 						if (useValFile)
 						{
-							for (int k = 0; k < ((ICollection<BRASATEC.Data.Conjoint.Attribute>)model).Count; k++)
+							for (int k = 0; k < model.Count; k++)
 							{
-								((IList<BRASATEC.Data.Conjoint.Attribute>)model)[k].Label = legacyLevelValuesFileReader.AttributeLabels[k];
-								for (int l = 0; l < ((List<BRASATEC.Data.Conjoint.AttributeLevel>)((IList<BRASATEC.Data.Conjoint.Attribute>)model)[k]).Count; l++)
+								model[k].Label = legacyLevelValuesFileReader.AttributeLabels[k];
+								for (int l = 0; l < model[k].Count; l++)
 								{
-									((List<BRASATEC.Data.Conjoint.AttributeLevel>)((IList<BRASATEC.Data.Conjoint.Attribute>)model)[k])[l].Value = legacyLevelValuesFileReader.LevelValues[k][l];
+									model[k][l].Value = legacyLevelValuesFileReader.LevelValues[k][l];
 								}
 							}
 						}
@@ -100,9 +100,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					{
 						// With no .val file beside the .hbu, attributes are named by position
 						// starting at 1, e.g. the third becomes Attribute3.
-						for (int m = 0; m < ((ICollection<BRASATEC.Data.Conjoint.Attribute>)model).Count; m++)
+						for (int m = 0; m < model.Count; m++)
 						{
-							((IList<BRASATEC.Data.Conjoint.Attribute>)model)[m].Label = $"Attribute{m + 1}";
+							model[m].Label = $"Attribute{m + 1}";
 						}
 					}
 					int[] levelLabelsChangedAttributes = null;
@@ -121,8 +121,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						foreach (int num2 in array)
 						{
 							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
-							List<string> list2 = ((IEnumerable<string>)((IList<BRASATEC.Data.Conjoint.Attribute>)Exercise.AttributeInfo)[num2].GetLevelLabels()).ToList();
-							List<string> list3 = ((IEnumerable<string>)((IList<BRASATEC.Data.Conjoint.Attribute>)model)[num2].GetLevelLabels()).ToList();
+							List<string> list2 = ((IEnumerable<string>)Exercise.AttributeInfo[num2].GetLevelLabels()).ToList();
+							List<string> list3 = ((IEnumerable<string>)model[num2].GetLevelLabels()).ToList();
 							List<int> list4 = new List<int>();
 							// Levels whose labels match are collected so they can be shown in gray
 							// and the differing ones in black; the comparison is positional and
@@ -152,7 +152,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 									throw new ArgumentException("An error occurred importing the utilities.  There may be a duplicate level label within the same attribute.");
 								}
 							}
-							valuesViewModel.AttributeLabel = ((IList<BRASATEC.Data.Conjoint.Attribute>)Exercise.AttributeInfo)[num2].Label;
+							valuesViewModel.AttributeLabel = Exercise.AttributeInfo[num2].Label;
 							valuesViewModel.CurrentValues = dictionary;
 							valuesViewModel.ProposedValues = dictionary2;
 							valuesViewModel.CurrentValuesHeaderText = "Current Labels";
@@ -178,8 +178,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 							// Values are formatted with the current culture and without scientific
 							// notation, so equality here means equal as displayed, not equal as
 							// doubles.
-							List<string> list6 = ((IEnumerable<double>)((IList<BRASATEC.Data.Conjoint.Attribute>)Exercise.AttributeInfo)[num4].GetLevelValues(false)).Select((Func<double, string>)((double v) => v.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture))).ToList();
-							List<string> list7 = ((IEnumerable<double>)((IList<BRASATEC.Data.Conjoint.Attribute>)model)[num4].GetLevelValues(false)).Select((Func<double, string>)((double v) => v.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture))).ToList();
+							List<string> list6 = ((IEnumerable<double>)Exercise.AttributeInfo[num4].GetLevelValues(false)).Select((Func<double, string>)((double v) => v.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture))).ToList();
+							List<string> list7 = ((IEnumerable<double>)model[num4].GetLevelValues(false)).Select((Func<double, string>)((double v) => v.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture))).ToList();
 							List<int> list8 = new List<int>();
 							for (int m = 0; m < list6.Count; m++)
 							{
@@ -199,10 +199,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 								dictionary3.Add(list6[num5], list8.Contains(num5) ? Brushes.Gray : Brushes.Black);
 								dictionary4.Add(list7[num5], list8.Contains(num5) ? Brushes.Gray : Brushes.Black);
 							}
-							valuesViewModel2.AttributeLabel = ((IList<BRASATEC.Data.Conjoint.Attribute>)Exercise.AttributeInfo)[num4].Label;
+							valuesViewModel2.AttributeLabel = Exercise.AttributeInfo[num4].Label;
 							valuesViewModel2.CurrentValues = dictionary3;
 							valuesViewModel2.ProposedValues = dictionary4;
-							valuesViewModel2.CurrentLabels = ((IList<BRASATEC.Data.Conjoint.Attribute>)Exercise.AttributeInfo)[num4].GetLevelLabels();
+							valuesViewModel2.CurrentLabels = Exercise.AttributeInfo[num4].GetLevelLabels();
 							valuesViewModel2.CurrentValuesHeaderText = "Current Values";
 							valuesViewModel2.ProposedValuesHeaderText = "New Values";
 							list5.Add(valuesViewModel2);

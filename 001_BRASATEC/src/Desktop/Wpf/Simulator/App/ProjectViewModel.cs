@@ -19,7 +19,6 @@ using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation;
 using BRASATEC.Data.Abstractions;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Data.Conjoint.Demographic.Abstractions;
 using BRASATEC.Data.Conjoint.Demographic.Core;
 using BRASATEC.Desktop.Application.Abstractions;
@@ -344,12 +343,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					int i = 1;
 					foreach (var lvl in atvm.Levels)
 					{
-						attrib.Add(
+						attrib.AddLevel(
 							new AttributeLevel(
 							label: lvl.Label,
 							value: atvm.IsContinuous ? Convert.ToDouble(lvl.Value, GlobalApplicationProperties.AppSettings.CurrentCulture) : i++));
 					}
-					attributes.Add(attrib);
+					attributes.AddAttribute(attrib);
 				}
 			}
 
@@ -413,12 +412,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				int i = 1;
 				foreach (var lvl in atvm.Levels)
 				{
-					attrib.Add(
+					attrib.AddLevel(
 						new AttributeLevel(
 						label: lvl.Label,
 						value: atvm.IsContinuous ? Convert.ToDouble(lvl.Value, GlobalApplicationProperties.AppSettings.CurrentCulture) : i++));
 				}
-				attributes.Add(attrib);
+				attributes.AddAttribute(attrib);
 			}
 
 			// Coding methods are copied by index, which assumes the supplied model lists

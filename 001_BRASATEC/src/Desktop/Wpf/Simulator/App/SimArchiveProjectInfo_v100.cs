@@ -29,7 +29,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             public string Label { get; set; }
 
-            public BRASATEC.Data.Conjoint.Attributes.XmlSerialization.SerializableAttributeTable AttributeInfo { get; set; }
+            public BRASATEC.Data.Conjoint.AttributeTable AttributeInfo { get; set; }
 
             public bool NoneParameter { get; set; }
 

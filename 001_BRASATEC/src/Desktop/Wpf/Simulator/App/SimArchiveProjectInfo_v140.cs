@@ -1,6 +1,6 @@
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
+using BRASATEC.Data.Conjoint;
 using BRASATEC.Application;
 using BRASATEC;
 using BRASATEC.Analysis.Simulation;
@@ -69,7 +69,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			#region Properties
 
 			public string Label { get; set; }
-			public SerializableAttributeTable AttributeInfo { get; set; }
+			public AttributeTable AttributeInfo { get; set; }
 			public bool NoneParameter { get; set; }
 			public ConditionalPriceInfo_pre150 ConditionalPriceInfo { get; set; }
 			public PricingInfo PricingInfo { get; set; }

@@ -5,7 +5,6 @@ using BRASATEC.Analysis;
 using BRASATEC.Analysis.Utilities.Providers.Aggregate.Binary;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Binary;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Data.Conjoint.Attributes.XmlSerialization;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Data;
 using BRASATEC.Desktop.Data.Demographics;
@@ -96,7 +95,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     var exerciseinfo = new SimArchiveProjectInfo_v150.SimArchiveExerciseInfo()
                     {
                         Label = exerciselabel,
-                        AttributeInfo = new SerializableAttributeTable(exercise.AttributeInfo),
+                        AttributeInfo = AttributeTable.Create(exercise.AttributeInfo),
                         NoneParameter = exercise.NoneParameter,
                     };
                     if (exercise.Scenarios != null)
@@ -530,7 +529,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     _info = info,
                     ExerciseLabel = info.Label,
-                    AttributeInfo = info.AttributeInfo.ToAttributeTable(),
+                    AttributeInfo = info.AttributeInfo,
                     NoneParameter = info.NoneParameter,
                     ConditionalPriceInfo = info.ConditionalPriceInfo,
                     PricingInfo = info.PricingInfo,
@@ -552,7 +551,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 var exinfo = new SimArchiveProjectInfo_v150.SimArchiveExerciseInfo()
                 {
                     Label = _info.Label,
-                    AttributeInfo = new SerializableAttributeTable(AttributeInfo),
+                    AttributeInfo = AttributeTable.Create(AttributeInfo),
                     NoneParameter = NoneParameter,
                 };
                 if (Scenarios != null)
