@@ -1,6 +1,12 @@
+using System.Collections.Generic;
+using BRASATEC.Analysis.Simulation.Conjoint.Core;
+
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
-    public interface IHoldoutTaskInfo
+    /// <summary>
+    /// The holdout tasks of an exercise, read in task order as HoldoutTask items or by index.
+    /// </summary>
+    public interface IHoldoutTaskInfo : IEnumerable<HoldoutTask>
     {
         int TaskCount { get; }
 
