@@ -57,20 +57,25 @@ namespace BRASATEC.Analysis
         }
 
         /// <summary>
-        /// The weighted mean and standard deviation of each attribute's importance: its utility
-        /// range as a percentage of the sum of all attributes' ranges, for each respondent.
+        /// The weighted mean and standard deviation of each attribute's importance (see
+        /// GetImportances) over the respondents.
         /// </summary>
         public void GetAverageImportances(out double[] importances, out double[] deviations)
         {
-            var helper = FullDummyParameterIndexHelper.Create(model);
-            var rows = new double[lstRecords.Count][];
-            for (int r = 0; r < lstRecords.Count; r++)
-            {
-                double[] ranges = GetRanges(model, helper, lstRecords[r]);
-                double total = ranges.Sum();
-                rows[r] = ranges.Select(x => total > 0 ? 100 * x / total : 0).ToArray();
-            }
+            var rows = lstRecords.Select(r => GetImportances(model, r)).ToArray();
             WeightedMoments(rows, out importances, out deviations);
+        }
+
+        /// <summary>
+        /// The importance of each attribute in one case: its utility range as a fraction of the
+        /// sum of all attributes' ranges, so the importances add up to 1 (0 for all when every
+        /// range is 0).
+        /// </summary>
+        public static double[] GetImportances(IAttributeModel model, double[] utilities)
+        {
+            double[] ranges = GetRanges(model, FullDummyParameterIndexHelper.Create(model), utilities);
+            double total = ranges.Sum();
+            return ranges.Select(x => total > 0 ? x / total : 0).ToArray();
         }
 
         private void WeightedMoments(double[][] rows, out double[] averages, out double[] deviations)
@@ -106,34 +111,39 @@ namespace BRASATEC.Analysis
             var ranges = new double[model.AttributeCount];
             for (int a = 0; a < model.AttributeCount; a++)
             {
-                int width = helper.GetWidth(a);
-                if (width == 0)
-                    continue;
-
-                int offset = helper.GetOffset(a);
-                AttributeCodingMethod method = model.GetAttributeCodingMethod(a);
-                if (method.IsPerLevel())
-                {
-                    var levels = utilities.Skip(offset).Take(width).ToArray();
+                double[] levels = GetLevelUtilities(model, helper, utilities, a);
+                if (levels.Length > 0)
                     ranges[a] = levels.Max() - levels.Min();
-                }
-                else
-                {
-                    var values = model.GetAttributeLevelValues(a).ToArray();
-                    if (values.Length == 0)
-                        continue;
-                    if (method == AttributeCodingMethod.Log)
-                        values = values.Select(v => Math.Log(v)).ToArray();
-                    ranges[a] = Math.Abs(utilities[offset]) * (values.Max() - values.Min());
-                }
             }
             return ranges;
         }
 
         /// <summary>
+        /// The utility of each level of an attribute: its own utility for a discrete attribute,
+        /// the coefficient times the coded level value for a single-column one, and none for an
+        /// excluded one.
+        /// </summary>
+        private static double[] GetLevelUtilities(IAttributeModel model, FullDummyParameterIndexHelper helper, double[] utilities, int a)
+        {
+            int width = helper.GetWidth(a);
+            if (width == 0)
+                return new double[0];
+
+            int offset = helper.GetOffset(a);
+            AttributeCodingMethod method = model.GetAttributeCodingMethod(a);
+            if (method.IsPerLevel())
+                return utilities.Skip(offset).Take(width).ToArray();
+
+            var values = model.GetAttributeLevelValues(a).ToArray();
+            if (method == AttributeCodingMethod.Log)
+                values = values.Select(v => Math.Log(v)).ToArray();
+            return values.Select(v => utilities[offset] * v).ToArray();
+        }
+
+        /// <summary>
         /// Rescales one case. The utilities after the main effects (interactions, then the none
-        /// utility when none is set) are not centred; ZeroCentered scales them by the same factor
-        /// as the main effects.
+        /// utility when none is set) are not centred or shifted; ZeroCentered, Points and
+        /// Differences scale them by the same factor as the main effects.
         /// </summary>
         public static double[] Rescale(UtilityConversionType method, IAttributeModel model, bool none, double[] utilities)
         {
@@ -149,16 +159,25 @@ namespace BRASATEC.Analysis
                     continue;
 
                 int offset = helper.GetOffset(a);
-                double mean = result.Skip(offset).Take(width).Average();
+                // Points and Differences move the lowest level to zero; the others centre the
+                // levels on zero.
+                double shift = (method == UtilityConversionType.Points || method == UtilityConversionType.Differences)
+                    ? result.Skip(offset).Take(width).Min()
+                    : result.Skip(offset).Take(width).Average();
                 for (int l = 0; l < width; l++)
-                    result[offset + l] -= mean;
+                    result[offset + l] -= shift;
             }
 
-            if (method == UtilityConversionType.ZeroCentered)
+            if (method != UtilityConversionType.NoRange)
             {
-                double[] ranges = GetRanges(model, helper, result);
                 int attcount = Enumerable.Range(0, model.AttributeCount).Count(a => helper.GetWidth(a) > 0);
-                double total = ranges.Sum();
+                // Points brings the level utilities, each counted above its attribute's lowest, to
+                // 100 per attribute; ZeroCentered and Differences the ranges.
+                double total = (method == UtilityConversionType.Points)
+                    ? Enumerable.Range(0, model.AttributeCount)
+                        .Select(a => GetLevelUtilities(model, helper, result, a))
+                        .Sum(levels => levels.Length == 0 ? 0 : levels.Sum(u => u - levels.Min()))
+                    : GetRanges(model, helper, result).Sum();
                 if (total > 0)
                 {
                     double factor = 100.0 * attcount / total;

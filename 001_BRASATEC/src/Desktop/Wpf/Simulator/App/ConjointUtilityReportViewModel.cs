@@ -1,13 +1,12 @@
 using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.BoxPlots;
-using BRASATEC.Analysis.Histograms;
+using BRASATEC.Analysis.Conjoint;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Weighting;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
@@ -125,7 +124,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             private set;
         }
 
-        private ConjointUtilityScalingMethod _scalingmethod = ConjointUtilityScalingMethod.ZeroCenteredDifferences;
+        private UtilityConversionType _scalingmethod = UtilityConversionType.ZeroCentered;
 
         public string ScalingMethod
         {
@@ -134,19 +133,19 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 // An unknown description makes the switch throw, so the setter accepts only the
                 // four listed scaling methods.
-                _scalingmethod = value.FromDescription<ConjointUtilityScalingMethod>();
+                _scalingmethod = value.FromDescription<UtilityConversionType>();
                 switch (_scalingmethod)
                 {
-                    case ConjointUtilityScalingMethod.ZeroCenteredDifferences:
+                    case UtilityConversionType.ZeroCentered:
                         ScalingMethodDescription = "Zero-Centered Differences scaling puts the raw utilities on a normalized scale, where for each respondent the utilities are zero-centered within each attribute and the sum of the differences between best and worst utilities across attributes is equal to the number of attributes times 100.";
                         break;
-                    case ConjointUtilityScalingMethod.Points:
+                    case UtilityConversionType.Points:
                         ScalingMethodDescription = "Points scaling puts the raw utilities on a normalized scale, where for each respondent the lowest utility within each attribute is zero and the sum of the utilities across all attributes is equal to the number of attributes times 100.";
                         break;
-                    case ConjointUtilityScalingMethod.Differences:
+                    case UtilityConversionType.Differences:
                         ScalingMethodDescription = "Differences scaling puts the raw utilities on a normalized scale, where for each respondent the lowest utility within each attribute is zero and the sum of the differences between best and worst utilities across attributes is equal to the number of attributes times 100.";
                         break;
-                    case ConjointUtilityScalingMethod.Raw:
+                    case UtilityConversionType.None:
                         ScalingMethodDescription = "Raw Utilities are the original scores as output by the utility estimation method.";
                         break;
 
@@ -208,13 +207,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         #region Bin Method
 
-        private HistogramBinCreationMethod _binmethod = HistogramBinCreationMethod.FixedWidth;
+        private Histogram.BinCreationMethod _binmethod = Histogram.BinCreationMethod.FixedWidth;
         public string BinMethod
         {
             get => _binmethod.ToDescription();
             set
             {
-                _binmethod = value.FromDescription<HistogramBinCreationMethod>();
+                _binmethod = value.FromDescription<Histogram.BinCreationMethod>();
                 RaisePropertyChanged(nameof(BinMethod));
                 RaisePropertyChanged(nameof(BinWidthVisible));
                 RaisePropertyChanged(nameof(BinCountVisible));
@@ -226,7 +225,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             get
             {
-                if (_binmethod == HistogramBinCreationMethod.FixedWidth)
+                if (_binmethod == Histogram.BinCreationMethod.FixedWidth)
                     return Visibility.Visible;
                 else
                     return Visibility.Collapsed;
@@ -252,7 +251,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             get
             {
-                if (_binmethod == HistogramBinCreationMethod.FixedCount)
+                if (_binmethod == Histogram.BinCreationMethod.FixedCount)
                     return Visibility.Visible;
                 else
                     return Visibility.Collapsed;
@@ -590,7 +589,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // method then returns with BeginWriting never called. ReportWorkbook keeps the
             // previous workbook, or stays null on the first run, and the graph lists are not
             // refreshed.
-            if (_binmethod == HistogramBinCreationMethod.FixedWidth
+            if (_binmethod == Histogram.BinCreationMethod.FixedWidth
                 && _binwidth <= 0)
             {
                 MessageBox.Show("Histograms cannot have a width of zero.", "Histogram Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -599,13 +598,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             var histogramset = await UtilityHistogramInfo.CreateAsync(utilityProvider, default, Exercise.AttributeInfo, segmentationProvider, respondentWeightProvider).ConfigureAwait(true);
             switch (_binmethod)
             {
-                case HistogramBinCreationMethod.Automatic:
+                case Histogram.BinCreationMethod.Automatic:
                     _histogramsets = await histogramset.CreateAutomaticAsync(false, default, _scalingmethod).ConfigureAwait(true);
                     break;
-                case HistogramBinCreationMethod.FixedWidth:
+                case Histogram.BinCreationMethod.FixedWidth:
                     _histogramsets = await histogramset.CreateFixedWidthAsync(false, _binwidth, default, _scalingmethod).ConfigureAwait(true);
                     break;
-                case HistogramBinCreationMethod.FixedCount:
+                case Histogram.BinCreationMethod.FixedCount:
                     _histogramsets = await histogramset.CreateFixedCountAsync(false, _bincount, default, _scalingmethod).ConfigureAwait(true);
                     break;
             }
@@ -616,7 +615,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // changes the option shown in the UI, and the later runs keep it.
             if (_histogramsets.Any(x => x.Value.AttributeHistograms.Any(h => h.Histogram.Labels.Count() > 16380)))
             {
-                BinMethod = HistogramBinCreationMethod.Automatic.ToDescription();
+                BinMethod = Histogram.BinCreationMethod.Automatic.ToDescription();
                 _histogramsets = await histogramset.CreateAutomaticAsync(false, default, _scalingmethod).ConfigureAwait(true);
             }
             #endregion Get Data
@@ -1173,8 +1172,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 // Utilities are rescaled with the chosen method, but importances are computed from
                 // the raw utilities. This matches the average tables.
-                var doubles = ConjointUtilityRescaler.Rescale(_scalingmethod, model, none, utilities.Utilities);
-                var importances = ConjointUtilityRescaler.GetImportances(model, utilities.Utilities);
+                var doubles = UtilityConvert.Rescale(_scalingmethod, model, none, utilities.Utilities);
+                var importances = UtilityConvert.GetImportances(model, utilities.Utilities);
 
                 // write fit
                 report.Write(utilities.Fit);
@@ -1427,8 +1426,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
 
             var aggregateProvider = await utilityProvider.GetUtilitiesAsync().ConfigureAwait(true);
-            var utilities = ConjointUtilityRescaler.Rescale(_scalingmethod, model, none, aggregateProvider.Utilities);
-            var importances = ConjointUtilityRescaler.GetImportances(model, aggregateProvider.Utilities);
+            var utilities = UtilityConvert.Rescale(_scalingmethod, model, none, aggregateProvider.Utilities);
+            var importances = UtilityConvert.GetImportances(model, aggregateProvider.Utilities);
 
             // The aggregate path stores the importances as fractions, the same as the individual
             // path, for the percent chart.

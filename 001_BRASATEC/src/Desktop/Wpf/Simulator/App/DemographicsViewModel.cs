@@ -3,7 +3,6 @@ using BRASATEC.Desktop.Data.Demographics;
 using BRASATEC.Desktop.Wpf.Progress;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Application;

@@ -3,7 +3,6 @@ using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Data.Demographics;

@@ -16,7 +16,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Weighting;
 using System.Drawing;
 using BRASATEC.Desktop.Wpf.Application;
@@ -257,8 +256,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     var underling = await util.GetUtilitiesAsync().ConfigureAwait(false);
                     // Standard conjoint has no segments. Utilities are rescaled with the selected
                     // scaling method and shown under a single "Total" column.
-                    var values = ConjointUtilityRescaler.Rescale(settingsvm.ScalingMethod, attribs, containsnonparam, underling.Utilities);
-                    var importances = ConjointUtilityRescaler.GetImportances(attribs, underling.Utilities);
+                    var values = UtilityConvert.Rescale(settingsvm.ScalingMethod, attribs, containsnonparam, underling.Utilities);
+                    var importances = UtilityConvert.GetImportances(attribs, underling.Utilities);
                     utilitiesmap["Total"] = importances.Select(x => x * 100).ToArray();
 
                     // The same flat-vector split as in the choice-based branch, using the same
@@ -367,7 +366,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     else if (utiltype == UtilityType.StandardConjoint)
                     {
                         var underling = await util.GetUtilitiesAsync().ConfigureAwait(false);
-                        var importances = ConjointUtilityRescaler.GetImportances(attribs, underling.Utilities);
+                        var importances = UtilityConvert.GetImportances(attribs, underling.Utilities);
                         utilitiesmap["Total"] = importances.Select(x => x * 100).ToArray();
                     }
                 }

@@ -2,7 +2,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
+using BRASATEC.Analysis;
 using BRASATEC.Data.Abstractions;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
@@ -44,7 +44,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             this.IncludeAttributeSummary = true;
             this.IncludeLevelSummaries = true;
             this.IncludeUtilities = false;
-            this.ScalingMethod = ConjointUtilityScalingMethod.Dimensional_AverageZeroBestOneWorst;
+            this.ScalingMethod = UtilityConversionType.ZeroCentered;
             this.IncludeImportances = false;
             this.IncludeUtilityExplanations = true;
             this.IncludeScenarioDescriptionShares = false;
@@ -156,25 +156,25 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         }
         public ObservableCollection<SegmentVariableViewModel> SegmentOptions { get; set; }
         public ObservableCollection<CheckBoxOption> WeightOptions { get; set; }
-        public ConjointUtilityScalingMethod ScalingMethod { get; set; }
+        public UtilityConversionType ScalingMethod { get; set; }
         /// <summary>
-        /// Maps the two-state check box onto ScalingMethod: true selects the dimensional method,
-        /// false selects the per-level zero-to-one method. Any other ScalingMethod value reads as
+        /// Maps the two-state check box onto ScalingMethod: true selects zero-centered differences,
+        /// false selects the raw utilities. Any other ScalingMethod value reads as
         /// false. ScalingMethod does not raise change notifications, so this binding is refreshed
         /// only through its own setter.
         /// </summary>
         public bool RescaleUtilities
         {
-            get { return this.ScalingMethod == ConjointUtilityScalingMethod.Dimensional_AverageZeroBestOneWorst; }
+            get { return this.ScalingMethod == UtilityConversionType.ZeroCentered; }
             set
             {
                 if (value)
                 {
-                    this.ScalingMethod = ConjointUtilityScalingMethod.Dimensional_AverageZeroBestOneWorst;
+                    this.ScalingMethod = UtilityConversionType.ZeroCentered;
                 }
                 else
                 {
-                    this.ScalingMethod = ConjointUtilityScalingMethod.Uncorrelated_EachLevelZeroToOne;
+                    this.ScalingMethod = UtilityConversionType.None;
                 }
 
                 this.RaisePropertyChanged("RescaleUtilities");
@@ -381,7 +381,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (stateinfostore.ContainsKey(statekey + ".IncludeUtilities"))
                     this.IncludeUtilities = Convert.ToBoolean(stateinfostore[statekey + ".IncludeUtilities"], CultureInfo.InvariantCulture);
                 if (stateinfostore.ContainsKey(statekey + ".ScalingMethod"))
-                    this.ScalingMethod = stateinfostore[statekey + ".ScalingMethod"].FromDescription<ConjointUtilityScalingMethod>();
+                    this.ScalingMethod = stateinfostore[statekey + ".ScalingMethod"].FromDescription<UtilityConversionType>();
                 if (stateinfostore.ContainsKey(statekey + ".IncludeImportances"))
                     this.IncludeImportances = Convert.ToBoolean(stateinfostore[statekey + ".IncludeImportances"], CultureInfo.InvariantCulture);
                 if (stateinfostore.ContainsKey(statekey + ".IncludeUtilityExplanations"))

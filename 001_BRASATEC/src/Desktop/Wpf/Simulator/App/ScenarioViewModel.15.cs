@@ -5,7 +5,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Weighting;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;

@@ -9,7 +9,6 @@ using Prism.Mvvm;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Weighting.Conjoint;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;
