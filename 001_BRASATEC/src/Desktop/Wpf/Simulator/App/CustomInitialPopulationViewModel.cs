@@ -13,7 +13,6 @@ using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
-using BRASATEC.Data.VariableCoding.Core;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Files.Readers.Csv;
@@ -431,7 +430,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             // The raw value is mapped to a level code. Only a whole code from 1 to Count shows as
             // a label; for example, code 2 gives the second level's label.
-            double levelcode = ValueCodeMapping.ToCode(value, AttributeInfo[att].GetLevelValues(false));
+            double levelcode = LevelValues.ToLevelCode(value, AttributeInfo[att].GetLevelValues(false));
             if (levelcode % 1 == 0)
             {
                 int lc = Convert.ToInt32(levelcode);

@@ -3,7 +3,6 @@ using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
-using BRASATEC.Data.VariableCoding.Core;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.AltSpecRules;
@@ -763,7 +762,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 // Numeric text that is not a level label is mapped to the level whose value
                 // matches, using the attribute's level values.
-                return Convert.ToInt32(ValueCodeMapping.ToCode(Convert.ToDouble(text, GlobalApplicationProperties.AppSettings.CurrentCulture), this.AttributeInfo[att].GetLevelValues(false)));
+                return Convert.ToInt32(LevelValues.ToLevelCode(Convert.ToDouble(text, GlobalApplicationProperties.AppSettings.CurrentCulture), this.AttributeInfo[att].GetLevelValues(false)));
             }
 
             throw new Exception($"Level '{text}' not found for attribute '{AttributeInfo[att].Label}'.");

@@ -694,7 +694,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
       // The code is taken against the attribute's level values, so it can be fractional when the
       // value lies between two levels.
-      var unroundedCode = BRASATEC.Data.VariableCoding.Core.ValueCodeMapping.ToCode(
+      var unroundedCode = LevelValues.ToLevelCode(
           value,
           attinfo[att].GetLevelValues(false));
       // Convert.ToInt32 rounds to the nearest integer, ties to even, so 2.5 gives 2 and 3.5 gives
