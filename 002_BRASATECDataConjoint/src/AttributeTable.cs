@@ -176,12 +176,6 @@ namespace BRASATEC.Data.Conjoint
       public int Count
          { get { return(AttributeCount) ; } }
 
-      //********************************************************************
-      public IEnumerator<Attribute> GetEnumerator()
-         {
-         return(lstAttributes.GetEnumerator()) ;
-         }
-
       //====================================================================
       //** Attribute label functions
       //====================================================================

@@ -1,6 +1,3 @@
-using System.Collections.Generic ;
-
-
 namespace BRASATEC.Data.Conjoint
    {
    //**********************************************************************
@@ -17,11 +14,11 @@ namespace BRASATEC.Data.Conjoint
 
       //********************************************************************
       /// <summary>
-      /// The attributes in table order, for foreach. The table is not an IEnumerable, so that
+      /// The attributes in table order. The table itself is not an IEnumerable, so that
       /// XmlSerializer keeps writing AttributeTable as an object with its Attributes element and
       /// not as a bare list.
       /// </summary>
-      IEnumerator<Attribute> GetEnumerator() ;
+      Attribute[] Attributes { get ; }
       }
    //**********************************************************************
    }

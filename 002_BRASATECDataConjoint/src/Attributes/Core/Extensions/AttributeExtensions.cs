@@ -41,10 +41,7 @@ namespace BRASATEC.Data.Conjoint.Attributes.Core.Extensions
       //********************************************************************
       public static IList<string> GetAttributeLabels(this IAttributeTable table)
          {
-         List<string> lstLabels = new List<string>() ;
-         foreach(Attribute attribute in table)
-            lstLabels.Add(attribute.Label) ;
-         return(lstLabels) ;
+         return(table.Attributes.Select(a => a.Label).ToList()) ;
          }
 
       //********************************************************************
@@ -67,13 +64,7 @@ namespace BRASATEC.Data.Conjoint.Attributes.Core.Extensions
       /// </summary>
       public static IList<Attribute> GetPriceAttributes(this IAttributeTable table)
          {
-         List<Attribute> lstPrices = new List<Attribute>() ;
-         foreach(Attribute attribute in table)
-            {
-            if(attribute.IsPrice)
-               lstPrices.Add(attribute) ;
-            }
-         return(lstPrices) ;
+         return(table.Attributes.Where(a => a.IsPrice).ToList()) ;
          }
       }
    //**********************************************************************

@@ -64,7 +64,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             : this()
         {
             this.EstimateWtpOnAttributes = new ObservableCollection<SelectedAttributeModel>();
-            foreach (var attribute in attributeTable)
+            foreach (var attribute in attributeTable.Attributes)
             {
                 if (attribute.IsPrice == false)
                 {
@@ -100,7 +100,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             var dictionary = collection.ItemTemplate.EmptyCopy();
             dictionary["LABEL@INTERNAL"] = "My Product";
 
-            for (var a = 0; a < attributeTable.Count(); a++)
+            for (var a = 0; a < attributeTable.Count; a++)
             {
                 // Matched by label, so two attributes with the same label would share one
                 // selection.
@@ -137,9 +137,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // to the last, so the levels must be ordered low to high.
                         dictionary[attributeTable[a].Label] = string.Concat(
                             "=RANGE(",
-                            attributeTable[a].FirstOrDefault().Value.ToString(_locale),
+                            attributeTable[a].Levels.FirstOrDefault().Value.ToString(_locale),
                             _locale.TextInfo.ListSeparator,
-                            attributeTable[a].LastOrDefault().Value.ToString(_locale),
+                            attributeTable[a].Levels.LastOrDefault().Value.ToString(_locale),
                             ")"
                             );
                     }
@@ -162,7 +162,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 dictionary["LABEL@INTERNAL"] = string.Format("Competitor {0}", r + 1);
 
                 // Competitors get a range on every attribute, not only on price or selected ones.
-                for (var a = 0; a < attributeTable.Count(); a++)
+                for (var a = 0; a < attributeTable.Count; a++)
                 {
                     var conditionalPriceInfo = exerciseInfo.GetConditionalPriceInfo(a);
                     if (conditionalPriceInfo != null)
@@ -183,9 +183,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     else
                         dictionary[attributeTable[a].Label] = string.Concat(
                             "=RANGE(",
-                            attributeTable[a].FirstOrDefault().Value.ToString(_locale),
+                            attributeTable[a].Levels.FirstOrDefault().Value.ToString(_locale),
                             _locale.TextInfo.ListSeparator,
-                            attributeTable[a].LastOrDefault().Value.ToString(_locale),
+                            attributeTable[a].Levels.LastOrDefault().Value.ToString(_locale),
                             ")"
                             );
                 }

@@ -728,7 +728,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     // The first scenario gets correlated error on every non-price attribute, given
                     // as attribute indices.
-                    scenario.Settings.RFCSettings.AttributesUsingCorrelatedError = Exercise.AttributeInfo.IndicesOf(x => !x.IsPrice).ToArray();
+                    scenario.Settings.RFCSettings.AttributesUsingCorrelatedError = Exercise.AttributeInfo.Attributes.IndicesOf(x => !x.IsPrice).ToArray();
                 }
                 Scenarios.Add(scenario);
 

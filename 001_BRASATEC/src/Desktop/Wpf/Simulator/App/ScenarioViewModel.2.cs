@@ -191,7 +191,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     // Willingness to pay needs a price attribute. If there is none, the user may
                     // jump to the attribute window, and this dialog is not opened in either case.
-                    bool hasPriceAttributes = Exercise.AttributeInfo.Any(a => a.IsPrice);
+                    bool hasPriceAttributes = Exercise.AttributeInfo.Attributes.Any(a => a.IsPrice);
                     if (hasPriceAttributes == false)
                     {
                         MessageBoxResult mbr = System.Windows.MessageBox.Show("Willingness to Pay requires at least one price attribute. Would you like to open the Attribute Information window to select price attributes?", "Willingness To Pay", MessageBoxButton.YesNo, MessageBoxImage.Question);

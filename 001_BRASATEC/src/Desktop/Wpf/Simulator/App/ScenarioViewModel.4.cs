@@ -315,7 +315,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // search checks above.
                         if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.WillingnessToPay)
                         {
-                            var pas2 = Exercise.AttributeInfo.Where(a => a.IsPrice);
+                            var pas2 = Exercise.AttributeInfo.Attributes.Where(a => a.IsPrice);
                             if (!pas2.Any())
                             {
                                 errors.Add("There must be at least one price attribute to run Willingness to Pay. Set price attributes in the Attribute Info settings window.");

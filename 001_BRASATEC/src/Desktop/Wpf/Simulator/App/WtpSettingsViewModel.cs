@@ -57,7 +57,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             this._isReadOnly = isReadOnly;
 
             this.Exercise = exerciseInfo;
-            this.PriceAttributes = new ObservableCollection<string>(this.Exercise.AttributeInfo.Where(x => x.IsPrice).Select(x => x.Label));
+            this.PriceAttributes = new ObservableCollection<string>(this.Exercise.AttributeInfo.Attributes.Where(x => x.IsPrice).Select(x => x.Label));
 
             this.ScenarioOptions.AddRange(options.Select(o => new SelectableItemViewModel(o.Label, ScenarioOptionClicked)));
             // ElementAtOrDefault returns null for an index out of range, including a negative one,
@@ -92,7 +92,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // A value that matches a level of the attribute is shown by that level's
                         // label. Any other value is shown as a number formatted in the dialog's
                         // locale.
-                        var label = this.Exercise.AttributeInfo[i].Where(attr => attr.Value == value).FirstOrDefault()?.Label;
+                        var label = this.Exercise.AttributeInfo[i].Levels.Where(attr => attr.Value == value).FirstOrDefault()?.Label;
                         bdd[this.Exercise.AttributeInfo[i].Label] = label ?? value.ToString(_locale);
                     }
                 }
