@@ -11,6 +11,14 @@ namespace BRASATEC.Data.Conjoint
 
       //********************************************************************
       Attribute this[int iIdx] { get ; }
+
+      //********************************************************************
+      /// <summary>
+      /// The attributes in table order. The table itself is not an IEnumerable, so that
+      /// XmlSerializer keeps writing AttributeTable as an object with its Attributes element and
+      /// not as a bare list.
+      /// </summary>
+      Attribute[] Attributes { get ; }
       }
    //**********************************************************************
    }

@@ -4,7 +4,6 @@ using BRASATEC.Desktop.Wpf.Progress;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Data.Demographics.Abstractions;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Application;

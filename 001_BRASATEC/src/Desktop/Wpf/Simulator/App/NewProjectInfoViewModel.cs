@@ -3,7 +3,6 @@ using Prism.Commands;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
-using BRASATEC.Analysis.Utilities.Conjoint.UtilityConversion;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Data.Demographics;
@@ -160,8 +159,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             if (attributesWithoutLabelValues.Contains (i)) {
                                 double min = levelValuesFileReader.LevelValues[i].Min ();
                                 double max = levelValuesFileReader.LevelValues[i].Max ();
-                                attributeModel[i].Add (new BRASATEC.Data.Conjoint.AttributeLevel (min.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), min));
-                                attributeModel[i].Add (new BRASATEC.Data.Conjoint.AttributeLevel (max.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), max));
+                                attributeModel[i].AddLevel (new BRASATEC.Data.Conjoint.AttributeLevel (min.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), min));
+                                attributeModel[i].AddLevel (new BRASATEC.Data.Conjoint.AttributeLevel (max.NoScientificNotation (GlobalApplicationProperties.AppSettings.CurrentCulture), max));
                             } else {
                                 // Level values are matched to existing levels by position, which
                                 // the count check above guarantees is in range.
