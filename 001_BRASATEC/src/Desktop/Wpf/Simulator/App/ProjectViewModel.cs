@@ -17,7 +17,7 @@ using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation;
-using BRASATEC.Data.Abstractions;
+using BRASATEC.Data;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Conjoint.Demographic.Core;
 using BRASATEC.Desktop.Application.Abstractions;
@@ -71,7 +71,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			OpenProjectFolderCommand = new DelegateCommand(OpenProjectFolder, CanOpenProjectFolder)
 				.ObservesProperty(() => HasProject);
 			BrowseNewProjectDefaultFolderCommand = new DelegateCommand(BrowseNewProjectDefaultFolder);
-			AddUtilityRunCommand = new DelegateCommand<Window>(AddUtilityRunAsync);
+			AddUtilityRunCommand = new DelegateCommand<Window>(ImportFromFile);
 			DownloadUtilityRunCommand = new DelegateCommand<DeleteUtilityRunInfo>(DownloadUtilityRunAsync);
 			DeleteUtilityRunCommand = new DelegateCommand<DeleteUtilityRunInfo>(DeleteUtilityRunAsync);
 			OpenProjectCommand = new DelegateCommand(OpenProject);
@@ -333,7 +333,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					Attribute attrib = new Attribute(
 						label: atvm.AttributeLabel,
 						isPrice: atvm.IsPrice,
-						variableType: atvm.IsContinuous ? VariableType.Continuous : VariableType.Categorical);
+						variableType: atvm.IsContinuous ? VariableDataType.ContinuousReal : VariableDataType.Categorical);
 
 					// Categorical levels are coded 1, 2, 3... in list order; continuous levels use
 					// their entered value parsed with the application's current culture, so "1,5"
@@ -368,8 +368,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
 			Project = await HbuProjectCreator.CreateAsync(
 				file: file,
-				suppliedattributes: attributes,
-				demographicprovider: demographicvm.DemographicProvider);
+				attinfo: attributes,
+				demographics: demographicvm.DemographicProvider);
 			ProjectFile = file;
 			DemographicsVM = demographicvm;
 
@@ -403,7 +403,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				Attribute attrib = new Attribute(
 					label: atvm.AttributeLabel,
 					isPrice: atvm.IsPrice,
-					variableType: atvm.IsContinuous ? VariableType.Continuous : VariableType.Categorical);
+					variableType: atvm.IsContinuous ? VariableDataType.ContinuousReal : VariableDataType.Categorical);
 
 				// Same level coding as the legacy loader: categorical levels get 1-based
 				// positions, continuous ones their culture-parsed value.
@@ -422,7 +422,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			// attributes in the same order and at least as many as model.Count.
 			for (int i = 0; i < model.Count; i++)
 			{
-				attributes.AttributeCodingMethods[i] = model.AttributeCodingMethods[i];
+				attributes.SetAttributeCodingMethod(i, model.AttributeCodingMethods[i]);
 			}
 
 			if (demographicvm == null)
@@ -439,10 +439,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
 			Project = await CSVProjectCreator.CreateAsync(
 				file: file,
-				culture: ApplicationSettings.Locale,
-				suppliedattributes: attributes,
+				locale: ApplicationSettings.Locale,
+				model: attributes,
 				hasnone: hasnone,
-				demographicprovider: demographicvm.DemographicProvider);
+				demographics: demographicvm.DemographicProvider);
 			ProjectFile = file;
 			DemographicsVM = demographicvm;
 
