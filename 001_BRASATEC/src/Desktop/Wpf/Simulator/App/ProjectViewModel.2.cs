@@ -107,7 +107,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // Yes and No both close the project. After a Yes it has already been saved
                     // above, so the feedback tag is "nosave" in either case.
                     if (!args.Cancel)
-                        CloseProject(feedback: "nosave");
+                        CloseProject("nosave");
                 }
                 else
                 {
@@ -117,7 +117,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         args.Cancel = true;
 
                     if (!args.Cancel)
-                        CloseProject(feedback: "nosave");
+                        CloseProject("nosave");
                 }
             }
             else if (_userInteraction?.Present("Are you sure you want to sign out?", "Sign Out", UserInteractionOption.YesNo, UserInteractionIcon.None) == UserInteractionResult.No)
