@@ -6,6 +6,7 @@ using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis;
+using BRASATEC.Data;
 using BRASATEC.Data.Abstractions;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Wpf.Application;

@@ -4,6 +4,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using Application;
     using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
     using BRASATEC.Extensions.Core;
+    using BRASATEC.Data;
     using BRASATEC.Data.Conjoint;
     using Prism.Commands;
     using Prism.Mvvm;
@@ -71,7 +72,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // Setting IsPrice true also forces IsContinuous true, which the next line then
                 // overwrites with the model's type, so this order matters.
                 attvm.IsPrice = model[i].IsPrice;
-                attvm.IsContinuous = (model[i].VariableType == Data.Abstractions.VariableType.Continuous);
+                attvm.IsContinuous = (model[i].VariableType == VariableDataType.ContinuousReal);
 
                 var levels = new ObservableCollection<AttributeLevelViewModel>();
                 var labels = model[i].GetLevelLabels().Select(l => l.Trim()).ToList();
@@ -140,7 +141,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // Indexes attinfo in the same order Create read it. The table must have the same
                 // attributes and levels as when the dialog was built.
                 attinfo[i].Label = attvm.AttributeLabel.Trim();
-                attinfo[i].VariableType = (attvm.IsContinuous) ? Data.Abstractions.VariableType.Continuous : Data.Abstractions.VariableType.Categorical;
+                attinfo[i].VariableType = (attvm.IsContinuous) ? VariableDataType.ContinuousReal : VariableDataType.Categorical;
                 attinfo[i].IsPrice = attvm.IsPrice;
                 for (int j = 0; j < attvm.Levels.Count; j++)
                 {

@@ -149,7 +149,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 
 		private IList<string> GetSensitivityColumnLabels(IList<ScenarioViewModel.SensitivityRunItem> senrunitems, IAttributeTable attinfo, IConjointScenario scenario, int att, bool singletable) {
 			var labels = senrunitems.Select(x => x.Value.ToString()).ToList();
-			if (attinfo[att].VariableType == VariableType.Categorical) {
+			if (attinfo[att].VariableType == BRASATEC.Data.VariableDataType.Categorical) {
 				//	use the level labels where we know them
 				var levellabels = new List<string>();
 				// Inverts the label-to-value mapping so each run value can look up its level
