@@ -99,7 +99,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				{
 					IncludeNoneOption = x.IncludeNoneOption,
 					Label = x.Label,
-					Options = x.Options.Select(y => new Analysis.Simulation.Conjoint.Abstractions.ScenarioOption
+					Options = x.Options.Select(y => new Analysis.Simulation.ScenarioOption
 					{
 						Label = y.Label,
 						Variables = y.Variables.ToArray()
