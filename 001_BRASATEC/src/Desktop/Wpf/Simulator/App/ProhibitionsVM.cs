@@ -8,7 +8,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     using System.Collections.ObjectModel;
     using System.Collections.Specialized;
     using System.Windows;
-    using OptionType = BRASATEC.Analysis.Simulation.Conjoint.Abstractions.OptionType;
 
     /// <summary>
     /// A prohibition grid row that also carries the look of its group: the colour and whether it
