@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Prism.Mvvm;
 using BRASATEC.Analysis.Mathematics;
+using BRASATEC.Analysis.Mathematics.Abstractions;
 using BRASATEC.Analysis.Mathematics.Statistics;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;

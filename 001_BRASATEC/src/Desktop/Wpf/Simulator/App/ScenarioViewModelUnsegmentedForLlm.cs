@@ -7,6 +7,7 @@ using System;
 using System.Linq;
 using System.Windows.Media;
 using BRASATEC.Analysis.Mathematics;
+using BRASATEC.Analysis.Mathematics.Abstractions;
 using BRASATEC.Analysis.Mathematics.Statistics;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Analysis.Simulation.Conjoint;
