@@ -155,7 +155,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         string label = string.Empty;
         bool[] segments = null;
         Dictionary<string, ObjectivesResultItem> dict = null;
-        SimulationResult.GetIndividualResult(i, Exercise, Exercise.PricingInfo,
+        SimulationResult.GetIndividualResult(i, Exercise, Exercise.PricingInfo as IPricingEvaluator,
                           GlobalApplicationProperties.AppSettings.CurrentCulture,
                           ref label, ref segments, ref dict);
         // Flags for hidden segments (Total, or an empty Other) are cleared, so only shown segments
