@@ -207,7 +207,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // Cancels the add and re-raises the change so the grid rebinds and drops the
                     // rejected row before the warning is shown.
                     e.Record.CancelUpdate();
-                    viewModel.RaisePropertyChanged(nameof(viewModel.StoreProductAvailabilities));
+                    viewModel.RaisePropertyChanged(nameof(viewModel.GranularStoreInfo));
                     MessageBox.Show(this,
                         $"The {"Store (Region) Name"} must be unique.  The name '{currentName}' already exists. Please choose another name.",
                         SimulatorApp.MessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
