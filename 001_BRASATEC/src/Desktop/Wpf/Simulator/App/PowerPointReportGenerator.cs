@@ -254,7 +254,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
                 else if (utiltype == UtilityType.Aggregate)
                 {
-                    var underling = await util.GetUtilitiesAsync(null).ConfigureAwait(false);
+                    var underling = await util.GetUtilitiesAsync().ConfigureAwait(false);
                     // Aggregate utilities have no segments. Utilities are rescaled with the selected
                     // scaling method and shown under a single "Total" column.
                     var values = ConjointUtilityRescaler.Rescale(settingsvm.ScalingMethod, attribs, containsnonparam, underling.Utilities);
@@ -366,7 +366,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                     else if (utiltype == UtilityType.Aggregate)
                     {
-                        var underling = await util.GetUtilitiesAsync(null).ConfigureAwait(false);
+                        var underling = await util.GetUtilitiesAsync().ConfigureAwait(false);
                         var importances = ConjointUtilityRescaler.GetImportances(attribs, underling.Utilities);
                         utilitiesmap["Total"] = importances.Select(x => x * 100).ToArray();
                     }
