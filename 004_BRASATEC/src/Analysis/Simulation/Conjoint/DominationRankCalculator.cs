@@ -10,8 +10,11 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 	internal static class DominationRankCalculator
 	{
 		private delegate int IsDominatedHandler(IDominationRankObjectivesProvider x, IDominationRankObjectivesProvider y, ObjectiveFunction[] objectives);
+		/// <summary>
+		/// Each rank's pass runs at most maxdegreeofparallelism tasks at once (-1 sets no limit).
+		/// </summary>
 		public static Dictionary<string, int> CalculateParetoStyle(IEnumerable<IDominationRankObjectivesProvider> collection,
-			ObjectiveFunction[] objectives)
+			ObjectiveFunction[] objectives, int maxdegreeofparallelism = -1)
 		{
 			Dictionary<string, int> res = new Dictionary<string, int>();
 			object lockobj = new object();
@@ -32,7 +35,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 				List<string> undominated = new List<string>();
 				// remain is only read during the parallel pass. Removal waits until every worker
 				// has finished, so each worker sees the same set for this rank.
-				Parallel.ForEach(remain, x =>
+				Parallel.ForEach(remain, new ParallelOptions { MaxDegreeOfParallelism = maxdegreeofparallelism }, x =>
 				{
 					int counter = 0;
 					foreach (IDominationRankObjectivesProvider y in remain)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data;
 using System.Runtime.Serialization;
@@ -1038,7 +1039,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             return GetSearchResultsBySegment(idx, segment, function, optionlabels).Select(x => x.Value).ToArray();
         }
 
-        internal Dictionary<string, int> GetSearchDominationRanks(string segment, ObjectiveFunction[] objectives)
+        internal Dictionary<string, int> GetSearchDominationRanks(string segment, ObjectiveFunction[] objectives, int maxdegreeofparallelism)
         {
             if (lstSearchRuns == null || lstSearchRuns.Count() == 0)
             {
@@ -1054,7 +1055,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 // calculation is used instead.
                 if (runinfos.Count() < 5000)
                 {
-                    dominationranksbysegment[segment] = DominationRankCalculator.CalculateParetoStyle(runinfos, objectives);
+                    dominationranksbysegment[segment] = DominationRankCalculator.CalculateParetoStyle(runinfos, objectives, maxdegreeofparallelism);
                 }
                 else
                 {
@@ -1068,10 +1069,14 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         public IEnumerable<SearchResultList.SearchResultListItem> GetSortedSearchResults(string segment, ObjectiveFunction[] objectives)
         {
             Dictionary<string, int> ranks = null;
-            return GetSortedSearchResults(segment, objectives, ref ranks);
+            return GetSortedSearchResults(segment, objectives, null, ref ranks);
         }
 
-        public IEnumerable<SearchResultList.SearchResultListItem> GetSortedSearchResults(string segment, ObjectiveFunction[] objectives, ref Dictionary<string, int> dominationranks)
+        /// <summary>
+        /// The configuration's MaxDegreeOfParallelism bounds the domination ranking of several
+        /// objectives (no bound without a configuration).
+        /// </summary>
+        public IEnumerable<SearchResultList.SearchResultListItem> GetSortedSearchResults(string segment, ObjectiveFunction[] objectives, ISimulatorConfiguration configuration, ref Dictionary<string, int> dominationranks)
         {
             List<SearchResultList.SearchResultListItem> orig = lstSearchRuns.ToList();
 
@@ -1091,7 +1096,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             }
             else
             {
-                var ranks = GetSearchDominationRanks(segment, objectives);
+                var ranks = GetSearchDominationRanks(segment, objectives, configuration?.MaxDegreeOfParallelism ?? -1);
                 dominationranks = ranks;
                 var comp = new ObjectivesComparer(objectives);
                 // Runs are ordered by domination rank first, then by objective scores in

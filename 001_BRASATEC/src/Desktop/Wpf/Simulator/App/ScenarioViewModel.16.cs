@@ -85,7 +85,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // The dominance rank map is filled by the sort and is only read when there is more
                 // than one search objective. With a single objective the running domrank counter
                 // is used instead.
-                var results = SimulationResult.GetSortedSearchResults(segment, searchobjectives, GlobalApplicationProperties.SimulatorConfiguration, out domrankmap).Take(maxresults).ToArray();
+                var results = SimulationResult.GetSortedSearchResults(segment, searchobjectives, GlobalApplicationProperties.SimulatorConfiguration, ref domrankmap).Take(maxresults).ToArray();
                 // A single segment gets plain titles. With several segments, each tab and heading
                 // carries the segment label as fixed for display.
                 if(slabels.Count() == 1)

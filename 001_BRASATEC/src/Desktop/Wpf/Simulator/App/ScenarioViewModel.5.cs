@@ -142,10 +142,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     GlobalApplicationProperties.Telemetry.TrackEvent("RunSimulationScenario", telemetry, null);
                 }
 
-                var respondentAnalysis = new ScenarioAnalysis();
                 // The analysis runs on a thread-pool thread so the UI stays responsive while
                 // progress is reported.
-                var result = await Task.Run(async () => await respondentAnalysis.RunAsync(scenario,
+                var result = await Task.Run(async () => await ScenarioAnalysis.RunAsync(scenario,
                                                                                                 utilityProvider,
                                                                                                 scenario.Settings.Exponent,
                                                                                                 Exercise,

@@ -5,5 +5,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint.Abstractions
     /// </summary>
     public interface ISimulatorConfiguration
     {
+        /// <summary>
+        /// The most tasks a simulation runs at once; -1 sets no limit.
+        /// </summary>
+        int MaxDegreeOfParallelism { get; }
     }
 }
