@@ -23,13 +23,17 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                                   IPricingEvaluator pricingevaluator, double exponent,
                                                   ISegmentationProvider segments, IRespondentWeightingProvider weighting,
                                                   double[][] baseoptions, MultikeyDictionary<int, ScenarioOptionValue> dynamicfields,
-                                                  INettedShareInfo netshareinfo, CultureInfo locale, IProgressMeter progress, IUserInteraction userinteraction)
+                                                  INettedShareInfo netshareinfo, CultureInfo locale, IProgressMeter progress, IUserInteraction userinteraction,
+                                                  int maxdegreeofparallelism)
             {
+                // As in Simulator.Simulate, a run without segments has the whole sample as its one
+                // segment.
                 var controller = new SearchController() { sim = sim, scenario = scenario, settings = scenario.Settings, utilities = utilities,
                                                           model = model, includenone = includenone, exercise = exercise,
                                                           pricingevaluator = pricingevaluator, exponent = exponent,
-                                                          segments = segments, weighting = weighting, netshareinfo = netshareinfo, locale = locale,
-                                                          progress = progress, baseoptions = baseoptions, dynamicfields = dynamicfields };
+                                                          segments = segments ?? new SingleSegmentProvider(), weighting = weighting, netshareinfo = netshareinfo, locale = locale,
+                                                          progress = progress, baseoptions = baseoptions, dynamicfields = dynamicfields,
+                                                          paralleloptions = new ParallelOptions { MaxDegreeOfParallelism = maxdegreeofparallelism } };
                 controller.designconstraints = DesignConstraintsManager.Create(exercise, model);
 
                 /********************/
@@ -212,7 +216,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     // Iterations run concurrently, so ToOptionSet, the validation checks,
                     // Evaluate, ToScore and AddSearchResult are all called from several threads at
                     // once.
-                    var results = Parallel.For(0, combinations.Count(), (c, loopstate) =>
+                    var results = Parallel.For(0, combinations.Count(), this.paralleloptions, (c, loopstate) =>
                     {
                         // After Break, iterations with a higher index than the breaking one are
                         // skipped here; lower ones still run, so results may include some
@@ -365,7 +369,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         scorecomparetest = (score1, score2) => { return score1 < score2; };
                     }
 
-                    var results = Parallel.For(0, replicationcount, (r, loopstate) =>
+                    var results = Parallel.For(0, replicationcount, this.paralleloptions, (r, loopstate) =>
                     {
                         // Each replication gets a seed derived from its index, so the same
                         // replication count gives the same starting points on every run regardless

@@ -557,7 +557,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             #region Clustering
             private ISimpleClusterAlgorithm ComputeClusters(double[][] zcdiffs, int groupcount, Random rand)
             {
-                SimpleKMeans kmeans = SimpleKMeans.Create(zcdiffs, groupcount, rand);
+                SimpleKMeans kmeans = SimpleKMeans.Create(zcdiffs, groupcount, rand, paralleloptions);
                 kmeans.Cluster();
                 // K-means is rerun up to ten more times while any group is empty, then
                 // hierarchical clustering is used instead.
@@ -569,7 +569,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     kmeans.Cluster();
                     if (!kmeans.HasEmptyGroup) { return kmeans; }
                 }
-                SimpleHierarchical hierarchical = SimpleHierarchical.Create(zcdiffs, groupcount);
+                SimpleHierarchical hierarchical = SimpleHierarchical.Create(zcdiffs, groupcount, paralleloptions);
                 if (hierarchical.HasEmptyGroup) { throw new Exception("Hierarchical has an empty cluster. Inconceivable."); }
                 return hierarchical;
             }

@@ -122,7 +122,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
           if (dynamicproducts.Count() == 1)
           {
             int[] varcounts = GetVariableCounts();
-            Parallel.ForEach(rand.GenerateRandomSequence(utilities.RespondentCount).Take(orgcount), (r, state) =>
+            Parallel.ForEach(rand.GenerateRandomSequence(utilities.RespondentCount).Take(orgcount), paralleloptions, (r, state) =>
             {
               double[] responsediffs = UtilityConvert.Rescale( UtilityConversionType.NoRange, model, utilities.ContainsNoneParameter, utilities.GetRespondent(r).Utilities);
               double distance = 0;
@@ -330,7 +330,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             // Offspring are spread round-robin across clusters, using i % clustercount. Each one
             // is seeded from the shared seed plus i, so the results do not depend on thread
             // scheduling.
-            Parallel.For(0, orgcount, (i, state) =>
+            Parallel.For(0, orgcount, paralleloptions, (i, state) =>
             {
 
               int g = i % clustercount;
@@ -525,7 +525,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         // Organisms that failed the pre-simulation or post-simulation check keep a null
         // Evaluation. They are left out of ranking and crowding.
         var evaluatedorgs = organisms.Where(o => o.Evaluation != null);
-        Dictionary<string, int> ranks = DominationRankCalculator.CalculateParetoStyle(evaluatedorgs, settings.SearchSettings.Objectives);
+        Dictionary<string, int> ranks = DominationRankCalculator.CalculateParetoStyle(evaluatedorgs, settings.SearchSettings.Objectives, paralleloptions.MaxDegreeOfParallelism);
 
         foreach (var organism in evaluatedorgs)
         {

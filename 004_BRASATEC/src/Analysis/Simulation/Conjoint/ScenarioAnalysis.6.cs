@@ -133,7 +133,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 						// On the first pass every record is new and so marks the helper dirty.
 						// Convergence therefore takes at least two iterations.
 						membership.ResetDirty();
-						Parallel.For(0, RecordCount, (r, loopstate) =>
+						Parallel.For(0, RecordCount, paralleloptions, (r, loopstate) =>
 						{
 							var record = Data[r];
 							var distances = centroids.Select(c => c.EuclideanDistance(record)).ToArray();
@@ -251,6 +251,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
 			public double[][] Clusters { get; private set; }
 			public Dictionary<int, int> Membership { get; private set; }
+
+			private ParallelOptions paralleloptions;
 
 			public bool HasEmptyGroup => Membership.Values.Distinct().Count() != GroupCount;
 
@@ -421,11 +423,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 				}
 			}
 
-			public static SimpleHierarchical Create(double[][] data, int groupcount)
+			public static SimpleHierarchical Create(double[][] data, int groupcount, ParallelOptions paralleloptions)
 			{
 				var ret = new SimpleHierarchical()
 				{
-					Data = data
+					Data = data,
+					paralleloptions = paralleloptions
 				};
 				ret.RecordCount = ret.Data.RowCount();
 				ret.VariableCount = ret.Data.ColumnCount();
@@ -473,7 +476,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 							.GetMatchingPairs(merged.ID)
 							.ToArray();
 
-						Parallel.ForEach(todos, (p, loopstate) =>
+						Parallel.ForEach(todos, paralleloptions, (p, loopstate) =>
 						{
 							distances.Set(p.first, p.second, HCluster.ComputeDistanceCompleteLinkage(clusters[p.first], clusters[p.second]));
 						}); // every cluster combination left

@@ -14,9 +14,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
     public static partial class ScenarioAnalysis
     {
         /// <summary>
-        /// Runs the scenario as Run does, on a utility run: the run's records are read once, Run's
-        /// parallel loops take at most the configuration's MaxDegreeOfParallelism tasks at once,
-        /// its progress goes to the reporter and the token cancels it. A run that fails after the
+        /// Runs the scenario as Run does, on a utility run: the run's records are read once, a
+        /// search runs at most the configuration's MaxDegreeOfParallelism tasks at once, the run's
+        /// progress goes to the reporter and the token cancels it. A run that fails after the
         /// token was cancelled ends in OperationCanceledException; a search cancelled with results
         /// returns them with its warning.
         /// </summary>
@@ -47,11 +47,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 records = new AggregateUtilityRecords(utilities, (await utilities.GetUtilitiesAsync(null, cancellationToken).ConfigureAwait(false)).Utilities);
             }
 
-            // Parallel loops run on the scheduler of the task that starts them, so this scheduler
-            // bounds every loop of the run (-1 sets no bound).
-            TaskScheduler scheduler = new ConcurrentExclusiveSchedulerPair(TaskScheduler.Default, configuration.MaxDegreeOfParallelism).ConcurrentScheduler;
-            SimulationResult result = await Task.Factory.StartNew(() => scenario.Run(records, exponent, exercise, segments, weighting, locale, new ProgressReporterMeter(progress, cancellationToken)),
-                cancellationToken, TaskCreationOptions.None, scheduler).ConfigureAwait(false);
+            SimulationResult result = scenario.Run(records, exponent, exercise, segments, weighting, locale, new ProgressReporterMeter(progress, cancellationToken),
+                null, configuration.MaxDegreeOfParallelism);
             if (!result.Success)
             {
                 cancellationToken.ThrowIfCancellationRequested();

@@ -6,6 +6,7 @@ using BRASATEC.Data;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Application;
 using System.Globalization;
+using System.Threading.Tasks;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
@@ -16,6 +17,10 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// </summary>
         public const int MaxExhaustiveSearchCombinations = 1000000000;
 
+        /// <summary>
+        /// Simulates the scenario, or runs its sensitivity analysis or search when a cell holds a
+        /// range; a search runs at most maxdegreeofparallelism tasks at once (-1 sets no limit).
+        /// </summary>
         public static SimulationResult Run(this IConjointScenario scenario, 
             IUtilityDataProvider utilities,
             double exponent,
@@ -24,7 +29,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             IRespondentWeightingProvider weighting,
             CultureInfo locale,
             IProgressMeter progress = null,
-            IUserInteraction userinteraction = null)
+            IUserInteraction userinteraction = null,
+            int maxdegreeofparallelism = -1)
         {
             try
             {
@@ -58,7 +64,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     }
                     else
                     {
-                        return ScenarioAnalysis.SearchAnalysis(scenario, optionvalues, utilities, model, exponent, exercise, exercise.PricingInfo as IPricingEvaluator, segments, weighting, locale, progress, userinteraction);
+                        return ScenarioAnalysis.SearchAnalysis(scenario, optionvalues, utilities, model, exponent, exercise, exercise.PricingInfo as IPricingEvaluator, segments, weighting, locale, progress, userinteraction, maxdegreeofparallelism);
 
                     }
                 }
@@ -769,7 +775,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
            IRespondentWeightingProvider weighting,
            CultureInfo locale,
            IProgressMeter progress,
-           IUserInteraction userinteraction)
+           IUserInteraction userinteraction,
+           int maxdegreeofparallelism)
         {
             Simulator sim = Simulator.CreateSimulator(exercise);
 
@@ -811,7 +818,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 NettedShareInfoConverter.CreateInfo(scenario),
                 locale,
                 progress,
-                userinteraction);
+                userinteraction,
+                maxdegreeofparallelism);
 
             return search.Run();
         }
@@ -833,6 +841,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             private CultureInfo locale = CultureInfo.InvariantCulture;
             private INettedShareInfo netshareinfo;
             private IProgressMeter progress;
+            private ParallelOptions paralleloptions;
             private double[][] baseoptions;
             private MultikeyDictionary<int, ScenarioOptionValue> dynamicfields;
             private int[] dynamicproducts;
