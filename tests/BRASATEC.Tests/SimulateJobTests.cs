@@ -10,6 +10,7 @@ using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
+using BRASATEC.Analysis.Simulation.Conjoint.SimulationScenarioHelpers;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Analysis.Weighting;
 using BRASATEC.Data.Abstractions;
@@ -216,6 +217,25 @@ namespace BRASATEC.Tests
             Assert.True(result.Success, result.ErrorMessage);
             Assert.Equal(16, result.SearchResultCount);
             Assert.Equal(1, most);
+        }
+
+        [Theory]
+        [InlineData("Mid", "2", true)]
+        [InlineData("1-3", "Low-High", true)]
+        [InlineData("1-3", "=RANGE(1,3,1)", false)]
+        [InlineData("1-3", "1-2", false)]
+        [InlineData("2", "1-3", false)]
+        public void ProductCells_AreEqualWhenTheySpecifyTheSameValuesTheSameWay(string first, string second, bool equal)
+        {
+            var levels = new Dictionary<string, double> { { "Low", 1 }, { "Mid", 2 }, { "High", 3 } };
+            ScenarioOptionValue x = ScenarioOptionValue.Parse(first, levels, CultureInfo.InvariantCulture);
+            ScenarioOptionValue y = ScenarioOptionValue.Parse(second, levels, CultureInfo.InvariantCulture);
+
+            Assert.Equal(equal, SimulationSearchScenarioHelpers.ScenarioOptionValueEqualityComparer.Equals(x, y));
+            if (equal)
+            {
+                Assert.Equal(SimulationSearchScenarioHelpers.ScenarioOptionValueEqualityComparer.GetHashCode(x), SimulationSearchScenarioHelpers.ScenarioOptionValueEqualityComparer.GetHashCode(y));
+            }
         }
 
         private static void InterlockedMax(ref int target, int value)

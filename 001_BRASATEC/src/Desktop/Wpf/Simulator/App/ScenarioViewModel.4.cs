@@ -240,7 +240,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // A license tier in this list is enough by itself. Otherwise a client
                             // simulator archive may grant access through its own verified license
                             // codes.
-                            bool licensingcheck = GlobalApplicationProperties.LicenseManager.GetLicenseSize(ConjointConstants.CODE).IsOneOf(new[] { "Advanced", "Academic", "Academic Research" });
+                            bool licensingcheck = GlobalApplicationProperties.LicenseManager.GetLicenseSize(LicensingConstants.SimulatorProductID).IsOneOf(new[] { "Advanced", "Academic", "Academic Research" });
                             if (!licensingcheck)
                             {
                                 var clientproject = _project as SimulatorArchive;
@@ -274,7 +274,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 int maxcombinations = Convert.ToInt32(1E9);
                                 if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.Exhaustive)
                                 {
-                                    var combinations = MemoizedCalculators.CalculateNumberOfPossibleCombinations();
+                                    var combinations = CalculateSampleSize(optionvalues);
                                     if (combinations <= 0 || combinations > maxcombinations)
                                     {
                                         errors.Add($"The number of possible combinations is {combinations:N0}.\u00A0 Exhaustive cannot handle more than {maxcombinations:N0} combinations.");
@@ -286,7 +286,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 }
                                 if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.Genetic)
                                 {
-                                    var combinations = MemoizedCalculators.CalculateNumberOfPossibleCombinations();
+                                    var combinations = CalculateSampleSize(optionvalues);
                                     // The genetic search needs at least as many distinct solutions
                                     // as its population size. For example, 50 combinations with a
                                     // population of 100 is rejected.
