@@ -151,12 +151,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // Ordering by value keeps categories and values aligned for the line
                         // chart.
                         var allValues = sensAttData.Where(x => x.Product == prod).OrderBy(x => x.Value).ToList();
-                        var cats = outputLabelWithPDFLOGONUFFval(allValues);
+                        var cats = GetSensitivityColumnLabels(allValues, attinfo, scenario, att, singletable);
                         foreach (var segment in segmentlabels)
                         {
-                            // Each run item carries its own segment order, so the segment is
-                            // looked up per item rather than reusing one index across runs.
-                            var valueData = allValues.Select(x => x.Vector[x.SegmentLabels.IndexOf(segment)]).ToArray();
+                            // Each point is this objective's result for the product in the
+                            // segment, from the run that set the value.
+                            var valueData = allValues.Select(x => SimulationResult.Results[segment, x.RunID, optionlabels[prod]][objective].Value).ToArray();
                             dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, segment.FixSegmentLabel(segmentlabels) }].Add(new CategoricalChartSeries()
                             {
                                 SeriesLabel = optionlabels[prod],
@@ -173,10 +173,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // Same one-row-per-value reduction as the net check above, so each net
                         // line has one point per attribute value.
                         var allValues = sensAttData.Where(x => dicNetsToReport[net].Contains(x.Product)).GroupBy(x => x.Value).Select(x => x.First()).OrderBy(x => x.Value).ToList();
-                        var cats = outputLabelWithPDFLOGONUFFval(allValues);
+                        var cats = GetSensitivityColumnLabels(allValues, attinfo, scenario, att, singletable);
                         foreach (var segment in segmentlabels)
                         {
-                            var valueData = allValues.Select(x => x.Vector[x.SegmentLabels.IndexOf(segment)]).ToArray();
+                            var valueData = allValues.Select(x => SimulationResult.Results[segment, x.RunID, net][objective].Value).ToArray();
                             dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, segment.FixSegmentLabel(segmentlabels) }].Add(new CategoricalChartSeries()
                             {
                                 SeriesLabel = net,

@@ -683,7 +683,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       IAttributeTable attinfo,
       int att,
       double value,
-      bool atthasinterpolatedvalues)
+      bool interpolated)
     {
       // double.Epsilon is compared exactly and acts as the marker for a value with no level. Any
       // other tiny value goes on to the code mapping.
@@ -704,7 +704,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       // The value maps to a level label only when its code is a whole number and the attribute has
       // no interpolated values. Otherwise the raw double is returned, so callers get either a
       // string or a double.
-      if (roundedCode == unroundedCode && !atthasinterpolatedvalues)
+      if (roundedCode == unroundedCode && !interpolated)
       {
         // exact level
         return attinfo[att][roundedCode - 1].Label;

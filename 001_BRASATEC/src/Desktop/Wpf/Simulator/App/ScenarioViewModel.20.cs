@@ -19,24 +19,24 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 
 		private bool FileIsValidForSimulationRun(out string[] errors) {
 			errors = null;
-			var scenario = this.ScenarioInfo;
+			IConjointScenario scenario = ToScenario(AttributeInfo, false);
 
 			//	hold the initial set of validation errors
 			var errs = new List<String>();
-			if (scenario == null || SimulationStockpile == null) {
+			if (scenario == null) {
 				errs.Add("A scenario and a stockpile must be loaded before a simulation can be run.");
 			} else {
 				//	validate the stockpile
-				var error1 = this.SimulationStockpile.GetError(new[] { "Label" });
+				var error1 = this.GetError(new[] { "Label" });
 				if (!String.IsNullOrEmpty(error1)) errs.Add(error1);
-				var error2 = this.SimulationStockpile.GetError(new[] { "Options" });
+				var error2 = this.GetError(new[] { "Options" });
 				if (!String.IsNullOrEmpty(error2)) errs.Add(error2);
 
 				//	validate the scenario
 				var bCheckForExtrapolation = SelectedSimulationMethod == SimulationMethod.RandomizedFirstChoice;
 				for (int i = 0; i < scenario.Options.Count; i++) {
 					var option = scenario.Options[i];
-					var optionidx = this.SimulationStockpile.Options.IndexOf(v => v.ContainsKey("LABEL@INTERNAL") && v["LABEL@INTERNAL"] != null && v["LABEL@INTERNAL"].Equals(option.Label));
+					var optionidx = this.Options.IndexOf(v => v.ContainsKey("LABEL@INTERNAL") && v["LABEL@INTERNAL"] != null && v["LABEL@INTERNAL"].Equals(option.Label));
 					// Falls back to the scenario position when no stockpile option carries a
 					// matching internal label; either way the number shown is 1-based.
 					optionidx = (optionidx == -1 ? i : optionidx) + 1;
@@ -51,19 +51,19 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 					// A product with fewer or more levels than the stockpile has attributes also
 					// fails here, so the per-attribute loop below can index both arrays by the
 					// attribute index.
-					if (option.Variables.Length != this.SimulationStockpile.AttributeInfo.Count || option.Variables.Any(String.IsNullOrEmpty)) {
+					if (option.Variables.Length != this.AttributeInfo.Count || option.Variables.Any(String.IsNullOrEmpty)) {
 						errs.Add($"Product #{optionidx} contains an attribute with no level defined. If the attribute is not to include any level, please specify 'N/A'.");
 					}
 					if (bCheckForExtrapolation) {
-						var optionvalues = option.ToOptionValues(this.SimulationStockpile.Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, true).AsArray();
+						var optionvalues = option.ToOptionValues(this.Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, true).AsArray();
 						// The extrapolation check is skipped entirely for a product with any range
 						// value, since range values are searched rather than fixed.
 						if (!optionvalues.Any(x => x.IsRange)) {
-							for (int a = 0; a < this.SimulationStockpile.AttributeInfo.Count; a++) {
+							for (int a = 0; a < this.AttributeInfo.Count; a++) {
 								if (optionvalues[a].ExpressionType == "SOLVE") continue;
 								if (String.IsNullOrEmpty(option.Variables[a])) continue;
-								if (option.IsExtrapolated(a, this.SimulationStockpile.Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture)) {
-									errs.Add($"Product #{optionidx} has an extrapolated value for attribute '{this.SimulationStockpile.AttributeInfo[a].Label}'.  Extrapolation is not permitted when running {this.SimulationStockpile.SelectedSimulationMethod.ToDescription()}.");
+								if (option.IsExtrapolated(a, this.Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture)) {
+									errs.Add($"Product #{optionidx} has an extrapolated value for attribute '{this.AttributeInfo[a].Label}'.  Extrapolation is not permitted when running {this.SelectedSimulationMethod.ToDescription()}.");
 								}
 							}
 						}
@@ -77,6 +77,17 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 
 			return true;
 		}
+		/// <summary>
+		/// The first problem with the named properties: a blank scenario label, or no products.
+		/// </summary>
+		private string GetError(IEnumerable<string> properties) {
+			foreach (var property in properties) {
+				if (property == nameof(Label) && String.IsNullOrWhiteSpace(Label)) return "The scenario label cannot be blank.";
+				if (property == nameof(Options) && !Options.Any()) return "No products have been added.";
+			}
+			return null;
+		}
+
 		private double CalculateSampleSize(BRASATEC.Analysis.Simulation.ScenarioOptionValue[][] optionvalues) {
 			var samplesize = 1d;
 			foreach (var optionvalue in optionvalues) {
@@ -149,7 +160,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 
 		private IList<string> GetSensitivityColumnLabels(IList<ScenarioViewModel.SensitivityRunItem> senrunitems, IAttributeTable attinfo, IConjointScenario scenario, int att, bool singletable) {
 			var labels = senrunitems.Select(x => x.Value.ToString()).ToList();
-			if (attinfo[att].VariableType == VariableType.Categorical) {
+			if (attinfo[att].VariableType == BRASATEC.Data.VariableDataType.Categorical) {
 				//	use the level labels where we know them
 				var levellabels = new List<string>();
 				// Inverts the label-to-value mapping so each run value can look up its level
