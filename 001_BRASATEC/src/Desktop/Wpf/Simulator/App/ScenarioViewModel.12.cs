@@ -163,7 +163,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				}
 			}
 
-			SettingsTab(report, scenario, doUtilityRange: false, needModelSettings: true);
+			SettingsTab(report, scenario, search: false, wtp: true);
 		}
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			}
 
 			// Sensitivity settings omit the model settings, while the WTP report includes them.
-			SettingsTab(report, scenario, doUtilityRange: false, needModelSettings: false);
+			SettingsTab(report, scenario, search: false, wtp: false);
 		}
 	}
 }

@@ -318,7 +318,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                             // can print the same text. Each header is passed
                                             // through a fresh UniqueLabelManager per net with a
                                             // trailing space, then trimmed.
-                                            BRASATEC.Shared.UniqueLabelManager.UniqueLabelManager sSuffix = new BRASATEC.Shared.UniqueLabelManager.UniqueLabelManager(null, false, false, null);
+                                            BRASATEC.Application.UniqueLabelManager sSuffix = new BRASATEC.Application.UniqueLabelManager(null, false, false);
                                             foreach (var dVal in run_items2.Select(x => x.Value))
                                             {
                                                 string strSuffix = sSuffix.Uniqueify($"{dVal.ToString(string.Format("F{0}", WidthValues))} ", true).Trim();
@@ -464,7 +464,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                             {
                                                 levelValues[k][a] = FormatLevelValue(attinfo, a, (double)myvals[a].Default, SimulationResult.OptionVariablesWithInterpolatedValues.Any(x => x.Item1 == k && x.Item2 == a));
                                             }
-                                            else if (opt[a].IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture, includeCurrency: false))
+                                            else if (opt[a].IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture))
                                             {
                                                 levelValues[k][a] = double.Parse(opt[a], GlobalApplicationProperties.AppSettings.CurrentCulture);
                                             }

@@ -307,7 +307,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // Values missing for None are written as "N/A", not thrown.
                         if(label == SimulationResult.NoneLabel)
                         {
-                            if (reportobjectives.ContainsAny(ObjectiveFunction.Volume, ObjectiveFunction.Share))
+                            if (reportobjectives.ContainsAny(new[] { ObjectiveFunction.Volume, ObjectiveFunction.Share }))
                             {
                                 report.Write(SimulationResult.NoneLabel, cellStyles: ReportGridCellStyles.Bold);
                                 foreach(var s in reportobjectives)
@@ -475,7 +475,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             bool netted = SimulationResult.NettedShareLabels.Contains(label);
                             if(label == SimulationResult.NoneLabel)
                             {
-                                if (reportobjectives.ContainsAny(ObjectiveFunction.Volume, ObjectiveFunction.Share))
+                                if (reportobjectives.ContainsAny(new[] { ObjectiveFunction.Volume, ObjectiveFunction.Share }))
                                 {
                                     report.Write(SimulationResult.NoneLabel, cellStyles: ReportGridCellStyles.Bold);
                                     foreach(var s in reportobjectives)

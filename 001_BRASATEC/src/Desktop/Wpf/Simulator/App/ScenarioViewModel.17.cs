@@ -55,8 +55,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 // Volume is removed from both lists but not from objfunctions. A search objective
                 // of Volume under a method that disallows it would still get a Summary column.
-                allobjfunctions = allobjfunctions.Except(ObjectiveFunction.Volume).AsArray();
-                residualobjectives = residualobjectives.Except(ObjectiveFunction.Volume).AsArray();
+                allobjfunctions = allobjfunctions.Except(new[] { ObjectiveFunction.Volume }).AsArray();
+                residualobjectives = residualobjectives.Except(new[] { ObjectiveFunction.Volume }).AsArray();
             }
 
             // This holds the attribute indices whose values are interpolated rather than discrete
@@ -304,7 +304,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // The None row appears only when a share or volume objective is
                             // reported, since other objectives have no None value. Missing data is
                             // written as "N/A" instead of throwing.
-                            if (allobjfunctions.ContainsAny(ObjectiveFunction.Share, ObjectiveFunction.Volume))
+                            if (allobjfunctions.ContainsAny(new[] { ObjectiveFunction.Share, ObjectiveFunction.Volume }))
                             {
                                 // write the option row (name + scores + levels)
                                 report.Write(SimulationResult.NoneLabel, ReportGridContentType.Main, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded, null, ReportGridFontStyles.Regular);
@@ -504,7 +504,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                             if (label == SimulationResult.NoneLabel)
                             {
-                                if (allobjfunctions.ContainsAny(ObjectiveFunction.Share, ObjectiveFunction.Volume))
+                                if (allobjfunctions.ContainsAny(new[] { ObjectiveFunction.Share, ObjectiveFunction.Volume }))
                                 {
                                     // write the none row (name + scores + levels)
                                     report.Write(SimulationResult.NoneLabel, ReportGridContentType.Main, null, ReportGridAlignment.Left, ReportGridCellStyles.Shaded, null, ReportGridFontStyles.Regular);

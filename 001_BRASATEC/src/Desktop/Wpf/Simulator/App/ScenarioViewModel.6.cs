@@ -402,7 +402,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 IndividualResultsTab(report, scenario, cardinalReportObjectives);
 
             //Settings tab
-            SettingsTab(report, scenario);
+            SettingsTab(report, scenario, search: false);
         }
     }
 }

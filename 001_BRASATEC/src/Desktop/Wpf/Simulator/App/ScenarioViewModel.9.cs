@@ -160,7 +160,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                           ref label, ref segments, ref dict);
         // Flags for hidden segments (Total, or an empty Other) are cleared, so only shown segments
         // can read as 1.
-        segments = segments.And(copySegments);
+        segments = segments.Zip(copySegments, (a, b) => a && b).ToArray();
         report.Write(label, ReportGridContentType.Title1, null, 0, ReportGridCellStyles.Total, null, ReportGridFontStyles.None);
         // Flag columns appear only when there is more than one segment, matching the header row.
         if (segmentation.Count() > 1)

@@ -112,7 +112,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       var objectivelimitlist = new ObservableCollection<ObjectiveLimitItem>();
       if (mymodelsettings.ObjectiveLimits != null)
       {
-        foreach (ObjectiveLimit ol in mymodelsettings.ObjectiveLimits)
+        foreach (SearchEngineSettings.ObjectiveLimit ol in mymodelsettings.ObjectiveLimits)
         {
           objectivelimitlist.Add(new ObjectiveLimitItem() { Objective = ol.Objective, PerUnit = ol.PerUnit, Minimum = ol.Minimum, Maximum = ol.Maximum });
         }
@@ -207,7 +207,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       // in Create.
       settings.Objectives = Objectives.Where(o => o.Checked).Select(o => o.Objective).ToArray();
 
-      settings.ObjectiveLimits = ObjectiveLimits.Select(o => new ObjectiveLimit()
+      settings.ObjectiveLimits = ObjectiveLimits.Select(o => new SearchEngineSettings.ObjectiveLimit()
       {
         Objective = o.Objective,
         PerUnit = o.PerUnit,

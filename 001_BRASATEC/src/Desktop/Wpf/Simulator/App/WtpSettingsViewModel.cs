@@ -59,7 +59,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             this.Exercise = exerciseInfo;
             this.PriceAttributes = new ObservableCollection<string>(this.Exercise.AttributeInfo.Where(x => x.IsPrice).Select(x => x.Label));
 
-            this.ScenarioOptions.AddRange(options.Select(o => new SelectableItemViewModel(o.Label, ScenarioOptionClicked)));
+            this.ScenarioOptions = new ObservableCollection<SelectableItemViewModel>(options.Select(o => new SelectableItemViewModel(o.Label, ScenarioOptionClicked)));
             // ElementAtOrDefault returns null for an index out of range, including a negative one,
             // so a stale product index falls back to the first option.
             var selectedScenarioOption = options.ElementAtOrDefault(settings.WtpProductIndex);
