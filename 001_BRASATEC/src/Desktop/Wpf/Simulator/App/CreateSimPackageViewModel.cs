@@ -211,8 +211,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     continue;
                 }
 
-                bool show = profile[p].show;
-                bool edit = profile[p].edit;
+                bool show = profile[p].Item1;
+                bool edit = profile[p].Item2;
                 // Every row calls back into UpdatePermissionDependency when any of its four flags
                 // changes.
                 items.Add(new PermissionItem(p, show, edit, () => { UpdatePermissionDependency(); }));
@@ -238,11 +238,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
 
             //prevent the settings for a permission from showing without the permission being enabled
-            if (!profile[SimulatorPermission.SimulationMethod].show)
+            if (!profile[SimulatorPermission.SimulationMethod].Item1)
             {
                 profile[SimulatorPermission.SimulationMethodSettings] = (false, false);
             }
-            if (!profile[SimulatorPermission.RangeBehavior].show)
+            if (!profile[SimulatorPermission.RangeBehavior].Item1)
             {
                 profile[SimulatorPermission.RangeBehaviorSettings] = (false, false);
             }

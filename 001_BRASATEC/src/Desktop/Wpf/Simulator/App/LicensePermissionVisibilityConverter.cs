@@ -103,7 +103,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         // Holding any one listed permission is enough; with no permission names
                         // listed, the element stays collapsed.
-                        if (permissions[p].hasPermission == true) v = Visibility.Visible;
+                        if (permissions[p].Item1 == true) v = Visibility.Visible;
                     }
                     // Permissions can only narrow the license result: a collapsed license result
                     // is kept even if a permission is held.

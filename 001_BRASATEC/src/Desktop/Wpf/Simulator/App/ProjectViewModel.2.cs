@@ -436,7 +436,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // When the user lacks the utility-runs permission and is in client mode, the tab
                 // index is forced to 1, ignoring the stored value. A permissions manager of
                 // another type counts as client mode.
-                if (PermissionsManager is not null && !PermissionsManager[SimulatorPermission.ProjectDataUtilityRuns].hasPermission)
+                if (PermissionsManager is not null && !PermissionsManager[SimulatorPermission.ProjectDataUtilityRuns].Item1)
                  {
                     bool isClientMode = true;
                         

@@ -65,8 +65,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // Despite its name, this flag is true only when the pricing permission is
                         // granted but modification is not allowed, so it is passed to the dialog
                         // as a restriction.
-                        permission = PermissionsManager[SimulatorPermission.PricingInfo].hasPermission &&
-                            !PermissionsManager[SimulatorPermission.PricingInfo].allowModify;
+                        permission = PermissionsManager[SimulatorPermission.PricingInfo].Item1 &&
+                            !PermissionsManager[SimulatorPermission.PricingInfo].Item2;
                     }
                 }
                 viewModel = PricingInfoViewModel.Create(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, permission);
@@ -122,8 +122,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         // Same rule as pricing: true only when the prohibitions permission is held
                         // without modify rights.
-                        permission = PermissionsManager[SimulatorPermission.Prohibitions].hasPermission &&
-                            !PermissionsManager[SimulatorPermission.Prohibitions].allowModify;
+                        permission = PermissionsManager[SimulatorPermission.Prohibitions].Item1 &&
+                            !PermissionsManager[SimulatorPermission.Prohibitions].Item2;
                     }
                 }
                 DesignConstraintsViewModel viewModel = DesignConstraintsViewModel.Create(Exercise, permission);
