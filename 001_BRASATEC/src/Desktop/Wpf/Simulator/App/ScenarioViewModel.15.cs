@@ -154,8 +154,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         var cats = GetSensitivityColumnLabels(allValues, attinfo, scenario, att, singletable);
                         foreach (var segment in segmentlabels)
                         {
-                            // Each point is this objective's result for the product in the
-                            // segment, from the run that set the value.
+                            // Each point is the objective's result for this product and segment
+                            // in the run that set the value.
                             var valueData = allValues.Select(x => SimulationResult.Results[segment, x.RunID, optionlabels[prod]][objective].Value).ToArray();
                             dicSensitivityData[new string[] { attinfo[att].Label, objTypeLabel, segment.FixSegmentLabel(segmentlabels) }].Add(new CategoricalChartSeries()
                             {
