@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Data;
 using BRASATEC.Data.Conjoint;
 
@@ -17,7 +20,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
 		private AverageUtilityReportInfo() { }
 		
-		public static AverageUtilityReportInfo Create(IIndividualUtilities utilities,IAttributeInfo parentattinfo = null,ISegmentationProvider segments = null, IRespondentWeightingProvider weighting = null)
+		public static async Task<AverageUtilityReportInfo> CreateAsync(IConjointUtilityProvider utilities, CancellationToken cancellationToken, IAttributeInfo parentattinfo = null,ISegmentationProvider segments = null, IRespondentWeightingProvider weighting = null)
 		{
 			// With no segments given, all respondents fall into one segment. With no weighting
 			// given, the default provider is used.
@@ -33,11 +36,11 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 			IAttributeModel mergedmodel = null;
 			if (parentattinfo == null)
 			{
-				mergedmodel = utilities.GetAttributeModel();
+				mergedmodel = utilities.Model;
 			}
 			else
 			{
-				mergedmodel = parentattinfo.MergeModels(utilities.GetAttributeModel());
+				mergedmodel = parentattinfo.MergeModels(utilities.Model);
 			}
 			string[] allsegs = segments.SegmentLabels.ToArray();
 			for (int i = 0; i < allsegs.Length; i++)
@@ -46,9 +49,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 				ret.dicSegments[allsegs[i]] = UtilityConvert.Create(mergedmodel, utilities.ContainsNoneParameter);
 			}
 
-			for (int r = 0; r < utilities.RespondentCount; r++)
+			foreach (string id in await utilities.GetRespondentIdsAsync(cancellationToken).ConfigureAwait(false))
 			{	
-				UtilityRecord uis = utilities.GetRespondent(r);
+				UtilityRecord uis = await utilities.GetUtilitiesAsync(id, cancellationToken).ConfigureAwait(false);
 
 				double weight = 1;
                 // This weighting reads the weight stored on the record. Other providers look it up

@@ -1,6 +1,9 @@
 using BRASATEC.Analysis.Conjoint;
+using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Data.Conjoint;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
 {
@@ -23,7 +26,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// <param name="rescalemethod">The rescaling method.</param>
         /// <param name="parentattinfo">The parent attribute model.  If not set, the utility table's attribute model will be used instead.</param>
         /// <param name="segments">The segmentation provider.  If not set then all respondents will be placed into one single segment.</param>
-        public static MultikeyDictionary<string, BoxPlotInfo> Create(IIndividualUtilities utilities, UtilityConversionType rescalemethod, IAttributeInfo parentattinfo = null, ISegmentationProvider segments = null)
+        public static async Task<MultikeyDictionary<string, BoxPlotInfo>> CreateAsync(IConjointUtilityProvider utilities, CancellationToken cancellationToken, UtilityConversionType rescalemethod, IAttributeInfo parentattinfo = null, ISegmentationProvider segments = null)
         {
             if(segments == null)
             {
@@ -36,17 +39,18 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             if (parentattinfo == null)
             {
                 // No parent attribute info, use utility attribute model.
-                inferred_model = utilities.GetAttributeModel();
+                inferred_model = utilities.Model;
             }
             else
             {
                 // Merge the two models into a new one.
-                inferred_model = parentattinfo.MergeModels(utilities.GetAttributeModel());
+                inferred_model = parentattinfo.MergeModels(utilities.Model);
             }
             var model = inferred_model;
 
             bool none = utilities.ContainsNoneParameter;
             string[] segmentlabels = segments.SegmentLabels.ToArray();
+            string[] ids = (await utilities.GetRespondentIdsAsync(cancellationToken).ConfigureAwait(false)).ToArray();
 
             MultikeyDictionary<string, BoxPlotInfo> plots = new MultikeyDictionary<string, BoxPlotInfo>(3);
 
@@ -60,7 +64,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 // equally.
                 for (int j = 0; j < utilities.RespondentCount; j++)
                 {
-                    UtilityRecord ur = utilities.GetRespondent(j);
+                    UtilityRecord ur = await utilities.GetUtilitiesAsync(ids[j], cancellationToken).ConfigureAwait(false);
                     double[] rescaled = UtilityConvert.Rescale(rescalemethod, model, none, ur.Utilities);                    
 
                     for (int k = 0; k < utilities.UtilityCount; k++)
@@ -88,6 +92,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                     switch (codingmethod)
                     {
+                        case AttributeCodingMethod.Categorical:
+                        case AttributeCodingMethod.Piecewise:
                         case AttributeCodingMethod.Dummy:
                         case AttributeCodingMethod.Effects:
                             // Discrete levels
@@ -109,6 +115,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                             break;
                         case AttributeCodingMethod.Quadratic:
                         case AttributeCodingMethod.Linear:
+                        case AttributeCodingMethod.Log:
+                        case AttributeCodingMethod.MustHave:
                         case AttributeCodingMethod.Continuous:
                             {
                                 // Continuous

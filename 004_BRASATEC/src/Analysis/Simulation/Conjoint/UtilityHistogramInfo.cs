@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 
 using BRASATEC.Analysis.Conjoint;
+using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Data.Conjoint;
 
 namespace BRASATEC.Analysis.Simulation.Conjoint
@@ -24,7 +27,10 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         private string[] segmentlabels;
 
         // Original utilities
-        private IIndividualUtilities utilities;
+        private IConjointUtilityProvider utilities;
+
+        // The respondent IDs of the utilities, in the order of the matrix columns.
+        private string[] ids;
 
         // Single byte per respondent per segment.  Values are 0 (false) or 1 (true).
         // Indicates whether to include the respondent in the segment count.
@@ -109,7 +115,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// <param name="parentattinfo">The parent attribute model.  If not set, the utility table's attribute model will be used instead.</param>
         /// <param name="segments">The segmentation provider.  If not set then all respondents will be placed into one single segment.</param>
         /// <param name="weighting">The weighting provider, if not set then no weights will be used.</param>
-        public static UtilityHistogramInfo Create(IIndividualUtilities utilities, IAttributeInfo parentattinfo = null, ISegmentationProvider segments = null, IRespondentWeightingProvider weighting = null)
+        public static async Task<UtilityHistogramInfo> CreateAsync(IConjointUtilityProvider utilities, CancellationToken cancellationToken, IAttributeInfo parentattinfo = null, ISegmentationProvider segments = null, IRespondentWeightingProvider weighting = null)
         {
             // A null provider becomes a single catch-all segment, so segmentlabels is never empty
             // and every later loop has at least one segment.
@@ -133,12 +139,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             if (parentattinfo == null)
             {
                 // No parent attribute info, use utility attribute model.
-                info.model = utilities.GetAttributeModel();
+                info.model = utilities.Model;
             }
             else
             {
                 // Merge the two models into a new one.
-                info.model = parentattinfo.MergeModels(utilities.GetAttributeModel());
+                info.model = parentattinfo.MergeModels(utilities.Model);
             }
 
             // Fixes whether a trailing none row is read in the histogram methods; this must agree
@@ -147,6 +153,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             info.segmentlabels = segments.SegmentLabels.ToArray();
 
             info.utilities = utilities;
+            info.ids = (await utilities.GetRespondentIdsAsync(cancellationToken).ConfigureAwait(false)).ToArray();
             // Rows are segments, columns are respondents in table order, so column i lines up with
             // weights[i] and with column i of the utility matrix built later.
             info.mtrxInclude = MemoryMappedMatrix<byte>.Create(info.segmentlabels.Length, utilities.RespondentCount);
@@ -154,7 +161,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
             for(int i=0;i< utilities.RespondentCount;i++)
             {
-                UtilityRecord resp = utilities.GetRespondent(i);
+                UtilityRecord resp = await utilities.GetUtilitiesAsync(info.ids[i], cancellationToken).ConfigureAwait(false);
                 
                 // Respondent Segments
                 bool[] respsegments = segments.GetRespSegments(resp.ID);
@@ -197,16 +204,16 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// </summary>
         /// <param name="alignattributes">Set to true to align the axis of levels of an attribute across segments, or false to allow range to change.</param>
         /// <param name="rescalemethod">The rescaling method to use for utilties.</param>
-        public Dictionary<string, SegmentHistogramSet> CreateAutomatic(bool alignattributes, UtilityConversionType rescalemethod = UtilityConversionType.None)
+        public Task<Dictionary<string, SegmentHistogramSet>> CreateAutomaticAsync(bool alignattributes, CancellationToken cancellationToken, UtilityConversionType rescalemethod = UtilityConversionType.None)
         {
             // Aligned mode shares one bin range across all levels of a discrete attribute; basic
             // mode gives each level its own range.
             if (alignattributes)
             {
-                return CreateAligned(rescalemethod, Histogram.BinCreationMethod.Automatic);
+                return CreateAlignedAsync(rescalemethod, Histogram.BinCreationMethod.Automatic, cancellationToken);
             }
 
-            return CreateBasic(rescalemethod, Histogram.BinCreationMethod.Automatic);
+            return CreateBasicAsync(rescalemethod, Histogram.BinCreationMethod.Automatic, cancellationToken);
         }
 
         /// <summary>
@@ -214,16 +221,16 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// </summary>
         /// <param name="alignattributes">Set to true to align the axis of levels of an attribute across segments, or false to allow range to change.</param>
         /// <param name="rescalemethod">The rescaling method to use for utilties.</param>
-        public Dictionary<string, SegmentHistogramSet> CreateFixedWidth(bool alignattributes, double binwidth, UtilityConversionType rescalemethod = UtilityConversionType.None)
+        public Task<Dictionary<string, SegmentHistogramSet>> CreateFixedWidthAsync(bool alignattributes, double binwidth, CancellationToken cancellationToken, UtilityConversionType rescalemethod = UtilityConversionType.None)
         {
             // binwidth is required here; it is passed on unchanged and read with .Value in the
             // fixed-width branch.
             if (alignattributes)
             {
-                return CreateAligned(rescalemethod, Histogram.BinCreationMethod.FixedWidth, binwidth);
+                return CreateAlignedAsync(rescalemethod, Histogram.BinCreationMethod.FixedWidth, cancellationToken, binwidth);
             }
 
-            return CreateBasic(rescalemethod, Histogram.BinCreationMethod.FixedWidth, binwidth);
+            return CreateBasicAsync(rescalemethod, Histogram.BinCreationMethod.FixedWidth, cancellationToken, binwidth);
         }
 
         /// <summary>
@@ -231,16 +238,16 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// </summary>
         /// <param name="alignattributes">Set to true to align the axis of levels of an attribute across segments, or false to allow range to change.</param>
         /// <param name="rescalemethod">The rescaling method to use for utilties.</param>
-        public Dictionary<string, SegmentHistogramSet> CreateFixedCount(bool alignattributes, int bincount, UtilityConversionType rescalemethod = UtilityConversionType.None)
+        public Task<Dictionary<string, SegmentHistogramSet>> CreateFixedCountAsync(bool alignattributes, int bincount, CancellationToken cancellationToken, UtilityConversionType rescalemethod = UtilityConversionType.None)
         {
             if (alignattributes)
             {
                 // binwidth is passed as null because only bincount is read in the fixed-count
                 // branch.
-                return CreateAligned(rescalemethod, Histogram.BinCreationMethod.FixedCount, null, bincount);
+                return CreateAlignedAsync(rescalemethod, Histogram.BinCreationMethod.FixedCount, cancellationToken, null, bincount);
             }
 
-            return CreateBasic(rescalemethod, Histogram.BinCreationMethod.FixedCount, null, bincount);
+            return CreateBasicAsync(rescalemethod, Histogram.BinCreationMethod.FixedCount, cancellationToken, null, bincount);
         }
 
 
@@ -248,7 +255,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// Create a new histogram based on the given table.
         /// </summary>
         /// <param name="rescalemethod">The rescaling method.</param>
-        private Dictionary<string, SegmentHistogramSet> CreateBasic(UtilityConversionType rescalemethod, Histogram.BinCreationMethod binmethod, double? binwidth = null, int? bincount = null)
+        private async Task<Dictionary<string, SegmentHistogramSet>> CreateBasicAsync(UtilityConversionType rescalemethod, Histogram.BinCreationMethod binmethod, CancellationToken cancellationToken, double? binwidth = null, int? bincount = null)
         {
             Dictionary<string, SegmentHistogramSet> histograms = new Dictionary<string, SegmentHistogramSet>();
             foreach (string str in segmentlabels)
@@ -263,7 +270,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 for (int j = 0; j < utilities.RespondentCount; j++)
                 {
-                    UtilityRecord ur = utilities.GetRespondent(j);
+                    UtilityRecord ur = await utilities.GetUtilitiesAsync(ids[j], cancellationToken).ConfigureAwait(false);
                     // Rescaling happens per respondent before binning, so bin ranges are set on
                     // the rescaled values, not the raw ones.
                     double[] rescaled = UtilityConvert.Rescale(rescalemethod, model, none, ur.Utilities);
@@ -286,6 +293,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                     switch (codingmethod)
                     {
+                        case AttributeCodingMethod.Categorical:
+                        case AttributeCodingMethod.Piecewise:
                         case AttributeCodingMethod.Dummy:
                         case AttributeCodingMethod.Effects:
                             // Discrete levels
@@ -331,8 +340,11 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                             break;
                         case AttributeCodingMethod.Quadratic:
                         case AttributeCodingMethod.Linear:
-                        // Quadratic, linear and continuous attributes each use one utility row, so
-                        // they get a single histogram with Level = -1 instead of one per level.
+                        case AttributeCodingMethod.Log:
+                        case AttributeCodingMethod.MustHave:
+                        // Quadratic, linear, log, must-have and continuous attributes each use one
+                        // utility row, so they get a single histogram with Level = -1 instead of one
+                        // per level.
                         case AttributeCodingMethod.Continuous:
                             {
                                 // Continuous
@@ -415,7 +427,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// Create a new histogram based on the given table, using per-attribute levels.
         /// </summary>
         /// <param name="rescalemethod">The rescaling method.</param>
-        private Dictionary<string, SegmentHistogramSet> CreateAligned(UtilityConversionType rescalemethod, Histogram.BinCreationMethod binmethod, double? binwidth = null, int? bincount = null)
+        private async Task<Dictionary<string, SegmentHistogramSet>> CreateAlignedAsync(UtilityConversionType rescalemethod, Histogram.BinCreationMethod binmethod, CancellationToken cancellationToken, double? binwidth = null, int? bincount = null)
         {
             Dictionary<string, SegmentHistogramSet> histograms = new Dictionary<string, SegmentHistogramSet>();
             foreach (string str in segmentlabels)
@@ -428,7 +440,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 for (int j = 0; j < utilities.RespondentCount; j++)
                 {
-                    UtilityRecord ur = utilities.GetRespondent(j);
+                    UtilityRecord ur = await utilities.GetUtilitiesAsync(ids[j], cancellationToken).ConfigureAwait(false);
                     double[] rescaled = UtilityConvert.Rescale(rescalemethod, model, none, ur.Utilities);
 
                     for (int k = 0; k < utilities.UtilityCount; k++)
@@ -446,6 +458,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                     switch (codingmethod)
                     {
+                        case AttributeCodingMethod.Categorical:
+                        case AttributeCodingMethod.Piecewise:
                         case AttributeCodingMethod.Dummy:
                         case AttributeCodingMethod.Effects:
                             // Discrete levels
@@ -512,6 +526,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                             break;
                         case AttributeCodingMethod.Quadratic:
                         case AttributeCodingMethod.Linear:
+                        case AttributeCodingMethod.Log:
+                        case AttributeCodingMethod.MustHave:
                         case AttributeCodingMethod.Continuous:
                             {
                                 // Create a single continuous range
