@@ -1,6 +1,5 @@
 using Prism.Commands;
 using Prism.Mvvm;
-using BRASATEC.Analysis.BoxPlots;
 using BRASATEC.Analysis.Conjoint;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
@@ -57,6 +56,25 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             DisplayImportances = true;
         }
 
+        public static ConjointUtilityReportViewModel Create(IConjointExerciseInfo exercise, IDemographicProvider demographics, string utilityrun, ISimulatorPermissions permissions)
+        {
+            var result = new ConjointUtilityReportViewModel()
+            {
+                Exercise = exercise,
+                _demographics = demographics,
+                _utilityrun = utilityrun,
+                PermissionsManager = permissions,
+                WindowTitle = $"Utility Summary Report ({utilityrun})",
+                SegmentationViewModel = SegmentMenuToolViewModel.Create(demographics),
+            };
+
+            // The report build starts without being awaited, so Create returns before the
+            // workbook or graphs exist.
+            result.GenerateUtilityReportFireAndForget();
+
+            return result;
+        }
+
         private string _utilityrun = string.Empty;
 
         private IDemographicProvider _demographics;
@@ -77,7 +95,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// The dictionary is keyed by segment, attribute label and level label. Empty strings stand
         /// for the None plot and the single plot of a linear-type attribute.
         /// </summary>
-        private MultikeyDictionary<string, BoxPlot> _boxplots = new MultikeyDictionary<string, BoxPlot>(3);
+        private MultikeyDictionary<string, BoxPlotInfo> _boxplots = new MultikeyDictionary<string, BoxPlotInfo>(3);
         private Dictionary<string, SegmentHistogramSet> _histogramsets = null;
         private readonly Dictionary<string, double[]> _segmentImportances = new Dictionary<string, double[]>();
 
@@ -433,7 +451,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             get;
             private set;
         }
-        public Dictionary<string, BoxPlot> BoxPlots
+        public Dictionary<string, BoxPlotInfo> BoxPlots
         {
             get;
             private set;
@@ -1255,7 +1273,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                     GraphTitle = title.ToString();
 
-                    var boxPlots = new Dictionary<string, BoxPlot>();
+                    var boxPlots = new Dictionary<string, BoxPlotInfo>();
                     // The None box plot is keyed with empty attribute and level parts.
                     if (attlabel == "None")
                     {
@@ -1425,7 +1443,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
             }
 
-            var aggregateProvider = await utilityProvider.GetUtilitiesAsync().ConfigureAwait(true);
+            var aggregateProvider = await utilityProvider.GetUtilitiesAsync(null).ConfigureAwait(true);
             var utilities = UtilityConvert.Rescale(_scalingmethod, model, none, aggregateProvider.Utilities);
             var importances = UtilityConvert.GetImportances(model, aggregateProvider.Utilities);
 
