@@ -42,6 +42,22 @@ namespace BRASATEC
         }
 
         /// <summary>
+        /// Gets the number of rows of a two-dimensional array (its first dimension).
+        /// </summary>
+        public static int RowCount<T>(this T[,] matrix)
+        {
+            return matrix.GetLength(0);
+        }
+
+        /// <summary>
+        /// Gets the number of columns of a two-dimensional array (its second dimension).
+        /// </summary>
+        public static int ColumnCount<T>(this T[,] matrix)
+        {
+            return matrix.GetLength(1);
+        }
+
+        /// <summary>
         /// Sets every element to the value.
         /// </summary>
         public static void Initialize<T>(this T[] array, T value)

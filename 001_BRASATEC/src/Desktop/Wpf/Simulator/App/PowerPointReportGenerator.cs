@@ -253,7 +253,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
                 else if (utiltype == UtilityType.Aggregate)
                 {
-                    var underling = await util.GetUtilitiesAsync().ConfigureAwait(false);
+                    var underling = await util.GetUtilitiesAsync(null).ConfigureAwait(false);
                     // Aggregate utilities have no segments. Utilities are rescaled with the selected
                     // scaling method and shown under a single "Total" column.
                     var values = UtilityConvert.Rescale(settingsvm.ScalingMethod, attribs, containsnonparam, underling.Utilities);
@@ -365,7 +365,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                     else if (utiltype == UtilityType.Aggregate)
                     {
-                        var underling = await util.GetUtilitiesAsync().ConfigureAwait(false);
+                        var underling = await util.GetUtilitiesAsync(null).ConfigureAwait(false);
                         var importances = UtilityConvert.GetImportances(attribs, underling.Utilities);
                         utilitiesmap["Total"] = importances.Select(x => x * 100).ToArray();
                     }
