@@ -11,7 +11,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Desktop.Wpf.BoxPlots.Views;
 using BRASATEC.Extensions.Core;
 using BRASATEC.Application;
 using BRASATEC.Analysis.Simulation;

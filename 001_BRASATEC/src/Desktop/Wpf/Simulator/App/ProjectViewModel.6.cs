@@ -14,7 +14,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
-using BRASATEC.Desktop.Wpf.BoxPlots.Abstractions;
 using BRASATEC.Desktop.Wpf.Extensions;
 using BRASATEC.Desktop.Wpf.Simulator.App;
 using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;

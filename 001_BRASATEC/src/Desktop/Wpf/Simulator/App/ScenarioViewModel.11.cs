@@ -5,7 +5,6 @@ using Prism.Mvvm;
 using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Desktop.Application.Telemetry;
-using BRASATEC.Desktop.Wpf.BoxPlots.ViewModels;
 using BRASATEC.Shared.ReportGrid.Abstractions;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
