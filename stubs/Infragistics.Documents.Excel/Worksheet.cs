@@ -170,6 +170,22 @@ namespace Infragistics.Documents.Excel
 
         /// <summary>The cell's format.</summary>
         public WorksheetCellFormat CellFormat { get; } = new WorksheetCellFormat();
+
+        /// <summary>The formula applied to the cell, without its "=", or null.</summary>
+        internal string FormulaText { get; private set; }
+
+        /// <summary>
+        /// Applies a formula ("=" followed by the expression, in the workbook culture's syntax) to
+        /// the cell; the cell's value becomes the formula's result when the workbook is opened.
+        /// </summary>
+        /// <exception cref="ArgumentException">The formula does not start with "=".</exception>
+        public void ApplyFormula(string value)
+        {
+            if (string.IsNullOrEmpty(value) || value[0] != '=')
+                throw new ArgumentException("A formula starts with '='.", nameof(value));
+            FormulaText = value.Substring(1);
+            Value = null;
+        }
     }
 
     /// <summary>

@@ -73,7 +73,10 @@ namespace Infragistics.Documents.Excel
                 foreach (var cell in row.Cells)
                 {
                     var xcell = new Cell { CellReference = Reference(cell.RowIndex, cell.ColumnIndex) };
-                    SetValue(xcell, cell.Value, worksheet.Workbook.Culture);
+                    if (cell.FormulaText != null)
+                        xcell.CellFormula = new CellFormula(ToFileSyntax(cell.FormulaText, worksheet.Workbook.Culture));
+                    else
+                        SetValue(xcell, cell.Value, worksheet.Workbook.Culture);
                     uint style = styles.IndexOf(cell.CellFormat, cell.Value is DateTime);
                     if (style != 0)
                         xcell.StyleIndex = style;
@@ -129,6 +132,32 @@ namespace Infragistics.Documents.Excel
                     xcell.InlineString = new InlineString(new Text(Convert.ToString(value, culture)) { Space = SpaceProcessingModeValues.Preserve });
                     return;
             }
+        }
+
+        /// <summary>
+        /// A formula as the file holds it: the culture's list separator becomes a comma, outside
+        /// quoted text.
+        /// </summary>
+        private static string ToFileSyntax(string formula, CultureInfo culture)
+        {
+            string separator = culture.TextInfo.ListSeparator;
+            var result = new System.Text.StringBuilder();
+            bool quoted = false;
+            for (int i = 0; i < formula.Length; i++)
+            {
+                if (formula[i] == '"')
+                    quoted = !quoted;
+                if (!quoted && string.CompareOrdinal(formula, i, separator, 0, separator.Length) == 0)
+                {
+                    result.Append(',');
+                    i += separator.Length - 1;
+                }
+                else
+                {
+                    result.Append(formula[i]);
+                }
+            }
+            return result.ToString();
         }
 
         internal static string Reference(int row, int column)

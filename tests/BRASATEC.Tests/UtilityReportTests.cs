@@ -1,18 +1,26 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BRASATEC.Analysis;
 using BRASATEC.Analysis.Simulation.Conjoint;
+using BRASATEC.Analysis.Simulation.Conjoint.ExcelSimulator;
 using BRASATEC.Analysis.Utilities.Abstractions;
 using BRASATEC.Data.Conjoint;
+using BRASATEC.Data.Demographics.Abstractions;
+using BRASATEC.Desktop.Wpf.ReportGrid.Infragistics;
+using BRASATEC.Shared.Serialization.Binary;
+using DocumentFormat.OpenXml.Packaging;
 using Xunit;
+using X = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace BRASATEC.Tests
 {
     /// <summary>
-    /// The utility report's figures over a utility run of four respondents, on a model with a
-    /// three-level and a two-level attribute.
+    /// The utility report's figures and the Excel simulator over a utility run of four
+    /// respondents, on a model with a three-level and a two-level attribute.
     /// </summary>
     public class UtilityReportTests
     {
@@ -50,6 +58,59 @@ namespace BRASATEC.Tests
 
             public void Dispose()
             {
+            }
+        }
+
+        /// <summary>
+        /// A project of one exercise whose one utility run is the given run.
+        /// </summary>
+        private class Project : IConjointProject, IUtilityRunManager
+        {
+            private readonly IConjointUtilityProvider run;
+
+            public Project(IConjointUtilityProvider run)
+            {
+                this.run = run;
+            }
+
+            public string ProjectLabel { get; set; }
+
+            public IDemographicProvider DemographicProvider => null;
+
+            public IList<string> ExerciseLabels => new[] { "Exercise" };
+
+            public string SelectedExerciseLabel { get; set; }
+
+            public IDictionary<string, string> AdditionalSettings => null;
+
+            public ISerializeBinaryInfo ResultsProvider => null;
+
+            public Task<IConjointExerciseInfo> GetExercise(string label, CancellationToken cancellationToken)
+            {
+                var exercise = ConjointExerciseInfo.Create(label, AttributeTable.Create(new[] { 3, 2 }), false);
+                exercise.UtilityManager = this;
+                return Task.FromResult<IConjointExerciseInfo>(exercise);
+            }
+
+            public int RunCount => 1;
+
+            public IEnumerable<string> RunLabels => new[] { "Run" };
+
+            public string SelectedUtilityRun { get; set; }
+
+            public Task AddRunAsync(string label, IConjointUtilityProvider provider, CancellationToken cancellationToken = default)
+            {
+                throw new System.NotSupportedException();
+            }
+
+            public Task RemoveRunAsync(string label, CancellationToken cancellationToken = default)
+            {
+                throw new System.NotSupportedException();
+            }
+
+            public Task<IConjointUtilityProvider> GetRunAsync(string label, CancellationToken cancellationToken = default)
+            {
+                return Task.FromResult(run);
             }
         }
 
@@ -100,6 +161,37 @@ namespace BRASATEC.Tests
             // and 2.25 of the sorted values.
             var plot = plots["Total@INTERNAL", "Attribute 1", "Level 1"];
             Assert.Equal(new[] { 0, 0.75, 1.5, 2.5, 4 }, new[] { plot.Minimum, plot.LowerQuartile, plot.Median, plot.UpperQuartile, plot.Maximum });
+        }
+
+        [Fact]
+        public async Task ExcelSimulator_WritesTheRespondentsUtilities_AndTheShareFormulas()
+        {
+            var report = new ReportGridWorkbook(CultureInfo.InvariantCulture);
+            await ExcelSimulatorWriter.CreateBlankAsync(report, new Project(CreateRun()), "Exercise", "Run", SimulationMethod.ShareOfPreference, 2,
+                new List<string>(), null, true, CultureInfo.InvariantCulture);
+
+            var stream = new MemoryStream();
+            report.Workbook.Save(stream);
+            stream.Position = 0;
+            using (var document = SpreadsheetDocument.Open(stream, false))
+            {
+                var workbookPart = document.WorkbookPart;
+                var sheets = workbookPart.Workbook.Sheets.Elements<X.Sheet>().ToList();
+                Assert.Equal(new[] { "Front Page", "Respondent Data", "FiltersWeights", "Product Coding", "Share Calculation" }, sheets.Select(s => s.Name.Value));
+                X.Cell Cell(string sheet, string reference) => ((WorksheetPart)workbookPart.GetPartById(sheets.Single(s => s.Name == sheet).Id))
+                    .Worksheet.Descendants<X.Cell>().Single(c => c.CellReference == reference);
+
+                // The first respondent's ID and five utilities.
+                Assert.Equal("1", Cell("Respondent Data", "A2").InlineString.InnerText);
+                Assert.Equal(new[] { "0", "2", "4", "0", "-2" }, new[] { "B2", "C2", "D2", "E2", "F2" }.Select(r => Cell("Respondent Data", r).CellValue.Text));
+                // Product Coding: nine rows of counts, attributes and levels, two blank rows, the
+                // two product rows and two blank rows put product 1's coding on row 16. The
+                // exponent is on row 9 of the front page.
+                Assert.Equal("SUMPRODUCT('Respondent Data'!B2:F2,'Product Coding'!A16:E16)*'Front Page'!B9", Cell("Share Calculation", "B2").CellFormula.Text);
+                // Share of preference: ID, two utilities, then three blocks of two after a blank
+                // each put the shares in column K; the front page shows the included weighted mean.
+                Assert.Equal("SUMPRODUCT('Share Calculation'!K2:K5,FiltersWeights!D2:D5)/SUM(FiltersWeights!D2:D5)", Cell("Front Page", "B5").CellFormula.Text);
+            }
         }
     }
 }

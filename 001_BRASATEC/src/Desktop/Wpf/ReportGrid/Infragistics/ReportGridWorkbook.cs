@@ -12,9 +12,10 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
     /// <summary>
     /// A report grid written into an Excel workbook: each tab is a worksheet, each Write fills
     /// and formats the current cell. Numbers get an Excel number format with the grid's
-    /// precision (see UpdateWorkbookPrecision to change it afterwards).
+    /// precision (see UpdateWorkbookPrecision to change it afterwards). Formulas are written in
+    /// the workbook's culture.
     /// </summary>
-    public class ReportGridWorkbook : IReportGrid
+    public class ReportGridWorkbook : ISimulatorReportGrid
     {
         private int _row;
         private int _col;
@@ -235,6 +236,30 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
             }
 
             _col++;
+        }
+
+        public void WriteFormula(string formula, ReportGridContentType contentType = ReportGridContentType.Default)
+        {
+            var cell = CurrentSheet.Rows[_row].Cells[_col];
+            cell.ApplyFormula(formula);
+            cell.CellFormat.FormatString = contentType == ReportGridContentType.Percent
+                ? GetPercentageFormatString(Precision, _locale)
+                : GetNumericFormatString(Precision, _locale);
+            _col++;
+        }
+
+        public void SetCurrentSheet(string title)
+        {
+            FlushSheet();
+            CurrentSheet = Workbook.Worksheets.First(s => s.Name == title);
+            _row = 0;
+            _col = 0;
+        }
+
+        public void SetPosition(int row, int column)
+        {
+            _row = row;
+            _col = column;
         }
 
         private static void SetBorders(WorksheetCellFormat format, CellBorderLineStyle style, Color color)

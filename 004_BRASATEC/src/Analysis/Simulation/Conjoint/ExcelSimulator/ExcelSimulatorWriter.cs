@@ -1,47 +1,46 @@
-using Infragistics.Documents.Excel;
-using BRASATEC.Analysis;
-using BRASATEC.Analysis.Simulation;
-using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Application;
-using BRASATEC.Data;
+using BRASATEC.Analysis.Utilities.Abstractions;
+using BRASATEC.Analysis.Weighting;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Windows.Application;
+using BRASATEC.Shared.ReportGrid.Abstractions;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
 using System.Linq;
-using System.Windows.Media;
+using System.Threading;
+using System.Threading.Tasks;
 using static BRASATEC.Analysis.EffectsCodingHelpers;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Analysis.Simulation.Conjoint.ExcelSimulator
 {
-    class ExcelSimulator
+    /// <summary>
+    /// Writes the spreadsheet product simulator of a utility run: a front page where products are
+    /// entered, the respondents' utilities, filters and weights, the coding of the products, and
+    /// the share calculation in worksheet formulas.
+    /// </summary>
+    public static class ExcelSimulatorWriter
     {
         /// <summary>
         /// Creates the spreadsheet product simulator.
         /// </summary>
-        /// <param name="filename">The file to save.</param>
+        /// <param name="report">The report grid the simulator's sheets are written to.</param>
         /// <param name="project">The Conjoint project</param>
         /// <param name="exercise">The Conjoint exercise to create the spreadsheet for.</param>
-        /// <param name="utilityrun">The utility run to use for creating the simulator. Must be of Additive type.</param>
+        /// <param name="utilityrun">The utility run to use for creating the simulator. Must hold individual utilities.</param>
         /// <param name="method">The simulation method to use.</param>
         /// <param name="maxproducts">The maximum number of products the simulator will support.</param>
         /// <param name="segmentvariables">The list of segmentation variables, or null to omit segmentation capabilities.</param>
         /// <param name="weightingvariable">The weighting variable to use to weight respondents, or null to use no weights.</param>
-        /// <param name="ui">The <see cref="IUserInteraction"/> instance to use for reporting errors.</param>
-        internal static void CreateBlank(string filename, IConjointProject project, string exercise, string utilityrun, SimulationMethod method, int maxproducts,
-            List<string> segmentvariables, string weightingvariable, bool includeexponent, IUserInteraction ui)
+        /// <param name="locale">The culture of the weights, the segment values and the formulas' list separator.</param>
+        public static async Task CreateBlankAsync(ISimulatorReportGrid report, IConjointProject project, string exercise, string utilityrun, SimulationMethod method, int maxproducts,
+            List<string> segmentvariables, string weightingvariable, bool includeexponent, CultureInfo locale)
         {
-            IUtilityDataProvider utilities = null;
-            try
+            // get attribute and utility info
+            var exerciseinfo = await project.GetExercise(exercise, CancellationToken.None).ConfigureAwait(false);
+            // Disposed here so the utility run is released on success and on failure.
+            using (var utilities = await exerciseinfo.UtilityManager.GetRunAsync(utilityrun).ConfigureAwait(false))
             {
-                // get attribute and utility info
-                var exerciseinfo = project.GetExercise(exercise);
-                utilities = exerciseinfo.UtilityManager.GetRun(utilityrun);
-
-                // simulate...
-                Workbook spreadsheet = null;
-                if (utilities.UtilityType == UtilityType.Additive)
+                if (utilities.UtilityType == UtilityType.Individual)
                 {
                     double? exponent = null;
                     // The blank simulator starts with an exponent of 1 when one is requested.
@@ -56,74 +55,46 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                             validatts.Add(i);
                     }
 
-                    // The cast assumes an additive run implements IIndividualUtilities; a failed
-                    // cast is reported through the catch.
-                    spreadsheet = Create(project, exerciseinfo, (IIndividualUtilities)utilities, method, maxproducts, null,
-                        segmentvariables, weightingvariable, exponent, validatts.ToArray());
+                    await CreateAsync(report, project, exerciseinfo, utilities, method, maxproducts, null,
+                        segmentvariables, weightingvariable, exponent, validatts.ToArray(), locale).ConfigureAwait(false);
                 }
                 else
                     throw new Exception("This export can't handle this type of utilities");
-
-                // save
-                spreadsheet.Save(filename);
-
-                // check to see if we should open
-                var result = ui.Request("The file saved successfully.  Would you like to open it?", "Simulator creation successful", UserInteractionOptions.OkayCancel,
-                    UserInteractionImage.Information);
-                if (result == UserInteractionResult.Okay)
-                    Process.Start(filename);
-            }
-            catch (Exception ex)
-            {
-                // Every failure, including the unsupported-type exception and save errors, ends up
-                // in one error dialog.
-                ui.Request("An error occurred while creating the simulator: " + ex.Message, "Simulator creation failed",
-                    UserInteractionOptions.Okay, UserInteractionImage.Error);
-            }
-            finally
-            {
-                // Disposed here so the utility run is released on success and on failure.
-                if (utilities != null && utilities is IDisposable)
-                    ((IDisposable)utilities).Dispose();
             }
         }
 
         /// <summary>
         /// Creates the spreadsheet product simulator from a scenario.
         /// </summary>
-        /// <param name="filename">The file to save.</param>
+        /// <param name="report">The report grid the simulator's sheets are written to.</param>
         /// <param name="project">The Conjoint project</param>
         /// <param name="exercise">The Conjoint exercise to create the spreadsheet for.</param>
-        /// <param name="utilityrun">The utility run to use for creating the simulator. Must be of Additive type.</param>
+        /// <param name="utilityrun">The utility run to use for creating the simulator. Must hold individual utilities.</param>
         /// <param name="scenario">The scenario.</param>
         /// <param name="segmentvariables">The list of segmentation variables, or null to omit segmentation capabilities.</param>
         /// <param name="weightingvariable">The weighting variable to use to weight respondents, or null to use no weights.</param>
-        /// <param name="ui">The <see cref="IUserInteraction"/> instance to use for reporting errors.</param>
-        internal static void CreateFromScenario(string filename, IConjointProject project, string exercise, string utilityrun, ConjointScenario scenario,
-            List<string> segmentvariables, string weightingvariable, IUserInteraction ui)
+        /// <param name="locale">The culture of the option values, the weights, the segment values and the formulas' list separator.</param>
+        public static async Task CreateFromScenarioAsync(ISimulatorReportGrid report, IConjointProject project, string exercise, string utilityrun, IConjointScenario scenario,
+            List<string> segmentvariables, string weightingvariable, CultureInfo locale)
         {
-            IUtilityDataProvider utilities = null;
-            try
+            // get attribute and utility info
+            var exerciseinfo = await project.GetExercise(exercise, CancellationToken.None).ConfigureAwait(false);
+            using (var utilities = await exerciseinfo.UtilityManager.GetRunAsync(utilityrun).ConfigureAwait(false))
             {
-                // get attribute and utility info
-                var exerciseinfo = project.GetExercise(exercise);
-                utilities = exerciseinfo.UtilityManager.GetRun(utilityrun);
-
-                // simulate...
-                Workbook spreadsheet = null;
-                if (utilities.UtilityType == UtilityType.Additive)
+                if (utilities.UtilityType == UtilityType.Individual)
                 {
                     // Range-valued options use their default value, since each cell holds a single
                     // number.
-                    double[][] optionvalues = scenario.Options.Select(s => s.ToOptionValues(exerciseinfo, GlobalApplicationProperties.AppSettings.CurrentCulture, true).Select(v =>
+                    double[][] optionvalues = scenario.Options.Select(s => s.ToOptionValues(exerciseinfo, locale, true).Select(v =>
                     {
                         return v.IsRange ? v.Default.Value : v.Value.Value;
                     }).AsArray()).AsArray();
 
                     double? exponent = new double?();
-                    // Only RFC and Logit use an exponent; other methods leave it null.
+                    // Only RFC and share of preference (logit) use an exponent; other methods leave
+                    // it null.
                     if (scenario.Settings.SimulationMethod == SimulationMethod.RandomizedFirstChoice ||
-                        scenario.Settings.SimulationMethod == SimulationMethod.Logit)
+                        scenario.Settings.SimulationMethod == SimulationMethod.ShareOfPreference)
                         exponent = scenario.Settings.Exponent;
 
                     var validatts = new List<int>();
@@ -143,45 +114,22 @@ namespace BRASATEC.Windows.Simulation.Conjoint
 
                     // The scenario's option count becomes the product count, so optionvalues has
                     // one row per product.
-                    spreadsheet = Create(project, exerciseinfo, (IIndividualUtilities)utilities,
+                    await CreateAsync(report, project, exerciseinfo, utilities,
                         scenario.Settings.SimulationMethod, scenario.Options.Count(), optionvalues,
-                        segmentvariables, weightingvariable, exponent, validatts.ToArray());
+                        segmentvariables, weightingvariable, exponent, validatts.ToArray(), locale).ConfigureAwait(false);
                 }
                 else
                     throw new Exception("This export can't handle this type of utilities");
-
-                // save
-                spreadsheet.Save(filename);
-
-                // check to see if we should open
-                var result = ui.Request("The file saved successfully.  Would you like to open it?", "Simulator creation successful", UserInteractionOptions.OkayCancel,
-                    UserInteractionImage.Information);
-                if (result == UserInteractionResult.Okay)
-                    Process.Start(filename);
-            }
-            catch (Exception ex)
-            {
-                ui.Request("An error occurred while creating the simulator: " + ex.Message, "Simulator creation failed",
-                    UserInteractionOptions.Okay, UserInteractionImage.Error);
-            }
-            finally
-            {
-                if (utilities != null && utilities is IDisposable)
-                    ((IDisposable)utilities).Dispose();
             }
         }
 
-        private static Workbook Create(IConjointProject project, IConjointExerciseInfo exercise, IIndividualUtilities utilities, SimulationMethod method,
+        private static async Task CreateAsync(ISimulatorReportGrid gridwriter, IConjointProject project, IConjointExerciseInfo exercise, IConjointUtilityProvider utilities, SimulationMethod method,
             int maxproducts, double[][] optionvalues,
-            List<string> segmentvariables, string weightingvariable, double? exponent, int[] attswithcorrelatederror)
+            List<string> segmentvariables, string weightingvariable, double? exponent, int[] attswithcorrelatederror, CultureInfo locale)
         {
-            // Macro-enabled format because the RFC formulas call non-built-in functions.
-            InfragisticsReportGridData report = InfragisticsReportGridData.CreateNew(GlobalApplicationProperties.AppSettings.CurrentCulture, WorkbookFormat.Excel2007MacroEnabled);
-
-            var gridwriter = (ISimulatorReportGrid)report;
-            // All formulas are assembled with the current culture's list separator, so they assume
-            // that culture's formula syntax.
-            var sep = GlobalApplicationProperties.AppSettings.CurrentCulture.TextInfo.ListSeparator;
+            // All formulas are assembled with the locale's list separator, so they assume that
+            // culture's formula syntax.
+            var sep = locale.TextInfo.ListSeparator;
             // Wraps a coding formula so non-numeric (N/A) input yields 0. The culture's list
             // separator is used between arguments, as in every formula built here.
             Func<string, string, string> IfIsNumber = (string value, string formula) =>
@@ -193,47 +141,47 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             IRespondentWeightingProvider weighting = null;
             var hasweights = !string.IsNullOrEmpty(weightingvariable);
             if (hasweights)
-                weighting = RespondentWeightingProvider.Create(demo, weightingvariable, GlobalApplicationProperties.AppSettings.CurrentCulture);
+                weighting = RespondentWeightingProvider.Create(demo, weightingvariable, locale);
             var hassegmentation = segmentvariables != null && segmentvariables.Count > 0;
 
             // The merged model drives every layout count (attributes, levels, interactions).
             // Utility rows must match it.
-            IAttributeModel model = exercise.AttributeInfo.MergeModels(utilities.GetAttributeModel());
+            IAttributeModel model = exercise.AttributeInfo.MergeModels(utilities.Model);
 
             gridwriter.AddTab("Front Page");
-            gridwriter.Write();
+            gridwriter.NextColumn();
             // write product headers
             for (int i = 0; i < maxproducts; i++)
-                gridwriter.Write("Product " + (i + 1), style: ReportGridCellStyles.Input);
+                gridwriter.Write("Product " + (i + 1));
             if (utilities.ContainsNoneParameter)
-                gridwriter.Write("None", style: ReportGridCellStyles.TextInput);
+                gridwriter.Write("None");
             gridwriter.LineFeed();
             // write product include flags
-            gridwriter.Write("Include (0/1)?", style: ReportGridCellStyles.Input);
+            gridwriter.Write("Include (0/1)?");
             for (int i = 0; i < maxproducts; i++)
-                gridwriter.Write(1, style: ReportGridCellStyles.TextInput);
+                gridwriter.Write(1);
             if (utilities.ContainsNoneParameter)
-                gridwriter.Write(1, style: ReportGridCellStyles.TextInput);
+                gridwriter.Write(1);
             gridwriter.LineFeed();
             // write products
             for (int i = 0; i < model.AttributeCount; i++)
             {
-                gridwriter.Write(model.GetAttributeLabel(i), style: ReportGridCellStyles.Input);
+                gridwriter.Write(model.GetAttributeLabel(i));
 
                 for (int prod = 0; prod < maxproducts; prod++)
                 {
                     if (optionvalues != null)
-                        gridwriter.Write(optionvalues[prod][i], style: ReportGridCellStyles.Input);
+                        gridwriter.Write(optionvalues[prod][i]);
                     else
-                        gridwriter.Write(model.GetAttributeLevelValue(i, 0, false), style: ReportGridCellStyles.Input);
+                        gridwriter.Write(model.GetAttributeLevelValue(i, 0, false));
                 }
                 gridwriter.LineFeed();
             }
             // enter method
-            gridwriter.Write(SimulationMethodFactory.ToReportTitle(method, true), style: ReportGridCellStyles.Input);
+            gridwriter.Write(method.ToReportTitle(true));
             gridwriter.LineFeed();
             // enter standard error label
-            gridwriter.Write("Standard Error", style: ReportGridCellStyles.Input);
+            gridwriter.Write("Standard Error");
 
             // The block rows are recorded so formulas elsewhere can refer to them. A value of -1
             // means the block is absent.
@@ -243,12 +191,12 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 // The segment, weight and exponent blocks sit three rows below "Standard Error",
                 // or two rows below a previous block.
                 gridwriter.LineFeed(3);
-                segrow = gridwriter.GetRow();
-                gridwriter.Write("Segmentation Variable (enter # or 0='none'):", style: ReportGridCellStyles.Input);
-                gridwriter.Write(0, style: ReportGridCellStyles.TextInput);
+                segrow = gridwriter.Row;
+                gridwriter.Write("Segmentation Variable (enter # or 0='none'):");
+                gridwriter.Write(0);
                 gridwriter.LineFeed();
-                gridwriter.Write("Segment to Include (enter #):", style: ReportGridCellStyles.Input);
-                gridwriter.Write(0, style: ReportGridCellStyles.TextInput);
+                gridwriter.Write("Segment to Include (enter #):");
+                gridwriter.Write(0);
                 gridwriter.LineFeed();
             }
 
@@ -256,55 +204,57 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             if (hasweights)
             {
                 if (segrow == -1) gridwriter.LineFeed(3);
-                wtrow = gridwriter.GetRow();
-                gridwriter.Write("Use Weights (0/1)?", style: ReportGridCellStyles.Input);
-                gridwriter.Write(1, style: ReportGridCellStyles.TextInput);
+                wtrow = gridwriter.Row;
+                gridwriter.Write("Use Weights (0/1)?");
+                gridwriter.Write(1);
             }
 
             var exprow = -1;
-            // The exponent row exists only for RFC and Logit. Other methods ignore the exponent.
-            if (exponent.HasValue && (method == SimulationMethod.RandomizedFirstChoice || method == SimulationMethod.Logit))
+            // The exponent row exists only for RFC and share of preference. Other methods ignore
+            // the exponent.
+            if (exponent.HasValue && (method == SimulationMethod.RandomizedFirstChoice || method == SimulationMethod.ShareOfPreference))
             {
                 if (segrow == -1 && wtrow == -1) gridwriter.LineFeed(3);
                 else gridwriter.LineFeed(2);
-                exprow = gridwriter.GetRow();
-                gridwriter.Write("Exponent", style: ReportGridCellStyles.Input);
-                gridwriter.Write(exponent.Value, style: ReportGridCellStyles.TextInput);
+                exprow = gridwriter.Row;
+                gridwriter.Write("Exponent");
+                gridwriter.Write(exponent.Value);
             }
 
             gridwriter.LineFeed(2);
-            gridwriter.Write("To mark an attribute as not applicable (N/A), use a blank or text value.", style: ReportGridCellStyles.TextInput,
-                color: Colors.Red);
+            gridwriter.Write("To mark an attribute as not applicable (N/A), use a blank or text value.",
+                foreColor: Color.Red);
 
             // Write respondent utilities
             gridwriter.AddTab("Respondent Data");
 
             // numcoefs is the coefficient count per respondent, including None when present.
             // Coding rows and SUMPRODUCT ranges assume this width.
-            var expandedlabels = GetExpandedVariableLabels(model, utilities.ContainsNoneParameter, false);
+            var expandedlabels = GetExpandedVariableLabels(model, utilities.ContainsNoneParameter);
             var numcoefs = expandedlabels.Count();
-            gridwriter.Write("ID", style: ReportGridCellStyles.TextInput);
+            gridwriter.Write("ID");
             if (hasweights)
-                gridwriter.Write(weightingvariable, style: ReportGridCellStyles.TextInput);
+                gridwriter.Write(weightingvariable);
             if (hassegmentation)
             {
                 foreach (var segvar in segmentvariables)
-                    gridwriter.Write(segvar, style: ReportGridCellStyles.TextInput);
+                    gridwriter.Write(segvar);
             }
             foreach (var label in expandedlabels)
-                gridwriter.Write(label, style: ReportGridCellStyles.TextInput);
+                gridwriter.Write(label);
             gridwriter.LineFeed();
+            var ids = (await utilities.GetRespondentIdsAsync().ConfigureAwait(false)).ToArray();
             for (int respindex = 0; respindex < utilities.RespondentCount; respindex++)
             {
-                var util = utilities.GetRespondent(respindex);
-                gridwriter.Write(util.ID, style: ReportGridCellStyles.TextInput);
+                var util = await utilities.GetUtilitiesAsync(ids[respindex]).ConfigureAwait(false);
+                gridwriter.Write(util.ID);
                 if (hasweights)
                 {
                     // Starts at 1.0 and is passed by ref, so a respondent the provider does not
                     // set keeps weight 1.
                     double wt = 1.0;
                     weighting.GetWeight(util.ID, ref wt);
-                    gridwriter.Write(wt, style: ReportGridCellStyles.TextInput);
+                    gridwriter.Write(wt);
                 }
 
                 if (hassegmentation)
@@ -317,10 +267,10 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                             var value = respdemov[segvar];
                             // Numeric segment values are written as numbers so they compare equal
                             // to the number typed on the Front Page.
-                            if (value.IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture))
-                                gridwriter.Write(Convert.ToDouble(value,GlobalApplicationProperties.AppSettings.CurrentCulture), style: ReportGridCellStyles.TextInput);
+                            if (value.IsNumber(locale))
+                                gridwriter.Write(Convert.ToDouble(value,locale));
                             else
-                                gridwriter.Write(value, style: ReportGridCellStyles.TextInput);
+                                gridwriter.Write(value);
                         }
                     }
                     else
@@ -329,7 +279,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                         // coefficient columns aligned.
                         foreach (var segvar in segmentvariables)
                         {
-                            gridwriter.Write();
+                            gridwriter.NextColumn();
                         }
                     }
                 }
@@ -337,25 +287,25 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 // Utilities are written in model order and must line up with the expanded labels
                 // and the coding columns.
                 foreach (var d in util.Utilities)
-                    gridwriter.Write(d, style: ReportGridCellStyles.TextInput);
+                    gridwriter.Write(d);
                 gridwriter.LineFeed();
             }
 
             // Write filters
             gridwriter.AddTab("FiltersWeights");
-            gridwriter.Write("ID", style: ReportGridCellStyles.TextInput);
-            gridwriter.Write("Weight", style: ReportGridCellStyles.TextInput);
-            gridwriter.Write("Include", style: ReportGridCellStyles.TextInput);
-            gridwriter.Write("Wt*Include", style: ReportGridCellStyles.TextInput);
+            gridwriter.Write("ID");
+            gridwriter.Write("Weight");
+            gridwriter.Write("Include");
+            gridwriter.Write("Wt*Include");
             gridwriter.LineFeed();
             for (int respindex = 0; respindex < utilities.RespondentCount; respindex++)
             {
-                gridwriter.Write("=" + ToCellRef("Respondent Data", respindex + 1, 0), style: ReportGridCellStyles.TextInput, isformula: true);
+                gridwriter.WriteFormula("=" + ToCellRef("Respondent Data", respindex + 1, 0));
                 // The weight column is used only while "Use Weights" on the Front Page is 1;
                 // otherwise every respondent counts as 1.
                 if (hasweights)
-                    gridwriter.Write("=IF(" + ToCellRef("Front Page", wtrow, 1, true, true) + "=1" + sep + ToCellRef("Respondent Data", respindex + 1, 1) + sep + "1)", style: ReportGridCellStyles.TextInput, isformula: true);
-                else gridwriter.Write(1, style: ReportGridCellStyles.TextInput);
+                    gridwriter.WriteFormula("=IF(" + ToCellRef("Front Page", wtrow, 1, true, true) + "=1" + sep + ToCellRef("Respondent Data", respindex + 1, 1) + sep + "1)");
+                else gridwriter.Write(1);
                 if (hassegmentation)
                 {
                     var segvarref = ToCellRef("Front Page", segrow, 1);
@@ -373,15 +323,15 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     // A respondent is included when no segment variable is chosen (0), when no
                     // segment value is chosen (0), or when the value matches. Example: a segment
                     // variable of 1 and a segment value of 0 still include everyone.
-                    gridwriter.Write("=IF(OR(" + segvarref + "=0" + sep + segvalueref + "=0" + sep + respsegref + "=" + segvalueref + ")" + sep + "1" + sep + "0)", style: ReportGridCellStyles.TextInput, isformula: true);
+                    gridwriter.WriteFormula("=IF(OR(" + segvarref + "=0" + sep + segvalueref + "=0" + sep + respsegref + "=" + segvalueref + ")" + sep + "1" + sep + "0)");
                 }
                 else
                 {
-                    gridwriter.Write(1, style: ReportGridCellStyles.TextInput);
+                    gridwriter.Write(1);
                 }
                 // Wt*Include multiplies the Weight and Include columns of the same row. This is
                 // the column the Front Page aggregates use.
-                gridwriter.Write("=" + ToCellRef(respindex + 1, 1) + "*" + ToCellRef(respindex + 1, 2), style: ReportGridCellStyles.TextInput, isformula: true);
+                gridwriter.WriteFormula("=" + ToCellRef(respindex + 1, 1) + "*" + ToCellRef(respindex + 1, 2));
                 gridwriter.LineFeed();
             }
 
@@ -391,52 +341,54 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             // coding method, multipunch, price/no-correlated-error flag, label), level rows,
             // interaction count, then interaction pairs. The product rows and coding rows below
             // are located by row counting from here.
-            gridwriter.Write(model.AttributeCount, style: ReportGridCellStyles.TextInput);
+            gridwriter.Write(model.AttributeCount);
             gridwriter.LineFeed();
             for (int att = 0; att < model.AttributeCount; att++)
             {
-                gridwriter.Write(att + 1, style: ReportGridCellStyles.TextInput);
-                gridwriter.Write(model.GetAttributeLevelCount(att), style: ReportGridCellStyles.TextInput);
-                gridwriter.Write(model.GetAttributeCodingMethod(att), style: ReportGridCellStyles.TextInput);
-                gridwriter.Write(model.GetAttributeVariableType(att) == VariableDataType.Multipunch, style: ReportGridCellStyles.TextInput);
+                gridwriter.Write(att + 1);
+                gridwriter.Write(model.GetAttributeLevelCount(att));
+                gridwriter.Write(model.GetAttributeCodingMethod(att));
+                // The engine's attributes have no multipunch variable type, so no attribute is
+                // multipunch.
+                gridwriter.Write(false);
                 var isprice = model.GetAttributeIsPrice(att);
                 // In RFC, the price flag column is also set for any attribute not listed as using
                 // correlated error. The sheet is passed to RFC, so this column carries that
                 // selection as well.
                 if (method == SimulationMethod.RandomizedFirstChoice && !attswithcorrelatederror.Contains(att))
                     isprice = true;
-                gridwriter.Write(isprice, style: ReportGridCellStyles.TextInput);
-                gridwriter.Write(model.GetAttributeLabel(att), style: ReportGridCellStyles.TextInput);
+                gridwriter.Write(isprice);
+                gridwriter.Write(model.GetAttributeLabel(att));
                 gridwriter.LineFeed();
             }
             for (int att = 0; att < model.AttributeCount; att++)
             {
                 for (int level = 0; level < model.GetAttributeLevelCount(att); level++)
                 {
-                    gridwriter.Write(att + 1, style: ReportGridCellStyles.TextInput);
-                    gridwriter.Write(level + 1, style: ReportGridCellStyles.TextInput);
-                    gridwriter.Write(model.GetAttributeLevelLabel(att, level), style: ReportGridCellStyles.TextInput);
-                    gridwriter.Write(model.GetAttributeLevelValue(att, level, false), style: ReportGridCellStyles.TextInput);
+                    gridwriter.Write(att + 1);
+                    gridwriter.Write(level + 1);
+                    gridwriter.Write(model.GetAttributeLevelLabel(att, level));
+                    gridwriter.Write(model.GetAttributeLevelValue(att, level, false));
                     gridwriter.LineFeed();
                 }
             }
-            gridwriter.Write(model.InteractionCount, style: ReportGridCellStyles.TextInput);
+            gridwriter.Write(model.InteractionCount);
             gridwriter.LineFeed();
             for (int i = 0; i < model.InteractionCount; i++)
             {
                 int att1 = 0, att2 = 0;
                 model.GetInteraction(i, ref att1, ref att2);
-                gridwriter.Write(att1, style: ReportGridCellStyles.TextInput);
-                gridwriter.Write(att2, style: ReportGridCellStyles.TextInput);
+                gridwriter.Write(att1);
+                gridwriter.Write(att2);
                 gridwriter.LineFeed();
             }
             // Range passed to RFC covering all coding metadata, columns A to F.
             var prodcodingstart = ToCellRef("Product Coding", 0, 0);
-            var prodcodingend = ToCellRef(gridwriter.GetRow() - 1, 5);
+            var prodcodingend = ToCellRef(gridwriter.Row - 1, 5);
 
             // write products
             gridwriter.LineFeed(2);
-            int prodstart = gridwriter.GetRow();
+            int prodstart = gridwriter.Row;
             for (int prodindex = 0; prodindex < maxproducts; prodindex++)
             {
                 for (int att = 0; att < model.AttributeCount; att++)
@@ -444,13 +396,13 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     // Mirrors the Front Page entry for this product and attribute. Front Page
                     // attribute rows start at row 2 and products start at column B. Non-numbers
                     // become "N/A".
-                    gridwriter.Write("=IF(NOT(ISNUMBER(" + ToCellRef("Front Page", att + 2, prodindex + 1) + "))" + sep + "\"N/A\"" + sep + ToCellRef("Front Page", att + 2, prodindex + 1) + ")", style: ReportGridCellStyles.TextInput, isformula: true);
+                    gridwriter.WriteFormula("=IF(NOT(ISNUMBER(" + ToCellRef("Front Page", att + 2, prodindex + 1) + "))" + sep + "\"N/A\"" + sep + ToCellRef("Front Page", att + 2, prodindex + 1) + ")");
                 }
                 gridwriter.LineFeed();
             }
             // write product coordinates
             gridwriter.LineFeed(2);
-            int prodend = gridwriter.GetRow();
+            int prodend = gridwriter.Row;
             for (int prodindex = 0; prodindex < maxproducts; prodindex++)
             {
                 // Records where each attribute's coding columns start, so interaction terms can
@@ -459,11 +411,11 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 // Coordinate row k sits at prodend+k. Since prodend = prodstart + maxproducts + 2,
                 // this points back to product row prodstart+k, which is that product's attribute
                 // values.
-                int prodrow = gridwriter.GetRow() - maxproducts - 2;
+                int prodrow = gridwriter.Row - maxproducts - 2;
                 int col = 0;
                 for (int att = 0; att < model.AttributeCount; att++)
                 {
-                    attstartcols[att] = gridwriter.GetColumn();
+                    attstartcols[att] = gridwriter.Column;
                     int levels = model.GetAttributeLevelCount(att);
                     // Direction comes from comparing the first and last level values only.
                     bool isascending = model.GetAttributeLevelValue(att, 0, false) < model.GetAttributeLevelValue(att, levels - 1, false);
@@ -479,7 +431,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     for (int i = 0; i < levels; i++)
                         lowhighcellrefs[i] = ToCellRef(startrow + i, 3, true, true);
                     var codingmethod = model.GetAttributeCodingMethod(att);
-                    if (codingmethod == AttributeCodingMethod.Linear)
+                    if (codingmethod == AttributeCodingMethod.Categorical || codingmethod == AttributeCodingMethod.Piecewise)
                     {
                         if (isascending)
                         {
@@ -494,7 +446,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                                              lowhighcellrefs[0] + ")" + sep + "0))";
                             // Blank or text input marks an attribute as N/A and codes it to 0, so
                             // it adds nothing to the utility.
-                            gridwriter.Write("=" + IfIsNumber(attcellref, formula), style: ReportGridCellStyles.TextInput, isformula: true);
+                            gridwriter.WriteFormula("=" + IfIsNumber(attcellref, formula));
                         }
                         else
                         {
@@ -502,40 +454,40 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                                 "IF(" + attcellref + "=" + lowhighcellrefs[0] + sep + "1" + sep + "IF(" + attcellref +
                                 ">" + lowhighcellrefs[1] + sep + "ABS(" + lowhighcellrefs[1] + "-" + attcellref +
                                 ")/ABS(" + lowhighcellrefs[1] + "-" + lowhighcellrefs[0] + ")" + sep + "0))";
-                            gridwriter.Write("=" + IfIsNumber(attcellref, formula), style: ReportGridCellStyles.TextInput, isformula: true);
+                            gridwriter.WriteFormula("=" + IfIsNumber(attcellref, formula));
                         }
                         // Middle levels read the column just written to their left. That is why
                         // they take 1−previous when the value lies below this level. The columns
                         // must be written left to right.
                         for (int i = 1; i < levels - 1; i++)
                         {
-                            string cellrefinput = ToCellRef(gridwriter.GetRow(), col + i - 1, true, true);
-                            gridwriter.Write("=IF(NOT(ISNUMBER(" + attcellref + "))" + sep + "0" + sep + "IF(AND(" + attcellref + "<" +
+                            string cellrefinput = ToCellRef(gridwriter.Row, col + i - 1, true, true);
+                            gridwriter.WriteFormula("=IF(NOT(ISNUMBER(" + attcellref + "))" + sep + "0" + sep + "IF(AND(" + attcellref + "<" +
                                              lowhighcellrefs[i] + sep + attcellref + ">" + lowhighcellrefs[i - 1] + ")" + sep + "1-" + cellrefinput + sep + "IF(" + attcellref + "=" + lowhighcellrefs[i] +
                                              sep + "1" + sep + "IF(AND(" + attcellref + "<" + lowhighcellrefs[i + 1] + sep +
                                              attcellref + ">" + lowhighcellrefs[i] + ")" + sep + "(" + lowhighcellrefs[i + 1] + "-" +
                                              attcellref + ")/(" + lowhighcellrefs[i + 1] + "-" + lowhighcellrefs[i] +
-                                             ")" + sep + "0))))", style: ReportGridCellStyles.TextInput, isformula: true);
+                                             ")" + sep + "0))))");
                         }
                         // The last level takes 1 minus the previous column when the value lies
                         // between the last two levels, and 1 at an exact match.
-                        var cellref = ToCellRef(gridwriter.GetRow(), col + levels - 2, true, true);
-                        gridwriter.Write("=IF(NOT(ISNUMBER(" + attcellref + "))" + sep + "0" + sep + "IF(AND(" + attcellref + "<" + lowhighcellrefs[levels - 1] + sep +
+                        var cellref = ToCellRef(gridwriter.Row, col + levels - 2, true, true);
+                        gridwriter.WriteFormula("=IF(NOT(ISNUMBER(" + attcellref + "))" + sep + "0" + sep + "IF(AND(" + attcellref + "<" + lowhighcellrefs[levels - 1] + sep +
                                          attcellref + ">" + lowhighcellrefs[levels - 2] + ")" + sep + "1-" + cellref + sep + "IF(" + attcellref +
-                                         "=" + lowhighcellrefs[levels - 1] + sep + "1" + sep + "0)))", style: ReportGridCellStyles.TextInput, isformula: true);
-                        // Linear coding uses one coefficient column per level; "col" tracks the
+                                         "=" + lowhighcellrefs[levels - 1] + sep + "1" + sep + "0)))");
+                        // Per-level coding uses one coefficient column per level; "col" tracks the
                         // position within this product's coding row for the 1−previous references.
                         col += levels;
                     }
-                    else if (codingmethod != AttributeCodingMethod.None)
+                    else if (codingmethod != AttributeCodingMethod.ExcludeFromModel)
                     {
                         // Other coding methods use a single column: the entered value minus the
                         // mean of the attribute's level values. Example: levels 1, 2, 3 and an
-                        // input of 3 give 1. The None method writes no column at all.
+                        // input of 3 give 1. An attribute excluded from the model writes no column.
                         var cellreflist = ToCellRef(startrow, 3, false, false) + ":" + ToCellRef(
                                                                                           startrow + levels - 1, 3, false, false);
                         var formula = attcellref + "-AVERAGE(" + cellreflist + ")";
-                        gridwriter.Write("=" + IfIsNumber(attcellref, formula), style: ReportGridCellStyles.TextInput, isformula: true);
+                        gridwriter.WriteFormula("=" + IfIsNumber(attcellref, formula));
                         col++;
                     }
                 }
@@ -546,36 +498,36 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     string[] att1intcells = null;
                     switch (model.GetAttributeCodingMethod(att1))
                     {
-                        case AttributeCodingMethod.Linear:
-                        case AttributeCodingMethod.DescendingLinear:
+                        case AttributeCodingMethod.Categorical:
+                        case AttributeCodingMethod.Piecewise:
                             att1intcells = new string[model.GetAttributeLevelCount(att1)];
                             for (int i = 0; i < att1intcells.Length; i++)
-                                att1intcells[i] = ToCellRef(gridwriter.GetRow(), attstartcols[att1] + i);
+                                att1intcells[i] = ToCellRef(gridwriter.Row, attstartcols[att1] + i);
                             break;
-                        case AttributeCodingMethod.BinaryMultipunch:
-                        case AttributeCodingMethod.MonotonicMultipunch:
-                        case AttributeCodingMethod.BinaryPunch:
-                            att1intcells = new string[1] { ToCellRef(gridwriter.GetRow(), attstartcols[att1]) };
+                        case AttributeCodingMethod.Linear:
+                        case AttributeCodingMethod.Log:
+                        case AttributeCodingMethod.MustHave:
+                            att1intcells = new string[1] { ToCellRef(gridwriter.Row, attstartcols[att1]) };
                             break;
-                        case AttributeCodingMethod.None:
+                        case AttributeCodingMethod.ExcludeFromModel:
                             att1intcells = new string[0];
                             break;
                     }
                     string[] att2intcells = null;
                     switch (model.GetAttributeCodingMethod(att2))
                     {
-                        case AttributeCodingMethod.Linear:
-                        case AttributeCodingMethod.DescendingLinear:
+                        case AttributeCodingMethod.Categorical:
+                        case AttributeCodingMethod.Piecewise:
                             att2intcells = new string[model.GetAttributeLevelCount(att2)];
                             for (int i = 0; i < att2intcells.Length; i++)
-                                att2intcells[i] = ToCellRef(gridwriter.GetRow(), attstartcols[att2] + i);
+                                att2intcells[i] = ToCellRef(gridwriter.Row, attstartcols[att2] + i);
                             break;
-                        case AttributeCodingMethod.BinaryMultipunch:
-                        case AttributeCodingMethod.MonotonicMultipunch:
-                        case AttributeCodingMethod.BinaryPunch:
-                            att2intcells = new string[1] { ToCellRef(gridwriter.GetRow(), attstartcols[att2]) };
+                        case AttributeCodingMethod.Linear:
+                        case AttributeCodingMethod.Log:
+                        case AttributeCodingMethod.MustHave:
+                            att2intcells = new string[1] { ToCellRef(gridwriter.Row, attstartcols[att2]) };
                             break;
-                        case AttributeCodingMethod.None:
+                        case AttributeCodingMethod.ExcludeFromModel:
                             att2intcells = new string[0];
                             break;
                     }
@@ -585,11 +537,11 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     // Respondent Data columns.
                     for (int i = 0; i < att1intcells.Length; i++)
                         for (int j = 0; j < att2intcells.Length; j++)
-                            gridwriter.Write("=" + att1intcells[i] + "*" + att2intcells[j], style: ReportGridCellStyles.TextInput, isformula: true);
+                            gridwriter.WriteFormula("=" + att1intcells[i] + "*" + att2intcells[j]);
                 }
                 // Real products carry 0 in the None column so the None coefficient does not enter
                 // their utility.
-                if (utilities.ContainsNoneParameter) gridwriter.Write(0, style: ReportGridCellStyles.TextInput);
+                if (utilities.ContainsNoneParameter) gridwriter.Write(0);
 
                 gridwriter.LineFeed();
             }
@@ -599,19 +551,19 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             if (utilities.ContainsNoneParameter)
             {
                 for (int i = 0; i < numcoefs - 1; i++)
-                    gridwriter.Write(0, style: ReportGridCellStyles.TextInput);
-                gridwriter.Write(1, style: ReportGridCellStyles.TextInput);
+                    gridwriter.Write(0);
+                gridwriter.Write(1);
                 gridwriter.LineFeed();
             }
 
             // Write utility calculations
             var optnum = maxproducts + (utilities.ContainsNoneParameter ? 1 : 0);
             gridwriter.AddTab("Share Calculation");
-            gridwriter.Write();
+            gridwriter.NextColumn();
             // The header row copies the Front Page include flags, not product names. The masking
             // formulas below compare it to 1.
             for (int i = 0; i < optnum; i++)
-                gridwriter.Write("=" + ToCellRef("Front Page", 1, i + 1), style: ReportGridCellStyles.TextInput, isformula: true);
+                gridwriter.WriteFormula("=" + ToCellRef("Front Page", 1, i + 1));
             gridwriter.LineFeed();
             // Respondent Data columns before the coefficients: ID, the weight if present, then one
             // column per segment variable.
@@ -622,32 +574,31 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 offset += segmentvariables.Count;
             for (int i = 0; i < utilities.RespondentCount; i++)
             {
-                gridwriter.Write("=" + ToCellRef("Respondent Data", i + 1, 0), style: ReportGridCellStyles.TextInput, isformula: true);
-                // Logit scales the utility by the Front Page exponent before exponentiation. That
-                // row exists whenever this branch runs, because the exponent row is written for
-                // Logit whenever an exponent is given.
-                if (exponent.HasValue && method == SimulationMethod.Logit)
+                gridwriter.WriteFormula("=" + ToCellRef("Respondent Data", i + 1, 0));
+                // Share of preference scales the utility by the Front Page exponent before
+                // exponentiation. That row exists whenever this branch runs, because the exponent
+                // row is written for share of preference whenever an exponent is given.
+                if (exponent.HasValue && method == SimulationMethod.ShareOfPreference)
                 {
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write(
+                        gridwriter.WriteFormula(
                             "=SUMPRODUCT(" + ToCellRef("Respondent Data", i + 1, offset) + ":" + ToCellRef(
                                                                                              i + 1, offset + numcoefs - 1) + sep + ToCellRef("Product Coding", prodend + j, 0) + ":" + ToCellRef(
-                                                                                             prodend + j, numcoefs - 1) + ")*" + ToCellRef("Front Page", exprow, 1),
-                            style: ReportGridCellStyles.TextInput, isformula: true);
+                                                                                             prodend + j, numcoefs - 1) + ")*" + ToCellRef("Front Page", exprow, 1));
                 }
                 else
                 {
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write(
+                        gridwriter.WriteFormula(
                             "=SUMPRODUCT(" + ToCellRef("Respondent Data", i + 1, offset) + ":" + ToCellRef(
                                                                                              i + 1, offset + numcoefs - 1) + sep + ToCellRef("Product Coding", prodend + j, 0) + ":" + ToCellRef(
-                                                                                             prodend + j, numcoefs - 1) + ")", style: ReportGridCellStyles.TextInput, isformula: true);
+                                                                                             prodend + j, numcoefs - 1) + ")");
                 }
                 if (method == SimulationMethod.RandomizedFirstChoice)
                 {
-                    gridwriter.Write();
-                    var utilrange = ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + ":" +
-                                          ToCellRef(i + 1, gridwriter.GetColumn() - 2);
+                    gridwriter.NextColumn();
+                    var utilrange = ToCellRef(i + 1, gridwriter.Column - optnum - 1) + ":" +
+                                          ToCellRef(i + 1, gridwriter.Column - 2);
                     var produtilranges = prodcodingstart + ":" + prodcodingend;
                     var productincl = ToCellRef("Product Coding", prodstart, 0) + ":" +
                                           ToCellRef(prodstart + maxproducts - 1, model.AttributeCount - 1);
@@ -661,71 +612,71 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     // workbook is saved macro-enabled. The None flag is concatenated as the .NET
                     // text True or False. Without an exponent row, the exponent argument is the
                     // literal 1.
-                    gridwriter.Write("=RFC(" + ToCellRef(i + 1, 0) + sep + utilrange + sep + productincl + sep
+                    gridwriter.WriteFormula("=RFC(" + ToCellRef(i + 1, 0) + sep + utilrange + sep + productincl + sep
                         + coefs + sep + resprizerange + sep + produtilranges + sep + utilities.ContainsNoneParameter
-                        + sep + utilities.RespondentCount + sep + exponentref + ")", style: ReportGridCellStyles.TextInput, isformula: true);
-                    var startcell = ToCellRef(i + 1, gridwriter.GetColumn() - 1);
+                        + sep + utilities.RespondentCount + sep + exponentref + ")");
+                    var startcell = ToCellRef(i + 1, gridwriter.Column - 1);
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=GetShare(" + startcell + sep + j + ")", style: ReportGridCellStyles.TextInput, isformula: true);
+                        gridwriter.WriteFormula("=GetShare(" + startcell + sep + j + ")");
                 }
-                else if (method == SimulationMethod.Logit)
+                else if (method == SimulationMethod.ShareOfPreference)
                 {
-                    gridwriter.Write();
+                    gridwriter.NextColumn();
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=EXP(" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + ")", style: ReportGridCellStyles.TextInput, isformula: true);
-                    gridwriter.Write();
+                        gridwriter.WriteFormula("=EXP(" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + ")");
+                    gridwriter.NextColumn();
                     // Options whose include flag is not 1 get 0, so they drop out of the sum that
                     // normalises the shares. If every option is excluded, the division yields
                     // #DIV/0!.
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=IF(" + ToCellRef(0, j + 1) + "=1" + sep + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + sep + "0)", style: ReportGridCellStyles.TextInput, isformula: true);
-                    gridwriter.Write();
-                    var range = "SUM(" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + ":" + ToCellRef(
-                                                                                  i + 1, gridwriter.GetColumn() - 2) + ")";
+                        gridwriter.WriteFormula("=IF(" + ToCellRef(0, j + 1) + "=1" + sep + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + sep + "0)");
+                    gridwriter.NextColumn();
+                    var range = "SUM(" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + ":" + ToCellRef(
+                                                                                  i + 1, gridwriter.Column - 2) + ")";
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + "/" + range, style: ReportGridCellStyles.TextInput, isformula: true);
+                        gridwriter.WriteFormula("=" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + "/" + range);
                 }
                 else if (method == SimulationMethod.FirstChoice)
                 {
-                    gridwriter.Write();
+                    gridwriter.NextColumn();
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=EXP(" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + ")", style: ReportGridCellStyles.TextInput, isformula: true);
-                    gridwriter.Write();
+                        gridwriter.WriteFormula("=EXP(" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + ")");
+                    gridwriter.NextColumn();
                     // Multiplying EXP(u) by the include flag zeroes excluded options. Because EXP
                     // is always positive, an included option always beats an excluded one.
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=" + ToCellRef(0, j + 1) + "*" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1), style: ReportGridCellStyles.TextInput, isformula: true);
-                    gridwriter.Write();
-                    var range = ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + ":" + ToCellRef(
-                                                                                  i + 1, gridwriter.GetColumn() - 2);
+                        gridwriter.WriteFormula("=" + ToCellRef(0, j + 1) + "*" + ToCellRef(i + 1, gridwriter.Column - optnum - 1));
+                    gridwriter.NextColumn();
+                    var range = ToCellRef(i + 1, gridwriter.Column - optnum - 1) + ":" + ToCellRef(
+                                                                                  i + 1, gridwriter.Column - 2);
                     // Keeps only the maximum value. Tied maxima each keep the same value, so after
                     // dividing by their sum they split the share equally. Example: two tied
                     // options get 0.5 each.
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=IF(" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + "=MAX(" + range + ")" + sep + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + sep + "0)", style: ReportGridCellStyles.TextInput, isformula: true);
-                    gridwriter.Write();
-                    var summaxrange = "SUM(" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) +
-                                      ":" + ToCellRef(i + 1, gridwriter.GetColumn() - 2) + ")";
+                        gridwriter.WriteFormula("=IF(" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + "=MAX(" + range + ")" + sep + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + sep + "0)");
+                    gridwriter.NextColumn();
+                    var summaxrange = "SUM(" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) +
+                                      ":" + ToCellRef(i + 1, gridwriter.Column - 2) + ")";
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + "/" + summaxrange, style: ReportGridCellStyles.TextInput, isformula: true);
+                        gridwriter.WriteFormula("=" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + "/" + summaxrange);
                 }
                 else if (method == SimulationMethod.PurchaseLikelihood)
                 {
-                    gridwriter.Write();
+                    gridwriter.NextColumn();
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=EXP(-1*" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + ")", style: ReportGridCellStyles.TextInput, isformula: true);
-                    gridwriter.Write();
+                        gridwriter.WriteFormula("=EXP(-1*" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + ")");
+                    gridwriter.NextColumn();
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=1/(1+" + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + ")", style: ReportGridCellStyles.TextInput, isformula: true);
-                    gridwriter.Write();
+                        gridwriter.WriteFormula("=1/(1+" + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + ")");
+                    gridwriter.NextColumn();
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=IF(" + ToCellRef(0, j + 1) + "=1" + sep + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + sep + "0)", style: ReportGridCellStyles.TextInput, isformula: true);
+                        gridwriter.WriteFormula("=IF(" + ToCellRef(0, j + 1) + "=1" + sep + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + sep + "0)");
                 }
-                else if (method == SimulationMethod.TotalUtilities)
+                else if (method == SimulationMethod.TotalUtility)
                 {
-                    gridwriter.Write();
+                    gridwriter.NextColumn();
                     for (int j = 0; j < optnum; j++)
-                        gridwriter.Write("=IF(" + ToCellRef(0, j + 1) + "=1" + sep + ToCellRef(i + 1, gridwriter.GetColumn() - optnum - 1) + sep + "0)", style: ReportGridCellStyles.TextInput, isformula: true);
+                        gridwriter.WriteFormula("=IF(" + ToCellRef(0, j + 1) + "=1" + sep + ToCellRef(i + 1, gridwriter.Column - optnum - 1) + sep + "0)");
                 }
                 gridwriter.LineFeed();
             }
@@ -744,8 +695,8 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 // Front Page layout: product header row, include row, then one row per attribute.
                 gridwriter.SetPosition(model.AttributeCount + 2, 1);
                 for (int prod = 0; prod < optnum; prod++)
-                    gridwriter.Write("=SUMPRODUCT(" + ToCellRef("Share Calculation", 1, offset2 + prod) + ":" + ToCellRef(
-                                                                                           utilities.RespondentCount, offset2 + prod) + sep + incl + ")/SUM(" + incl + ")", style: ReportGridCellStyles.TextInput, simstyle: SimulatorGridCellStyles.Percentage, isformula: true);
+                    gridwriter.WriteFormula("=SUMPRODUCT(" + ToCellRef("Share Calculation", 1, offset2 + prod) + ":" + ToCellRef(
+                                                                                           utilities.RespondentCount, offset2 + prod) + sep + incl + ")/SUM(" + incl + ")", ReportGridContentType.Percent);
                 // The shares are Σ(w·p)/Σw over included respondents. The standard error is
                 // sqrt((Σw·p² − (Σw·p)²/Σw)/(Σw − mean w)) / sqrt(n_eff). Here n_eff = (Σw)²/Σw²
                 // is the effective sample size. Example: unweighted, with n included respondents,
@@ -766,14 +717,14 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     var probsum = "(" + sumprod + "*" + sumprod + "/" + SUM + ")";
                     var denom = "IFERROR(SQRT((" + sumprodsq + "-" + probsum + ")/(" + SUM + "-" + avg + "))" + sep + "0)";
                     var stderr = "=" + denom + "/SQRT(" + statsum + ")";
-                    gridwriter.Write(stderr, style: ReportGridCellStyles.TextInput, simstyle: SimulatorGridCellStyles.Percentage, isformula: true);
+                    gridwriter.WriteFormula(stderr, ReportGridContentType.Percent);
                 }
             }
-            else if (method == SimulationMethod.Logit ||
+            else if (method == SimulationMethod.ShareOfPreference ||
                      method == SimulationMethod.PurchaseLikelihood)
             {
-                // The Logit and PurchaseLikelihood rows both end in their masked share block at
-                // column 3*optnum+4. That is ID (1), utilities (optnum), then three more optnum
+                // The ShareOfPreference and PurchaseLikelihood rows both end in their masked share
+                // block at column 3*optnum+4. That is ID (1), utilities (optnum), then three more optnum
                 // blocks, each preceded by one blank column. Example: with optnum 3 the shares
                 // start at column 13, which is N.
                 var offset2 = 3 * optnum + 4;
@@ -782,8 +733,8 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 var incl = ToCellRef("FiltersWeights", 1, 3) + ":" + ToCellRef(utilities.RespondentCount, 3);
                 gridwriter.SetPosition(model.AttributeCount + 2, 1);
                 for (int prod = 0; prod < optnum; prod++)
-                    gridwriter.Write("=SUMPRODUCT(" + ToCellRef("Share Calculation", 1, offset2 + prod) + ":" + ToCellRef(
-                                                                                           utilities.RespondentCount, offset2 + prod) + sep + incl + ")/SUM(" + incl + ")", style: ReportGridCellStyles.TextInput, simstyle: SimulatorGridCellStyles.Percentage, isformula: true);
+                    gridwriter.WriteFormula("=SUMPRODUCT(" + ToCellRef("Share Calculation", 1, offset2 + prod) + ":" + ToCellRef(
+                                                                                           utilities.RespondentCount, offset2 + prod) + sep + incl + ")/SUM(" + incl + ")", ReportGridContentType.Percent);
                 var SUM = "SUM(" + incl + ")";
                 var avg = "AVERAGEIF(" + wts + sep + "1" + sep + incl + ")";
                 var statsum = "SUM(" + incl + ")^2/SUMSQ(" + incl + ")";
@@ -796,7 +747,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     var probsum = "(" + sumprod + "*" + sumprod + "/" + SUM + ")";
                     var denom = "IFERROR(SQRT((" + sumprodsq + "-" + probsum + ")/(" + SUM + "-" + avg + "))" + sep + "0)";
                     var stderr = "=" + denom + "/SQRT(" + statsum + ")";
-                    gridwriter.Write(stderr, style: ReportGridCellStyles.TextInput, simstyle: SimulatorGridCellStyles.Percentage, isformula: true);
+                    gridwriter.WriteFormula(stderr, ReportGridContentType.Percent);
                 }
             }
             else if (method == SimulationMethod.FirstChoice)
@@ -809,8 +760,8 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 var incl = ToCellRef("FiltersWeights", 1, 3) + ":" + ToCellRef(utilities.RespondentCount, 3);
                 gridwriter.SetPosition(model.AttributeCount + 2, 1);
                 for (int prod = 0; prod < optnum; prod++)
-                    gridwriter.Write("=SUMPRODUCT(" + ToCellRef("Share Calculation", 1, offset2 + prod) + ":" + ToCellRef(
-                                                                                           utilities.RespondentCount, offset2 + prod) + sep + incl + ")/SUM(" + incl + ")", style: ReportGridCellStyles.TextInput, simstyle: SimulatorGridCellStyles.Percentage, isformula: true);
+                    gridwriter.WriteFormula("=SUMPRODUCT(" + ToCellRef("Share Calculation", 1, offset2 + prod) + ":" + ToCellRef(
+                                                                                           utilities.RespondentCount, offset2 + prod) + sep + incl + ")/SUM(" + incl + ")", ReportGridContentType.Percent);
                 var SUM = "SUM(" + incl + ")";
                 var avg = "AVERAGEIF(" + wts + sep + "1" + sep + incl + ")";
                 var statsum = "SUM(" + incl + ")^2/SUMSQ(" + incl + ")";
@@ -823,12 +774,12 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     var probsum = "(" + sumprod + "*" + sumprod + "/" + SUM + ")";
                     var denom = "IFERROR(SQRT((" + sumprodsq + "-" + probsum + ")/(" + SUM + "-" + avg + "))" + sep + "0)";
                     var stderr = "=" + denom + "/SQRT(" + statsum + ")";
-                    gridwriter.Write(stderr, style: ReportGridCellStyles.TextInput, simstyle: SimulatorGridCellStyles.Percentage, isformula: true);
+                    gridwriter.WriteFormula(stderr, ReportGridContentType.Percent);
                 }
             }
-            else if (method == SimulationMethod.TotalUtilities)
+            else if (method == SimulationMethod.TotalUtility)
             {
-                // TotalUtilities rows hold ID, utilities, a blank, then the masked utilities,
+                // TotalUtility rows hold ID, utilities, a blank, then the masked utilities,
                 // starting at optnum+2.
                 var offset2 = optnum + 2;
                 gridwriter.SetCurrentSheet("Front Page");
@@ -837,8 +788,8 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 gridwriter.SetPosition(model.AttributeCount + 2, 1);
                 // No percentage style here because this method averages raw utilities, not shares.
                 for (int prod = 0; prod < optnum; prod++)
-                    gridwriter.Write("=SUMPRODUCT(" + ToCellRef("Share Calculation", 1, offset2 + prod) + ":" + ToCellRef(
-                                                                                           utilities.RespondentCount, offset2 + prod) + sep + incl + ")/SUM(" + incl + ")", style: ReportGridCellStyles.TextInput, isformula: true);
+                    gridwriter.WriteFormula("=SUMPRODUCT(" + ToCellRef("Share Calculation", 1, offset2 + prod) + ":" + ToCellRef(
+                                                                                           utilities.RespondentCount, offset2 + prod) + sep + incl + ")/SUM(" + incl + ")");
                 var SUM = "SUM(" + incl + ")";
                 var avg = "AVERAGEIF(" + wts + sep + "1" + sep + incl + ")";
                 var statsum = "SUM(" + incl + ")^2/SUMSQ(" + incl + ")";
@@ -851,11 +802,10 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     var probsum = "(" + sumprod + "*" + sumprod + "/" + SUM + ")";
                     var denom = "IFERROR(SQRT((" + sumprodsq + "-" + probsum + ")/(" + SUM + "-" + avg + "))" + sep + "0)";
                     var stderr = "=" + denom + "/SQRT(" + statsum + ")";
-                    gridwriter.Write(stderr, style: ReportGridCellStyles.TextInput, isformula: true);
+                    gridwriter.WriteFormula(stderr);
                 }
             }
             gridwriter.FinishedWriting();
-            return report.Workbook;
         }
 
         /// <summary>
