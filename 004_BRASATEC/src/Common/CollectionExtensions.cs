@@ -42,7 +42,7 @@ namespace BRASATEC
         }
 
         /// <summary>
-        /// Gets the number of rows of a two-dimensional array (its first dimension).
+        /// Gets the number of rows of a two-dimensional array, its first dimension.
         /// </summary>
         public static int RowCount<T>(this T[,] matrix)
         {
@@ -50,7 +50,7 @@ namespace BRASATEC
         }
 
         /// <summary>
-        /// Gets the number of columns of a two-dimensional array (its second dimension).
+        /// Gets the number of columns of a two-dimensional array, its second dimension.
         /// </summary>
         public static int ColumnCount<T>(this T[,] matrix)
         {
