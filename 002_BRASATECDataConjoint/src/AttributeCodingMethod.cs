@@ -2,7 +2,7 @@ namespace BRASATEC.Data.Conjoint
    {
    //**********************************************************************
    /// <summary>
-   /// How an attribute enters the utility model. Categorical, PartWorth, Dummy, Effects,
+   /// How an attribute enters the utility model. Categorical, Dummy, Effects,
    /// Piecewise, Discrete and Ordinal take one utility per level; ExcludeFromModel, Excluded,
    /// Absent and NONE take none; every other method takes one utility for the whole attribute.
    /// </summary>
@@ -17,7 +17,6 @@ namespace BRASATEC.Data.Conjoint
       Absent,
       Mono,
       MonoZc,
-      PartWorth,
       Pw,
       Continuous,
       Dummy,
@@ -54,7 +53,6 @@ namespace BRASATEC.Data.Conjoint
                return(iLevelCount) ;
 
             case AttributeCodingMethod.Categorical:
-            case AttributeCodingMethod.PartWorth:
             case AttributeCodingMethod.Dummy:
             case AttributeCodingMethod.Effects:
             case AttributeCodingMethod.Discrete:

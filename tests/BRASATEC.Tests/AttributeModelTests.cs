@@ -56,9 +56,9 @@ namespace BRASATEC.Tests
         {
             IAttributeInfo table = AttributeTable.Create(new[] { 3, 4, 2 });
             var utilitymodel = AttributeModel.Create(table);
-            utilitymodel.SetAttributeCodingMethod(0, AttributeCodingMethod.PartWorth);
+            utilitymodel.SetAttributeCodingMethod(0, AttributeCodingMethod.Categorical);
             utilitymodel.SetAttributeCodingMethod(1, AttributeCodingMethod.Linear);
-            utilitymodel.SetAttributeCodingMethod(2, AttributeCodingMethod.PartWorth);
+            utilitymodel.SetAttributeCodingMethod(2, AttributeCodingMethod.Categorical);
             utilitymodel.AddInteraction(0, 2);
 
             IAttributeModel model = table.MergeModels(utilitymodel);

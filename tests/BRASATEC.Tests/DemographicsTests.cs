@@ -56,8 +56,8 @@ namespace BRASATEC.Tests
             using (RandomCSVUtilityProvider utilities = RandomCSVUtilityProvider.Open(file, CultureInfo.InvariantCulture, null))
             {
                 AttributeModel model = AttributeModel.Create(table);
-                model.SetAttributeCodingMethod(0, AttributeCodingMethod.PartWorth);
-                model.SetAttributeCodingMethod(1, AttributeCodingMethod.PartWorth);
+                model.SetAttributeCodingMethod(0, AttributeCodingMethod.Categorical);
+                model.SetAttributeCodingMethod(1, AttributeCodingMethod.Categorical);
                 utilities.AttributeModel = model;
 
                 var scenario = new ConjointScenario()

@@ -20,12 +20,12 @@ namespace BRASATEC.Tests
     /// </summary>
     public class ProjectFilesTests : IDisposable
     {
-        // Two attributes: a part-worth brand of three levels and a linear price of two levels,
+        // Two attributes: a categorical brand of three levels and a linear price of two levels,
         // with the None utility last; two respondents.
         private const string Hbu =
             "2 1 5 0\n" +
             "3 2\n" +
-            "PartWorth Linear\n" +
+            "Categorical Linear\n" +
             "1 1 Brand A\n" +
             "1 2 Brand B\n" +
             "1 3 Brand C\n" +
@@ -93,7 +93,7 @@ namespace BRASATEC.Tests
             {
                 IAttributeModel model = provider.Model;
                 Assert.Equal(new[] { "Attribute1", "Attribute2" }, new[] { model[0].Label, model[1].Label });
-                Assert.Equal(new[] { AttributeCodingMethod.PartWorth, AttributeCodingMethod.Linear }, model.AttributeCodingMethods);
+                Assert.Equal(new[] { AttributeCodingMethod.Categorical, AttributeCodingMethod.Linear }, model.AttributeCodingMethods);
                 Assert.Equal(new[] { "Brand A", "Brand B", "Brand C" }, LevelLabels(model, 0));
                 Assert.True(provider.ContainsNoneParameter);
                 Assert.Equal(5, provider.UtilityCount);
@@ -156,7 +156,7 @@ namespace BRASATEC.Tests
                     Assert.True(run.ContainsNoneParameter);
                     Assert.Equal(5, run.UtilityCount);
                     Assert.Equal("Price", run.Model[1].Label);
-                    Assert.Equal(new[] { AttributeCodingMethod.PartWorth, AttributeCodingMethod.Linear }, run.Model.AttributeCodingMethods);
+                    Assert.Equal(new[] { AttributeCodingMethod.Categorical, AttributeCodingMethod.Linear }, run.Model.AttributeCodingMethods);
                     Assert.Equal(new[] { "Low", "High" }, LevelLabels(run.Model, 1));
                 }
             }

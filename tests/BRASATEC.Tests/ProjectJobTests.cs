@@ -22,7 +22,7 @@ namespace BRASATEC.Tests
         private const string Hbu =
             "2 0 3 0\n" +
             "2 2\n" +
-            "PartWorth Linear\n" +
+            "Categorical Linear\n" +
             "1 1 Brand A\n" +
             "1 2 Brand B\n" +
             "2 1 Low\n" +
@@ -69,7 +69,7 @@ namespace BRASATEC.Tests
                 Assert.Equal(new[] { "3", "4" }, await run.GetRespondentIdsAsync());
                 Assert.Equal(new[] { -0.5, 0.5, -2 }, (await run.GetUtilitiesAsync("4")).Utilities);
                 Assert.False(run.ContainsNoneParameter);
-                Assert.Equal(new[] { AttributeCodingMethod.PartWorth, AttributeCodingMethod.Linear }, run.Model.AttributeCodingMethods);
+                Assert.Equal(new[] { AttributeCodingMethod.Categorical, AttributeCodingMethod.Linear }, run.Model.AttributeCodingMethods);
             }
         }
 
@@ -83,7 +83,7 @@ namespace BRASATEC.Tests
                 new[] { new AttributeLevel("1 kg", 1), new AttributeLevel("2 kg", 2), new AttributeLevel("5 kg", 5) }));
             Assert.Equal(1, attributes.UtilityCount);
 
-            attributes.SetAttributeCodingMethod(0, AttributeCodingMethod.PartWorth);
+            attributes.SetAttributeCodingMethod(0, AttributeCodingMethod.Categorical);
 
             Assert.Equal(3, attributes.UtilityCount);
             Assert.Equal(VariableDataType.ContinuousReal, attributes[0].VariableType);

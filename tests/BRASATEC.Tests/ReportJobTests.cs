@@ -44,7 +44,7 @@ namespace BRASATEC.Tests
             AttributeModel model = AttributeModel.Create(table);
             for (int a = 0; a < model.AttributeCount; a++)
             {
-                model.SetAttributeCodingMethod(a, AttributeCodingMethod.PartWorth);
+                model.SetAttributeCodingMethod(a, AttributeCodingMethod.Categorical);
             }
             utilities = new UtilityRun(model, Utilities.Select((u, i) => new UtilityRecord { ID = (i + 1).ToString(), Utilities = u }).ToArray());
         }

@@ -46,7 +46,7 @@ namespace BRASATEC.Tests
             AttributeModel model = AttributeModel.Create(table);
             for (int a = 0; a < model.AttributeCount; a++)
             {
-                model.SetAttributeCodingMethod(a, AttributeCodingMethod.PartWorth);
+                model.SetAttributeCodingMethod(a, AttributeCodingMethod.Categorical);
             }
             utilities.AttributeModel = model;
             utilities.ContainsNoneParameter = true;

@@ -47,7 +47,7 @@ namespace BRASATEC.Tests
                 Model = AttributeModel.Create(Table);
                 for (int a = 0; a < Table.Count; a++)
                 {
-                    ((AttributeModel)Model).SetAttributeCodingMethod(a, AttributeCodingMethod.PartWorth);
+                    ((AttributeModel)Model).SetAttributeCodingMethod(a, AttributeCodingMethod.Categorical);
                 }
             }
 

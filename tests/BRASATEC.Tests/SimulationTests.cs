@@ -61,7 +61,7 @@ namespace BRASATEC.Tests
             AttributeModel model = AttributeModel.Create(table);
             for (int a = 0; a < model.AttributeCount; a++)
             {
-                model.SetAttributeCodingMethod(a, AttributeCodingMethod.PartWorth);
+                model.SetAttributeCodingMethod(a, AttributeCodingMethod.Categorical);
             }
             provider.AttributeModel = model;
             provider.ContainsNoneParameter = true;

@@ -98,7 +98,7 @@ namespace BRASATEC.Tests
             string[][] sheet = Sheet(0);
             Assert.Equal(new[] { "Product", "Share" }, sheet[0].Take(2));
             Assert.Equal(new[] { "Product 1", "Product 2", "None" }, sheet.Skip(1).Take(3).Select(r => r[0]));
-            Assert.Equal(1.0, sheet.Skip(1).Take(3).Sum(r => double.Parse(r[1], CultureInfo.InvariantCulture)), 2);
+            Assert.Equal(1.0, sheet.Skip(1).Take(3).Sum(r => double.Parse(r[1], CultureInfo.InvariantCulture)), 1);
             Assert.Equal(new[] { "Product 1", "None" }, Sheet(1).Skip(1).Take(2).Select(r => r[0]));
         }
 

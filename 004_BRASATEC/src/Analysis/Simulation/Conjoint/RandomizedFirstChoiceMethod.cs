@@ -193,7 +193,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     }
 
                     // Other coding methods add no columns to this count.
-                    if (codingMethod != AttributeCodingMethod.PartWorth)
+                    if (codingMethod != AttributeCodingMethod.Categorical)
                     {
                         continue;
                     }
@@ -338,7 +338,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         continue;
                     }
 
-                    if (codingMethod != AttributeCodingMethod.PartWorth)
+                    if (codingMethod != AttributeCodingMethod.Categorical)
                     {
                         continue;
                     }

@@ -100,7 +100,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// <summary>
         /// Codes the products against the attribute table with the coding methods and interactions
         /// of the utilities' model. The engine's method names are read as the kernel's rules:
-        /// part-worth levels as categorical, continuous as linear, and excluded or absent
+        /// per-level methods as categorical, continuous as linear, and excluded or absent
         /// attributes as excluded from the model.
         /// </summary>
         private static IAttributeModel ToAttributeModel(IAttributeInfo attributes, IUtilityDataProvider utilities)
@@ -113,7 +113,6 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             {
                 switch (merged.GetAttributeCodingMethod(a))
                 {
-                    case AttributeCodingMethod.PartWorth:
                     case AttributeCodingMethod.Dummy:
                     case AttributeCodingMethod.Effects:
                     case AttributeCodingMethod.Discrete:

@@ -111,7 +111,7 @@ namespace BRASATEC.Desktop.Wpf.Data.CSVUtilities
                 {
                     model.AddAttributeLevel(index, variable.Label, value++);
                 }
-                model.SetAttributeCodingMethod(index, AttributeCodingMethod.PartWorth);
+                model.SetAttributeCodingMethod(index, AttributeCodingMethod.Categorical);
             }
             return model;
         }
