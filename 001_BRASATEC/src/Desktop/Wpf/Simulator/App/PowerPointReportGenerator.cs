@@ -20,7 +20,6 @@ using BRASATEC.Analysis.Weighting;
 using System.Drawing;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Application.Abstractions;
-using BRASATEC.Analysis.Simulation.Conjoint.Providers;
 using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
