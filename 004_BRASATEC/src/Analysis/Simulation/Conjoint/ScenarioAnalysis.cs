@@ -56,6 +56,10 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     {
                         return ScenarioAnalysis.SensitivityAnalysis(scenario, optionvalues, utilities, model, exponent, exercise, exercise.PricingInfo as IPricingEvaluator, segments, weighting, locale, progress);
                     }
+                    else if (scenario.Settings.SearchSettings.SearchAlgorithm == SearchAlgorithm.WillingnessToPay)
+                    {
+                        return ScenarioAnalysis.WillingnessToPayAnalysis(scenario, optionvalues, utilities, model, exponent, exercise, segments, weighting, locale, progress);
+                    }
                     else
                     {
                         return ScenarioAnalysis.SearchAnalysis(scenario, optionvalues, utilities, model, exponent, exercise, exercise.PricingInfo as IPricingEvaluator, segments, weighting, locale, progress, userinteraction);

@@ -607,6 +607,25 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         /// </summary>
         public IEnumerable<WillingnessToPayResultInfoItem> WillingnessToPayInfo { get; internal set; } = new WillingnessToPayResultInfoItem[0];
 
+        /// <summary>
+        /// Fills a "WTP" result: the segment sizes from a simulation of the whole sample, and the
+        /// willingness-to-pay items.
+        /// </summary>
+        internal void SetWillingnessToPayResults(SimulatorOutput output, IEnumerable<WillingnessToPayResultInfoItem> items)
+        {
+            AddWarnings(output.Warnings);
+            SegmentLabels = output.SharesBySegment.Keys;
+            foreach (var segment in SegmentLabels)
+            {
+                var sharesbysegment = output.SharesBySegment[segment];
+                SegmentCounts[segment] = sharesbysegment.Count;
+                SegmentWeights[segment] = sharesbysegment.SumWeights;
+                SegmentESS[segment] = sharesbysegment.EffectiveSampleSize;
+                UsingRespondentWeights |= sharesbysegment.UsingRespondentWeights;
+            }
+            WillingnessToPayInfo = items.ToArray();
+        }
+
         #endregion
 
         #region Sensitivity runs

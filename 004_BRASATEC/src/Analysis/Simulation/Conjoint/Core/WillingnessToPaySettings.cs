@@ -14,24 +14,47 @@ namespace BRASATEC.Analysis.Simulation.Conjoint.Core
         /// The index of the scenario product whose willingness to pay is measured.
         /// </summary>
         public int WtpProductIndex { get; set; }
+        /// <summary>
+        /// Whether CustomReferenceLevels are used; otherwise each attribute's reference level is
+        /// its range's default.
+        /// </summary>
         public bool UseCustomReferenceLevels { get; set; }
         /// <summary>
         /// Reference level values by attribute index, for the attributes given one; double.Epsilon
-        /// marks "N/A".
+        /// marks "N/A". The price attribute's entry is the reference price.
         /// </summary>
         public SerializableDictionary<int, double> CustomReferenceLevels { get; set; }
+        /// <summary>
+        /// The competitive sets drawn without bootstrap samples.
+        /// </summary>
         public int NumberOfCompetitiveSets { get; set; }
+        /// <summary>
+        /// Whether BootstrapSampleCount samples of the respondents, drawn with replacement, each
+        /// with BootstrapCompetitiveSetsPerSample competitive sets, give the standard error.
+        /// </summary>
         public bool UseBootstrapSamples { get; set; }
         public int BootstrapSampleCount { get; set; }
         public int BootstrapCompetitiveSetsPerSample { get; set; }
+        /// <summary>
+        /// Seeds the draws of the competitive sets and bootstrap samples.
+        /// </summary>
         public int RandomSeed { get; set; }
+        /// <summary>
+        /// How many steps beyond the price levels, each the size of the end step, a draw may go
+        /// to find its price.
+        /// </summary>
         public int ExtrapolationAttemptCount { get; set; }
         public WtpExtrapolationStrategy ExtrapolationStrategy { get; set; }
+        /// <summary>
+        /// For rejection sampling, the draws that may be discarded for one level, as a multiple of
+        /// the draws wanted.
+        /// </summary>
         public int RejectionFaultLimitMultiple { get; set; }
         public int BinarySearchMaxIterations { get; set; }
         /// <summary>
-        /// A fraction; the settings dialog shows it as a percentage, so the default 0.0001 reads
-        /// 0.01 there.
+        /// How far the share found by binary search may lie from the reference share, as a
+        /// fraction (a share difference); the settings dialog shows it as a percentage, so the
+        /// default 0.0001 reads 0.01 there.
         /// </summary>
         public double BinarySearchTolerance { get; set; }
 
