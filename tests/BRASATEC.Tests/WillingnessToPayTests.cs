@@ -78,8 +78,8 @@ namespace BRASATEC.Tests
             using (RandomCSVUtilityProvider provider = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null))
             {
                 AttributeModel model = AttributeModel.Create(exercise.AttributeInfo);
-                model.SetAttributeCodingMethod(0, AttributeCodingMethod.PartWorth);
-                model.SetAttributeCodingMethod(1, AttributeCodingMethod.PartWorth);
+                model.SetAttributeCodingMethod(0, AttributeCodingMethod.Categorical);
+                model.SetAttributeCodingMethod(1, AttributeCodingMethod.Categorical);
                 provider.AttributeModel = model;
                 provider.ContainsNoneParameter = false;
 
