@@ -1,5 +1,6 @@
 // Stand-in for Infragistics.Windows.Ribbon (Infragistics WPF ribbon): the ribbon window, ribbon, application menu,
 // tabs, groups and tools as plain WPF controls derived from the nearest WPF type.
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -116,5 +117,27 @@ namespace Infragistics.Windows.Ribbon
 
         /// <summary>The item's text.</summary>
         public string Text { get; set; }
+    }
+
+    /// <summary>
+    /// A ribbon gallery of <see cref="GalleryItem"/>s.
+    /// </summary>
+    public class GalleryTool : Control
+    {
+        /// <summary>The gallery's items.</summary>
+        public GalleryItemCollection Items { get; } = new GalleryItemCollection();
+    }
+
+    /// <summary>
+    /// The items of a <see cref="GalleryTool"/>.
+    /// </summary>
+    public class GalleryItemCollection : ObservableCollection<GalleryItem>
+    {
+        /// <summary>Adds the items in their order.</summary>
+        public void AddRange(IEnumerable<GalleryItem> items)
+        {
+            foreach (var item in items)
+                Add(item);
+        }
     }
 }
