@@ -3,7 +3,7 @@ using System.Windows;
 using Infragistics.Windows.Ribbon;
 using GlobalSuppressions = System.Diagnostics.CodeAnalysis.SuppressMessageAttribute;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
     internal static class GalleryToolHelpers
     {

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
     class NotImplementedCommand : ICommand
     {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
     /// <summary>
     /// Combines boolean bindings by the parameter: "AND" shows only when no value is false, any

@@ -1,4 +1,4 @@
-namespace BRASATEC.Windows.Simulation.Conjoint {
+namespace BRASATEC.Desktop.Wpf.Simulator.App {
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;

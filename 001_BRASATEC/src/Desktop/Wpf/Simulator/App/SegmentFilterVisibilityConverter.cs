@@ -2,40 +2,45 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
+using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using Simulator.Properties;
+using BRASATEC.Extensions.Core;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
     /// <summary>
-    /// Same rules as the segment converter, but it reads the hidden list from the "HiddenWeights"
-    /// setting.
+    /// Decides whether a segment entry shows in the menu, from the filter text, the item text and,
+    /// optionally, the exercise.
     /// </summary>
-    internal class WeightFilterVisibilityConverter : System.Windows.Data.IMultiValueConverter
+    internal class SegmentFilterVisibilityConverter : System.Windows.Data.IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             string filter = values[0] as string;
             string itemvalue = values[1] as string;
 
-            // Blank filter or blank item text always passes this test.
+            // Collapses when both strings are non-blank and the filter does not contain the item
+            // text, ignoring case. Example: filter "Age 18-34" hides item "Income" but keeps item
+            // "age".
             if (!string.IsNullOrWhiteSpace(filter) && !string.IsNullOrWhiteSpace(itemvalue) && !filter.Contains(itemvalue, StringComparison.InvariantCultureIgnoreCase))
                 return Visibility.Collapsed;
 
+            // The optional third binding value supplies the exercise that carries the hidden
+            // segment list.
             if (values.Count() == 3)
             {
                 var exercise = values[2] as IConjointExerciseInfo;
                 if (exercise != null)
                 {
-                    string[] hiddenWeight = new string[] { };
+                    string[] hiddenSegments = new string[] { };
                     // The setting is an XML-serialized string array; when it is absent or empty,
                     // nothing is hidden.
-                    string hiddenWeightString = exercise.AdditionalSettings.GetValueAsType("HiddenWeights", (string)null);
-                    if (!string.IsNullOrEmpty(hiddenWeightString))
-                        hiddenWeight = BRASATEC.Data.XmlSerializer<string[]>.ReadFromString(hiddenWeightString);
+                    string hiddenSegmentString = exercise.AdditionalSettings.GetValueAsType("HiddenSegments", (string)null);
+                    if (!string.IsNullOrEmpty(hiddenSegmentString))
+                        hiddenSegments = BRASATEC.Data.XmlSerializer<string[]>.ReadFromString(hiddenSegmentString);
 
                     // The match is against the filter value, not the item value.
-                    if (hiddenWeight.Contains(filter))
+                    if (hiddenSegments.Contains(filter))
                     {
                         return Visibility.Collapsed;
                     }

@@ -1,11 +1,11 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using System.Windows.Interactivity;
+using Microsoft.Xaml.Behaviors;
 using System.Windows.Media.Animation;
 using Window = System.Windows.Window;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
     /// <summary>
     /// Fades the element in and out when its Visibility changes through a binding update. Hidden is
