@@ -14,8 +14,30 @@ namespace Infragistics.Windows.Editors
         public static readonly DependencyProperty FormatProviderProperty = DependencyProperty.Register(
             "FormatProvider", typeof(IFormatProvider), typeof(ValueEditor));
 
-        /// <summary>The edited value.</summary>
-        public object Value { get; set; }
+        public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
+            "ValueChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<object>), typeof(ValueEditor));
+
+        private object _value;
+
+        /// <summary>The edited value; a change raises <see cref="ValueChanged"/>.</summary>
+        public object Value
+        {
+            get { return _value; }
+            set
+            {
+                var oldValue = _value;
+                _value = value;
+                if (!Equals(oldValue, value))
+                    RaiseEvent(new RoutedPropertyChangedEventArgs<object>(oldValue, value, ValueChangedEvent));
+            }
+        }
+
+        /// <summary>Raised when <see cref="Value"/> changes.</summary>
+        public event RoutedPropertyChangedEventHandler<object> ValueChanged
+        {
+            add { AddHandler(ValueChangedEvent, value); }
+            remove { RemoveHandler(ValueChangedEvent, value); }
+        }
 
         /// <summary>The type of the edited value.</summary>
         public Type ValueType { get; set; } = typeof(string);

@@ -76,7 +76,7 @@ namespace Infragistics.Windows.DataPresenter
         }
 
         /// <summary>Settings of the field layouts.</summary>
-        public FieldLayoutSettings FieldLayoutSettings { get; }
+        public FieldLayoutSettings FieldLayoutSettings { get; set; }
 
         /// <summary>The selected records.</summary>
         public SelectedItemHolder SelectedItems { get; }
