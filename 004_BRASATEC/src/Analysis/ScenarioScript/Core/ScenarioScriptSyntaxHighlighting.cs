@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using BRASATEC.Analysis.Simulation.Expressions;
-using BRASATEC.Data;
 
-namespace BRASATEC.Windows.Simulation.Conjoint
+namespace BRASATEC.Analysis.ScenarioScript.Core
 {
-    static class FormulaHelpers
+    /// <summary>
+    /// The hints shown while a scenario formula is typed into a cell: which functions match the
+    /// text so far and which argument of the one being typed comes next.
+    /// </summary>
+    public static class ScenarioScriptSyntaxHighlighting
     {
         /// <summary>
         /// Argument lists use a literal comma, and parsing below splits on the locale's list
@@ -89,7 +92,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     var functionname = typedtext.Substring(0, start);
                     // ParseSyntaxHighlighting returns -1 when nothing is to be highlighted.
                     // Otherwise the value is treated here as the zero-based argument index.
-                    var highlightindex = ScenarioSpecExpressionEvaluator.ParseSyntaxHighlighting(typedtext, valuemappings, locale);
+                    var highlightindex = ScenarioSpecExpressionParser.ParseSyntaxHighlighting(typedtext, valuemappings, locale);
                     var towrite = helpertexts.Where(t => t.StartsWith(functionname, StringComparison.InvariantCultureIgnoreCase)).ToArray();
                     if (towrite == null || towrite.Length == 0)
                     {
@@ -102,7 +105,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     else
                     {
                         var w = towrite.Single();
-                        var split = w.Tokenize('(', new[] { listseparator, ')' }).AsArray();
+                        var split = w.Split('(', listseparator, ')');
                         if (highlightindex == -1)
                         { helper = w; }
                         else
