@@ -1,47 +1,59 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Behavior and Behavior<T> (XAML Behaviors for WPF): a piece of behaviour attached to an element.
 using System;
 using System.Windows;
+using System.Windows.Media.Animation;
 
 namespace Microsoft.Xaml.Behaviors
 {
     /// <summary>
-    /// Behaviour attached to an element. It is a Freezable so that, held in an element's
-    /// <see cref="Interaction"/> behaviours, its bindings see the element's DataContext.
+    /// Behaviour attached to an element. It is a Freezable, so that inside <see cref="Interaction"/>'s collection on an
+    /// element its bindings find the element's DataContext and names.
     /// </summary>
-    public abstract class Behavior : Freezable
+    public abstract class Behavior : Animatable
     {
-        private readonly Type _associatedType;
+        /// <summary>
+        /// Attaches the behaviour to the element.
+        /// </summary>
+        public abstract void Attach(DependencyObject dependencyObject);
 
-        protected Behavior(Type associatedType)
+        /// <summary>
+        /// Detaches the behaviour from its element.
+        /// </summary>
+        public abstract void Detach();
+
+        protected override Freezable CreateInstanceCore()
         {
-            _associatedType = associatedType;
+            return (Freezable)Activator.CreateInstance(GetType());
         }
+    }
 
+    /// <summary>
+    /// Behaviour attached to an element of type <typeparamref name="T"/>; derived classes hook the element's events in
+    /// <see cref="OnAttached"/> and unhook them in <see cref="OnDetaching"/>.
+    /// </summary>
+    public abstract class Behavior<T> : Behavior where T : DependencyObject
+    {
         /// <summary>
         /// The element this behaviour is attached to.
         /// </summary>
-        protected DependencyObject AssociatedObject { get; private set; }
+        protected T AssociatedObject { get; private set; }
 
         /// <summary>
-        /// Attaches the behaviour to the element and calls <see cref="OnAttached"/>.
+        /// Attaches the behaviour to the element, which must be a <typeparamref name="T"/>, and calls
+        /// <see cref="OnAttached"/>.
         /// </summary>
-        public void Attach(DependencyObject dependencyObject)
+        public override void Attach(DependencyObject associatedObject)
         {
-            if (dependencyObject == AssociatedObject)
-                return;
             if (AssociatedObject != null)
                 throw new InvalidOperationException("The behaviour is already attached.");
-            if (dependencyObject != null && !_associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException("The behaviour cannot be attached to a " + dependencyObject.GetType().Name + ".");
-            AssociatedObject = dependencyObject;
-            if (dependencyObject != null)
-                OnAttached();
+            AssociatedObject = (T)(associatedObject ?? throw new ArgumentNullException(nameof(associatedObject)));
+            OnAttached();
         }
 
         /// <summary>
         /// Calls <see cref="OnDetaching"/> and detaches the behaviour from its element.
         /// </summary>
-        public void Detach()
+        public override void Detach()
         {
             if (AssociatedObject == null)
                 return;
@@ -62,26 +74,5 @@ namespace Microsoft.Xaml.Behaviors
         protected virtual void OnDetaching()
         {
         }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
-        }
-    }
-
-    /// <summary>
-    /// Behaviour attached to an element of type <typeparamref name="T"/>; derived classes hook the element's events in
-    /// <see cref="Behavior.OnAttached"/> and unhook them in <see cref="Behavior.OnDetaching"/>.
-    /// </summary>
-    public abstract class Behavior<T> : Behavior where T : DependencyObject
-    {
-        protected Behavior() : base(typeof(T))
-        {
-        }
-
-        /// <summary>
-        /// The element this behaviour is attached to.
-        /// </summary>
-        protected new T AssociatedObject => (T)base.AssociatedObject;
     }
 }

@@ -1,98 +1,75 @@
-// Stand-in for Microsoft.Xaml.Behaviors.Interaction and BehaviorCollection (XAML Behaviors for WPF): the behaviours
-// of an element, written in XAML as <b:Interaction.Behaviors>.
-using System.Collections.Generic;
+// Stand-in for Microsoft.Xaml.Behaviors.Interaction and BehaviorCollection (XAML Behaviors for WPF): the attached
+// Behaviors collection through which XAML attaches behaviours to an element.
 using System.Collections.Specialized;
-using System.Linq;
 using System.Windows;
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://schemas.microsoft.com/xaml/behaviors", "Microsoft.Xaml.Behaviors")]
 
 namespace Microsoft.Xaml.Behaviors
 {
     /// <summary>
-    /// The behaviours of one element: each behaviour added is attached to the element, each one
-    /// removed is detached.
+    /// Holds the behaviours of elements: <c>&lt;b:Interaction.Behaviors&gt;</c> in XAML.
+    /// </summary>
+    public static class Interaction
+    {
+        private static readonly DependencyProperty BehaviorsProperty = DependencyProperty.RegisterAttached(
+            "ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
+
+        /// <summary>
+        /// The behaviours of the element; the collection is made and attached to the element on first use.
+        /// </summary>
+        public static BehaviorCollection GetBehaviors(DependencyObject obj)
+        {
+            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
+            if (behaviors == null)
+            {
+                behaviors = new BehaviorCollection();
+                obj.SetValue(BehaviorsProperty, behaviors);
+                behaviors.Attach(obj);
+            }
+            return behaviors;
+        }
+    }
+
+    /// <summary>
+    /// The behaviours of one element: each behaviour added is attached to the element, each removed is detached.
     /// </summary>
     public sealed class BehaviorCollection : FreezableCollection<Behavior>
     {
-        private readonly List<Behavior> _attached = new List<Behavior>();
+        private DependencyObject _associatedObject;
 
-        public BehaviorCollection()
+        internal BehaviorCollection()
         {
             ((INotifyCollectionChanged)this).CollectionChanged += OnCollectionChanged;
         }
 
-        /// <summary>
-        /// The element the behaviours are attached to.
-        /// </summary>
-        public DependencyObject AssociatedObject { get; private set; }
-
-        /// <summary>
-        /// Attaches every behaviour of the collection, and those added later, to the element.
-        /// </summary>
-        public void Attach(DependencyObject dependencyObject)
+        internal void Attach(DependencyObject associatedObject)
         {
-            AssociatedObject = dependencyObject;
-            OnCollectionChanged(this, null);
-        }
-
-        /// <summary>
-        /// Detaches every behaviour from the element.
-        /// </summary>
-        public void Detach()
-        {
-            foreach (var behavior in _attached)
-                behavior.Detach();
-            _attached.Clear();
-            AssociatedObject = null;
+            _associatedObject = associatedObject;
+            foreach (var behavior in this)
+                behavior.Attach(associatedObject);
         }
 
         private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (AssociatedObject == null)
+            if (_associatedObject == null)
                 return;
-            foreach (var behavior in _attached.Except(this).ToList())
+            if (e.OldItems != null)
             {
-                behavior.Detach();
-                _attached.Remove(behavior);
+                foreach (Behavior behavior in e.OldItems)
+                    behavior.Detach();
             }
-            foreach (var behavior in this.Except(_attached).ToList())
+            if (e.NewItems != null)
             {
-                behavior.Attach(AssociatedObject);
-                _attached.Add(behavior);
+                foreach (Behavior behavior in e.NewItems)
+                    behavior.Attach(_associatedObject);
             }
         }
 
         protected override Freezable CreateInstanceCore()
         {
             return new BehaviorCollection();
-        }
-    }
-
-    /// <summary>
-    /// The behaviours attached to elements.
-    /// </summary>
-    public static class Interaction
-    {
-        private static readonly DependencyProperty ShadowBehaviorsProperty = DependencyProperty.RegisterAttached(
-            "ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new FrameworkPropertyMetadata(OnBehaviorsChanged));
-
-        /// <summary>
-        /// The behaviours of the element; the collection is made on first use and attached to the element.
-        /// </summary>
-        public static BehaviorCollection GetBehaviors(DependencyObject obj)
-        {
-            var behaviors = (BehaviorCollection)obj.GetValue(ShadowBehaviorsProperty);
-            if (behaviors == null)
-            {
-                behaviors = new BehaviorCollection();
-                obj.SetValue(ShadowBehaviorsProperty, behaviors);
-            }
-            return behaviors;
-        }
-
-        private static void OnBehaviorsChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
-        {
-            (e.OldValue as BehaviorCollection)?.Detach();
-            (e.NewValue as BehaviorCollection)?.Attach(obj);
         }
     }
 }
