@@ -208,6 +208,15 @@ namespace BRASATEC
         }
 
         /// <summary>
+        /// Returns true when both hold the same elements in the same order, as the comparer
+        /// compares them; no sequence at all (null) is never the same.
+        /// </summary>
+        public static bool CompareTo<T>(this IEnumerable<T> items, IEnumerable<T> others, IEqualityComparer<T> comparer)
+        {
+            return others != null && items.SequenceEqual(others, comparer);
+        }
+
+        /// <summary>
         /// Returns true when both hold the same elements in the same order.
         /// </summary>
         public static bool Compare<T>(this IEnumerable<T> items, IEnumerable<T> others)

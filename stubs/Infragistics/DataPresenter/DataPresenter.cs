@@ -267,6 +267,21 @@ namespace Infragistics.Windows.DataPresenter
             return evaluator.GetValue(ValueEvaluator.ValueProperty);
         }
 
+        /// <summary>
+        /// Writes the field's value into a data item, through the same path as <see cref="ValueOf"/>.
+        /// </summary>
+        internal void SetValueOf(object dataItem, object value)
+        {
+            if (dataItem == null || BindingType == BindingType.Unbound)
+                return;
+            string path = BindingType != BindingType.UseNameBinding && AlternateBinding is Binding b ? b.Path?.Path : Name;
+            if (string.IsNullOrEmpty(path))
+                return;
+            var evaluator = new ValueEvaluator();
+            BindingOperations.SetBinding(evaluator, ValueEvaluator.ValueProperty, new Binding(path) { Source = dataItem, Mode = BindingMode.TwoWay });
+            evaluator.SetCurrentValue(ValueEvaluator.ValueProperty, value);
+        }
+
         private sealed class ValueEvaluator : DependencyObject
         {
             internal static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
@@ -426,6 +441,19 @@ namespace Infragistics.Windows.DataPresenter
 
         /// <summary>Whether the cell is being edited.</summary>
         public bool IsInEditMode { get; internal set; }
+
+        /// <summary>The grid of the cell.</summary>
+        public DataPresenterBase DataPresenter
+        {
+            get { return Record.DataPresenter; }
+        }
+
+        /// <summary>The cell's value: the field's value in the record's data item, which setting it writes.</summary>
+        public object Value
+        {
+            get { return Field.ValueOf((Record as DataRecord)?.DataItem); }
+            set { Field.SetValueOf((Record as DataRecord)?.DataItem, value); }
+        }
 
         internal CellValuePresenter Presenter
         {

@@ -105,7 +105,7 @@ internal partial class AttributeLevelCellAdorner : XamDataPresenterFieldAdorner
     {
         var atti = exercise.AttributeInfo;
 
-        _isContinuous = atti[attributeIndex].VariableType == BRASATEC.Data.Abstractions.VariableType.Continuous;
+        _isContinuous = atti[attributeIndex].VariableType == BRASATEC.Data.VariableDataType.ContinuousReal;
 
         var cpi = exercise.GetConditionalPriceInfo(attributeIndex);
 
