@@ -1,6 +1,8 @@
-// Stand-in for Infragistics.Controls.Charts (Infragistics WPF charts): the data chart and pie chart as plain WPF
-// controls and the pie slice click arguments. Charts are drawn by nothing here.
+// Stand-in for Infragistics.Controls.Charts (Infragistics WPF charts): the data chart and pie chart (its items, label
+// and value paths and slice click) as plain WPF controls and the pie slice click arguments. Charts are drawn by nothing here.
 using System;
+using System.Collections;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Infragistics.Controls.Charts
@@ -17,6 +19,38 @@ namespace Infragistics.Controls.Charts
     /// </summary>
     public class XamPieChart : Control
     {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            nameof(ItemsSource), typeof(IEnumerable), typeof(XamPieChart));
+
+        public static readonly DependencyProperty LabelMemberPathProperty = DependencyProperty.Register(
+            nameof(LabelMemberPath), typeof(string), typeof(XamPieChart));
+
+        public static readonly DependencyProperty ValueMemberPathProperty = DependencyProperty.Register(
+            nameof(ValueMemberPath), typeof(string), typeof(XamPieChart));
+
+        /// <summary>Occurs when a slice is clicked.</summary>
+        public event EventHandler<SliceClickEventArgs> SliceClick;
+
+        /// <summary>The items, one slice each.</summary>
+        public IEnumerable ItemsSource
+        {
+            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        /// <summary>The path of an item's slice label.</summary>
+        public string LabelMemberPath
+        {
+            get { return (string)GetValue(LabelMemberPathProperty); }
+            set { SetValue(LabelMemberPathProperty, value); }
+        }
+
+        /// <summary>The path of an item's slice value.</summary>
+        public string ValueMemberPath
+        {
+            get { return (string)GetValue(ValueMemberPathProperty); }
+            set { SetValue(ValueMemberPathProperty, value); }
+        }
     }
 
     /// <summary>

@@ -164,6 +164,9 @@ namespace Infragistics.Windows.DataPresenter
     {
         /// <summary>What the record filters do with filtered-out records.</summary>
         public RecordFilterAction FilterAction { get; set; }
+
+        /// <summary>Whether the grid offers a record for adding a new item; null for the default (no).</summary>
+        public bool? AllowAddNew { get; set; }
     }
 
     /// <summary>

@@ -23,8 +23,13 @@ namespace Infragistics.Windows.DataPresenter
             nameof(DataSource), typeof(IEnumerable), typeof(DataPresenterBase),
             new PropertyMetadata(null, (d, e) => ((DataPresenterBase)d).OnDataSourceChanged()));
 
+        public static readonly DependencyProperty SelectedDataItemsProperty = DependencyProperty.Register(
+            nameof(SelectedDataItems), typeof(object[]), typeof(DataPresenterBase),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DataPresenterBase)d).OnSelectedDataItemsChanged()));
+
         private readonly ObservableCollection<Record> _records = new ObservableCollection<Record>();
         private Record _activeRecord;
+        private bool _syncingSelection;
 
         public DataPresenterBase()
         {
@@ -32,6 +37,7 @@ namespace Infragistics.Windows.DataPresenter
             FieldLayouts = new ObservableCollection<FieldLayout>();
             FieldLayoutSettings = new FieldLayoutSettings();
             SelectedItems = new SelectedItemHolder();
+            SelectedItems.Records.CollectionChanged += (sender, e) => OnSelectedRecordsChanged();
             GroupByArea = new GroupByArea();
             RecordManager = new RecordManager(this);
         }
@@ -76,10 +82,17 @@ namespace Infragistics.Windows.DataPresenter
         }
 
         /// <summary>Settings of the field layouts.</summary>
-        public FieldLayoutSettings FieldLayoutSettings { get; }
+        public FieldLayoutSettings FieldLayoutSettings { get; set; }
 
         /// <summary>The selected records.</summary>
         public SelectedItemHolder SelectedItems { get; }
+
+        /// <summary>The data items of the selected records; setting it selects the records of the given items.</summary>
+        public object[] SelectedDataItems
+        {
+            get { return (object[])GetValue(SelectedDataItemsProperty); }
+            set { SetValue(SelectedDataItemsProperty, value); }
+        }
 
         /// <summary>Manages the records.</summary>
         public RecordManager RecordManager { get; }
@@ -195,6 +208,27 @@ namespace Infragistics.Windows.DataPresenter
                 }
             }
             DataSourceChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void OnSelectedRecordsChanged()
+        {
+            if (_syncingSelection)
+                return;
+            _syncingSelection = true;
+            SetCurrentValue(SelectedDataItemsProperty, SelectedItems.Records.OfType<DataRecord>().Select(r => r.DataItem).ToArray());
+            _syncingSelection = false;
+        }
+
+        private void OnSelectedDataItemsChanged()
+        {
+            if (_syncingSelection)
+                return;
+            _syncingSelection = true;
+            SelectedItems.Records.Clear();
+            var items = SelectedDataItems ?? new object[0];
+            foreach (var record in _records.OfType<DataRecord>().Where(r => items.Contains(r.DataItem)))
+                SelectedItems.Records.Add(record);
+            _syncingSelection = false;
         }
 
         /// <summary>
