@@ -91,6 +91,8 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class ToggleButtonTool : ToggleButton
     {
+        /// <summary>The button's caption.</summary>
+        public string Caption { get; set; }
     }
 
     /// <summary>
@@ -98,6 +100,12 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class MenuTool : MenuItem
     {
+        /// <summary>The menu's caption.</summary>
+        public string Caption { get; set; }
+
+        /// <summary>The menu's small image.</summary>
+        public System.Windows.Media.ImageSource SmallImage { get; set; }
+
         /// <summary>Whether the menu's drop-down is open.</summary>
         public bool IsOpen
         {
