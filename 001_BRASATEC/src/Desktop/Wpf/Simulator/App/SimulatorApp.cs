@@ -104,7 +104,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 InitializeFeatureFlags();
 
                 // initialize License Manager
-                GlobalApplicationProperties.LicenseManager = new LicenseManager(new Licensing.LicenseManager.Licensing(null), SystemEvents.Events);
+                GlobalApplicationProperties.LicenseManager = new LicenseManager(new Desktop.Licensing.LicenseManager.Licensing(null), SystemEvents.Events);
                 // Licences are refreshed before the error handler below is subscribed, so errors
                 // raised during this first update do not reach it.
                 await GlobalApplicationProperties.LicenseManager.UpdateLicensesAsync();
