@@ -27,7 +27,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             var dict = new ResourceDictionary
             {
-                Source = new Uri("pack://application:,,,/Simulator;component/Resources/AppXamlResources.xaml")
+                Source = new Uri("pack://application:,,,/BRASATEC.Desktop.Wpf.Simulator.App;component/Resources/AppXamlResources.xaml")
             };
 
             try
