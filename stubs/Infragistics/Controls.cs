@@ -43,9 +43,9 @@ namespace Infragistics.Windows.Controls
 namespace Infragistics.Windows.Controls.Events
 {
     /// <summary>
-    /// Arguments of a control's ExecutingCommand event, raised before one of its commands runs.
+    /// Arguments of a control's ExecutingCommand routed event, raised before one of its commands runs.
     /// </summary>
-    public class ExecutingCommandEventArgs : EventArgs
+    public class ExecutingCommandEventArgs : RoutedEventArgs
     {
         public ExecutingCommandEventArgs(RoutedCommand command)
         {

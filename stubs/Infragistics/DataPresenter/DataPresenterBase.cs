@@ -27,6 +27,9 @@ namespace Infragistics.Windows.DataPresenter
             nameof(SelectedDataItems), typeof(object[]), typeof(DataPresenterBase),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DataPresenterBase)d).OnSelectedDataItemsChanged()));
 
+        public static readonly RoutedEvent ExecutingCommandEvent = EventManager.RegisterRoutedEvent(
+            nameof(ExecutingCommand), RoutingStrategy.Bubble, typeof(EventHandler<ExecutingCommandEventArgs>), typeof(DataPresenterBase));
+
         private readonly ObservableCollection<Record> _records = new ObservableCollection<Record>();
         private Record _activeRecord;
         private bool _syncingSelection;
@@ -51,7 +54,7 @@ namespace Infragistics.Windows.DataPresenter
         public event EventHandler<EditModeStartedEventArgs> EditModeStarted;
         public event EventHandler<EditModeEndingEventArgs> EditModeEnding;
         public event EventHandler<EditModeEndedEventArgs> EditModeEnded;
-        public event EventHandler<ExecutingCommandEventArgs> ExecutingCommand;
+        public event EventHandler<InitializeRecordEventArgs> InitializeRecord;
         public event EventHandler<ClipboardOperationErrorEventArgs> ClipboardOperationError;
         public event EventHandler<CellChangedEventArgs> CellChanged;
         public event EventHandler<CellActivatedEventArgs> CellActivated;
@@ -61,6 +64,13 @@ namespace Infragistics.Windows.DataPresenter
         public event EventHandler<RecordExpandedEventArgs> RecordExpanded;
         public event EventHandler<RecordCollapsedEventArgs> RecordCollapsed;
         public event EventHandler<RecordsInViewChangedEventArgs> RecordsInViewChanged;
+
+        /// <summary>Raised before one of the grid's commands runs; a routed event that bubbles.</summary>
+        public event EventHandler<ExecutingCommandEventArgs> ExecutingCommand
+        {
+            add { AddHandler(ExecutingCommandEvent, value); }
+            remove { RemoveHandler(ExecutingCommandEvent, value); }
+        }
 
         /// <summary>The items shown, one record each.</summary>
         public IEnumerable DataSource
@@ -129,8 +139,8 @@ namespace Infragistics.Windows.DataPresenter
         /// </summary>
         public bool ExecuteCommand(RoutedCommand command)
         {
-            var args = new ExecutingCommandEventArgs(command);
-            ExecutingCommand?.Invoke(this, args);
+            var args = new ExecutingCommandEventArgs(command) { RoutedEvent = ExecutingCommandEvent };
+            RaiseEvent(args);
             if (args.Cancel)
                 return false;
 
@@ -206,6 +216,8 @@ namespace Infragistics.Windows.DataPresenter
                     FieldLayouts.Add(new FieldLayout { DataPresenter = this });
                     FieldLayoutInitialized?.Invoke(this, new FieldLayoutInitializedEventArgs(DefaultFieldLayout));
                 }
+                foreach (var record in _records)
+                    InitializeRecord?.Invoke(this, new InitializeRecordEventArgs(record));
             }
             DataSourceChanged?.Invoke(this, EventArgs.Empty);
         }
