@@ -3,6 +3,8 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using Infragistics.Windows.DataPresenter.Events;
+using BRASATEC.Desktop.Wpf.Application;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -29,6 +31,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // Queued at input priority so the refocus runs after the focus change already under
             // way.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Input, new ThreadStart(() => (e.OriginalSource as IInputElement).Focus()));
+        }
+
+        /// <summary>
+        /// Hands each category record the grid initializes to the view model's AddCategoryCommand,
+        /// which then follows edits of that category.
+        /// </summary>
+        private void CategoryGrid_InitializeRecord(object sender, InitializeRecordEventArgs e)
+        {
+            ((DemographicVariableViewModel)DataContext).AddCategoryCommand.Execute(new EventToCommandArgs(sender, e, null));
         }
     }
 }
