@@ -132,8 +132,33 @@ namespace Infragistics.Windows.Ribbon
     /// </summary>
     public class GalleryTool : Control
     {
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            nameof(SelectedItem), typeof(GalleryItem), typeof(GalleryTool));
+
         /// <summary>The gallery's items.</summary>
         public GalleryItemCollection Items { get; } = new GalleryItemCollection();
+
+        /// <summary>Whether a click on an item selects it (a state button) or only clicks it.</summary>
+        public GalleryToolItemBehavior ItemBehavior { get; set; }
+
+        /// <summary>The selected item.</summary>
+        public GalleryItem SelectedItem
+        {
+            get { return (GalleryItem)GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+    }
+
+    /// <summary>
+    /// How the items of a <see cref="GalleryTool"/> behave when clicked.
+    /// </summary>
+    public enum GalleryToolItemBehavior
+    {
+        /// <summary>A click only clicks the item.</summary>
+        Button,
+
+        /// <summary>A click selects the item.</summary>
+        StateButton
     }
 
     /// <summary>
