@@ -53,6 +53,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
             }
 
+            _dataGrid.FieldLayouts[0].Fields["LicenseMode"].Visibility = ModeVisibility;
             _dataGrid.DataSource = licenses;
             _busyIndicator.IsBusy = false;
 
