@@ -572,7 +572,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						}
 						foreach (var scenario in Scenarios)
 						{
-							scenario.UpdateReportCurrency(selectedlocale);
+							scenario.UpdateReportCurrency(Project.AdditionalSettings["CurrencyLocale"]);
 						}
 					}
 					// The flag is combined with OR, so clearing an option never marks a project
