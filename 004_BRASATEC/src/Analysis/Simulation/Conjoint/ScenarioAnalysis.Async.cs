@@ -31,21 +31,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             IProgress<ProgressUpdate> progress,
             CancellationToken cancellationToken)
         {
-            IUtilityDataProvider records;
-            if (utilities.UtilityType == UtilityType.Individual)
-            {
-                List<UtilityRecord> respondents = new List<UtilityRecord>();
-                foreach (string id in await utilities.GetRespondentIdsAsync(cancellationToken).ConfigureAwait(false))
-                {
-                    respondents.Add(await utilities.GetUtilitiesAsync(id, cancellationToken).ConfigureAwait(false));
-                }
-                records = new IndividualUtilityRecords(utilities, respondents.ToArray());
-            }
-            else
-            {
-                // Aggregate utilities are the one record under a null ID.
-                records = new AggregateUtilityRecords(utilities, (await utilities.GetUtilitiesAsync(null, cancellationToken).ConfigureAwait(false)).Utilities);
-            }
+            IUtilityDataProvider records = await ReadUtilitiesAsync(utilities, cancellationToken).ConfigureAwait(false);
 
             SimulationResult result = scenario.Run(records, exponent, exercise, segments, weighting, locale, new ProgressReporterMeter(progress, cancellationToken),
                 null, configuration.MaxDegreeOfParallelism);
@@ -54,6 +40,25 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 cancellationToken.ThrowIfCancellationRequested();
             }
             return result;
+        }
+
+        /// <summary>
+        /// Reads the utility run once: every respondent's record, or the aggregate utilities.
+        /// </summary>
+        internal static async Task<IUtilityDataProvider> ReadUtilitiesAsync(IConjointUtilityProvider utilities, CancellationToken cancellationToken)
+        {
+            if (utilities.UtilityType == UtilityType.Individual)
+            {
+                List<UtilityRecord> respondents = new List<UtilityRecord>();
+                foreach (string id in await utilities.GetRespondentIdsAsync(cancellationToken).ConfigureAwait(false))
+                {
+                    respondents.Add(await utilities.GetUtilitiesAsync(id, cancellationToken).ConfigureAwait(false));
+                }
+                return new IndividualUtilityRecords(utilities, respondents.ToArray());
+            }
+
+            // Aggregate utilities are the one record under a null ID.
+            return new AggregateUtilityRecords(utilities, (await utilities.GetUtilitiesAsync(null, cancellationToken).ConfigureAwait(false)).Utilities);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
@@ -39,7 +38,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint.Core
             ISimulatorConfiguration configuration, IProgress<ProgressUpdate> progress, CancellationToken cancellationToken)
         {
             Normalize(targets);
-            IUtilityDataProvider records = await ReadUtilitiesAsync(utilities, cancellationToken).ConfigureAwait(false);
+            IUtilityDataProvider records = await ScenarioAnalysis.ReadUtilitiesAsync(utilities, cancellationToken).ConfigureAwait(false);
 
             return await Task.Run(() =>
             {
@@ -81,7 +80,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint.Core
             ISimulatorConfiguration configuration)
         {
             Normalize(targets);
-            IUtilityDataProvider records = await ReadUtilitiesAsync(utilities, CancellationToken.None).ConfigureAwait(false);
+            IUtilityDataProvider records = await ScenarioAnalysis.ReadUtilitiesAsync(utilities, CancellationToken.None).ConfigureAwait(false);
 
             return await Task.Run(() =>
             {
@@ -138,76 +137,6 @@ namespace BRASATEC.Analysis.Simulation.Conjoint.Core
                 }
                 return output.SharesBySegment["Total@INTERNAL"].Shares;
             }
-        }
-
-        /// <summary>
-        /// Reads the utility run once: every respondent's record, or the aggregate utilities (the
-        /// one record under a null ID).
-        /// </summary>
-        private static async Task<IUtilityDataProvider> ReadUtilitiesAsync(IConjointUtilityProvider utilities, CancellationToken cancellationToken)
-        {
-            if (utilities.UtilityType == UtilityType.Aggregate)
-            {
-                return new AggregateUtilityRecords(utilities, (await utilities.GetUtilitiesAsync(null, cancellationToken).ConfigureAwait(false)).Utilities);
-            }
-
-            List<UtilityRecord> respondents = new List<UtilityRecord>();
-            foreach (string id in await utilities.GetRespondentIdsAsync(cancellationToken).ConfigureAwait(false))
-            {
-                respondents.Add(await utilities.GetUtilitiesAsync(id, cancellationToken).ConfigureAwait(false));
-            }
-            return new IndividualUtilityRecords(utilities, respondents.ToArray());
-        }
-
-        /// <summary>
-        /// A utility run's individual records, in the run's respondent order.
-        /// </summary>
-        private class IndividualUtilityRecords : IIndividualUtilities
-        {
-            private readonly IConjointUtilityProvider run;
-            private readonly UtilityRecord[] respondents;
-
-            public IndividualUtilityRecords(IConjointUtilityProvider run, UtilityRecord[] respondents)
-            {
-                this.run = run;
-                this.respondents = respondents;
-            }
-
-            public UtilityType UtilityType => run.UtilityType;
-
-            public int UtilityCount => run.UtilityCount;
-
-            public bool ContainsNoneParameter => run.ContainsNoneParameter;
-
-            public int RespondentCount => respondents.Length;
-
-            public IAttributeModel GetAttributeModel() => run.Model;
-
-            public UtilityRecord GetRespondent(int idx) => respondents[idx];
-        }
-
-        /// <summary>
-        /// A utility run's aggregate utilities.
-        /// </summary>
-        private class AggregateUtilityRecords : IAggregateUtilities
-        {
-            private readonly IConjointUtilityProvider run;
-
-            public AggregateUtilityRecords(IConjointUtilityProvider run, double[] utilities)
-            {
-                this.run = run;
-                Utilities = utilities;
-            }
-
-            public UtilityType UtilityType => run.UtilityType;
-
-            public int UtilityCount => run.UtilityCount;
-
-            public bool ContainsNoneParameter => run.ContainsNoneParameter;
-
-            public double[] Utilities { get; }
-
-            public IAttributeModel GetAttributeModel() => run.Model;
         }
     }
 }
