@@ -153,7 +153,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // The strings are parsed through ToOptionValues using the dialog locale. This call can
             // throw, and CanCloseWindowSave runs the same conversion beforehand to catch such
             // failures.
-            var options = new ScenarioOption() { Label="converting", Variables=vector}.ToOptionValues(this.Exercise, _locale).ToArray();
+            var options = new ScenarioOption() { Label="converting", Variables=vector}.ToOptionValues(this.Exercise, _locale, blankisna: true).ToArray();
             SerializableDictionary<int, double> customReferenceLevels = new SerializableDictionary<int, double>();
             for (int i = 0; i < this.Exercise.AttributeInfo.Count; i++)
             {
@@ -588,7 +588,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             var name = attributeTable[i].Label;
                             vector[i] = (string)(bdd.ContainsKey(name) && bdd[name] != null ? bdd[name] : string.Empty);
                         }
-                        var attributes = new ScenarioOption() { Label = "converting", Variables = vector }.ToOptionValues(this.Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture);
+                        var attributes = new ScenarioOption() { Label = "converting", Variables = vector }.ToOptionValues(this.Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, blankisna: true).ToArray();
                         return null;
                     }
                     catch (Exception ex)
