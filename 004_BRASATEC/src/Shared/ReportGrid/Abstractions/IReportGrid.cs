@@ -84,9 +84,7 @@ namespace BRASATEC.Shared.ReportGrid.Abstractions
         Title1,
         Number,
         Integer,
-        INTEGER1,
-        INTEGER2,
-        INTEGER4,
+        Currency,
         Percent
     }
 

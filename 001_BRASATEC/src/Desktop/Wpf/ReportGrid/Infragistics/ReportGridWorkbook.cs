@@ -113,8 +113,8 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
         /// <summary>
         /// Writes the value into the current cell and moves to the next column. A double equal
         /// to double.Epsilon is a marker written as "N/A". Numbers get <paramref name="format"/>,
-        /// or else the format of their content type: a percentage for Percent, no decimals for
-        /// the integer types and the grid's precision otherwise; Text and String content is
+        /// or else the format of their content type: a percentage for Percent, the locale's
+        /// currency for Currency, no decimals for Integer and the grid's precision otherwise; Text and String content is
         /// written as text. Bold comes from the font styles or the Bold cell style; AutoFit
         /// widens the column to its longest value when the tab is finished. Border and
         /// CircumscribeCell draw thin black lines round the cell, GrayBorder gray ones,
@@ -156,7 +156,9 @@ namespace BRASATEC.Desktop.Wpf.ReportGrid.Infragistics
                     cell.CellFormat.FormatString = format;
                 else if (contentType == ReportGridContentType.Percent)
                     cell.CellFormat.FormatString = GetPercentageFormatString(Precision, _locale);
-                else if (contentType.IsOneOf(ReportGridContentType.Integer, ReportGridContentType.INTEGER1, ReportGridContentType.INTEGER2, ReportGridContentType.INTEGER4))
+                else if (contentType == ReportGridContentType.Currency)
+                    cell.CellFormat.FormatString = GetCurrencyFormatString(Precision, _locale);
+                else if (contentType == ReportGridContentType.Integer)
                     cell.CellFormat.FormatString = GetNumericFormatString(0, _locale);
                 else if (!(value is int || value is long))
                     cell.CellFormat.FormatString = GetNumericFormatString(Precision, _locale);

@@ -7,8 +7,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     public static class SimulatorGridCellStyleExtensions
     {
         /// <summary>
-        /// Maps an objective to the grid's integer display type; preference share widens to
-        /// INTEGER4 only under total utility.
+        /// Maps an objective to the grid's display type: shares are percentages except under
+        /// total utility, where they are plain numbers as volumes are; money objectives are
+        /// currency.
         /// </summary>
         public static ReportGridContentType ToCellStyle(
             this ObjectiveFunction func, SimulationMethod method)
@@ -16,14 +17,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             if (func == ObjectiveFunction.Share)
             {
                 return method == SimulationMethod.TotalUtility
-                    ? ReportGridContentType.INTEGER4
-                    : ReportGridContentType.INTEGER2;
+                    ? ReportGridContentType.Normal
+                    : ReportGridContentType.Percent;
             }
 
             if (func == ObjectiveFunction.Volume)
-                return ReportGridContentType.INTEGER4;
+                return ReportGridContentType.Normal;
 
-            return ReportGridContentType.INTEGER1;
+            return ReportGridContentType.Currency;
         }
 
         /// <summary>
