@@ -96,6 +96,19 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         }
 
         /// <summary>
+        /// Options and settings are cloned, so the copy shares neither with the source; without
+        /// copyId the copy gets an ID of its own.
+        /// </summary>
+        public ConjointScenario(IConjointScenario scenario, bool copyId = true)
+        {
+            this.ID = copyId ? scenario.ID : Guid.NewGuid( ).ToString( );
+            this.Label = scenario.Label;
+            this.lstOptions.AddRange( scenario.Options.Select( o => o.Clone( ) ) );
+            this.IncludeNoneOption = scenario.IncludeNoneOption;
+            this.Settings = scenario.Settings.Clone( );
+        }
+
+        /// <summary>
         /// Copies by writing to XML and reading it back, so only serialized members survive; the
         /// two IScenario type properties are XmlIgnore and come back through their static values.
         /// </summary>

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 
 using BRASATEC.Analysis.Simulation.Conjoint.Abstractions;
-using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Analysis.Simulation;
 
 namespace BRASATEC.Desktop.Wpf.Simulator.App
 {
@@ -76,11 +74,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     public bool IncludeNoneOption { get; set; }
 
     public ConjointScenarioSettings Settings { get; set; }
-
-    [XmlIgnore]
-    string IScenario.ScenarioType => Analysis.Simulation.Conjoint.ConjointScenario.ScenarioType;
-    [XmlIgnore]
-    string IScenario.ScenarioTypeMenuText => Analysis.Simulation.Conjoint.ConjointScenario.ScenarioTypeMenuText;
 
   }
 }
