@@ -10,7 +10,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Simulation;
 using Xunit;
-using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
 
 namespace BRASATEC.Tests
 {
@@ -44,32 +43,12 @@ namespace BRASATEC.Tests
 
         private RandomCSVUtilityProvider OpenUtilities(IAttributeInfo table)
         {
-            string path = Path.Combine(folder, "utilities.csv");
-            var lines = new[] { "ID,Fit," + string.Join(",", Enumerable.Range(1, Utilities[0].Length).Select(i => "U" + i)) }
-                .Concat(Utilities.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture)))));
-            File.WriteAllLines(path, lines);
-
-            RandomCSVUtilityProvider provider = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null);
-            AttributeModel model = AttributeModel.Create(table);
-            for (int a = 0; a < model.AttributeCount; a++)
-            {
-                model.SetAttributeCodingMethod(a, AttributeCodingMethod.Categorical);
-            }
-            provider.AttributeModel = model;
-            provider.ContainsNoneParameter = false;
-            return provider;
+            return TestStudy.OpenUtilities(Path.Combine(folder, "utilities.csv"), Utilities, table, containsnone: false);
         }
 
         private static SimulationResult Run(ConjointExerciseInfo exercise, RandomCSVUtilityProvider utilities, params string[][] products)
         {
-            var scenario = new ConjointScenario()
-            {
-                Label = "Scenario",
-                IncludeNoneOption = false,
-                Options = products.Select((p, i) => new ScenarioOption() { Label = "P" + (i + 1), Variables = p }).ToArray()
-            };
-            scenario.Settings.SimulationMethod = SimulationMethod.ShareOfPreference;
-            return scenario.Run(utilities, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
+            return TestStudy.CreateScenario(SimulationMethod.ShareOfPreference, false, products).Run(utilities, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
         }
 
         private static double Logistic(double x)

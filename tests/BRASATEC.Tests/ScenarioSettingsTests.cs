@@ -7,7 +7,6 @@ using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Simulation;
 using Xunit;
-using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
 
 namespace BRASATEC.Tests
 {
@@ -39,17 +38,7 @@ namespace BRASATEC.Tests
             AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
             exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
 
-            string path = Path.Combine(folder, "utilities.csv");
-            File.WriteAllLines(path, new[] { "ID,Fit,U1,U2,U3,U4,U5,U6" }
-                .Concat(Utilities.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture))))));
-            utilities = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null);
-            AttributeModel model = AttributeModel.Create(table);
-            for (int a = 0; a < model.AttributeCount; a++)
-            {
-                model.SetAttributeCodingMethod(a, AttributeCodingMethod.Categorical);
-            }
-            utilities.AttributeModel = model;
-            utilities.ContainsNoneParameter = true;
+            utilities = TestStudy.OpenUtilities(Path.Combine(folder, "utilities.csv"), Utilities, table, containsnone: true);
         }
 
         public void Dispose()
@@ -60,18 +49,7 @@ namespace BRASATEC.Tests
 
         private static ConjointScenario CreateScenario(SimulationMethod method)
         {
-            var scenario = new ConjointScenario()
-            {
-                Label = "Scenario",
-                IncludeNoneOption = false,
-                Options = new[]
-                {
-                    new ScenarioOption() { Label = "P1", Variables = new[] { "1", "1" } },
-                    new ScenarioOption() { Label = "P2", Variables = new[] { "2", "2" } }
-                }
-            };
-            scenario.Settings.SimulationMethod = method;
-            return scenario;
+            return TestStudy.CreateScenario(method, false, new[] { "1", "1" }, new[] { "2", "2" });
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Simulation;
 using Xunit;
-using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
+using static BRASATEC.Tests.TestStudy;
 
 namespace BRASATEC.Tests
 {
@@ -40,35 +40,13 @@ namespace BRASATEC.Tests
             AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
             exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
 
-            string path = Path.Combine(folder, "utilities.csv");
-            File.WriteAllLines(path, new[] { "ID,Fit,U1,U2,U3,U4,U5,U6" }
-                .Concat(Utilities.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture))))));
-            utilities = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null);
-            AttributeModel model = AttributeModel.Create(table);
-            for (int a = 0; a < model.AttributeCount; a++)
-            {
-                model.SetAttributeCodingMethod(a, AttributeCodingMethod.Categorical);
-            }
-            utilities.AttributeModel = model;
-            utilities.ContainsNoneParameter = true;
+            utilities = TestStudy.OpenUtilities(Path.Combine(folder, "utilities.csv"), Utilities, table, containsnone: true);
         }
 
         public void Dispose()
         {
             utilities.Dispose();
             Directory.Delete(folder, true);
-        }
-
-        private static ConjointScenario CreateScenario(SimulationMethod method, bool includenone, params string[][] products)
-        {
-            var scenario = new ConjointScenario()
-            {
-                Label = "Scenario",
-                IncludeNoneOption = includenone,
-                Options = products.Select((p, i) => new ScenarioOption() { Label = "P" + (i + 1), Variables = p }).ToArray()
-            };
-            scenario.Settings.SimulationMethod = method;
-            return scenario;
         }
 
         private SimulationResult Run(ConjointScenario scenario)

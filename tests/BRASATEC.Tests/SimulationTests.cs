@@ -7,7 +7,7 @@ using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Simulation;
 using Xunit;
-using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
+using static BRASATEC.Tests.TestStudy;
 
 namespace BRASATEC.Tests
 {
@@ -37,47 +37,13 @@ namespace BRASATEC.Tests
 
             AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
             exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
-            utilities = OpenUtilities(WriteUtilities("utilities.csv", Utilities), table);
+            utilities = OpenUtilities(Path.Combine(folder, "utilities.csv"), Utilities, table, containsnone: true);
         }
 
         public void Dispose()
         {
             utilities.Dispose();
             Directory.Delete(folder, true);
-        }
-
-        private string WriteUtilities(string name, double[][] rows)
-        {
-            string path = Path.Combine(folder, name);
-            var lines = new[] { "ID,Fit," + string.Join(",", Enumerable.Range(1, rows[0].Length).Select(i => "U" + i)) }
-                .Concat(rows.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture)))));
-            File.WriteAllLines(path, lines);
-            return path;
-        }
-
-        private static RandomCSVUtilityProvider OpenUtilities(string path, IAttributeInfo table)
-        {
-            RandomCSVUtilityProvider provider = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null);
-            AttributeModel model = AttributeModel.Create(table);
-            for (int a = 0; a < model.AttributeCount; a++)
-            {
-                model.SetAttributeCodingMethod(a, AttributeCodingMethod.Categorical);
-            }
-            provider.AttributeModel = model;
-            provider.ContainsNoneParameter = true;
-            return provider;
-        }
-
-        private static ConjointScenario CreateScenario(SimulationMethod method, bool includenone, params string[][] products)
-        {
-            var scenario = new ConjointScenario()
-            {
-                Label = "Scenario",
-                IncludeNoneOption = includenone,
-                Options = products.Select((p, i) => new ScenarioOption() { Label = "P" + (i + 1), Variables = p }).ToArray()
-            };
-            scenario.Settings.SimulationMethod = method;
-            return scenario;
         }
 
         private SimulationResult Run(ConjointScenario scenario, double exponent = 1)
@@ -258,7 +224,7 @@ namespace BRASATEC.Tests
         public void UtilityCountThatDoesNotMatchTheAttributeTable_Fails()
         {
             // The file lacks the None column that the exercise declares.
-            using (RandomCSVUtilityProvider shortfile = OpenUtilities(WriteUtilities("short.csv", Utilities.Select(u => u.Take(5).ToArray()).ToArray()), exercise.AttributeInfo))
+            using (RandomCSVUtilityProvider shortfile = OpenUtilities(Path.Combine(folder, "short.csv"), Utilities.Select(u => u.Take(5).ToArray()).ToArray(), exercise.AttributeInfo, containsnone: true))
             {
                 SimulationResult result = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "1" }, new[] { "2", "2" })
                     .Run(shortfile, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);

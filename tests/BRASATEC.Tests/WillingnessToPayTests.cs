@@ -10,7 +10,6 @@ using BRASATEC.Analysis.Simulation.Conjoint.Core;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Simulation;
 using Xunit;
-using ScenarioOption = BRASATEC.Analysis.Simulation.ScenarioOption;
 
 namespace BRASATEC.Tests
 {
@@ -73,25 +72,11 @@ namespace BRASATEC.Tests
         private SimulationResult Run(double[][] utilities, Action<WillingnessToPaySettings> settings, ISegmentationProvider segments = null, params string[][] competitors)
         {
             string path = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".csv");
-            File.WriteAllLines(path, new[] { "ID,Fit,U1,U2,U3,U4,U5,U6" }
-                .Concat(utilities.Select((r, i) => (i + 1) + ",0.5," + string.Join(",", r.Select(u => u.ToString(CultureInfo.InvariantCulture))))));
-            using (RandomCSVUtilityProvider provider = RandomCSVUtilityProvider.Open(path, CultureInfo.InvariantCulture, null))
+            using (RandomCSVUtilityProvider provider = TestStudy.OpenUtilities(path, utilities, exercise.AttributeInfo, containsnone: false))
             {
-                AttributeModel model = AttributeModel.Create(exercise.AttributeInfo);
-                model.SetAttributeCodingMethod(0, AttributeCodingMethod.Categorical);
-                model.SetAttributeCodingMethod(1, AttributeCodingMethod.Categorical);
-                provider.AttributeModel = model;
-                provider.ContainsNoneParameter = false;
-
                 var products = new[] { new[] { "=RANGE(1,3)", "=RANGE(10,30)" } }
                     .Concat(competitors.Length > 0 ? competitors : new[] { new[] { "=RANGE(1,3)", "=RANGE(10,30)" } });
-                var scenario = new ConjointScenario()
-                {
-                    Label = "WTP",
-                    IncludeNoneOption = false,
-                    Options = products.Select((p, i) => new ScenarioOption() { Label = "P" + (i + 1), Variables = p }).ToArray()
-                };
-                scenario.Settings.SimulationMethod = SimulationMethod.ShareOfPreference;
+                ConjointScenario scenario = TestStudy.CreateScenario(SimulationMethod.ShareOfPreference, false, products.ToArray());
                 scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.WillingnessToPay;
                 scenario.Settings.WtpSettings.NumberOfCompetitiveSets = 20;
                 settings?.Invoke(scenario.Settings.WtpSettings);
