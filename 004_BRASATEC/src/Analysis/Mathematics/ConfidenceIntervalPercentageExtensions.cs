@@ -18,7 +18,7 @@ namespace BRASATEC.Analysis.Mathematics
             return $"Upper {percentage.ToPercent()}% CI";
         }
 
-        private static int ToPercent(this ConfidenceIntervalPercentage percentage)
+        internal static int ToPercent(this ConfidenceIntervalPercentage percentage)
         {
             switch (percentage)
             {

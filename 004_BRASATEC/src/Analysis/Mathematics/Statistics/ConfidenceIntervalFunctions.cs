@@ -19,7 +19,7 @@ namespace BRASATEC.Analysis.Mathematics.Statistics
         public static ConfidenceInterval FromStandardError(double value, double standardError, double sampleSize, ConfidenceIntervalPercentage percentage,
             CriticalValueTable table = CriticalValueTable.StudentsT, double lowerBound = double.MinValue, double upperBound = double.MaxValue)
         {
-            double p = 1 - (1 - ToConfidence(percentage)) / 2;
+            double p = 1 - (1 - percentage.ToPercent() / 100.0) / 2;
             double critical = table == CriticalValueTable.Z
                 ? Normal.InvCDF(0, 1, p)
                 : StudentT.InvCDF(0, 1, sampleSize - 1, p);
@@ -27,23 +27,6 @@ namespace BRASATEC.Analysis.Mathematics.Statistics
             return new ConfidenceInterval(
                 Math.Max(lowerBound, value - critical * standardError),
                 Math.Min(upperBound, value + critical * standardError));
-        }
-
-        private static double ToConfidence(ConfidenceIntervalPercentage percentage)
-        {
-            switch (percentage)
-            {
-                case ConfidenceIntervalPercentage.Pct80:
-                    return 0.80;
-                case ConfidenceIntervalPercentage.Pct90:
-                    return 0.90;
-                case ConfidenceIntervalPercentage.Pct95:
-                    return 0.95;
-                case ConfidenceIntervalPercentage.Pct99:
-                    return 0.99;
-                default:
-                    throw new ArgumentException($"Invalid confidence interval {percentage}");
-            }
         }
     }
 }
