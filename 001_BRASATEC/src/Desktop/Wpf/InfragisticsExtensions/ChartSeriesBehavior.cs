@@ -1,23 +1,26 @@
-namespace BRASATEC.Windows.Simulation.Conjoint {
+namespace BRASATEC.Desktop.Wpf.InfragisticsExtensions {
     using Infragistics.Controls.Charts;
+    using System.Collections.Generic;
+    using System.Linq;
     using System.Windows;
 
-    internal class ChartSeriesBehavior : DependencyObject {
+    public class ChartSeriesBehavior : DependencyObject {
         /// <summary>
-        /// The chart owns the series info. On change, the old info is detached before the new one
+        /// The chart owns the series info: a collection of CategoricalChartSeries or of NumericChartSeries, whose series it
+        /// plots over its own axes. On change, the old info is detached before the new one
         /// attaches, and any target that is not a XamDataChart is ignored.
         /// </summary>
-        public static readonly DependencyProperty CategoricalChartSeriesProperty = DependencyProperty.RegisterAttached("CategoricalChartSeries", typeof(CategoricalChartSeriesInfo), typeof(ChartSeriesBehavior), new PropertyMetadata(null, (o, e) => OnCategoricalChartSeriesChanged(o as XamDataChart, e.OldValue as CategoricalChartSeriesInfo, e.NewValue as CategoricalChartSeriesInfo)));
-        public static readonly DependencyProperty NumericChartSeriesProperty = DependencyProperty.RegisterAttached("NumericChartSeries", typeof(NumericChartSeriesInfo), typeof(ChartSeriesBehavior), new PropertyMetadata(null, (o, e) => OnNumericChartSeriesChanged(o as XamDataChart, e.OldValue as NumericChartSeriesInfo, e.NewValue as NumericChartSeriesInfo)));
+        public static readonly DependencyProperty CategoricalChartSeriesProperty = DependencyProperty.RegisterAttached("CategoricalChartSeries", typeof(IEnumerable<CategoricalChartSeries>), typeof(ChartSeriesBehavior), new PropertyMetadata(null, (o, e) => OnCategoricalChartSeriesChanged(o as XamDataChart, e.OldValue as IEnumerable<CategoricalChartSeries>, e.NewValue as IEnumerable<CategoricalChartSeries>)));
+        public static readonly DependencyProperty NumericChartSeriesProperty = DependencyProperty.RegisterAttached("NumericChartSeries", typeof(IEnumerable<NumericChartSeries>), typeof(ChartSeriesBehavior), new PropertyMetadata(null, (o, e) => OnNumericChartSeriesChanged(o as XamDataChart, e.OldValue as IEnumerable<NumericChartSeries>, e.NewValue as IEnumerable<NumericChartSeries>)));
 
-        public static CategoricalChartSeriesInfo GetCategoricalChartSeries(DependencyObject target) => target.GetValue(CategoricalChartSeriesProperty) as CategoricalChartSeriesInfo;
+        public static IEnumerable<CategoricalChartSeries> GetCategoricalChartSeries(DependencyObject target) => target.GetValue(CategoricalChartSeriesProperty) as IEnumerable<CategoricalChartSeries>;
         /// <summary>
-        /// The value is typed object here but stored as CategoricalChartSeriesInfo; other types are
+        /// The value is typed object here but stored as a collection of CategoricalChartSeries; other types are
         /// rejected by the dependency property when set.
         /// </summary>
         public static void SetCategoricalChartSeries(DependencyObject target, object value) => target.SetValue(CategoricalChartSeriesProperty, value);
 
-        private static void OnCategoricalChartSeriesChanged(XamDataChart chart, CategoricalChartSeriesInfo oldVal, CategoricalChartSeriesInfo newVal) {
+        private static void OnCategoricalChartSeriesChanged(XamDataChart chart, IEnumerable<CategoricalChartSeries> oldVal, IEnumerable<CategoricalChartSeries> newVal) {
             if (chart is null)
                 return;
 
@@ -25,12 +28,12 @@ namespace BRASATEC.Windows.Simulation.Conjoint {
             newVal?.AttachOwner(chart);
         }
 
-        public static NumericChartSeriesInfo GetNumericChartSeries(DependencyObject target) => target.GetValue(NumericChartSeriesProperty) as NumericChartSeriesInfo;
+        public static IEnumerable<NumericChartSeries> GetNumericChartSeries(DependencyObject target) => target.GetValue(NumericChartSeriesProperty) as IEnumerable<NumericChartSeries>;
         /// <summary>
-        /// Same rule as the categorical setter: the value must be a NumericChartSeriesInfo.
+        /// Same rule as the categorical setter: the value must be a collection of NumericChartSeries.
         /// </summary>
         public static void SetNumericChartSeries(DependencyObject target, object value) => target.SetValue(NumericChartSeriesProperty, value);
-        private static void OnNumericChartSeriesChanged(XamDataChart chart, NumericChartSeriesInfo oldVal, NumericChartSeriesInfo newVal) {
+        private static void OnNumericChartSeriesChanged(XamDataChart chart, IEnumerable<NumericChartSeries> oldVal, IEnumerable<NumericChartSeries> newVal) {
             if (chart is null)
                 return;
 
@@ -39,59 +42,52 @@ namespace BRASATEC.Windows.Simulation.Conjoint {
         }
     }
 
-    public class CategoricalChartDataItem {
-        public string Label { get; set; }
-        public double Value { get; set; }
-    }
-
-    public class CategoricalChartDataCollection : System.Collections.ObjectModel.ObservableCollection<CategoricalChartDataItem> {
-        public ChartValueType ValueType { get; private set; }
-
-        public CategoricalChartDataCollection(System.Collections.Generic.IEnumerable<string> labels,
-                                              System.Collections.Generic.IEnumerable<double> values,
-                                              ChartValueType valuetype) {
-            
-            // Labels and values are paired by index. The loop is driven by the label count, so
-            // fewer values than labels throws, and extra values are dropped.
-            var las = System.Linq.Enumerable.ToArray(labels);
-            var vas = System.Linq.Enumerable.ToArray(values);
-            this.ValueType = valuetype;
-            switch (valuetype) {
-                case ChartValueType.Percentage:
-                    // Percentage divides each value by the total, so 1, 3 gives 0.25, 0.75. A zero
-                    // total yields NaN or infinity.
-                    var sum = System.Linq.Enumerable.Sum(values);
-                    // The original values sequence is enumerated again here, so a one-pass
-                    // sequence would produce different results.
-                    vas = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(values, d => d / sum));
-                    break;
-                // Other value types keep the values unchanged.
-                case ChartValueType.UnnormalizedPercentage:
-                    vas = System.Linq.Enumerable.ToArray(values);
-                    break;
-            }
-            for (var i=0; i<las.Length; ++i) {
-                this.Add(new CategoricalChartDataItem() { Label = las[i], Value = vas[i] });
+    /// <summary>
+    /// Puts the series of a series info on its owning chart and takes them off again.
+    /// </summary>
+    internal static class ChartSeriesOwner {
+        /// <summary>
+        /// Adds a bar, line or column series (as each item's Type says) of the item's Source over the chart's axes of
+        /// the series' kind; the chart's category axes take their categories from the first item's Source.
+        /// </summary>
+        public static void AttachOwner(this IEnumerable<CategoricalChartSeries> series, XamDataChart chart) {
+            foreach (var axis in chart.Axes.OfType<CategoryAxisBase>())
+                axis.ItemsSource = series.FirstOrDefault()?.Source;
+            foreach (var info in series) {
+                AnchoredCategorySeries s;
+                switch (info.Type) {
+                    case ChartType.Bar:
+                        s = new BarSeries() { XAxis = chart.Axes.OfType<NumericXAxis>().FirstOrDefault(), YAxis = chart.Axes.OfType<CategoryYAxis>().FirstOrDefault() };
+                        break;
+                    case ChartType.Line:
+                        s = new LineSeries() { XAxis = chart.Axes.OfType<CategoryXAxis>().FirstOrDefault(), YAxis = chart.Axes.OfType<NumericYAxis>().FirstOrDefault() };
+                        break;
+                    default:
+                        s = new ColumnSeries() { XAxis = chart.Axes.OfType<CategoryXAxis>().FirstOrDefault(), YAxis = chart.Axes.OfType<NumericYAxis>().FirstOrDefault() };
+                        break;
+                }
+                s.ItemsSource = info.Source;
+                s.ValueMemberPath = info.ValueMemberPath;
+                s.Title = info.SeriesLabel;
+                chart.Series.Add(s);
             }
         }
-    }
 
-    public class CategoricalChartSeries {
-        public string SeriesLabel { get; set; }
-        public ChartType Type { get; set; }
-        public ChartValueType ValueType { get; set; }
-        public CategoricalChartDataCollection Source { get; set; }
-        public string ValueMemberPath { get; private set; }
-        public int Precision { get; set; }
-        public System.Globalization.CultureInfo Locale { get; set; }
-        public string ValueAxisLabel { get; set; }
-        public string CategoryAxisLabel { get; set; }
-
-        public CategoricalChartSeries() {
-            ValueType = ChartValueType.Percentage;
-            // This must match the Value property of CategoricalChartDataItem for the chart binding
-            // to resolve.
-            this.ValueMemberPath = "Value";
+        /// <summary>
+        /// Adds a scatter series of each item's Source over the chart's numeric axes.
+        /// </summary>
+        public static void AttachOwner(this IEnumerable<NumericChartSeries> series, XamDataChart chart) {
+            foreach (var info in series) {
+                // The member paths are the X and Y properties of NumericChartDataItem.
+                chart.Series.Add(new ScatterSeries() { ItemsSource = info.Source, Title = info.SeriesLabel, XMemberPath = "X", YMemberPath = "Y", XAxis = chart.Axes.OfType<NumericXAxis>().FirstOrDefault(), YAxis = chart.Axes.OfType<NumericYAxis>().FirstOrDefault() });
+            }
         }
+
+        /// <summary>
+        /// Takes the series off the chart; a chart shows one series info at a time.
+        /// </summary>
+        public static void DetachOwner(this IEnumerable<CategoricalChartSeries> series, XamDataChart chart) => chart.Series.Clear();
+
+        public static void DetachOwner(this IEnumerable<NumericChartSeries> series, XamDataChart chart) => chart.Series.Clear();
     }
 }
