@@ -266,13 +266,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           series.Add(new CategoricalChartSeries() { SeriesLabel = (segments.Count() > 1) ? key.FixSegmentLabel(segments) : null, Type = ChartType.Bar, ValueType = obj.ToValueType(scenario.Settings.SimulationMethod), Precision = precision, Locale = locale, Source = new CategoricalChartDataCollection(obj.ToValueType(scenario.Settings.SimulationMethod), reportLabels, values) });
           barSeries.Add(new CategoricalChartSeries() { SeriesLabel = (segments.Count() > 1) ? key.FixSegmentLabel(segments) : null, Type = ChartType.Column, ValueType = obj.ToValueType(scenario.Settings.SimulationMethod), Precision = precision, Locale = locale, Source = new CategoricalChartDataCollection(obj.ToValueType(scenario.Settings.SimulationMethod), reportLabels, values) });
         }
-        // graphs holds the Column series and barchart the Bar series. They are passed to
-        // CreateSimulation in that order.
+        // graphs holds the Column series and barchart the Bar series. Each goes to CreateSimulation
+        // as the charts of its type.
         graphs[objective] = barSeries;
         barchart[objective] = series;
       }
 
-      ResultGraphs = ResultGraphsViewModel.CreateSimulation(barChartDataCollection, graphs, barchart);
+      ResultGraphs = ResultGraphsViewModel.CreateSimulation(barChartDataCollection, barchart, graphs);
     }
   }
 }
