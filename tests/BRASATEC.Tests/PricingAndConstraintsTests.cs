@@ -183,5 +183,24 @@ namespace BRASATEC.Tests
                 Assert.Contains("prohibited combinations from the simulator settings", result.ErrorMessage);
             }
         }
+
+        [Fact]
+        public void AddTableDialogAttribute_TickedAndUntickedWithTheDialogsReset_ReachesSaveEachTime()
+        {
+            var option = new BRASATEC.Desktop.Wpf.Application.CheckBoxOption("Brand", false, 0, true);
+            int saverechecks = 0;
+            // As the Add table dialogs do: look at save again, then reset the flag for the next toggle.
+            option.IsDirtyChanged += (sender, args) =>
+            {
+                saverechecks++;
+                option.IsDirty = false;
+            };
+
+            option.IsChecked = true;
+            option.IsChecked = false;
+
+            Assert.Equal(2, saverechecks);
+            Assert.False(option.IsChecked);
+        }
     }
 }

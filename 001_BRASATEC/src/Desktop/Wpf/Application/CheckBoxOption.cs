@@ -66,14 +66,15 @@ namespace BRASATEC.Desktop.Wpf.Application
         public bool IsDirty
         {
             get { return _isdirty; }
-            // Raises both PropertyChanged and IsDirtyChanged on every set, even when the value
-            // stays the same.
+            // Raises PropertyChanged on every set, and IsDirtyChanged on every set to true, even
+            // when the value stays the same; clearing the flag raises no IsDirtyChanged, so a
+            // handler may reset it.
             set 
             { 
                 _isdirty = value;
                 RaisePropertyChanged("IsDirty");
 
-                if (_isdirtychanged != null)
+                if (value && _isdirtychanged != null)
                     _isdirtychanged(this, EventArgs.Empty);
             }
         }
