@@ -217,6 +217,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 row[@"Selected"] = false;
                 vm.TupleRows.Add(row);
             }
+
+            // As in CreateNew, a table going dirty marks the pricing setup dirty.
+            vm.IsDirtyChanged += (sender, e) =>
+            {
+                pricinginfovm.IsDirty |= e.IsDirty;
+            };
             return vm;
         }
 
