@@ -311,6 +311,20 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           viewModel.SelectedScenario = newSimulationActive;
       }
 		}
+
+    /// <summary>
+    /// Ends the edit of a scenario tab's label, which Rename starts, when its box loses focus or
+    /// Enter is pressed; the typed label is written to the scenario first.
+    /// </summary>
+    private void LabelEditor_EndEdit(object sender, RoutedEventArgs e)
+    {
+      if (e is System.Windows.Input.KeyEventArgs key && key.Key != System.Windows.Input.Key.Enter)
+        return;
+      var editor = (TextBox)sender;
+      editor.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+      if (editor.DataContext is ScenarioViewModel scenario)
+        scenario.IsEditingLabel = false;
+    }
 	}
 
   /// <summary>
