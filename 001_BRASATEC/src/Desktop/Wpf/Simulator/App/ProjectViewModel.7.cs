@@ -559,6 +559,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				{
 					if (option.IsChecked)
 					{
+						var oldlocale = Project.AdditionalSettings.GetValueAsType<string>("CurrencyLocale", ApplicationSettings.Locale.Name);
 						var index = checkboxOptions.IndexOf(option);
 						// Any index past the presets can only be the custom option, so its locale
 						// is read back from the CustomCurrencyOption setting.
@@ -572,7 +573,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						}
 						foreach (var scenario in Scenarios)
 						{
-							scenario.UpdateReportCurrency(Project.AdditionalSettings["CurrencyLocale"]);
+							scenario.UpdateReportCurrency(oldlocale);
 						}
 					}
 					// The flag is combined with OR, so clearing an option never marks a project
