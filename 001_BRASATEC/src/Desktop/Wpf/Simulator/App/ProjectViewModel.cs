@@ -71,7 +71,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			OpenProjectFolderCommand = new DelegateCommand(OpenProjectFolder, CanOpenProjectFolder)
 				.ObservesProperty(() => HasProject);
 			BrowseNewProjectDefaultFolderCommand = new DelegateCommand(BrowseNewProjectDefaultFolder);
-			AddUtilityRunCommand = new DelegateCommand<Window>(ImportFromFile);
+			AddUtilityRunCommand = new DelegateCommand<Window>(ImportFromFile, o => HasProject)
+				.ObservesProperty(() => HasProject);
 			DownloadUtilityRunCommand = new DelegateCommand<DeleteUtilityRunInfo>(DownloadUtilityRunAsync);
 			DeleteUtilityRunCommand = new DelegateCommand<DeleteUtilityRunInfo>(DeleteUtilityRunAsync);
 			OpenProjectCommand = new DelegateCommand(OpenProject);
