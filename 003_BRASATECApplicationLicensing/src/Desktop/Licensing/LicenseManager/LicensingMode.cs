@@ -2,15 +2,15 @@ namespace BRASATEC.Desktop.Licensing.LicenseManager
 {
     /// <summary>
     /// The licensing tiers a user can work under; which ones are offered follows the sizes of the
-    /// user's licences.
+    /// user's licences. Each tier is one value; its other names are the same value.
     /// </summary>
     public enum LicensingMode
     {
         Commercial,
-        Retail,
+        Retail = Commercial,
         Research,
         Academic,
-        Education,
-        EducationalOrNonProfit
+        Education = Academic,
+        EducationalOrNonProfit = Academic
     }
 }
