@@ -160,15 +160,15 @@ namespace BRASATEC.Tests
         {
             ConjointScenario scenario = CreateScenario();
 
-            double[] multipliers = await ExternalEffectAdjustmentCalculator.ComputeMultiplierAdjustmentAsync(new[] { 0.5, 0.5 }, false, scenario, utilities, 1, exercise, null,
+            double[] multipliers = await ExternalEffectAdjustmentCalculator.ComputeMultiplierAdjustmentAsync(new[] { 0.3, 0.7 }, false, scenario, utilities, 1, exercise, null,
                 CultureInfo.InvariantCulture, null);
 
             scenario.Settings.ExternalEffectsSettings.UseShareAdjustment = true;
             scenario.Settings.ExternalEffectsSettings.ShareAdjustmentMethod = ShareAdjustmentMethod.Multiplier;
             scenario.Settings.ExternalEffectsSettings.MultiplierAdjustments = multipliers;
             ValueErrorPair[] shares = Simulate(scenario);
-            Assert.Equal(0.5, shares[0].Value, 10);
-            Assert.Equal(0.5, shares[1].Value, 10);
+            Assert.Equal(0.3, shares[0].Value, 10);
+            Assert.Equal(0.7, shares[1].Value, 10);
         }
     }
 }

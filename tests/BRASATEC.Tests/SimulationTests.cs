@@ -123,14 +123,14 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
-        public void RandomizedFirstChoice_GivesSharesBetweenZeroAndOneThatSumToOne()
+        public void RandomizedFirstChoice_BlursTheFirstChoicesWithTheAutoCalibratedAttributeError()
         {
             double[] shares = Shares(Run(CreateScenario(SimulationMethod.RandomizedFirstChoice, false, new[] { "1", "1" }, new[] { "2", "2" })));
 
-            Assert.All(shares, s => Assert.InRange(s, 0.0, 1.0));
             Assert.Equal(1.0, shares.Sum(), 10);
-            // The attribute error blurs the first choices without reversing the majority.
-            Assert.True(shares[0] > shares[1]);
+            // The error (about 0.81 per level, so a standard deviation of about 1.62 on the utility
+            // difference) takes P1 from its first choice share of 2/3 to about 0.60.
+            Assert.InRange(shares[0], 0.59, 0.61);
         }
 
         [Fact]

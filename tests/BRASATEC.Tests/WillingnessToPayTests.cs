@@ -221,17 +221,20 @@ namespace BRASATEC.Tests
         [Fact]
         public void BootstrapSamples_ResampleTheRespondentsForTheStandardError()
         {
+            // Against one fixed competitor only the respondents a sample draws move its average.
             SimulationResult result = Run(Mixed, s =>
             {
                 s.UseBootstrapSamples = true;
                 s.BootstrapSampleCount = 30;
                 s.BootstrapCompetitiveSetsPerSample = 4;
-            });
+            }, null, new[] { "1", "20" });
 
             WillingnessToPayResultInfoItem brand2 = Item(result, 2);
             Assert.Equal(120, brand2.WtpExpectedBasis);
             Assert.Equal(120, brand2.WtpBasis);
-            Assert.True(brand2.WtpStandardError > 0 && brand2.WtpStandardError != double.Epsilon);
+            // The respondents' WTPs of 5 and 10 give samples of two an average with a standard
+            // deviation of about 2.5 / √2.
+            Assert.InRange(brand2.WtpStandardError, 1.5, 2.1);
         }
 
         [Fact]
