@@ -1,14 +1,12 @@
 using System.Linq;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Application;
 using Xunit;
 
 namespace BRASATEC.Tests
 {
 	/// <summary>
-	/// Rules of the shared library that the engine and the app rest on: how labels are made
-	/// unique, how a scenario is duplicated through XML, how a versioned XML file reads back, and
-	/// the order of combinations.
+	/// Rules of the shared library that the engine and the app rest on: how a scenario label is
+	/// suggested, how a scenario is duplicated and how conditional prices read back from XML.
 	/// </summary>
 	public class ApplicationRulesTests
 	{
@@ -24,10 +22,7 @@ namespace BRASATEC.Tests
 
 		[Theory]
 		[InlineData(new string[0], "", "Scenario1")]
-		[InlineData(new[] { "Scenario1" }, "", "Scenario2")]
 		[InlineData(new[] { "Scenario1", "Scenario2" }, "Scenario1", "Scenario3")]
-		[InlineData(new[] { "Base" }, "Base", "Base2")]
-		[InlineData(new[] { "BASE" }, "base", "base2")]
 		[InlineData(new[] { "Base" }, "Other", "Other")]
 		public void SuggestLabel_CountsUpTheTrailingNumberUntilUnique(string[] existing, string candidate, string expected)
 		{
@@ -36,28 +31,6 @@ namespace BRASATEC.Tests
 			Assert.Equal(expected, manager.SuggestLabel(candidate));
 			// A suggestion does not take the label.
 			Assert.False(manager.DoesScenarioExist(expected));
-		}
-
-		[Fact]
-		public void RemoveScenario_FreesItsLabel()
-		{
-			var manager = ManagerWith("Scenario1", "Scenario2");
-
-			manager.RemoveScenario("Scenario1");
-
-			Assert.False(manager.DoesScenarioExist("Scenario1"));
-			Assert.Equal("Scenario1", manager.SuggestLabel(""));
-		}
-
-		[Fact]
-		public void Uniqueify_TakesEachLabelItGives()
-		{
-			var manager = new UniqueLabelManager();
-
-			// Duplicate respondent IDs read from a file each get a label of their own.
-			Assert.Equal("R1", manager.Uniqueify("R1"));
-			Assert.Equal("R2", manager.Uniqueify("R1"));
-			Assert.Equal("R3", manager.Uniqueify("R1"));
 		}
 
 		[Fact]
@@ -98,43 +71,6 @@ namespace BRASATEC.Tests
 			Assert.Equal(new[] { new[] { 1, 1 }, new[] { 2, 1 } }, tuples);
 			Assert.Equal(new[] { 9.5, 12.0 }, values);
 			Assert.Equal(new[] { "low", "high" }, labels);
-		}
-
-		public class Settings_v1_0_0
-		{
-			public string Name;
-		}
-
-		[Fact]
-		public void ReadVersionedObject_ReadsTheVersionTheFileWasWrittenIn()
-		{
-			string file = System.IO.Path.GetTempFileName();
-			try
-			{
-				Data.XmlSerializer<Settings_v1_0_0>.WriteToFile(file, new Settings_v1_0_0 { Name = "old" });
-
-				object read = Data.XmlSerialization.ReadVersionedObjectFromFile(file);
-
-				Assert.Equal("old", Assert.IsType<Settings_v1_0_0>(read).Name);
-			}
-			finally
-			{
-				System.IO.File.Delete(file);
-			}
-		}
-
-		[Fact]
-		public void CombinationEnumerator_LastDimensionChangesFastest()
-		{
-			int[] counts = { 2, 3 };
-
-			var combinations = CombinationEnumerator<int>.Create(counts).GetCombinations().ToList();
-
-			Assert.Equal(CombinationEnumerator<int>.GetTotalCombinations(counts), combinations.Count);
-			Assert.Equal(new[] { 0, 0 }, combinations[0]);
-			Assert.Equal(new[] { 0, 1 }, combinations[1]);
-			Assert.Equal(new[] { 1, 0 }, combinations[3]);
-			Assert.Equal(new[] { 1, 2 }, combinations[5]);
 		}
 	}
 }

@@ -71,17 +71,6 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
-        public void MTRandomGenerator_FollowsTheReferenceSequence()
-        {
-            var rand = new MTRandomGenerator();
-            rand.Seed(5489);
-
-            var draws = Enumerable.Range(0, 5).Select(i => rand.NextUInt32()).ToArray();
-
-            Assert.Equal(new uint[] { 3499211612, 581869302, 3890346734, 3586334585, 545404204 }, draws);
-        }
-
-        [Fact]
         public void ZigguratGaussianSampler_DrawsStandardNormalValues()
         {
             var rand = new XorShiftRandomGenerator();

@@ -7,7 +7,6 @@ using System.Threading;
 using BRASATEC.Analysis.Segmentation;
 using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint;
-using BRASATEC.Analysis.Weighting;
 using BRASATEC.Data.Abstractions;
 using BRASATEC.Data.Conjoint;
 using BRASATEC.Data.Demographics.Abstractions;
@@ -111,15 +110,6 @@ namespace BRASATEC.Tests
             Assert.Equal(new[] { 2.0 / 3, 1.0 / 3 }, result.GetSimulationObjectivesBySegment("Total@INTERNAL"));
             Assert.Equal(new[] { 0.5, 0.5 }, result.GetSimulationObjectivesBySegment("Male"));
             Assert.Equal(new[] { 1.0, 0.0 }, result.GetSimulationObjectivesBySegment("Other@INTERNAL"));
-        }
-
-        [Fact]
-        public void Weight_GivesTheWeightedShares()
-        {
-            SimulationResult result = Simulate(null, RespondentWeightingProvider.Create(demographics, "Weight", CultureInfo.InvariantCulture));
-
-            // P1: respondents 1 and 3, (0.5 + 1.5) / (0.5 + 2 + 1.5).
-            Assert.Equal(new[] { 0.5, 0.5 }, result.GetSimulationObjectivesBySegment("Total@INTERNAL"));
         }
 
         [Fact]

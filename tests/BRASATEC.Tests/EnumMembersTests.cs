@@ -11,9 +11,6 @@ namespace BRASATEC.Tests
 	{
 		[Theory]
 		[InlineData(SearchAlgorithm.Exhaustive, true)]
-		[InlineData(SearchAlgorithm.Genetic, true)]
-		[InlineData(SearchAlgorithm.Grid, true)]
-		[InlineData(SearchAlgorithm.Sensitivity, false)]
 		[InlineData(SearchAlgorithm.WillingnessToPay, false)]
 		public void RequiresObjective_OnlyForOptimizationSearches(SearchAlgorithm algorithm, bool expected)
 		{

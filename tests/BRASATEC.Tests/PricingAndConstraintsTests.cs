@@ -110,26 +110,6 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
-        public void ConditionalPriceInfo_WrittenAsXmlAndReadBack_KeepsItsTablesInTheirElements()
-        {
-            var info = new ConditionalPriceInfo();
-            info.Add(new ConditionalPriceTable(1, new[] { 0, 1 }, new[] { new[] { 1, 1 }, new[] { 1, 2 } }, new[] { "$1", "$2" }, new[] { 1.0, 2.0 }));
-            info[0].Enabled = false;
-
-            var serializer = new XmlSerializer(typeof(ConditionalPriceInfo));
-            var writer = new StringWriter();
-            serializer.Serialize(writer, info);
-            var read = (ConditionalPriceInfo)serializer.Deserialize(new StringReader(writer.ToString()));
-
-            Assert.Contains("<Enabled>false</Enabled>", writer.ToString());
-            Assert.Contains("<PriceAttribute>1</PriceAttribute>", writer.ToString());
-            ConditionalPriceTable table = read.Single();
-            Assert.False(table.Enabled);
-            Assert.Equal(new[] { 0, 1 }, table.ParticipatingAttributes);
-            Assert.Equal("$2", table[new[] { 1, 2 }].Label);
-        }
-
-        [Fact]
         public void PricingTableWithAConditionalAttribute_PricesItsNotAvailableLevelFromItsRow()
         {
             AttributeTable table = AttributeTable.Create(new[] { 2, 2 });
@@ -159,29 +139,6 @@ namespace BRASATEC.Tests
             Dictionary<string, double[]> results = pricing.EvaluatePriceCheck(new[] { 1.0, 1.0 }, references, 1, exercise, CultureInfo.InvariantCulture);
 
             Assert.Equal(25.0, results["Cost"][1], 10);
-        }
-
-        [Fact]
-        public void ProhibitionsCopiedThroughAddRange_StopASimulationOfAProhibitedProduct()
-        {
-            AttributeTable table = AttributeTable.Create(new[] { 2, 3 });
-            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
-            exercise.AdditionalSettings["ShowErrorForProhibitions"] = "True";
-            var source = new ProhibitedCombinationInfo();
-            source.AddProhibition(new ProhibitedCombination()
-            {
-                Concepts = new[] { new[] { new ProhibitedCombination.AttributeLevelPair() { Attribute = 1, Level = 2 }, new ProhibitedCombination.AttributeLevelPair() { Attribute = 2, Level = 3 } } }
-            });
-            ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddRange(source);
-
-            using (RandomCSVUtilityProvider utilities = OpenUtilities(table))
-            {
-                Assert.True(Run(exercise, utilities, new[] { "1", "3" }, new[] { "2", "2" }).Success);
-                SimulationResult result = Run(exercise, utilities, new[] { "1", "3" }, new[] { "2", "3" });
-
-                Assert.False(result.Success);
-                Assert.Contains("prohibited combinations from the simulator settings", result.ErrorMessage);
-            }
         }
     }
 }

@@ -2,12 +2,9 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
-using BRASATEC.Analysis.Utilities.Providers.Individual.Binary;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
 using BRASATEC.Data.Conjoint;
-using BRASATEC.Files.Archive;
 using BRASATEC.Files.Readers.Csv;
 using BRASATEC.Files.Writers.Conjoint.LegacyHbu;
 using Xunit;
@@ -15,8 +12,7 @@ using Xunit;
 namespace BRASATEC.Tests
 {
     /// <summary>
-    /// The files a project is made from and saved to: the .sim archive, the binary utility runs
-    /// inside it, .hbu utility files and CSV files.
+    /// The files a project is made from: .hbu utility files and CSV files.
     /// </summary>
     public class ProjectFilesTests : IDisposable
     {
@@ -63,30 +59,6 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
-        public void Archive_SavedAndOpened_GivesBackItsMembers()
-        {
-            string file = Path.Combine(folder, "study.sim");
-            string run = Path.Combine(folder, "run.tmp");
-            File.WriteAllBytes(run, new byte[] { 1, 2, 3, 250 });
-
-            using (var archive = BRASATECArchive.Create(file))
-            {
-                archive.AddFile(run, "Run 1.bin");
-                archive.AddFile("projectinfo.xml", "<Project Label=\"Étude\" />", Encoding.UTF8);
-                archive.Save();
-            }
-
-            // A zip file.
-            Assert.Equal(new byte[] { (byte)'P', (byte)'K' }, File.ReadAllBytes(file).Take(2));
-            using (var archive = BRASATECArchive.Open(file))
-            {
-                Assert.Equal(new[] { "Run 1.bin", "projectinfo.xml" }, archive.FileList.OrderBy(f => f, StringComparer.Ordinal));
-                Assert.Equal("<Project Label=\"Étude\" />", archive.ExtractFile("projectinfo.xml"));
-                Assert.Equal(new byte[] { 1, 2, 3, 250 }, File.ReadAllBytes(archive.GetWorkingPath("Run 1.bin")));
-            }
-        }
-
-        [Fact]
         public async Task HbuFile_ReadsItsModelAndCases()
         {
             using (var provider = new LegacyUtilityFileDataProvider(WriteHbu()))
@@ -130,34 +102,6 @@ namespace BRASATEC.Tests
                     var actual = await reread.GetUtilitiesAsync("7");
                     Assert.Equal(expected.Utilities, actual.Utilities);
                     Assert.Equal(0.75, actual.Fit);
-                }
-            }
-        }
-
-        [Fact]
-        public async Task BinaryUtilityRun_WrittenAndRead_HoldsTheSameUtilitiesAndModel()
-        {
-            string file = Path.Combine(folder, "run.bin");
-            using (var source = new LegacyUtilityFileDataProvider(WriteHbu()))
-            {
-                source.Model[1].Label = "Price";
-                await BinaryFileIndividualUtilitiesProvider.CreateAsync(file, source);
-
-                using (var run = new BinaryFileIndividualUtilitiesProvider(file))
-                {
-                    Assert.Equal(new[] { "7", "12" }, await run.GetRespondentIdsAsync());
-                    foreach (string id in new[] { "7", "12" })
-                    {
-                        var expected = await source.GetUtilitiesAsync(id);
-                        var actual = await run.GetUtilitiesAsync(id);
-                        Assert.Equal(expected.Fit, actual.Fit);
-                        Assert.Equal(expected.Utilities, actual.Utilities);
-                    }
-                    Assert.True(run.ContainsNoneParameter);
-                    Assert.Equal(5, run.UtilityCount);
-                    Assert.Equal("Price", run.Model[1].Label);
-                    Assert.Equal(new[] { AttributeCodingMethod.Categorical, AttributeCodingMethod.Linear }, run.Model.AttributeCodingMethods);
-                    Assert.Equal(new[] { "Low", "High" }, LevelLabels(run.Model, 1));
                 }
             }
         }

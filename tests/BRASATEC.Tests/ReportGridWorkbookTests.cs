@@ -116,8 +116,10 @@ namespace BRASATEC.Tests
             report.AddTab("Results");
             report.Write(0.5, ReportGridContentType.Percent);
             report.Write(10.0);
-            report.Write(99.5, format: "$#,##0.00");
+            report.Write(99.5, ReportGridContentType.Currency);
             report.Write("label");
+            // Currency is written in the report's currency.
+            Assert.Equal("$#,##0.00", report.Workbook.Worksheets.Single().Rows[0].Cells[2].CellFormat.FormatString);
 
             ReportGridWorkbook.UpdateWorkbookCurrency(report.Workbook, 1, new CultureInfo("en-US"), new CultureInfo("de-DE"));
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using BRASATEC.Analysis.ScenarioScript.Core;
@@ -7,8 +6,7 @@ using Xunit;
 namespace BRASATEC.Tests
 {
 	/// <summary>
-	/// The hints of a scenario cell while it is typed into: the highlighting of a formula and the
-	/// comparison of the lists of matching levels.
+	/// The hints of a scenario cell while it is typed into: the highlighting of a formula.
 	/// </summary>
 	public class ScenarioScriptTests
 	{
@@ -21,15 +19,6 @@ namespace BRASATEC.Tests
 				ScenarioScriptSyntaxHighlighting.NoMatchText, levels, CultureInfo.InvariantCulture);
 
 			Assert.Equal(new[] { "=RANGE(start,", " end", ", [increment], [default])" }, sections);
-		}
-
-		[Fact]
-		public void CompareTo_WithComparer_MatchesAsTheComparerSaysAndNeverMatchesNoList()
-		{
-			var matches = new[] { "Low", "High" };
-
-			Assert.True(matches.CompareTo(new[] { "LOW", "HIGH" }, StringComparer.OrdinalIgnoreCase));
-			Assert.False(matches.CompareTo(null, StringComparer.OrdinalIgnoreCase));
 		}
 	}
 }

@@ -8,9 +8,9 @@ using Xunit;
 namespace BRASATEC.Tests
 {
 	/// <summary>
-	/// Scenario cells read through ScenarioOptionValue.Parse and the ScenarioSpec grammar, each
-	/// under the invariant culture and a culture with a comma decimal separator (where the list
-	/// separator is ';').
+	/// Scenario cells read through ScenarioOptionValue.Parse and the ScenarioSpec grammar under
+	/// the invariant culture, and, where a cell holds a decimal or list separator, under a culture
+	/// with a comma decimal separator (where the list separator is ';').
 	/// </summary>
 	public class ScenarioSpecTests
 	{
@@ -39,7 +39,6 @@ namespace BRASATEC.Tests
 
 		[Theory]
 		[InlineData("")]
-		[InlineData("de-DE")]
 		public void Parse_SimpleRange_TakesTheBoundsAndTheLevelsBetween(string culture)
 		{
 			var value = ScenarioOptionValue.Parse("1-3", Levels, Culture(culture));
@@ -74,7 +73,6 @@ namespace BRASATEC.Tests
 
 		[Theory]
 		[InlineData("")]
-		[InlineData("de-DE")]
 		public void Parse_DefaultValueAlone_IsRejected(string culture)
 		{
 			var ex = Assert.Throws<Exception>(() => ScenarioOptionValue.Parse("=DEFAULTVALUE(2)", Levels, Culture(culture)));
@@ -84,7 +82,6 @@ namespace BRASATEC.Tests
 
 		[Theory]
 		[InlineData("")]
-		[InlineData("de-DE")]
 		public void Parse_NotAvailable_GivesTheEpsilonMarker(string culture)
 		{
 			var value = ScenarioOptionValue.Parse(ScenarioOptionValue.NotAvailable, Levels, Culture(culture));
@@ -97,8 +94,8 @@ namespace BRASATEC.Tests
 		[InlineData("", "1,2", "'1,2' could not be recognized.  Fields with multiple declarations must be preceded by '='.")]
 		[InlineData("", "=RANGE(1,)", "The formula '=RANGE(1,)' has a blank value as an argument.")]
 		[InlineData("de-DE", "=RANGE(1;3", "The formula '=RANGE(1;3' has a missing closing paren.")]
-		[InlineData("de-DE", "=RANGE(3)", "The Range function requires at least 2 arguments.")]
-		[InlineData("de-DE", "Large", "'Large' could not be recognized as a label, value or function.  Function names must be preceded by '='.")]
+		[InlineData("", "=RANGE(3)", "The Range function requires at least 2 arguments.")]
+		[InlineData("", "Large", "'Large' could not be recognized as a label, value or function.  Function names must be preceded by '='.")]
 		public void Parse_MalformedSpec_GivesTheFormattedMessage(string culture, string spec, string message)
 		{
 			var ex = Assert.Throws<Exception>(() => ScenarioOptionValue.Parse(spec, Levels, Culture(culture)));

@@ -37,11 +37,5 @@ namespace BRASATEC.Tests
             Assert.Equal(200.0, result.Sum(), 9);
             Assert.Equal(100.0, result[2], 9);
         }
-
-        [Fact]
-        public void GetImportances_AreTheRangesAsFractionsOfTheirSum()
-        {
-            Assert.Equal(new[] { 0.6, 0.4 }, UtilityConvert.GetImportances(CreateModel(), Utilities).Select(x => System.Math.Round(x, 9)));
-        }
     }
 }

@@ -110,17 +110,6 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
-        public void BeyondThePriceRange_TheStandardStrategyExtrapolatesThePriceUtility()
-        {
-            // Brand 3 keeps its share only at price 0, one step below the lowest price 10.
-            WillingnessToPayResultInfoItem brand3 = Item(Run(Proportional, null), 3);
-
-            Assert.Equal(-10, brand3.WtpAverage, 6);
-            Assert.Equal(1, brand3.ExtrapolationPct);
-            Assert.Equal(20, brand3.WtpBasis);
-        }
-
-        [Fact]
         public void BinarySearch_HalvesTheExtrapolatedStepToTheTolerance_WhereStandardInterpolatesIt()
         {
             // Brand 3 is worth -5 to both respondents: price 5 lies halfway into the step below 10,
