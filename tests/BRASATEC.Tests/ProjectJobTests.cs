@@ -1,10 +1,17 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Binary;
 using BRASATEC.Analysis.Utilities.Providers.Individual.Hbu;
 using BRASATEC.Data;
 using BRASATEC.Data.Conjoint;
+using BRASATEC.Data.Conjoint.Attributes.Core.Extensions;
+using BRASATEC.Desktop.Wpf.Data.CSVUtilities;
+using BRASATEC.Desktop.Wpf.Simulator.App;
 using BRASATEC.Files.Archive;
 using Xunit;
 using Attribute = BRASATEC.Data.Conjoint.Attribute;
@@ -12,8 +19,8 @@ using Attribute = BRASATEC.Data.Conjoint.Attribute;
 namespace BRASATEC.Tests
 {
     /// <summary>
-    /// The engine's part of the app's project jobs: a utility run added to a project archive and a
-    /// project made from a CSV of utilities with an attribute entered as continuous.
+    /// The app's project jobs: a utility run added to a project archive, and a new project made
+    /// from a CSV utilities file or an .hbu file.
     /// </summary>
     public class ProjectJobTests : IDisposable
     {
@@ -74,19 +81,47 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
-        public void CsvProjectAttributeEnteredAsContinuous_KeepsOneUtilityPerColumnOfTheFile()
+        public async Task NewProjectFromACsvFile_HoldsTheDescribedAttributesAndTheFilesRespondents()
         {
-            // The new project's attributes: a weight entered as continuous, valued by its levels;
-            // the CSV file gives it one part-worth column per level.
-            var attributes = new AttributeModel();
-            attributes.AddAttribute(new Attribute("Weight", VariableDataType.ContinuousReal, AttributeRankOrder.None, false,
-                new[] { new AttributeLevel("1 kg", 1), new AttributeLevel("2 kg", 2), new AttributeLevel("5 kg", 5) }));
-            Assert.Equal(1, attributes.UtilityCount);
+            string[] header = { "ID", "Fit", "Brand A", "Brand B", "Low", "High", "None" };
+            string csv = Path.Combine(folder, "Study.csv");
+            File.WriteAllLines(csv, new[] { string.Join(",", header), "3,0.5,0.75,-0.75,1,-1,0.2", "4,0.25,-0.5,0.5,2,-2,0" });
+            // The columns as the user describes them in the app's CSV dialog.
+            var columns = new CSVAttributeModelViewModel(header, () => { });
+            columns.Variables[2].Attribute = 2;
+            columns.Variables[3].Attribute = 2;
+            columns.Variables[4].IsNone = true;
 
-            attributes.SetAttributeCodingMethod(0, AttributeCodingMethod.Categorical);
+            CSVProjectCreator project = await CSVProjectCreator.CreateAsync(csv, CultureInfo.InvariantCulture, columns.GetAttributeModel(), columns.HasNone());
 
-            Assert.Equal(3, attributes.UtilityCount);
-            Assert.Equal(VariableDataType.ContinuousReal, attributes[0].VariableType);
+            Assert.Equal("Study", project.ProjectLabel);
+            IConjointExerciseInfo exercise = await project.GetExercise(project.ExerciseLabels.Single(), CancellationToken.None);
+            Assert.Equal(new[] { "Low", "High" }, exercise.AttributeInfo[1].GetLevelLabels());
+            Assert.True(exercise.NoneParameter);
+            var run = await exercise.UtilityManager.GetRunAsync(exercise.UtilityManager.RunLabels.Single(), CancellationToken.None);
+            Assert.Equal(new[] { "3", "4" }, await run.GetRespondentIdsAsync(CancellationToken.None));
+            Assert.Equal(new[] { -0.5, 0.5, 2, -2, 0 }, (await run.GetUtilitiesAsync("4", CancellationToken.None)).Utilities);
+        }
+
+        [Fact]
+        public async Task NewProjectFromAnHbuFile_HoldsTheAttributesHandedInAndTheFilesRespondents()
+        {
+            string hbu = Path.Combine(folder, "Study.hbu");
+            File.WriteAllText(hbu, Hbu);
+            // The file's attributes as the new project dialog hands them in, labelled by the user.
+            var attributes = new AttributeTable();
+            attributes.AddAttribute(new Attribute("Brand", VariableDataType.Categorical, AttributeRankOrder.None, false, new[] { new AttributeLevel("Brand A", 1), new AttributeLevel("Brand B", 2) }));
+            attributes.AddAttribute(new Attribute("Price", VariableDataType.ContinuousReal, AttributeRankOrder.None, true, new[] { new AttributeLevel("Low", 10), new AttributeLevel("High", 20) }));
+
+            HbuProjectCreator project = await HbuProjectCreator.CreateAsync(hbu, attributes);
+
+            Assert.Equal("Study", project.ProjectLabel);
+            IConjointExerciseInfo exercise = await project.GetExercise(project.ExerciseLabels.Single(), CancellationToken.None);
+            Assert.Equal("Brand", exercise.AttributeInfo[0].Label);
+            Assert.True(exercise.AttributeInfo[1].IsPrice);
+            var run = await exercise.UtilityManager.GetRunAsync(exercise.UtilityManager.RunLabels.Single(), CancellationToken.None);
+            Assert.Equal(new[] { "3", "4" }, await run.GetRespondentIdsAsync(CancellationToken.None));
+            Assert.Equal(new[] { -0.5, 0.5, -2 }, (await run.GetUtilitiesAsync("4", CancellationToken.None)).Utilities);
         }
     }
 }
