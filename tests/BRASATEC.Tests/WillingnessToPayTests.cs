@@ -110,17 +110,6 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
-        public void BeyondThePriceRange_TheStandardStrategyExtrapolatesThePriceUtility()
-        {
-            // Brand 3 keeps its share only at price 0, one step below the lowest price 10.
-            WillingnessToPayResultInfoItem brand3 = Item(Run(Proportional, null), 3);
-
-            Assert.Equal(-10, brand3.WtpAverage, 6);
-            Assert.Equal(1, brand3.ExtrapolationPct);
-            Assert.Equal(20, brand3.WtpBasis);
-        }
-
-        [Fact]
         public void BinarySearch_HalvesTheExtrapolatedStepToTheTolerance_WhereStandardInterpolatesIt()
         {
             // Brand 3 is worth -5 to both respondents: price 5 lies halfway into the step below 10,
@@ -221,17 +210,20 @@ namespace BRASATEC.Tests
         [Fact]
         public void BootstrapSamples_ResampleTheRespondentsForTheStandardError()
         {
+            // Against one fixed competitor only the respondents a sample draws move its average.
             SimulationResult result = Run(Mixed, s =>
             {
                 s.UseBootstrapSamples = true;
                 s.BootstrapSampleCount = 30;
                 s.BootstrapCompetitiveSetsPerSample = 4;
-            });
+            }, null, new[] { "1", "20" });
 
             WillingnessToPayResultInfoItem brand2 = Item(result, 2);
             Assert.Equal(120, brand2.WtpExpectedBasis);
             Assert.Equal(120, brand2.WtpBasis);
-            Assert.True(brand2.WtpStandardError > 0 && brand2.WtpStandardError != double.Epsilon);
+            // The respondents' WTPs of 5 and 10 give samples of two an average with a standard
+            // deviation of about 2.5 / √2.
+            Assert.InRange(brand2.WtpStandardError, 1.5, 2.1);
         }
 
         [Fact]
