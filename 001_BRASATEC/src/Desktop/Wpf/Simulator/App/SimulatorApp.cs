@@ -256,7 +256,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         // The menu is also opened when loading reports failure; a thrown exception
                         // shows an error message instead.
-                        if (string.IsNullOrEmpty(strProject) || !(await TheVM.LoadFromSimulatorPackageFileAsync(strProject, false).ConfigureAwait(false)))
+                        if (string.IsNullOrEmpty(strProject) || !(await TheVM.LoadFromSimulatorPackageFileAsync(strProject, false)))
                         {
                             mw.ApplicationMenu2010.IsOpen = true;
                         }
