@@ -325,6 +325,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       if (editor.DataContext is ScenarioViewModel scenario)
         scenario.IsEditingLabel = false;
     }
+
+    /// <summary>
+    /// Gives the label's edit box the focus when Rename shows it, so that leaving it ends the edit.
+    /// </summary>
+    private void LabelEditor_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+      if ((bool)e.NewValue)
+        ((TextBox)sender).Focus();
+    }
 	}
 
   /// <summary>
