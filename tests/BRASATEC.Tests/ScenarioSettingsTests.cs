@@ -16,37 +16,8 @@ namespace BRASATEC.Tests
     /// ScenarioAnalysis.Run. The exercise has a brand attribute with three levels and a second
     /// attribute with two; of three respondents, two prefer product P1 (1, 1) and one P2 (2, 2).
     /// </summary>
-    public class ScenarioSettingsTests : IDisposable
+    public class ScenarioSettingsTests : ThreeRespondentStudy
     {
-        // Columns: brand levels 1-3, attribute 2 levels 1-2, None.
-        private static readonly double[][] Utilities =
-        {
-            new[] { 1.0, 0.0, -1.0, 0.5, -0.5, 0.0 },
-            new[] { -1.0, 0.5, 0.5, 0.0, 0.0, 0.2 },
-            new[] { 0.0, 1.0, -1.0, 1.0, -1.0, -0.5 },
-        };
-
-        private readonly string folder;
-        private readonly ConjointExerciseInfo exercise;
-        private readonly RandomCSVUtilityProvider utilities;
-
-        public ScenarioSettingsTests()
-        {
-            folder = Path.Combine(Path.GetTempPath(), "brasatec-settings-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-
-            AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
-            exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
-
-            utilities = TestStudy.OpenUtilities(Path.Combine(folder, "utilities.csv"), Utilities, table, containsnone: true);
-        }
-
-        public void Dispose()
-        {
-            utilities.Dispose();
-            Directory.Delete(folder, true);
-        }
-
         private static ConjointScenario CreateScenario(SimulationMethod method)
         {
             return TestStudy.CreateScenario(method, false, new[] { "1", "1" }, new[] { "2", "2" });

@@ -18,37 +18,8 @@ namespace BRASATEC.Tests
     /// attribute with three levels, a second attribute with two, a None parameter and three
     /// respondents.
     /// </summary>
-    public class SimulationResultTests : IDisposable
+    public class SimulationResultTests : ThreeRespondentStudy
     {
-        // Columns: brand levels 1-3, attribute 2 levels 1-2, None.
-        private static readonly double[][] Utilities =
-        {
-            new[] { 1.0, 0.0, -1.0, 0.5, -0.5, 0.0 },
-            new[] { -1.0, 0.5, 0.5, 0.0, 0.0, 0.2 },
-            new[] { 0.0, 1.0, -1.0, 1.0, -1.0, -0.5 },
-        };
-
-        private readonly string folder;
-        private readonly ConjointExerciseInfo exercise;
-        private readonly RandomCSVUtilityProvider utilities;
-
-        public SimulationResultTests()
-        {
-            folder = Path.Combine(Path.GetTempPath(), "brasatec-result-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-
-            AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
-            exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
-
-            utilities = TestStudy.OpenUtilities(Path.Combine(folder, "utilities.csv"), Utilities, table, containsnone: true);
-        }
-
-        public void Dispose()
-        {
-            utilities.Dispose();
-            Directory.Delete(folder, true);
-        }
-
         private SimulationResult Run(ConjointScenario scenario)
         {
             SimulationResult result = scenario.Run(utilities, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);

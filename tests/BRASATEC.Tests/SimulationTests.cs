@@ -16,36 +16,8 @@ namespace BRASATEC.Tests
     /// levels, a second attribute with two, a None parameter, and three respondents whose
     /// part-worth utilities are read from a CSV file by the program's CSV provider.
     /// </summary>
-    public class SimulationTests : IDisposable
+    public class SimulationTests : ThreeRespondentStudy
     {
-        // Columns: brand levels 1-3, attribute 2 levels 1-2, None.
-        private static readonly double[][] Utilities =
-        {
-            new[] { 1.0, 0.0, -1.0, 0.5, -0.5, 0.0 },
-            new[] { -1.0, 0.5, 0.5, 0.0, 0.0, 0.2 },
-            new[] { 0.0, 1.0, -1.0, 1.0, -1.0, -0.5 },
-        };
-
-        private readonly string folder;
-        private readonly ConjointExerciseInfo exercise;
-        private readonly RandomCSVUtilityProvider utilities;
-
-        public SimulationTests()
-        {
-            folder = Path.Combine(Path.GetTempPath(), "brasatec-sim-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-
-            AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
-            exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
-            utilities = OpenUtilities(Path.Combine(folder, "utilities.csv"), Utilities, table, containsnone: true);
-        }
-
-        public void Dispose()
-        {
-            utilities.Dispose();
-            Directory.Delete(folder, true);
-        }
-
         private SimulationResult Run(ConjointScenario scenario, double exponent = 1)
         {
             return scenario.Run(utilities, exponent, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);

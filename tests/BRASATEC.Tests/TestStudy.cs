@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -44,6 +45,42 @@ namespace BRASATEC.Tests
             };
             scenario.Settings.SimulationMethod = method;
             return scenario;
+        }
+    }
+
+    /// <summary>
+    /// The exercise that the simulation test classes run: a brand attribute with three levels, a
+    /// second attribute with two, a None parameter, and three respondents whose part-worth
+    /// utilities are read from a CSV file by the program's CSV provider.
+    /// </summary>
+    public abstract class ThreeRespondentStudy : IDisposable
+    {
+        // Columns: brand levels 1-3, attribute 2 levels 1-2, None.
+        protected static readonly double[][] Utilities =
+        {
+            new[] { 1.0, 0.0, -1.0, 0.5, -0.5, 0.0 },
+            new[] { -1.0, 0.5, 0.5, 0.0, 0.0, 0.2 },
+            new[] { 0.0, 1.0, -1.0, 1.0, -1.0, -0.5 },
+        };
+
+        protected readonly string folder;
+        protected readonly ConjointExerciseInfo exercise;
+        protected readonly RandomCSVUtilityProvider utilities;
+
+        protected ThreeRespondentStudy()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "brasatec-study-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+
+            AttributeTable table = AttributeTable.Create(new[] { 3, 2 });
+            exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: true);
+            utilities = TestStudy.OpenUtilities(Path.Combine(folder, "utilities.csv"), Utilities, table, containsnone: true);
+        }
+
+        public void Dispose()
+        {
+            utilities.Dispose();
+            Directory.Delete(folder, true);
         }
     }
 }
