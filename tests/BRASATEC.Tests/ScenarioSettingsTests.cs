@@ -92,5 +92,19 @@ namespace BRASATEC.Tests
             // Each respondent's share is a count of draws out of 40.
             Assert.Equal(0, Math.Round(result.GetSimulationObjectivesBySegment("Total@INTERNAL")[0] * 3 * 40, 10) % 1);
         }
+
+        [Fact]
+        public void RandomizedFirstChoice_WithANearTie_SplitsEachDrawBetweenTheTiedProducts()
+        {
+            ConjointScenario scenario = CreateRFCScenario(0);
+            // Brand 1.000001 lies a millionth of the way to brand 2, so for every respondent P2's
+            // utility is within 0.00001 of P1's, above it for two and below it for one.
+            scenario.Options[1].Variables = new[] { "1.000001", "1" };
+
+            double[] shares = Run(scenario).GetSimulationObjectivesBySegment("Total@INTERNAL");
+
+            Assert.Equal(0.5, shares[0], 10);
+            Assert.Equal(0.5, shares[1], 10);
+        }
     }
 }

@@ -407,14 +407,13 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         }
                     }
 
-                    // Ties within 0.00001 count toward the divisor, but only exact equality to the
-                    // max gets 1/count. Near-ties can therefore leave a draw summing to less than
-                    // 1.
+                    // Products within 0.00001 of the max share the draw equally, so every draw
+                    // sums to 1.
                     double smax = oldshares.Max();
                     int count = oldshares.Count(s => s.AlmostEquals(smax, 0.00001));
                     for (int i = 0; i < oldshares.Length; i++)
                     {
-                        oldshares[i] = oldshares[i] == smax ? 1.0 / count : 0;
+                        oldshares[i] = oldshares[i].AlmostEquals(smax, 0.00001) ? 1.0 / count : 0;
                     }
                 }
                 for (int i = 0; i < iOptionCount; i++)
