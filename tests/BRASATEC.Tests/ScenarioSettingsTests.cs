@@ -106,5 +106,30 @@ namespace BRASATEC.Tests
             Assert.Equal(0.5, shares[0], 10);
             Assert.Equal(0.5, shares[1], 10);
         }
+
+        [Fact]
+        public void RandomizedFirstChoice_WithALinearAttribute_GivesTheSameSharesWhereverItIsPlaced()
+        {
+            // The second attribute coded Linear: one utility per unit above its mean of 1.5.
+            double[][] rows = Utilities.Select(u => new[] { u[0], u[1], u[2], u[4] - u[3], u[5] }).ToArray();
+            double[][] shares = new[] { false, true }.Select(linearfirst =>
+            {
+                AttributeTable table = AttributeTable.Create(linearfirst ? new[] { 2, 3 } : new[] { 3, 2 });
+                double[][] ordered = linearfirst ? rows.Select(u => new[] { u[3], u[0], u[1], u[2], u[4] }).ToArray() : rows;
+                using (RandomCSVUtilityProvider provider = TestStudy.OpenUtilities(Path.Combine(folder, linearfirst + ".csv"), ordered, table, containsnone: true))
+                {
+                    provider.AttributeModel.SetAttributeCodingMethod(linearfirst ? 0 : 1, AttributeCodingMethod.Linear);
+                    SimulationResult result = CreateRFCScenario(0.5).Run(provider, 1, ConjointExerciseInfo.Create("Exercise", table, noneparameter: true),
+                        new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
+                    Assert.True(result.Success, result.ErrorMessage);
+                    return result.GetSimulationObjectivesBySegment("Total@INTERNAL");
+                }
+            }).ToArray();
+
+            // The draws are seeded by respondent ID, so the brand's errors are the same draws in
+            // both orders.
+            Assert.Equal(shares[0][0], shares[1][0], 10);
+            Assert.Equal(shares[0][1], shares[1][1], 10);
+        }
     }
 }

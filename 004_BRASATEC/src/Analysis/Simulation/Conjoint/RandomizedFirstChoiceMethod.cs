@@ -192,9 +192,18 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         continue;
                     }
 
-                    // Other coding methods add no columns to this count.
+                    // Other coding methods get no error, but the count still moves past their
+                    // columns: one per level for Piecewise, one for Linear, Log and MustHave.
                     if (codingMethod != AttributeCodingMethod.Categorical)
                     {
+                        if (codingMethod == AttributeCodingMethod.Piecewise)
+                        {
+                            count += this.AttributeModel.GetAttributeLevelCount(j);
+                        }
+                        else if (codingMethod == AttributeCodingMethod.Linear || codingMethod == AttributeCodingMethod.Log || codingMethod == AttributeCodingMethod.MustHave)
+                        {
+                            count++;
+                        }
                         continue;
                     }
 
@@ -338,8 +347,18 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         continue;
                     }
 
+                    // Other coding methods get no error, but the position still moves past their
+                    // columns, as in the error mask.
                     if (codingMethod != AttributeCodingMethod.Categorical)
                     {
+                        if (codingMethod == AttributeCodingMethod.Piecewise)
+                        {
+                            iAttPos += this.AttributeModel.GetAttributeLevelCount(att_i);
+                        }
+                        else if (codingMethod == AttributeCodingMethod.Linear || codingMethod == AttributeCodingMethod.Log || codingMethod == AttributeCodingMethod.MustHave)
+                        {
+                            iAttPos++;
+                        }
                         continue;
                     }
 
