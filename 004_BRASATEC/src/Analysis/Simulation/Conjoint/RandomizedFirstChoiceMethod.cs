@@ -193,17 +193,10 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     }
 
                     // Other coding methods get no error, but the count still moves past their
-                    // columns: one per level for Piecewise, one for Linear, Log and MustHave.
+                    // columns.
                     if (codingMethod != AttributeCodingMethod.Categorical)
                     {
-                        if (codingMethod == AttributeCodingMethod.Piecewise)
-                        {
-                            count += this.AttributeModel.GetAttributeLevelCount(j);
-                        }
-                        else if (codingMethod == AttributeCodingMethod.Linear || codingMethod == AttributeCodingMethod.Log || codingMethod == AttributeCodingMethod.MustHave)
-                        {
-                            count++;
-                        }
+                        count += codingMethod.GetParameterCount(this.AttributeModel.GetAttributeLevelCount(j), true);
                         continue;
                     }
 
@@ -351,14 +344,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     // columns, as in the error mask.
                     if (codingMethod != AttributeCodingMethod.Categorical)
                     {
-                        if (codingMethod == AttributeCodingMethod.Piecewise)
-                        {
-                            iAttPos += this.AttributeModel.GetAttributeLevelCount(att_i);
-                        }
-                        else if (codingMethod == AttributeCodingMethod.Linear || codingMethod == AttributeCodingMethod.Log || codingMethod == AttributeCodingMethod.MustHave)
-                        {
-                            iAttPos++;
-                        }
+                        iAttPos += codingMethod.GetParameterCount(this.AttributeModel.GetAttributeLevelCount(att_i), true);
                         continue;
                     }
 
