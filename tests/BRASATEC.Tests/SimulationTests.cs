@@ -160,9 +160,10 @@ namespace BRASATEC.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void ProhibitedCombination_GivesTheWarningOrTheFailureTheExerciseAsksFor(bool showerror)
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(true, true)]
+        public void ProhibitedCombination_GivesTheWarningOrTheFailureTheExerciseAsksFor(bool showerror, bool heldbyboth)
         {
             var prohibition = new ProhibitedCombination()
             {
@@ -178,7 +179,7 @@ namespace BRASATEC.Tests
             ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddProhibition(prohibition);
             exercise.AdditionalSettings["ShowErrorForProhibitions"] = showerror.ToString();
 
-            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "1" }, new[] { "2", "2" }));
+            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "1" }, heldbyboth ? new[] { "1", "1" } : new[] { "2", "2" }));
 
             if (showerror)
             {

@@ -395,6 +395,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                 }
                                 if (violates) {
                                     viols[j] = i;
+                                    break;
                                 }
                             }
                         }
