@@ -144,15 +144,20 @@ namespace BRASATEC.Tests
             Assert.Equal(new[] { 1.0, 2.0, 3.0 }, Enumerable.Range(0, 3).Select(i => result.GetSensitivityRunInfo(i).OptionVariableValues.Single().Value).OrderBy(v => v));
         }
 
-        [Fact]
-        public void ExhaustiveSearch_ReturnsTheProductWithTheHighestShare()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ExhaustiveSearch_ReturnsTheProductWithTheHighestShare(bool limitresults)
         {
             ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
             scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Exhaustive;
+            // Without a limit the results go to the file-backed list.
+            scenario.Settings.SearchSettings.LimitResults = limitresults;
 
             SimulationResult result = Run(scenario);
 
             Assert.True(result.Success, result.ErrorMessage);
+            Assert.Equal(6, result.SearchResultCount);
             var best = result.GetSortedSearchResults("Total@INTERNAL", new[] { ObjectiveFunction.Share }).First();
             // Brand 2 with level 1 beats every other combination against P2 (about 0.704).
             Assert.Equal(2.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 0).Value);

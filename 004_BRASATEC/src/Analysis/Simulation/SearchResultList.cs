@@ -156,6 +156,8 @@ namespace BRASATEC.Analysis.Simulation
             List<long> offsets = new List<long>();
             FileStream fstream;
             TaskQueue queue = new TaskQueue();
+            System.Threading.Tasks.Task written = System.Threading.Tasks.Task.FromResult(0);
+            int count;
 
             private delegate SearchResultListItem GetItemHandler(int idx);
 
@@ -178,7 +180,7 @@ namespace BRASATEC.Analysis.Simulation
             {
                 get
                 {
-                    return offsets.Count;
+                    return count;
                 }
             }
 
@@ -200,9 +202,10 @@ namespace BRASATEC.Analysis.Simulation
                     results.Add(item);
                 }
 
-                // The write is deferred to the queue. Offsets, and so Count, grow only after the
-                // item has actually been serialized.
-                queue.Enqueue(() =>
+                // The write is deferred to the queue, so Count grows here and offsets only after
+                // the item has actually been serialized.
+                count++;
+                written = queue.Enqueue(() =>
                 {
                     // The Base128 length prefix lets a single item be read back from its offset
                     // without knowing its size.
@@ -217,10 +220,13 @@ namespace BRASATEC.Analysis.Simulation
             {
                 get
                 {
-                    if (idx < 0 || idx > offsets.Count - 1)
+                    if (idx < 0 || idx > Count - 1)
                     {
                         throw new IndexOutOfRangeException();
                     }
+
+                    // An item added but not yet written is read once the queued writes are done.
+                    written.Wait();
 
                     // The read strategy is chosen once, on first access, from the file length at
                     // that moment. Later growth does not switch it.
