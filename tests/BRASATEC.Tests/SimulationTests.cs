@@ -164,6 +164,30 @@ namespace BRASATEC.Tests
             Assert.Equal(1.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 1).Value);
         }
 
+        [Fact]
+        public void ExhaustiveSearch_WithProhibitionsAllowed_KeepsAProhibitedSetOnlyWithinThePerUnitLimits()
+        {
+            IPricingTable cost = exercise.PricingInfo.AddTable("Cost", new[] { 0 }, -1, exercise.AttributeInfo);
+            cost.SetValue(new[] { 1 }, "10");
+            cost.SetValue(new[] { 2 }, "5");
+            cost.SetValue(new[] { 3 }, "5");
+            ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddProhibition(new ProhibitedCombination()
+            {
+                Concepts = new[] { new[] { new ProhibitedCombination.AttributeLevelPair() { Attribute = 1, Level = 1 }, new ProhibitedCombination.AttributeLevelPair() { Attribute = 2, Level = 1 } } }
+            });
+            exercise.AdditionalSettings["ExcludeProhibitionsFromSearch"] = "False";
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
+            scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Exhaustive;
+            scenario.Settings.SearchSettings.ObjectiveLimits = new[] { new SearchEngineSettings.ObjectiveLimit() { Objective = ObjectiveFunction.Cost, PerUnit = true, Maximum = "8" } };
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            // Brand 1 costs 10 a unit, above the limit of 8, so the prohibited (1, 1) goes with (1, 2) and four sets stay.
+            Assert.Equal(4, result.SearchResultCount);
+            Assert.All(Enumerable.Range(0, 4), i => Assert.NotEqual(1.0, result.GetSearchRunInfo(i).OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 0).Value));
+        }
+
         [Theory]
         [InlineData(false, false)]
         [InlineData(true, false)]

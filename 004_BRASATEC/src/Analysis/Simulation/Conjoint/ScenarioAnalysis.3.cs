@@ -229,9 +229,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
             private bool ValidationPreCheckFull(double[][] optionset, params int[] dynamics)
             {
-                // A prohibited set returns at once, so when prohibitions are allowed it skips the
-                // per-unit limit and price extrapolation checks.
-                if (designconstraints.IsProhibited(optionset)) { return !designconstraints.ExcludeProhibitionsFromSearch; }
+                // A prohibited set is refused only when prohibitions are excluded; otherwise it
+                // goes through the per-unit limit and price extrapolation checks like any other.
+                if (designconstraints.IsProhibited(optionset) && designconstraints.ExcludeProhibitionsFromSearch) { return false; }
                 // Per-unit limits use the per-unit cost and revenue of each dynamic product alone,
                 // with no share weighting; any product outside a limit rejects the whole option
                 // set.
