@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint;
@@ -186,6 +189,23 @@ namespace BRASATEC.Tests
             // Brand 1 costs 10 a unit, above the limit of 8, so the prohibited (1, 1) goes with (1, 2) and four sets stay.
             Assert.Equal(4, result.SearchResultCount);
             Assert.All(Enumerable.Range(0, 4), i => Assert.NotEqual(1.0, result.GetSearchRunInfo(i).OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 0).Value));
+        }
+
+        [Fact]
+        public void KMeans_WhenItRelabelsTheGroupsBySize_KeepsEachRecordWithItsGroupsCentre()
+        {
+            // The clustering the genetic search's targeted start seeds its products from.
+            double[][] data = { new[] { 0.0 }, new[] { 10.0 }, new[] { 10.0 }, new[] { 20.0 }, new[] { 20.0 }, new[] { 20.0 } };
+            Type kmeans = typeof(ScenarioAnalysis).GetNestedType("SimpleKMeans", BindingFlags.NonPublic);
+            // Seed 1 starts the groups in an order that the relabel by size turns round.
+            object clusterer = kmeans.GetMethod("Create").Invoke(null, new object[] { data, 3, new Random(1), new ParallelOptions() });
+            kmeans.GetMethod("Cluster").Invoke(clusterer, null);
+
+            var centres = (double[][])kmeans.GetProperty("Clusters").GetValue(clusterer);
+            var membership = (Dictionary<int, int>)kmeans.GetProperty("Membership").GetValue(clusterer);
+            // Largest group first: the three 20s, the two 10s, the 0.
+            Assert.Equal(new[] { 20.0, 10.0, 0.0 }, centres.Select(c => c[0]));
+            Assert.Equal(new[] { 2, 1, 1, 0, 0, 0 }, Enumerable.Range(0, 6).Select(r => membership[r]));
         }
 
         [Theory]

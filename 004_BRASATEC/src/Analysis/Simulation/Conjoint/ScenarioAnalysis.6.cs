@@ -236,7 +236,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 					newclusters.Add(Clusters[g]);
 				}
 				Clusters = newclusters.ToArray();
-				Membership = Membership.ToDictionary(k => k.Key, v => newgroups[v.Value]);
+				Membership = Membership.ToDictionary(k => k.Key, v => Array.IndexOf(newgroups, v.Value));
 			}
 		}
 
@@ -546,7 +546,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 					newclusters.Add(Clusters[g]);
 				}
 				Clusters = newclusters.ToArray();
-				Membership = Membership.ToDictionary(k => k.Key, v => newgroups[v.Value]);
+				Membership = Membership.ToDictionary(k => k.Key, v => Array.IndexOf(newgroups, v.Value));
 			}
 		}
 	}
