@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint;
@@ -144,25 +147,72 @@ namespace BRASATEC.Tests
             Assert.Equal(new[] { 1.0, 2.0, 3.0 }, Enumerable.Range(0, 3).Select(i => result.GetSensitivityRunInfo(i).OptionVariableValues.Single().Value).OrderBy(v => v));
         }
 
-        [Fact]
-        public void ExhaustiveSearch_ReturnsTheProductWithTheHighestShare()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ExhaustiveSearch_ReturnsTheProductWithTheHighestShare(bool limitresults)
         {
             ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
             scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Exhaustive;
+            // Without a limit the results go to the file-backed list.
+            scenario.Settings.SearchSettings.LimitResults = limitresults;
 
             SimulationResult result = Run(scenario);
 
             Assert.True(result.Success, result.ErrorMessage);
+            Assert.Equal(6, result.SearchResultCount);
             var best = result.GetSortedSearchResults("Total@INTERNAL", new[] { ObjectiveFunction.Share }).First();
             // Brand 2 with level 1 beats every other combination against P2 (about 0.704).
             Assert.Equal(2.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 0).Value);
             Assert.Equal(1.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 1).Value);
         }
 
+        [Fact]
+        public void ExhaustiveSearch_WithProhibitionsAllowed_KeepsAProhibitedSetOnlyWithinThePerUnitLimits()
+        {
+            IPricingTable cost = exercise.PricingInfo.AddTable("Cost", new[] { 0 }, -1, exercise.AttributeInfo);
+            cost.SetValue(new[] { 1 }, "10");
+            cost.SetValue(new[] { 2 }, "5");
+            cost.SetValue(new[] { 3 }, "5");
+            ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddProhibition(new ProhibitedCombination()
+            {
+                Concepts = new[] { new[] { new ProhibitedCombination.AttributeLevelPair() { Attribute = 1, Level = 1 }, new ProhibitedCombination.AttributeLevelPair() { Attribute = 2, Level = 1 } } }
+            });
+            exercise.AdditionalSettings["ExcludeProhibitionsFromSearch"] = "False";
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
+            scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Exhaustive;
+            scenario.Settings.SearchSettings.ObjectiveLimits = new[] { new SearchEngineSettings.ObjectiveLimit() { Objective = ObjectiveFunction.Cost, PerUnit = true, Maximum = "8" } };
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            // Brand 1 costs 10 a unit, above the limit of 8, so the prohibited (1, 1) goes with (1, 2) and four sets stay.
+            Assert.Equal(4, result.SearchResultCount);
+            Assert.All(Enumerable.Range(0, 4), i => Assert.NotEqual(1.0, result.GetSearchRunInfo(i).OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 0).Value));
+        }
+
+        [Fact]
+        public void KMeans_WhenItRelabelsTheGroupsBySize_KeepsEachRecordWithItsGroupsCentre()
+        {
+            // The clustering the genetic search's targeted start seeds its products from.
+            double[][] data = { new[] { 0.0 }, new[] { 10.0 }, new[] { 10.0 }, new[] { 20.0 }, new[] { 20.0 }, new[] { 20.0 } };
+            Type kmeans = typeof(ScenarioAnalysis).GetNestedType("SimpleKMeans", BindingFlags.NonPublic);
+            // Seed 1 starts the groups in an order that the relabel by size turns round.
+            object clusterer = kmeans.GetMethod("Create").Invoke(null, new object[] { data, 3, new Random(1), new ParallelOptions() });
+            kmeans.GetMethod("Cluster").Invoke(clusterer, null);
+
+            var centres = (double[][])kmeans.GetProperty("Clusters").GetValue(clusterer);
+            var membership = (Dictionary<int, int>)kmeans.GetProperty("Membership").GetValue(clusterer);
+            // Largest group first: the three 20s, the two 10s, the 0.
+            Assert.Equal(new[] { 20.0, 10.0, 0.0 }, centres.Select(c => c[0]));
+            Assert.Equal(new[] { 2, 1, 1, 0, 0, 0 }, Enumerable.Range(0, 6).Select(r => membership[r]));
+        }
+
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void ProhibitedCombination_GivesTheWarningOrTheFailureTheExerciseAsksFor(bool showerror)
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(true, true)]
+        public void ProhibitedCombination_GivesTheWarningOrTheFailureTheExerciseAsksFor(bool showerror, bool heldbyboth)
         {
             var prohibition = new ProhibitedCombination()
             {
@@ -178,7 +228,7 @@ namespace BRASATEC.Tests
             ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddProhibition(prohibition);
             exercise.AdditionalSettings["ShowErrorForProhibitions"] = showerror.ToString();
 
-            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "1" }, new[] { "2", "2" }));
+            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "1" }, heldbyboth ? new[] { "1", "1" } : new[] { "2", "2" }));
 
             if (showerror)
             {
