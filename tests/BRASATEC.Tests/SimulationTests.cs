@@ -71,6 +71,16 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void NotAvailableCell_AddsNoUtilityForItsAttribute()
+        {
+            double[] shares = Shares(Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "N/A" }, new[] { "2", "2" })));
+
+            // P1 has brand 1 only; its second attribute is absent, not extrapolated below level 1.
+            double expected = Enumerable.Range(0, 3).Average(r => Logistic(Utilities[r][0] - Utility(r, 2, 2)));
+            Assert.Equal(expected, shares[0], 10);
+        }
+
+        [Fact]
         public void FirstChoice_GivesEachRespondentToTheBestProduct()
         {
             // Respondents 1 and 3 prefer P1, respondent 2 prefers P2.

@@ -77,7 +77,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 {
                     if (AttributeInfo.GetAttributeCodingMethod(i) == AttributeCodingMethod.Categorical)
                     {
-                        if (LevelValues.IsExtrapolatedValue(Products[p][i], AttributeInfo.GetAttributeLevelValues(i, false)))
+                        if (Products[p][i] != double.Epsilon && LevelValues.IsExtrapolatedValue(Products[p][i], AttributeInfo.GetAttributeLevelValues(i, false)))
                         {
                             //Extrapolation is not allowed for attributes that are part of an interaction
                             if (lstAboveUtilityExtrapolation.Contains(i))
@@ -115,7 +115,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             {
                 for (int iAtt = 0; iAtt < AttributeInfo.AttributeCount; iAtt++)
                 {
-                    if (AttributeInfo.GetAttributeCodingMethod(iAtt) == AttributeCodingMethod.Categorical &&
+                    if (AttributeInfo.GetAttributeCodingMethod(iAtt) == AttributeCodingMethod.Categorical && Products[iProduct][iAtt] != double.Epsilon &&
                         LevelValues.IsExtrapolatedValue(Products[iProduct][iAtt], AttributeInfo.GetAttributeLevelValues(iAtt, false)))
                     {
                         double dLevelCode = LevelValues.ToLevelCode(Products[iProduct][iAtt], AttributeInfo.GetAttributeLevelValues(iAtt, false));
