@@ -29,10 +29,11 @@ namespace BRASATEC.Tests
         private readonly BRASATEC.Forms.Controls.DataGridView scenarios;
         private readonly SimulationReportGrid report;
 
+        private static readonly string example = Path.Combine(RepositoryFolder(), "004_BRASATEC", "src", "Data", "Simulation", "Example");
+        private static readonly MethodInfo open = typeof(SimulatorForm).Assembly.GetType("BRASATEC.Data.Simulation.Program").GetMethod("Open", BindingFlags.NonPublic | BindingFlags.Static);
+
         public WinFormsSimulatorTests()
         {
-            string example = Path.Combine(RepositoryFolder(), "004_BRASATEC", "src", "Data", "Simulation", "Example");
-            MethodInfo open = typeof(SimulatorForm).Assembly.GetType("BRASATEC.Data.Simulation.Program").GetMethod("Open", BindingFlags.NonPublic | BindingFlags.Static);
             form = (SimulatorForm)open.Invoke(null, new object[] { Path.Combine(example, "Attributes.xml"), Path.Combine(example, "Utilities.csv"), CultureInfo.InvariantCulture });
             form.Show();
             toolbar = Find<SimulatorView>(form).Single().ToolBar;
@@ -196,6 +197,27 @@ namespace BRASATEC.Tests
             Simulate();
 
             Assert.Equal("The scenario has no defined options or products.", Sheet(0)[0][0]);
+        }
+
+        [Fact]
+        public void OpenRefusesAUtilityFileThatRepeatsARespondent()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "brasatec-forms-" + Guid.NewGuid().ToString("N") + ".csv");
+            string[] lines = File.ReadAllLines(Path.Combine(example, "Utilities.csv"));
+            // The third data row (line 4) takes the first one's ID.
+            lines[3] = "1" + lines[3].Substring(lines[3].IndexOf(','));
+            File.WriteAllLines(file, lines);
+
+            try
+            {
+                Exception error = Assert.Throws<TargetInvocationException>(() => open.Invoke(null, new object[] { Path.Combine(example, "Attributes.xml"), file, CultureInfo.InvariantCulture })).InnerException;
+
+                Assert.EndsWith("There is a duplicate respondent number in the utility data.", error.Message);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         #region Helpers

@@ -61,10 +61,8 @@ namespace BRASATEC.Data.Simulation
                                 string strRespID = csv[0];
                                 if (!agg.dicOffsets.ContainsKey(strRespID))
                                     agg.lstRespIDs.Add(strRespID);
-                                // Indexer assignment never throws on a repeated ID. The later
-                                // row's offset replaces the earlier one, whose record stays in the
-                                // buffer unreferenced.
-                                agg.dicOffsets[strRespID] = lOffset;
+                                // Add throws ArgumentException on a repeated ID.
+                                agg.dicOffsets.Add(strRespID, lOffset);
 
                                 // A blank fit throws FormatException. Only utility cells fall back
                                 // to NaN.
