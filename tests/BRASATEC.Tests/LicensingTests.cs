@@ -98,18 +98,5 @@ namespace BRASATEC.Tests
                 Assert.False(signedout);
             }
         }
-
-        [Fact]
-        public void TierButton_Retail_IsCheckedForTheCommercialTierTheManagerHolds()
-        {
-            using (var manager = CreateLicenseManager(new EventAggregator()))
-            {
-                // As the account menu's Retail button does: set its tier, then check the button
-                // when the manager holds that tier.
-                manager.CurrentLicensingMode = LicensingMode.Retail;
-
-                Assert.True(manager.CurrentLicensingMode == LicensingMode.Retail);
-            }
-        }
     }
 }

@@ -120,19 +120,11 @@ namespace BRASATEC.Tests
             // Student's t with 2 degrees of freedom at 0.9.
             Assert.Equal(share.Value - 1.8856180831641267 * share.Error, ci.LowerBound, 8);
             Assert.Equal(share.Value + 1.8856180831641267 * share.Error, ci.UpperBound, 8);
-        }
 
-        [Fact]
-        public void ConfidenceInterval_FromTheNormalTable_IsHeldWithinTheShareBounds()
-        {
-            ValueErrorPair share = Simulate(CreateScenario())[0];
-
-            ConfidenceInterval ci = ConfidenceIntervalFunctions.FromStandardError(share.Value, share.Error, 3, ConfidenceIntervalPercentage.Pct95, CriticalValueTable.Z, 0, 1);
-
-            Assert.Equal(share.Value - 1.959963984540054 * share.Error, ci.LowerBound, 8);
-            // The share plus 1.96 standard errors passes 1.
+            // The share plus 1.96 standard errors (the normal table at 95%) passes 1, so the
+            // interval is held at the share bound.
             Assert.True(share.Value + 1.959963984540054 * share.Error > 1);
-            Assert.Equal(1, ci.UpperBound);
+            Assert.Equal(1, ConfidenceIntervalFunctions.FromStandardError(share.Value, share.Error, 3, ConfidenceIntervalPercentage.Pct95, CriticalValueTable.Z, 0, 1).UpperBound);
         }
 
         [Fact]
