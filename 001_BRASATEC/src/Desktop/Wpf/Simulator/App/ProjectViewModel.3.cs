@@ -199,8 +199,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 }
                                 else
                                 {
-                                    // Cancelling the file dialog also cancels the close, so
-                                    // unsaved changes are kept.
+                                    // Cancelling the file dialog also cancels the close, and the
+                                    // open that waits on it, so unsaved changes are kept.
+                                    ShouldStillOpen = false;
                                     CancelViewClosing = true;
                                 }
                             }
