@@ -466,9 +466,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 		internal async Task<bool> LoadFromSimulatorPackageFileAsync(string file, bool showlicensingerror = true)
 		{
 			UIServices.SetBusyState();
-			// The "loadingproject" flag is removed only on the success path; the early returns for
-			// licensing leave it set.
-			RuntimeServices.SetFlag("loadingproject");
 			// Exercise is cleared before the archive is opened so no bound view keeps showing the
 			// previous project's exercise while this one loads.
 			Exercise = null;
@@ -511,6 +508,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				}
 			}
 
+			// The "loadingproject" flag is set only once the licence checks have passed, so a
+			// refused open leaves it as it found it; it is removed at the end of the load.
+			RuntimeServices.SetFlag("loadingproject");
 			Project = proj;
 			ProjectDataSource = ProjectDataSource.SimPackageFile;
 
