@@ -98,7 +98,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 foreach (string net in nets)
                 {
                     string[] prodlabels = scenario.Settings.NettedShareVariables[net];
-                    int[] reportnets = SimulationResult.MainReportLabels.IndicesOf(l => prodlabels.Contains(l)).ToArray();
+                    int[] reportnets = SimulationResult.OptionLabels.IndicesOf(l => prodlabels.Contains(l)).ToArray();
                     if (reportnets.Any(x => prods.Contains(x)))
                     {
                         dicNetsToReport[net] = reportnets.Where(x => prods.Contains(x)).ToArray();
