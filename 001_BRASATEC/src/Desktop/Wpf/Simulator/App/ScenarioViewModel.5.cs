@@ -209,29 +209,33 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 var recordCount = Settings.ExternalEffectsSettings.MultiplierAdjustments.Length;
 
-                // Each adjustment array is padded with neutral values until it has an entry at
-                // idx: multiplier 1, utility adjustment 0, target share 0. Existing entries never
-                // move, so a row inserted in the middle leaves these arrays out of step with the
-                // rows. Example: with length 3 and idx 5, three values are appended at 3, 4 and 5.
-                while (idx >= recordCount)
+                // Each adjustment array is padded with neutral values up to idx and then gets a
+                // neutral entry inserted at idx: multiplier 1, utility adjustment 0, target share
+                // 0. The entries from idx on, None's last, move down one place with their rows.
+                // Example: with length 3 and idx 5, values are appended at 3 and 4 and inserted
+                // at 5; with idx 1, the entries at 1 and 2 move to 2 and 3.
+                while (idx > recordCount)
                 {
                     Settings.ExternalEffectsSettings.MultiplierAdjustments = AddToArray(Settings.ExternalEffectsSettings.MultiplierAdjustments, recordCount, 1);
                     recordCount++;
                 }
+                Settings.ExternalEffectsSettings.MultiplierAdjustments = AddToArray(Settings.ExternalEffectsSettings.MultiplierAdjustments, idx, 1);
                 // UtilityAdjustments and TargetShares are read without a null check, so they must
                 // be non-null whenever MultiplierAdjustments is non-null.
                 recordCount = Settings.ExternalEffectsSettings.UtilityAdjustments.Length;
-                while (idx >= recordCount)
+                while (idx > recordCount)
                 {
                     Settings.ExternalEffectsSettings.UtilityAdjustments = AddToArray(Settings.ExternalEffectsSettings.UtilityAdjustments, recordCount, 0);
                     recordCount++;
                 }
+                Settings.ExternalEffectsSettings.UtilityAdjustments = AddToArray(Settings.ExternalEffectsSettings.UtilityAdjustments, idx, 0);
                 recordCount = Settings.ExternalEffectsSettings.TargetShares.Length;
-                while (idx >= recordCount)
+                while (idx > recordCount)
                 {
                     Settings.ExternalEffectsSettings.TargetShares = AddToArray(Settings.ExternalEffectsSettings.TargetShares, recordCount, 0);
                     recordCount++;
                 }
+                Settings.ExternalEffectsSettings.TargetShares = AddToArray(Settings.ExternalEffectsSettings.TargetShares, idx, 0);
             }
             if (Settings.ExternalEffectsSettings.RespondentProductAwareness is not null)
             {
@@ -239,7 +243,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 foreach (var awareness in Settings.ExternalEffectsSettings.RespondentProductAwareness as Dictionary<string, bool[]>)
                 {
                     var awarenessArray = awareness.Value.ToList();
-                    // Awareness, unlike the adjustment arrays, gets a false inserted at idx so
+                    // Awareness, like the adjustment arrays, gets a false inserted at idx so
                     // that later products shift down one place. It is then padded with false up to
                     // Options.Count. This assumes the new row is already in Options.
                     if (idx < awarenessArray.Count())
