@@ -308,7 +308,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
 				foreach (var n in _nettedShares)
 				{
-					netted[n.Label] = n.Products.Where(x => x.Checked).Select(x => x.Label).ToArray();
+					netted[n.Label] = n.Products.Where(x => x.Checked && x.Valid).Select(x => x.Label).ToArray();
 				}
 
 				return netted;
