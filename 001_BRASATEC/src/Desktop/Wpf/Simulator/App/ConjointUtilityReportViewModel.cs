@@ -1396,7 +1396,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                     else
                     {
-                        GraphTitle = $"Attribute Importances ({seglabel.FixSegmentLabel(GraphSegments)})";
+                        GraphTitle = $"Attribute Importances ({seglabel.FixSegmentLabel(_segmentDisplayLabelToLabel.Values)})";
                         ImportancesChart = new CategoricalChartDataCollection(ChartValueType.Percent,
                             _attLabels, _segmentImportances[seglabel]);
                     }
