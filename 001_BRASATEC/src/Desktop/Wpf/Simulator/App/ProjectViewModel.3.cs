@@ -289,7 +289,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // Closing passes true to SaveProject to stop it from reopening the file.
                     // Because SaveProject is async void, only a cancel chosen before its first
                     // await stops this close.
-                    SaveProject(false);
+                    SaveProject(true);
                 }
 
                 if (!CancelViewClosing)
