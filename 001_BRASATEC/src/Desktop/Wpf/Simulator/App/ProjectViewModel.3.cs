@@ -199,8 +199,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 }
                                 else
                                 {
-                                    // Cancelling the file dialog also cancels the close, so
-                                    // unsaved changes are kept.
+                                    // Cancelling the file dialog also cancels the close, and the
+                                    // open that waits on it, so unsaved changes are kept.
+                                    ShouldStillOpen = false;
                                     CancelViewClosing = true;
                                 }
                             }
@@ -288,7 +289,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // Closing passes true to SaveProject to stop it from reopening the file.
                     // Because SaveProject is async void, only a cancel chosen before its first
                     // await stops this close.
-                    SaveProject(false);
+                    SaveProject(true);
                 }
 
                 if (!CancelViewClosing)
