@@ -64,7 +64,8 @@ namespace Infragistics.Windows.DockManager
         private ContentPane _activeDocument;
 
         /// <summary>
-        /// Occurs when another document pane becomes active.
+        /// Occurs when a document pane becomes active, also when the active one is clicked or focused again, so that
+        /// a selection changed elsewhere since then follows the pane again.
         /// </summary>
         public event RoutedPropertyChangedEventHandler<ContentPane> ActiveDocumentChanged;
 
@@ -74,8 +75,6 @@ namespace Infragistics.Windows.DockManager
             get { return _activeDocument; }
             set
             {
-                if (_activeDocument == value)
-                    return;
                 var old = _activeDocument;
                 _activeDocument = value;
                 ActiveDocumentChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<ContentPane>(old, value));
@@ -88,16 +87,34 @@ namespace Infragistics.Windows.DockManager
     /// </summary>
     public class ContentPane : HeaderedContentControl
     {
+        public ContentPane()
+        {
+            // A pane that takes the focus becomes the active document, after the element that lost the focus has had
+            // its LostFocus; a click in the pane, taken by an element inside or not, gives it the focus if it has none.
+            GotFocus += (s, e) => MakeActiveDocument();
+            AddHandler(MouseDownEvent, new MouseButtonEventHandler((s, e) =>
+            {
+                if (!IsKeyboardFocusWithin)
+                    Focus();
+                MakeActiveDocument();
+            }), true);
+        }
+
         /// <summary>
         /// Makes this pane the active document of its host and gives it the focus.
         /// </summary>
         public void Activate()
         {
+            MakeActiveDocument();
+            Focus();
+        }
+
+        private void MakeActiveDocument()
+        {
             var host = ItemsControl.ItemsControlFromItemContainer(this) as DocumentContentHost
                 ?? LogicalTreeHelper.GetParent(this) as DocumentContentHost;
             if (host != null)
                 host.ActiveDocument = this;
-            Focus();
         }
 
         internal void Close()
