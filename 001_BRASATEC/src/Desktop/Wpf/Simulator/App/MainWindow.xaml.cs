@@ -17,6 +17,8 @@ using System.Windows.Threading;
 using Infragistics.Windows.Controls.Events;
 using Infragistics.Windows;
 using Infragistics.Windows.DataPresenter;
+using BRASATEC.Application;
+using BRASATEC.Desktop.Application.Abstractions;
 using BRASATEC.Desktop.Wpf.Application;
 using BRASATEC.Desktop.Wpf.NotificationBanners;
 using BRASATEC.Desktop.Wpf.AltSpecRules;
@@ -314,13 +316,22 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
     /// <summary>
     /// Ends the edit of a scenario tab's label, which Rename starts, when its box loses focus or
-    /// Enter is pressed; the typed label is written to the scenario first.
+    /// Enter is pressed; the typed label is checked by the project and written to the scenario first.
+    /// A label the project refuses shows its message and the edit stays open.
     /// </summary>
     private void LabelEditor_EndEdit(object sender, RoutedEventArgs e)
     {
       if (e is System.Windows.Input.KeyEventArgs key && key.Key != System.Windows.Input.Key.Enter)
         return;
       var editor = (TextBox)sender;
+      // A box hidden once its edit ended keeps the window's focus and can still lose it later; its label was checked then.
+      if (editor.IsVisible && DataContext is IEditableTextLabelValidationInfoProvider labels && !labels.ValidateText(editor.Text, out string error))
+      {
+        new MessageBoxUserInteraction().Present(error, SimulatorApp.MessageBoxTitle, UserInteractionOption.Ok, UserInteractionIcon.Exclam, this);
+        // The box gets the focus back once the click or key that ended the edit is done.
+        Dispatcher.BeginInvoke((Action)(() => editor.Focus()));
+        return;
+      }
       editor.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
       if (editor.DataContext is ScenarioViewModel scenario)
         scenario.IsEditingLabel = false;
