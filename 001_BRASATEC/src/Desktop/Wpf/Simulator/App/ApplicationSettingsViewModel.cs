@@ -92,6 +92,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             set
             {
                 GlobalApplicationProperties.AppSettings.CurrentCulture = value;
+                SimulatorApp.SetNumericStylesForApplication();
                 RaisePropertyChanged(nameof(Locale));
             }
         }
