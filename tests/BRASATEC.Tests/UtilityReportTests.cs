@@ -67,10 +67,12 @@ namespace BRASATEC.Tests
         private class Project : IConjointProject, IUtilityRunManager
         {
             private readonly IConjointUtilityProvider run;
+            private readonly double[][] levelvalues;
 
-            public Project(IConjointUtilityProvider run)
+            public Project(IConjointUtilityProvider run, double[][] levelvalues = null)
             {
                 this.run = run;
+                this.levelvalues = levelvalues;
             }
 
             public string ProjectLabel { get; set; }
@@ -87,7 +89,7 @@ namespace BRASATEC.Tests
 
             public Task<IConjointExerciseInfo> GetExercise(string label, CancellationToken cancellationToken)
             {
-                var exercise = ConjointExerciseInfo.Create(label, AttributeTable.Create(new[] { 3, 2 }), false);
+                var exercise = ConjointExerciseInfo.Create(label, AttributeTable.Create(new[] { 3, 2 }, aadLevelValues: levelvalues), false);
                 exercise.UtilityManager = this;
                 return Task.FromResult<IConjointExerciseInfo>(exercise);
             }
@@ -191,6 +193,32 @@ namespace BRASATEC.Tests
                 // Share of preference: ID, two utilities, then three blocks of two after a blank
                 // each put the shares in column K; the front page shows the included weighted mean.
                 Assert.Equal("SUMPRODUCT('Share Calculation'!K2:K5,FiltersWeights!D2:D5)/SUM(FiltersWeights!D2:D5)", Cell("Front Page", "B5").CellFormula.Text);
+            }
+        }
+
+        [Fact]
+        public async Task ExcelSimulator_WhenLevelValuesDescend_CodesTheMiddleAndLastLevelsDownward()
+        {
+            var report = new ReportGridWorkbook(CultureInfo.InvariantCulture);
+            await ExcelSimulatorWriter.CreateBlankAsync(report, new Project(CreateRun(), new[] { new double[] { 30, 20, 10 }, new double[] { 2, 1 } }),
+                "Exercise", "Run", SimulationMethod.ShareOfPreference, 2, new List<string>(), null, true, CultureInfo.InvariantCulture);
+
+            var stream = new MemoryStream();
+            report.Workbook.Save(stream);
+            stream.Position = 0;
+            using (var document = SpreadsheetDocument.Open(stream, false))
+            {
+                var workbookPart = document.WorkbookPart;
+                var sheet = workbookPart.Workbook.Sheets.Elements<X.Sheet>().Single(s => s.Name == "Product Coding");
+                string Formula(string reference) => ((WorksheetPart)workbookPart.GetPartById(sheet.Id)).Worksheet.Descendants<X.Cell>()
+                    .Single(c => c.CellReference == reference).CellFormula.Text;
+
+                // Levels 30, 20 and 10 sit in D4:D6 and product 1's value in A12. Like the first
+                // level's column, the middle and last compare downward, so 25 codes as 0.5, 0.5, 0
+                // and 15 as 0, 0.5, 0.5 (the ascending tests coded them 0.5, 0, 0 and 0, 0, 0).
+                Assert.Equal("IF(NOT(ISNUMBER($A$12)),0,IF(AND($A$12>$D$5,$A$12<$D$4),1-$A$16,IF($A$12=$D$5,1,IF(AND($A$12>$D$6,$A$12<$D$5),($D$6-$A$12)/($D$6-$D$5),0))))",
+                    Formula("B16"));
+                Assert.Equal("IF(NOT(ISNUMBER($A$12)),0,IF(AND($A$12>$D$6,$A$12<$D$5),1-$B$16,IF($A$12=$D$6,1,0)))", Formula("C16"));
             }
         }
     }

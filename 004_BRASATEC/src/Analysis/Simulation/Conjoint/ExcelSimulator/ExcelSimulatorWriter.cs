@@ -459,21 +459,24 @@ namespace BRASATEC.Analysis.Simulation.Conjoint.ExcelSimulator
                         // Middle levels read the column just written to their left. That is why
                         // they take 1−previous when the value lies below this level. The columns
                         // must be written left to right.
+                        // Descending levels swap the comparisons, as the first level's formula does.
+                        string lt = isascending ? "<" : ">";
+                        string gt = isascending ? ">" : "<";
                         for (int i = 1; i < levels - 1; i++)
                         {
                             string cellrefinput = ToCellRef(gridwriter.Row, col + i - 1, true, true);
-                            gridwriter.WriteFormula("=IF(NOT(ISNUMBER(" + attcellref + "))" + sep + "0" + sep + "IF(AND(" + attcellref + "<" +
-                                             lowhighcellrefs[i] + sep + attcellref + ">" + lowhighcellrefs[i - 1] + ")" + sep + "1-" + cellrefinput + sep + "IF(" + attcellref + "=" + lowhighcellrefs[i] +
-                                             sep + "1" + sep + "IF(AND(" + attcellref + "<" + lowhighcellrefs[i + 1] + sep +
-                                             attcellref + ">" + lowhighcellrefs[i] + ")" + sep + "(" + lowhighcellrefs[i + 1] + "-" +
+                            gridwriter.WriteFormula("=IF(NOT(ISNUMBER(" + attcellref + "))" + sep + "0" + sep + "IF(AND(" + attcellref + lt +
+                                             lowhighcellrefs[i] + sep + attcellref + gt + lowhighcellrefs[i - 1] + ")" + sep + "1-" + cellrefinput + sep + "IF(" + attcellref + "=" + lowhighcellrefs[i] +
+                                             sep + "1" + sep + "IF(AND(" + attcellref + lt + lowhighcellrefs[i + 1] + sep +
+                                             attcellref + gt + lowhighcellrefs[i] + ")" + sep + "(" + lowhighcellrefs[i + 1] + "-" +
                                              attcellref + ")/(" + lowhighcellrefs[i + 1] + "-" + lowhighcellrefs[i] +
                                              ")" + sep + "0))))");
                         }
                         // The last level takes 1 minus the previous column when the value lies
                         // between the last two levels, and 1 at an exact match.
                         var cellref = ToCellRef(gridwriter.Row, col + levels - 2, true, true);
-                        gridwriter.WriteFormula("=IF(NOT(ISNUMBER(" + attcellref + "))" + sep + "0" + sep + "IF(AND(" + attcellref + "<" + lowhighcellrefs[levels - 1] + sep +
-                                         attcellref + ">" + lowhighcellrefs[levels - 2] + ")" + sep + "1-" + cellref + sep + "IF(" + attcellref +
+                        gridwriter.WriteFormula("=IF(NOT(ISNUMBER(" + attcellref + "))" + sep + "0" + sep + "IF(AND(" + attcellref + lt + lowhighcellrefs[levels - 1] + sep +
+                                         attcellref + gt + lowhighcellrefs[levels - 2] + ")" + sep + "1-" + cellref + sep + "IF(" + attcellref +
                                          "=" + lowhighcellrefs[levels - 1] + sep + "1" + sep + "0)))");
                         // Per-level coding uses one coefficient column per level; "col" tracks the
                         // position within this product's coding row for the 1−previous references.
