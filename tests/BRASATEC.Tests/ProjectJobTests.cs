@@ -119,6 +119,9 @@ namespace BRASATEC.Tests
             IConjointExerciseInfo exercise = await project.GetExercise(project.ExerciseLabels.Single(), CancellationToken.None);
             Assert.Equal("Brand", exercise.AttributeInfo[0].Label);
             Assert.True(exercise.AttributeInfo[1].IsPrice);
+            // Design Constraints and Conditional Pricing read and write these; a new project has none yet.
+            Assert.Empty(exercise.DesignConstraintInfo.ProhibitionInfo);
+            Assert.Empty(exercise.ConditionalPriceInfo);
             var run = await exercise.UtilityManager.GetRunAsync(exercise.UtilityManager.RunLabels.Single(), CancellationToken.None);
             Assert.Equal(new[] { "3", "4" }, await run.GetRespondentIdsAsync(CancellationToken.None));
             Assert.Equal(new[] { -0.5, 0.5, -2 }, (await run.GetUtilitiesAsync("4", CancellationToken.None)).Utilities);

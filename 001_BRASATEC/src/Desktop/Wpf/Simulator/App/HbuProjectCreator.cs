@@ -163,10 +163,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         public ConditionalPriceInfo ConditionalPriceInfo => _conditionalprice;
 
-        /// <summary>
-        /// Never assigned, so DesignConstraintInfo is always null.
-        /// </summary>
-        private readonly DesignConstraintInfo _designconstraints;
+        private readonly DesignConstraintInfo _designconstraints = BRASATEC.Analysis.Simulation.Conjoint.DesignConstraintInfo.Create();
 
         public IPricingInfo PricingInfo => _pricinginfo;
 
@@ -178,10 +175,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         public IDesignConstraintInfo DesignConstraintInfo => _designconstraints;
 
-        /// <summary>
-        /// Never assigned, so ConditionalPriceInfo is always null.
-        /// </summary>
-        private readonly ConditionalPriceInfo _conditionalprice;
+        private readonly ConditionalPriceInfo _conditionalprice = new ConditionalPriceInfo();
 
         private readonly PricingInfo _pricinginfo = BRASATEC.Analysis.Simulation.PricingInfo.CreateNew();
 
