@@ -569,7 +569,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         {
                             Label = runlabel,
                             Type = utilityProvider.UtilityType,
-                            File = runlabel + UtilityRunFileExtension,
+                            File = ((UtilityRunManagerSource)((UtilityRunManagerConcurrencyDecorator)UtilityManager).RunManager).GetRunFile(runlabel),
                         };
                         lstUtilityRuns.Add(runinfo);
                     }
@@ -681,9 +681,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             public async Task AddRunAsync(string label, IConjointUtilityProvider utilityProvider, CancellationToken cancellationToken)
             {
                 var labelmgr = new UniqueLabelManager();
-                // Existing member names are registered without their extension, because
+                // Every member of the archive's flat list is registered, so a run of another
+                // exercise keeps its file. Names are registered without their extension, because
                 // MakeUtilityRunFileName compares bare names and appends ".bin" itself.
-                labelmgr.AddRange(_providerInfo.Values.Select(x => Path.GetFileNameWithoutExtension(x.File)));
+                labelmgr.AddRange(_project._archive.FileList.Select(x => Path.GetFileNameWithoutExtension(x)));
                 var runfile = SimulatorArchive.MakeUtilityRunFileName(label, labelmgr);
 
                 if (utilityProvider.UtilityType == UtilityType.Individual)
@@ -746,6 +747,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             public string SelectedUtilityRun { get; set; }
 
             #endregion IUtilityRunManager Members
+
+            /// <summary>
+            /// The archive member the run's utilities are stored under.
+            /// </summary>
+            public string GetRunFile(string label) => _providerInfo[label].File;
         }
 
         #endregion class UtilityRunManagerSource
