@@ -172,21 +172,24 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 udf.LabelChanged += (o, e) =>
                 {
+                    vm.IsDirty = true;
                     vm.CloseWindowSaveCommand.RaiseCanExecuteChanged();
                 };
 
                 udf.ValueChanged += (o, e) =>
                 {
+                    vm.IsDirty = true;
                     vm.CloseWindowSaveCommand.RaiseCanExecuteChanged();
                 };
 
                 vm.UserDefinedVariables.Add(udf);
             }
 
-            // Only adding or removing variables triggers a recompute. Editing a label or value
-            // only refreshes whether saving is allowed.
+            // Every change marks the dialog dirty, but only adding or removing variables triggers
+            // a recompute. Editing a label or value also refreshes whether saving is allowed.
             vm.UserDefinedVariables.CollectionChanged += (o, e) =>
             {
+                vm.IsDirty = true;
                 vm.ComputePriceCheckerResults();
             };
 
