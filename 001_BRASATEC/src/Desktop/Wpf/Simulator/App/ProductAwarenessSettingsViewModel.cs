@@ -428,10 +428,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                         $"The file '{ofd.FileName}' contains an invalid value on line {reader.Line}, column {i + 1}.  {booleanformathelptext}");
                                 }
 
-                                // Keys here are trimmed while Create and GetValues use the
-                                // untrimmed label, so a label with surrounding spaces would not
-                                // map back to its column on save.
-                                bdd[this._scenariovm.Options[i]["LABEL@INTERNAL"].ToString().Trim()] = value;
+                                bdd[this._scenariovm.Options[i]["LABEL@INTERNAL"].ToString()] = value;
                             }
 
                             //add the bdd to the collection
