@@ -51,18 +51,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			{
 				get => _isBaseCase;
 
-				// Only setting true has any effect, so an item can lose base-case status only
-				// through the callback from another item taking it.
+				// Setting false is stored too; only taking the base case runs the callback, which
+				// clears the other items.
 				set
 				{
-					if (value)
+					if (SetProperty(ref _isBaseCase, value) && value)
 					{
-						if (SetProperty(ref _isBaseCase, value))
-						{
-							// Fires only when the value actually changes, so re-selecting the
-							// current base case does not clear the others again.
-							_isBaseCaseAction?.Invoke(this);
-						}
+						// Fires only when the value actually changes, so re-selecting the
+						// current base case does not clear the others again.
+						_isBaseCaseAction?.Invoke(this);
 					}
 				}
 			}
