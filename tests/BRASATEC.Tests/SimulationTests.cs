@@ -218,6 +218,23 @@ namespace BRASATEC.Tests
             Assert.Equal(new[] { 2, 1, 1, 0, 0, 0 }, Enumerable.Range(0, 6).Select(r => membership[r]));
         }
 
+        [Fact]
+        public void GeneticSearch_WhenEveryRespondentHasTheSameUtilities_SeedsItsTargetedStartFromHierarchicalClusters()
+        {
+            // K-means cannot fill two groups from identical records, so the targeted start falls back to hierarchical clustering.
+            using (RandomCSVUtilityProvider same = OpenUtilities(Path.Combine(folder, "same.csv"), new[] { Utilities[0], Utilities[0], Utilities[0] }, exercise.AttributeInfo, containsnone: true))
+            {
+                ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "1-3", "1-2" });
+                scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Genetic;
+                // The 36 possible pairs must not fall short of the population.
+                scenario.Settings.SearchSettings.PopulationSize = 20;
+
+                SimulationResult result = scenario.Run(same, 1, exercise, new SingleSegmentProvider(), new DefaultRespondentWeightingProvider(), CultureInfo.InvariantCulture);
+
+                Assert.True(result.Success, result.ErrorMessage);
+            }
+        }
+
         [Theory]
         [InlineData(false, false)]
         [InlineData(true, false)]

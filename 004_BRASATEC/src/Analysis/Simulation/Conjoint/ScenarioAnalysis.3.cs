@@ -570,6 +570,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     if (!kmeans.HasEmptyGroup) { return kmeans; }
                 }
                 SimpleHierarchical hierarchical = SimpleHierarchical.Create(zcdiffs, groupcount, paralleloptions);
+                hierarchical.Cluster();
                 if (hierarchical.HasEmptyGroup) { throw new Exception("Hierarchical has an empty cluster. Inconceivable."); }
                 return hierarchical;
             }
