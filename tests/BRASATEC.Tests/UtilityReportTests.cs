@@ -168,20 +168,10 @@ namespace BRASATEC.Tests
         [Fact]
         public async Task ExcelSimulator_WritesTheRespondentsUtilities_AndTheShareFormulas()
         {
-            var report = new ReportGridWorkbook(CultureInfo.InvariantCulture);
-            await ExcelSimulatorWriter.CreateBlankAsync(report, new Project(CreateRun()), "Exercise", "Run", SimulationMethod.ShareOfPreference, 2,
-                new List<string>(), null, true, CultureInfo.InvariantCulture);
-
-            var stream = new MemoryStream();
-            report.Workbook.Save(stream);
-            stream.Position = 0;
-            using (var document = SpreadsheetDocument.Open(stream, false))
+            using (var document = await WriteExcelSimulatorAsync(new Project(CreateRun())))
             {
-                var workbookPart = document.WorkbookPart;
-                var sheets = workbookPart.Workbook.Sheets.Elements<X.Sheet>().ToList();
-                Assert.Equal(new[] { "Front Page", "Respondent Data", "FiltersWeights", "Product Coding", "Share Calculation" }, sheets.Select(s => s.Name.Value));
-                X.Cell Cell(string sheet, string reference) => ((WorksheetPart)workbookPart.GetPartById(sheets.Single(s => s.Name == sheet).Id))
-                    .Worksheet.Descendants<X.Cell>().Single(c => c.CellReference == reference);
+                Assert.Equal(new[] { "Front Page", "Respondent Data", "FiltersWeights", "Product Coding", "Share Calculation" }, document.WorkbookPart.Workbook.Sheets.Elements<X.Sheet>().Select(s => s.Name.Value));
+                X.Cell Cell(string sheet, string reference) => ExcelSimulatorCell(document, sheet, reference);
 
                 // The first respondent's ID and five utilities.
                 Assert.Equal("1", Cell("Respondent Data", "A2").InlineString.InnerText);
@@ -199,19 +189,9 @@ namespace BRASATEC.Tests
         [Fact]
         public async Task ExcelSimulator_WhenLevelValuesDescend_CodesTheMiddleAndLastLevelsDownward()
         {
-            var report = new ReportGridWorkbook(CultureInfo.InvariantCulture);
-            await ExcelSimulatorWriter.CreateBlankAsync(report, new Project(CreateRun(), new[] { new double[] { 30, 20, 10 }, new double[] { 2, 1 } }),
-                "Exercise", "Run", SimulationMethod.ShareOfPreference, 2, new List<string>(), null, true, CultureInfo.InvariantCulture);
-
-            var stream = new MemoryStream();
-            report.Workbook.Save(stream);
-            stream.Position = 0;
-            using (var document = SpreadsheetDocument.Open(stream, false))
+            using (var document = await WriteExcelSimulatorAsync(new Project(CreateRun(), new[] { new double[] { 30, 20, 10 }, new double[] { 2, 1 } })))
             {
-                var workbookPart = document.WorkbookPart;
-                var sheet = workbookPart.Workbook.Sheets.Elements<X.Sheet>().Single(s => s.Name == "Product Coding");
-                string Formula(string reference) => ((WorksheetPart)workbookPart.GetPartById(sheet.Id)).Worksheet.Descendants<X.Cell>()
-                    .Single(c => c.CellReference == reference).CellFormula.Text;
+                string Formula(string reference) => ExcelSimulatorCell(document, "Product Coding", reference).CellFormula.Text;
 
                 // Levels 30, 20 and 10 sit in D4:D6 and product 1's value in A12. Like the first
                 // level's column, the middle and last compare downward, so 25 codes as 0.5, 0.5, 0
@@ -221,5 +201,24 @@ namespace BRASATEC.Tests
                 Assert.Equal("IF(NOT(ISNUMBER($A$12)),0,IF(AND($A$12>$D$6,$A$12<$D$5),1-$B$16,IF($A$12=$D$6,1,0)))", Formula("C16"));
             }
         }
+
+        /// <summary>
+        /// Writes the project's Excel simulator and opens the saved workbook.
+        /// </summary>
+        private static async Task<SpreadsheetDocument> WriteExcelSimulatorAsync(Project project)
+        {
+            var report = new ReportGridWorkbook(CultureInfo.InvariantCulture);
+            await ExcelSimulatorWriter.CreateBlankAsync(report, project, "Exercise", "Run", SimulationMethod.ShareOfPreference, 2,
+                new List<string>(), null, true, CultureInfo.InvariantCulture);
+
+            var stream = new MemoryStream();
+            report.Workbook.Save(stream);
+            stream.Position = 0;
+            return SpreadsheetDocument.Open(stream, false);
+        }
+
+        private static X.Cell ExcelSimulatorCell(SpreadsheetDocument document, string sheet, string reference) =>
+            ((WorksheetPart)document.WorkbookPart.GetPartById(document.WorkbookPart.Workbook.Sheets.Elements<X.Sheet>().Single(s => s.Name == sheet).Id))
+                .Worksheet.Descendants<X.Cell>().Single(c => c.CellReference == reference);
     }
 }
