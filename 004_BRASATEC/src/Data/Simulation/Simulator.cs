@@ -88,7 +88,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                             bExtrapolationDetected = true;
                         }
                     }
-                    else if (AttributeInfo.GetAttributeCodingMethod(i) == AttributeCodingMethod.Piecewise)
+                    else if (AttributeInfo.GetAttributeCodingMethod(i) == AttributeCodingMethod.Piecewise && Products[p][i] != double.Epsilon)
                     {
                         // An exception is thrown here if the product cannot be properly coded
                         PiecewiseCoding.Code(AttributeInfo.GetAttributeLevelValues(i, false), Products[p][i], true);
