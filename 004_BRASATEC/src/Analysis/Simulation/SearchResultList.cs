@@ -158,6 +158,7 @@ namespace BRASATEC.Analysis.Simulation
             TaskQueue queue = new TaskQueue();
             System.Threading.Tasks.Task written = System.Threading.Tasks.Task.FromResult(0);
             int count;
+            long length;
 
             private delegate SearchResultListItem GetItemHandler(int idx);
 
@@ -191,9 +192,10 @@ namespace BRASATEC.Analysis.Simulation
                     fstream = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite);
                 }
 
-                // The offset is captured now, before the write is queued, and is recorded with the
-                // item once the write runs.
-                long preoffset = fstream.Length;
+                // The file length after the last finished write decides only whether the item is
+                // kept in memory. Only the queued writes touch the file; an item's offset is
+                // recorded when its write runs.
+                long preoffset = length;
 
                 // Items are also kept in memory while the file is below Threshold. The first item
                 // is always kept.
@@ -202,15 +204,16 @@ namespace BRASATEC.Analysis.Simulation
                     results.Add(item);
                 }
 
-                // The write is deferred to the queue, so Count grows here and offsets only after
-                // the item has actually been serialized.
+                // The write is deferred to the queue, so Count grows here and offsets only when
+                // the queued write runs.
                 count++;
                 written = queue.Enqueue(() =>
                 {
-                    // The Base128 length prefix lets a single item be read back from its offset
-                    // without knowing its size.
+                    // The write starts at the end of the file. The Base128 length prefix lets a
+                    // single item be read back from that offset without knowing its size.
+                    offsets.Add(fstream.Seek(0, SeekOrigin.End));
                     Serializer.SerializeWithLengthPrefix(fstream, item, PrefixStyle.Base128);
-                    offsets.Add(preoffset);
+                    length = fstream.Position;
 
                     return System.Threading.Tasks.Task.FromResult(0);
                 });
@@ -313,6 +316,7 @@ namespace BRASATEC.Analysis.Simulation
 
             public IEnumerator<SearchResultListItem> GetEnumerator()
             {
+                written.Wait();
                 System.Diagnostics.Trace.WriteLine(string.Format("SearchResultList Length {0} Bytes", fstream.Length));
                 // Unlike the indexer, this decides per call. Above Threshold it reads every item
                 // back from the file through the indexer.
