@@ -123,8 +123,10 @@ namespace BRASATEC.Tests
 
             // The share plus 1.96 standard errors (the normal table at 95%) passes 1, so the
             // interval is held at the share bound.
+            ConfidenceInterval z = ConfidenceIntervalFunctions.FromStandardError(share.Value, share.Error, 3, ConfidenceIntervalPercentage.Pct95, CriticalValueTable.Z, 0, 1);
+            Assert.Equal(share.Value - 1.959963984540054 * share.Error, z.LowerBound, 8);
             Assert.True(share.Value + 1.959963984540054 * share.Error > 1);
-            Assert.Equal(1, ConfidenceIntervalFunctions.FromStandardError(share.Value, share.Error, 3, ConfidenceIntervalPercentage.Pct95, CriticalValueTable.Z, 0, 1).UpperBound);
+            Assert.Equal(1, z.UpperBound);
         }
 
         [Fact]

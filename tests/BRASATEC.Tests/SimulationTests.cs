@@ -73,14 +73,28 @@ namespace BRASATEC.Tests
             }
         }
 
-        [Fact]
-        public void NotAvailableCell_AddsNoUtilityForItsAttribute()
+        [Theory]
+        [InlineData(AttributeCodingMethod.Categorical)]
+        [InlineData(AttributeCodingMethod.Piecewise)]
+        public void NotAvailableCell_AddsNoUtilityForItsAttribute(AttributeCodingMethod coding)
         {
+            // Either coding gives the second attribute a utility at each of its levels 1 and 2.
+            utilities.AttributeModel.SetAttributeCodingMethod(1, coding);
             double[] shares = Shares(Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "N/A" }, new[] { "2", "2" })));
 
             // P1 has brand 1 only; its second attribute is absent, not extrapolated below level 1.
             double expected = Enumerable.Range(0, 3).Average(r => Logistic(Utilities[r][0] - Utility(r, 2, 2)));
             Assert.Equal(expected, shares[0], 10);
+        }
+
+        [Fact]
+        public void PiecewiseValueOutsideItsLevels_IsRefused()
+        {
+            utilities.AttributeModel.SetAttributeCodingMethod(1, AttributeCodingMethod.Piecewise);
+            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1", "3" }, new[] { "2", "2" }));
+
+            Assert.False(result.Success);
+            Assert.Contains("The value 3 lies outside the piecewise levels 1 to 2.", result.ErrorMessage);
         }
 
         [Fact]
@@ -175,6 +189,26 @@ namespace BRASATEC.Tests
             // Brand 2 with level 1 beats every other combination against P2 (about 0.704).
             Assert.Equal(2.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 0).Value);
             Assert.Equal(1.0, best.OptionVariableValues.Single(v => v.Option == 0 && v.Variable == 1).Value);
+        }
+
+        [Fact]
+        public void SearchResults_PastTheFileThreshold_EachReadBackAsItself()
+        {
+            // Two objectives and no limit give the file-backed list; 16 items of a million
+            // doubles (about 9 MB each) take the file past its 128 MB threshold.
+            MethodInfo create = typeof(SearchResultList).GetMethod("Create", BindingFlags.NonPublic | BindingFlags.Static);
+            double[] scores = new double[1000000];
+            using (var list = (SearchResultList)create.Invoke(null, new object[] { new[] { ObjectiveFunction.Share, ObjectiveFunction.Revenue }, 16, -1, new[] { "Total" } }))
+            {
+                var items = Enumerable.Range(1, 16).Select(i => new SearchResultList.SearchResultListItem() { Index = i, ObjectiveScores = { ["Total"] = scores } }).ToArray();
+                foreach (var item in items)
+                {
+                    list.Add(item);
+                }
+
+                Assert.Equal(Enumerable.Range(1, 16), list.Select(item => item.Index));
+                Assert.All(Enumerable.Range(0, 16), i => Assert.Equal(items[i].ID, list[i].ID));
+            }
         }
 
         [Fact]
