@@ -193,7 +193,7 @@ namespace BRASATEC.Analysis.Simulation
                 }
 
                 // The file length after the last finished write decides only whether the item is
-                // kept in memory. Only the queued writes touch the file; an item's offset is
+                // kept in memory. Add leaves the file to the queued writes; an item's offset is
                 // recorded when its write runs.
                 long preoffset = length;
 
