@@ -134,8 +134,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             // true.
             foreach (string id in demographics.RespondentIDs)
             {
-                // The dictionary indexer throws if a respondent has no entry for this column.
-                var value = demographics.GetRespondent(id)[columnlabel];
+                // A missing respondent or a respondent with no entry for this column counts as blank.
+                Dictionary<string, string> respondent = demographics.GetRespondent(id);
+                var value = respondent != null && respondent.ContainsKey(columnlabel) ? respondent[columnlabel] : null;
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     if (!value.IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture))
