@@ -116,11 +116,13 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             // Replaces all exponents at once; as with labels, the count must match RunCount. A
             // null value leaves the list empty.
             set {
+                var newExponents = value == null ? null : value.ToList();
+
                 _exponents.Clear();
 
-                if (value != null)
+                if (newExponents != null)
                 {
-                    _exponents = value.ToList();
+                    _exponents = newExponents;
                 }
             }
         }
