@@ -125,10 +125,10 @@ internal partial class AttributeLevelCellAdorner : XamDataPresenterFieldAdorner
             var majorindex = cpi.PriceAttributes.IndexOf(v => v == attributeIndex);
 
             // Each pass scans forward from the current index for the next price set that includes
-            // this attribute; if none is found the index stays put, so a disabled set with no
-            // enabled successor keeps this loop spinning.
+            // this attribute; if none is found the index stays put and the loop ends.
             while (!cpi[majorindex].Enabled)
             {
+                var previousindex = majorindex;
                 for (int i = majorindex + 1; i < majorindexlist.Count; i++)
                 {
                     if (majorindexlist[i] == attributeIndex)
@@ -137,6 +137,8 @@ internal partial class AttributeLevelCellAdorner : XamDataPresenterFieldAdorner
                         break;
                     }
                 }
+                if (majorindex == previousindex)
+                    break;
             }
 
             // One slot per attribute, in AttributeInfo order; a row with no entry for an
@@ -207,9 +209,9 @@ internal partial class AttributeLevelCellAdorner : XamDataPresenterFieldAdorner
             {
                 if (staticgrid.SelectionSettings.SelectedRows.Count == 0)
                 {
-                    // The first Up or Down selects row 0; this assumes the grid has at least one
-                    // row.
-                    staticgrid.SelectionSettings.SelectedRows.Add(staticgrid.Rows[0]);
+                    // The first Up or Down selects row 0 when the grid has any rows.
+                    if (staticgrid.Rows.Count > 0)
+                        staticgrid.SelectionSettings.SelectedRows.Add(staticgrid.Rows[0]);
                 }
                 else
                 {
@@ -392,11 +394,10 @@ internal partial class AttributeLevelCellAdorner : XamDataPresenterFieldAdorner
             if (_allowFunctions && !string.IsNullOrWhiteSpace(partialtext))
             {
                 // Maps labels to numeric values for the formula highlighter; duplicate labels keep
-                // the first value, and N/A is left out because it cannot be converted. A value of
-                // "[All levels]" is not excluded, so that conversion throws and the catch below
-                // hides the panel.
+                // the first value, and N/A and "[All levels]" are left out because they cannot be
+                // converted.
                 var ld = new Dictionary<string, double>();
-                foreach (var li in _levelList.Where(x => x.Value != "N/A"))
+                foreach (var li in _levelList.Where(x => x.Value != "N/A" && x.Value != "[All levels]"))
                 {
                     if (!ld.ContainsKey(li.Label))
                     {
