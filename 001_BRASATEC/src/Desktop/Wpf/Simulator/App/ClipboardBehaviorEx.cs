@@ -136,7 +136,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       {
         if (xdg.ActiveCell != null)
         {
-          // Trims each line of the clipboard text before the grid's own paste handler reads it.
+          // Trims each cell of the clipboard text before the grid's own paste handler reads it.
           Action paste_and_trim = () =>
           {
             if (Clipboard.ContainsText())
@@ -146,7 +146,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
               {
                 //Looks like user copy more than one cell values. 
                 var untrimmed_lines = txt.Split(new string[] { "\r\n" }, StringSplitOptions.None);
-                var trimmed_lines = untrimmed_lines.Select(x => x.Trim());
+                var trimmed_lines = untrimmed_lines.Select(x => string.Join("\t", x.Split('\t').Select(c => c.Trim())));
 
                 //Trim and put trimmed value to clipboard
                 Clipboard.SetDataObject(string.Join("\r\n", trimmed_lines), true);
