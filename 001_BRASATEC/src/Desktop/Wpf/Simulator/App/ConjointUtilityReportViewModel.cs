@@ -436,6 +436,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 _reportworkbook = value;
                 RaisePropertyChanged(nameof(ReportWorkbook));
+                ExcelReportCommand?.RaiseCanExecuteChanged();
             }
         }
 
