@@ -71,12 +71,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 // The handler does nothing, so any number of runs can be checked at once. The same
                 // holds for scenarios below.
-                vm.UtilityRuns.Add(new SelectableItem(runlabel, true, (o, e) => { }));
+                SelectableItem runitem = new SelectableItem(runlabel, true, (o, e) => { });
+                runitem.PropertyChanged += (o, e) => vm.FinishCommand.RaiseCanExecuteChanged();
+                vm.UtilityRuns.Add(runitem);
             }
 
             foreach (ScenarioViewModel scenario in projectvm.Scenarios)
             {
-                vm.Scenarios.Add(new SelectableItem(scenario.Label, true, (o, e) => { }));
+                SelectableItem scenarioitem = new SelectableItem(scenario.Label, true, (o, e) => { });
+                scenarioitem.PropertyChanged += (o, e) => vm.FinishCommand.RaiseCanExecuteChanged();
+                vm.Scenarios.Add(scenarioitem);
             }
 
             List<string> profilenames = new List<string>();
@@ -585,8 +589,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         private bool CanFinishTab(Window _)
         {
             // Each evaluation resets ErrorText and fills it with the first failing check, so the
-            // message always describes why Finish is disabled. Prism re-evaluates this only when
-            // the observed properties raise change notifications.
+            // message always describes why Finish is disabled. Prism re-evaluates this when the
+            // observed properties raise change notifications or a run or scenario item changes.
             ErrorText = string.Empty;
             if (!GlobalApplicationProperties.LicenseManager.IsProductLicensed(Desktop.Licensing.LicenseManager.ProductCode.InterviewDataProcessing))
             {
