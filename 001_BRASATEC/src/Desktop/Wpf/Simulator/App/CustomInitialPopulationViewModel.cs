@@ -182,7 +182,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         public bool IsCellDisabled(int product, int attribute)
         {
-            return _productattpairs.Contains((product, attribute));
+            return _productattpairs.Contains((product, attribute)) == false;
         }
         public IConjointExerciseInfo Exercise { get; private set; }
         public IAttributeTable AttributeInfo => Exercise.AttributeInfo;
@@ -441,7 +441,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
 
             // Values that fall between levels or outside them are shown as the plain number.
-            return value.ToString();
+            return value.ToString(_locale);
         }
 
         private double ToLevelValue(int att, string label)
