@@ -529,9 +529,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // definition is kept.
                     List<string> newvars = DemographicExtensions.GetVariableLabels(provider).ToList().Except(DemographicExtensions.GetVariableLabels(DemographicProvider)).ToList();
 
-                    // Set so the grid writes below do not echo back to the provider. If an
-                    // exception is thrown it is not cleared, so later grid edits stop reaching the
-                    // provider and stop marking the project dirty.
+                    // Set so the grid writes below do not echo back to the provider. It is
+                    // cleared again in the finally block, even if an exception is thrown.
                     _initializingRespData = true;
                     foreach (string label in newvars)
                     {
@@ -616,6 +615,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
                 finally
                 {
+                    _initializingRespData = false;
                     progresswindow.Hide();
                 }
             }
