@@ -267,7 +267,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 // This mirrors the check above for the group below the selection. If the next row
                 // is left alone or the following row has a different color, it is ungrouped.
-                if (lastIndex + 1 == Prohibitions.Count -1 || Prohibitions[lastIndex + 2].GroupColor == null || !Prohibitions[lastIndex + 2].GroupColor.Equals(Prohibitions[lastIndex + 1].GroupColor))
+                if (lastIndex + 1 == Prohibitions.Count -1 || Prohibitions[lastIndex + 2].GroupColor == null || !this.BrushesAreEqual(Prohibitions[lastIndex + 2].GroupColor, Prohibitions[lastIndex + 1].GroupColor))
                 {
                     Prohibitions[lastIndex + 1].GroupColor = null;
                     Prohibitions[lastIndex + 1].IsLast = false;
