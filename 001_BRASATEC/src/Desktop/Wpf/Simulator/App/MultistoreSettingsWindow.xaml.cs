@@ -199,10 +199,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     dataItem["Store (Region) Name"].ToString() : "";
 
                 var viewModel = (MultistoreSettingsViewModel)DataContext;
-                // The new name is compared only with the first entry of GranularStoreInfo, not
-                // with every store.
+                // The new name is compared with every other entry of GranularStoreInfo.
                 if (viewModel.GranularStoreInfo.Count > 0 &&
-                    viewModel.GranularStoreInfo[0]["Store (Region) Name"].ToString() == currentName)
+                    StoreNameExists(viewModel, dataItem, currentName))
                 {
                     // Cancels the add and re-raises the change so the grid rebinds and drops the
                     // rejected row before the warning is shown.
@@ -218,6 +217,17 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // to rebuild.
                 viewModel.RaisePropertyChanged(nameof(viewModel.GranularRespondentStoreProbabilities));
             }
+        }
+
+        private static bool StoreNameExists(MultistoreSettingsViewModel viewModel, object dataItem, string name)
+        {
+            for (var i = 0; i < viewModel.GranularStoreInfo.Count; i++)
+            {
+                var store = viewModel.GranularStoreInfo[i];
+                if (!ReferenceEquals(store, dataItem) && store["Store (Region) Name"]?.ToString() == name)
+                    return true;
+            }
+            return false;
         }
 
         private void DataPresenterBase_OnRecordsDeleting(object sender, RecordsDeletingEventArgs e)
