@@ -231,7 +231,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			// SelectedIndex is bound from the grid; -1 means no row, and any other value must be a
 			// valid index into the collection or RemoveAt throws.
 			if (SelectedIndex == -1)
-				throw new Exception("No netted share selected to remove.");
+				return;
 
 			if (MessageBox.Show("Are you sure you want to delete this netted share?",
 				SimulatorApp.MessageBoxTitle,
@@ -346,6 +346,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			//	1)	a product is used in only one netted share...
 			//	2)	>1 product is defined for each netted share...
 			//	3)	no product has the same label as the netted share...
+
+			//  when saving, each netted share must have its own label
+			if (_nettedShares.Select(x => x.Label).Distinct().Count() < _nettedShares.Count)
+			{
+				cansave = false;
+				ErrorText = "Two netted shares have the same label.";
+				return;
+			}
 
 			//  (check #1) when saving, products can only participate in one netted share
 			var products = new List<string>();
