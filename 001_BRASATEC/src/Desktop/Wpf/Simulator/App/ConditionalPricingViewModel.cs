@@ -132,8 +132,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         public DelegateCommand<ConditionalPricingWindow> AddConditionalPriceTableCommand { get; private set; }
 
         /// <summary>
-        /// The add dialog is modal, so vm.IsDirty is read only after it closes. It stays true on
-        /// save and becomes false on cancel.
+        /// The add dialog is modal, so vm.IsDirty is read only after it closes. It becomes true on
+        /// save and stays false on cancel or when the window is closed.
         /// </summary>
         private void AddConditionalPriceTable(ConditionalPricingWindow window)
         {

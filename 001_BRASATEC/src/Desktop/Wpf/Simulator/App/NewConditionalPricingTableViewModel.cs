@@ -15,9 +15,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
     internal class NewConditionalPricingTableViewModel : BindableBase
     {
         /// <summary>
-        /// Starts true and is cleared only by cancel, so closing through save leaves it true.
+        /// Starts false and is set only by save, so closing any other way leaves it false.
         /// </summary>
-        public bool IsDirty { get; private set; } = true;
+        public bool IsDirty { get; private set; } = false;
         private string _errortext = string.Empty;
 
         private ObservableCollection<CheckBoxOption> _participatingoptions;
@@ -147,6 +147,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         public DelegateCommand<AddConditionalPriceTableWindow> CloseWindowSaveCommand { get; private set; }
         private void CloseWindowSave(AddConditionalPriceTableWindow window)
         {
+            IsDirty = true;
             window.Close();
         }
 
