@@ -87,6 +87,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 string filename = ofd.FileName;
                 if (File.Exists (filename)) {
                     UtilitiesFile = filename;
+                    (_utilityProvider as IDisposable)?.Dispose ();
+                    _utilityProvider = null;
+                    AttributeInfoVM = null;
+                    RespondentCountReport = string.Empty;
+                    RaisePropertyChanged ("RequiresAdditionalAttributeInfo");
+                    RaisePropertyChanged ("ErrorMessage");
+                    MoveToDemographicsStepCommand.RaiseCanExecuteChanged ();
 
                     // The extension check is case-insensitive, so ".HBU" and ".Csv" are accepted;
                     // any other extension leaves UtilitiesFile set with no provider and no
@@ -453,6 +460,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 _demographicsfile = value;
                 RaisePropertyChanged ("DemographicsFile");
                 RaisePropertyChanged ("HasSelectedDemographicsFile");
+                ClearDemographicsFileCommand?.RaiseCanExecuteChanged ();
             }
         }
         public bool HasSelectedDemographicsFile {
