@@ -597,7 +597,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         double[] values2 = result4.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                         for (int row = 0; row < values2.Length; row++)
                         {
-                            values[strarr(baseCase, attributelabels1[row])] = values2[row];
+                            values[strarr(baseCase, attributelabels1[row])] = values2[row] * 100;
                         }
 
                         foreach (var name in scenarioresults.Where(x => x.Value.Result.ResultType == "Simulation" && x.Key != baseCase))
@@ -611,7 +611,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             double[] values4 = result2.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                             for (int row = 0; row < values4.Length; row++)
                             {
-                                values[strarr(nametmp, attributelabels2[row])] = values4[row];
+                                values[strarr(nametmp, attributelabels2[row])] = values4[row] * 100;
                             }
                         }
 
@@ -668,7 +668,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                     {
                                         // If the base case has no share for an option, its share
                                         // counts as 0, so the change equals the scenario's own
-                                        // share. These values are raw shares, not multiplied by
+                                        // share. These values are already multiplied by
                                         // 100.
                                         var base1 = 0d;
                                         if (values.ContainsKey(strarr(baseCase, name)))
