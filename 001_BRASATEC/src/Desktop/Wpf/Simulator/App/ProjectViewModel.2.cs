@@ -356,37 +356,44 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 UIServices.SetBusyState();
 
-                IConjointUtilityProvider utilityProvider = await Exercise.UtilityManager.GetRunAsync(runinfo.RunLabel, CancellationToken.None);
-
-                using (utilityProvider as IDisposable)
-                using (var writer = new LegacyUtilityFileWriter(dlgSave.FileName))
+                try
                 {
-                    writer.WriteHeader(utilityProvider.Model, utilityProvider.ContainsNoneParameter);
-                    // Aggregate runs have a single utility set, written as respondent 1 with a Fit
-                    // of -1.
-                    if (utilityProvider.UtilityType == UtilityType.Aggregate)
+                    IConjointUtilityProvider utilityProvider = await Exercise.UtilityManager.GetRunAsync(runinfo.RunLabel, CancellationToken.None);
+
+                    using (utilityProvider as IDisposable)
+                    using (var writer = new LegacyUtilityFileWriter(dlgSave.FileName))
                     {
-                        UtilityRecord rec = await utilityProvider.GetUtilitiesAsync(null);
-                        writer.WriteRespondent(ID: 1, Fit: -1d, hasNoneParameter: utilityProvider.ContainsNoneParameter, utilities: rec.Utilities);
-                    }
-                    else if (utilityProvider.UtilityType == UtilityType.Individual)
-                    {
-                        string[] respondentIds = (await utilityProvider.GetRespondentIdsAsync(CancellationToken.None)).AsArray();
-                        for (int i = 0; i < utilityProvider.RespondentCount; i++)
+                        writer.WriteHeader(utilityProvider.Model, utilityProvider.ContainsNoneParameter);
+                        // Aggregate runs have a single utility set, written as respondent 1 with a Fit
+                        // of -1.
+                        if (utilityProvider.UtilityType == UtilityType.Aggregate)
                         {
-                            UtilityRecord rec = await utilityProvider.GetUtilitiesAsync(respondentIds[i]);
-
-                            // Falls back to the 1-based position when the record ID is not an
-                            // integer, so every written respondent gets a numeric ID.
-                            int ID = i + 1;
-                            if (rec.ID.IsInteger())
+                            UtilityRecord rec = await utilityProvider.GetUtilitiesAsync(null);
+                            writer.WriteRespondent(ID: 1, Fit: -1d, hasNoneParameter: utilityProvider.ContainsNoneParameter, utilities: rec.Utilities);
+                        }
+                        else if (utilityProvider.UtilityType == UtilityType.Individual)
+                        {
+                            string[] respondentIds = (await utilityProvider.GetRespondentIdsAsync(CancellationToken.None)).AsArray();
+                            for (int i = 0; i < utilityProvider.RespondentCount; i++)
                             {
-                                ID = Convert.ToInt32(rec.ID);
-                            }
+                                UtilityRecord rec = await utilityProvider.GetUtilitiesAsync(respondentIds[i]);
 
-                            writer.WriteRespondent(ID: ID, Fit: rec.Fit, hasNoneParameter: utilityProvider.ContainsNoneParameter, utilities: rec.Utilities);
+                                // Falls back to the 1-based position when the record ID is not an
+                                // integer, so every written respondent gets a numeric ID.
+                                int ID = i + 1;
+                                if (rec.ID.IsInteger())
+                                {
+                                    ID = Convert.ToInt32(rec.ID);
+                                }
+
+                                writer.WriteRespondent(ID: ID, Fit: rec.Fit, hasNoneParameter: utilityProvider.ContainsNoneParameter, utilities: rec.Utilities);
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    _userInteraction?.Present(ex.Message, "Save Utility File", UserInteractionOption.Ok, UserInteractionIcon.Error);
                 }
             }
         }
@@ -581,11 +588,18 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             if (File.Exists(filename))
             {
-                await OpenProjectFileAsync(filename);
+                try
+                {
+                    await OpenProjectFileAsync(filename);
 
-                // The backstage closes only after a successful open, so a missing file leaves it
-                // visible.
-                MainWindowViewModelHelpers.SetBackstageOpen(false);
+                    // The backstage closes only after a successful open, so a missing file leaves it
+                    // visible.
+                    MainWindowViewModelHelpers.SetBackstageOpen(false);
+                }
+                catch (Exception ex)
+                {
+                    _userInteraction?.Present(ex.Message, "Open Project", UserInteractionOption.Ok, UserInteractionIcon.Error);
+                }
             }
             else
             {
@@ -598,8 +612,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
             }
 
-            // The flag is cleared on every path. If OpenProjectFileAsync throws, though, it stays
-            // set and blocks later loads.
+            // The flag is cleared on every path, including a failed open.
             _recentprojectloadinprogress = false;
 
             // The recent list may have changed through the open or the removal.
@@ -690,9 +703,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 }
             }
 
-            await OpenProjectFileAsync(fullSplePath);
+            try
+            {
+                await OpenProjectFileAsync(fullSplePath);
 
-            MainWindowViewModelHelpers.SetBackstageOpen(false);
+                MainWindowViewModelHelpers.SetBackstageOpen(false);
+            }
+            catch (Exception ex)
+            {
+                _userInteraction?.Present(ex.Message, "Open Project", UserInteractionOption.Ok, UserInteractionIcon.Error);
+            }
 
             _recentprojectloadinprogress = false;
 
