@@ -167,12 +167,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         private bool CanMoveDown()
         {
             // With an empty list this is 0 < -1, so move down stays disabled.
-            return SelectedIndex < Objectives.Count - 1;
+            return SelectedIndex >= 0 && SelectedIndex < Objectives.Count - 1;
         }
         private void MoveDown()
         {
             var x = SelectedIndex;
-            if (x < Objectives.Count - 1)
+            if (x >= 0 && x < Objectives.Count - 1)
             {
                 (Objectives[x + 1], Objectives[x]) = (Objectives[x], Objectives[x + 1]);
 
