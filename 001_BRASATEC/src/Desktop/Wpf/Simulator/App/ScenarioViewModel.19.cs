@@ -511,10 +511,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           report.LineFeed(1);
         }
 
-        // Only limits with both a minimum and a maximum filled in are reported. A limit with just
-        // one bound is dropped here, so the null checks inside the loop always pass for the rows
-        // that reach them.
-        var objectiveLimits = scenario.Settings.SearchSettings.ObjectiveLimits.Where(l => !string.IsNullOrWhiteSpace(l.Minimum) && !string.IsNullOrWhiteSpace(l.Maximum)).ToArray();
+        // Only limits with a minimum or a maximum filled in are reported. A limit with no bound is
+        // dropped here, and the checks inside the loop add only the bounds that are set.
+        var objectiveLimits = scenario.Settings.SearchSettings.ObjectiveLimits.Where(l => !string.IsNullOrWhiteSpace(l.Minimum) || !string.IsNullOrWhiteSpace(l.Maximum)).ToArray();
         if (objectiveLimits.Any())
         {
           var first = true;
@@ -540,7 +539,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // the label column so that its text lines up under the first value.
             if (first)
             {
-              // The label is plural when more than one complete limit remains after filtering.
+              // The label is plural when more than one limit remains after filtering.
               if (objectiveLimits.Count() > 1)
               {
                 report.Write(
