@@ -54,7 +54,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
 					if (option.Variables.Length != this.AttributeInfo.Count || option.Variables.Any(String.IsNullOrEmpty)) {
 						errs.Add($"Product #{optionidx} contains an attribute with no level defined. If the attribute is not to include any level, please specify 'N/A'.");
 					}
-					if (bCheckForExtrapolation) {
+					if (bCheckForExtrapolation && option.Variables.Length == this.AttributeInfo.Count) {
 						var optionvalues = option.ToOptionValues(this.Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, true).AsArray();
 						// The extrapolation check is skipped entirely for a product with any range
 						// value, since range values are searched rather than fixed.
