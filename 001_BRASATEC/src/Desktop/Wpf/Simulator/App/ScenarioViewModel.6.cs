@@ -36,9 +36,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             if (idx == -1) return;
 
-            // The per-option arrays below are trimmed only while their feature is switched on, so
-            // an array kept for a disabled feature keeps its old length.
-            if (Settings.ExternalEffectsSettings.UseShareAdjustment)
+            // The per-option arrays below are trimmed whether or not their feature is switched on,
+            // so an array kept for a disabled feature stays the same length as Options.
             {
                 if (Settings.ExternalEffectsSettings.MultiplierAdjustments != null)
                     Settings.ExternalEffectsSettings.MultiplierAdjustments = Settings.ExternalEffectsSettings.MultiplierAdjustments.ExceptAt(idx).ToArray<double>();
@@ -53,7 +52,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // A new dictionary is built and assigned instead of editing the values in place, so
             // the property setter runs once with every respondent's awareness array already
             // shortened.
-            if (Settings.ExternalEffectsSettings.UseProductAwareness && Settings.ExternalEffectsSettings.RespondentProductAwareness != null)
+            if (Settings.ExternalEffectsSettings.RespondentProductAwareness != null)
             {
                 var dict = new SerializableDictionary<string, bool[]>();
                 foreach (var key in Settings.ExternalEffectsSettings.RespondentProductAwareness.Keys)
@@ -62,7 +61,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 Settings.ExternalEffectsSettings.RespondentProductAwareness = dict;
             }
 
-            if (Settings.ExternalEffectsSettings.UseMultistore)
+            if (Settings.ExternalEffectsSettings.MultiStoreSettings != null)
             {
                 if (Settings.ExternalEffectsSettings.MultiStoreSettings.MarginalProductAvailability != null)
                     Settings.ExternalEffectsSettings.MultiStoreSettings.MarginalProductAvailability = Settings.ExternalEffectsSettings.MultiStoreSettings.MarginalProductAvailability.ExceptAt(idx).ToArray<float>();
