@@ -120,8 +120,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
       objectivelimitlist.CollectionChanged += (sender, e) => vm.IsDirty = true;
       // ChangeAction is static, so it is shared by every ObjectiveLimitItem in the process; each
-      // call to Create adds another handler to it rather than replacing one.
-      ObjectiveLimitItem.ChangeAction += () => 
+      // call to Create replaces the handler rather than adding another one.
+      ObjectiveLimitItem.ChangeAction = () => 
       {
         vm.IsDirty = true;
         vm.RaisePropertyChanged("ObjectiveLimits");
@@ -216,9 +216,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       }).ToArray();
 
       settings.LimitResults = LimitResults;
-      // Conversion uses the current thread culture, while the checks in CanCloseWindowSave use
-      // _locale or the application culture.
-      settings.SetsToReport = Convert.ToInt32(NumberLimit);
+      // Conversion uses the current thread culture, as the IsInteger check in CanCloseWindowSave
+      // does; while the limit is off that check is skipped, so a number that is not an integer
+      // leaves the stored count as it was.
+      if (NumberLimit.IsInteger())
+      {
+        settings.SetsToReport = Convert.ToInt32(NumberLimit);
+      }
       settings.IncludedStaticOptions = StaticIncludes.Where(x => x.Checked).Select(x => x.Label).ToArray();
 
       settings.GridReplications = Convert.ToInt32(GridReplications);
@@ -781,7 +785,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
       if (LimitResults)
       {
-        if (string.IsNullOrWhiteSpace(NumberLimit) || !NumberLimit.IsNumber(_locale))
+        if (string.IsNullOrWhiteSpace(NumberLimit) || !NumberLimit.IsInteger())
         {
           ErrorText = "'Limit the number of results to the top N' must be a number.";
           return false;
