@@ -86,7 +86,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             // Each assignment fires DirtyAction, which recomputes the select-all
                             // state per row; the final assignment below sets the requested value
                             // anyway.
-                            item.Checked = true;
+                            item.Checked = item.Valid;
                         }
                     }
                     else
