@@ -378,7 +378,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                             // Writes the targets back rounded to two decimals; ToString and Parse
                             // use the same culture, so a comma decimal separator round-trips.
-                            ProductTargetShares[n].TargetShare = double.Parse((targets[n] * 100).ToString("F2"), GlobalApplicationProperties.AppSettings.CurrentCulture);
+                            ProductTargetShares[n].TargetShare = double.Parse((targets[n] * 100).ToString("F2", GlobalApplicationProperties.AppSettings.CurrentCulture), GlobalApplicationProperties.AppSettings.CurrentCulture);
                             ProductTargetShares[n].RaisePropertyChanged(nameof(ProductTargetShare.TargetShare));
                         }
                     }
@@ -404,7 +404,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         ShareAdjustments[n].Multiplier = adjustments[n];
                         ShareAdjustments[n].RaisePropertyChanged(nameof(ShareAdjustment.Multiplier));
 
-                        ProductTargetShares[n].TargetShare = double.Parse((targets[n] * 100).ToString("F2"), GlobalApplicationProperties.AppSettings.CurrentCulture);
+                        ProductTargetShares[n].TargetShare = double.Parse((targets[n] * 100).ToString("F2", GlobalApplicationProperties.AppSettings.CurrentCulture), GlobalApplicationProperties.AppSettings.CurrentCulture);
                         ProductTargetShares[n].RaisePropertyChanged(nameof(ProductTargetShare.TargetShare));
                     }
                 }
