@@ -95,7 +95,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					Prohibitions = source.Prohibitions
 				};
 
-				result.Scenarios = source.Scenarios.Select(x => new ConjointScenario
+				result.Scenarios = source.Scenarios?.Select(x => new ConjointScenario
 				{
 					IncludeNoneOption = x.IncludeNoneOption,
 					Label = x.Label,
