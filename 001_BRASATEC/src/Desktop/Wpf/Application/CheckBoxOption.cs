@@ -84,8 +84,8 @@ namespace BRASATEC.Desktop.Wpf.Application
         public CheckBoxOption(string name, bool ischecked = false, int index = -1, bool isenabled = true)
         {
             Label = name;
-            // Set through the property, so any option built with ischecked true starts out dirty.
-            IsChecked = ischecked;
+            // Set through the field, so the initial state does not mark the option dirty.
+            _ischecked = ischecked;
             Index = index;
             IsEnabled = isenabled;
         }
