@@ -576,6 +576,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
 					// The progress window is hidden whether the import succeeds, fails or is
 					// cancelled.
 					pw.Hide();
+					_initializingRespData = false;
 				}
 			}
 		}
