@@ -46,8 +46,8 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             }
 
             /// <summary>
-            /// Only a change to true is stored and announced, so a base case is cleared by another
-            /// item being chosen, never by this item being set to false.
+            /// Every change is stored, but only a change to true is announced, so choosing this
+            /// item as base case clears the flag on the other items.
             /// </summary>
             public bool IsBaseCase
             {
@@ -56,7 +56,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 {
                     // SetProperty returns false when the value is unchanged, so choosing the
                     // current base case again does not re-run the callback.
-                    if (value == true && this.SetProperty(ref this._isBaseCase, value))
+                    if (this.SetProperty(ref this._isBaseCase, value) && value == true)
                     {
                         _isBaseCaseAction?.Invoke(this);
                     }
