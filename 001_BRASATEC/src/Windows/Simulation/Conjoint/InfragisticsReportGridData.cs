@@ -82,6 +82,13 @@ namespace BRASATEC.Windows.Simulation.Conjoint
         public void Clear()
         {
             _sheets.Clear();
+            CurrentSheet = null;
+            _row = 0;
+            _col = 0;
+            _maxcol = 0;
+            _mergedRows.Clear();
+            _autoWidthColumns.Clear();
+            _autoHeightRows.Clear();
         }
 
         public void BeginWriting(bool bAddTab, string strTitle = "")
