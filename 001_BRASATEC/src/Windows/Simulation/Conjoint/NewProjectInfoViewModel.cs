@@ -112,6 +112,9 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     // csv
                     else if (UtilitiesFile.ToLower().EndsWith(".csv"))
                     {
+                        _utilityProvider = null;
+                        AttributeInfoVM = null;
+                        RaisePropertyChanged(nameof(RequiresAdditionalAttributeInfo));
                         CsvUtilities(parameter);
                     }
                 }
