@@ -137,7 +137,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             }
         }
         /// <summary>
-        /// Only Add is handled: rows added here are wired to forward ValueChanged, and removed or
+        /// Only Add is handled: rows added here get the current handlers attached, and removed or
         /// replaced rows are never unhooked.
         /// </summary>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
@@ -146,7 +146,10 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             {
                 foreach (ProhibitionRowItem item in e.NewItems.Cast<ProhibitionRowItem>())
                 {
-                    item.ValueChanged += this.OnValueChanged;
+                    if (this.valuechanged != null)
+                    {
+                        item.ValueChanged += this.valuechanged;
+                    }
                 }
             }
             base.OnCollectionChanged(e);
