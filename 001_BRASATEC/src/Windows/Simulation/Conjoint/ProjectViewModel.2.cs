@@ -84,7 +84,7 @@ internal partial class ProjectViewModel :
         // The folder is opened only if the project file exists, so unsaved projects do nothing.
         if (File.Exists(ProjectFile))
         {
-            Process.Start(System.IO.Path.GetDirectoryName(ProjectFile));
+            Process.Start(new ProcessStartInfo(System.IO.Path.GetDirectoryName(ProjectFile)) { UseShellExecute = true });
         }
     }
 
@@ -327,6 +327,11 @@ internal partial class ProjectViewModel :
                         break;
                 }
             }
+            catch (Exception e)
+            {
+                _ = _userInteraction?.Present(e.Message, "Save Utility File", UserInteractionOption.OK,
+                    UserInteractionIcon.Error);
+            }
             finally
             {
                 if (utilityProvider is IDisposable disposable)
@@ -362,7 +367,7 @@ internal partial class ProjectViewModel :
         {
             //notify the view that the selected utility run has changed. 
             int indexdeleted = UtilityRunSummaries.IndexOf(runinfo);
-            int indexToSelect = indexdeleted > 0 ? indexdeleted - 1 : 0;
+            int indexToSelect = indexdeleted > 0 ? indexdeleted - 1 : 1;
             SelectedUtilityRun = UtilityRunSummaries[indexToSelect].RunLabel;
             RaisePropertyChanged("SelectedUtilityRun");
         }
@@ -540,7 +545,17 @@ internal partial class ProjectViewModel :
 
         if (File.Exists(filepath))
         {
-            await OpenProjectFileAsync(filepath);
+            try
+            {
+                await OpenProjectFileAsync(filepath);
+            }
+            catch (Exception e)
+            {
+                _ = _userInteraction?.Present(e.Message, "Open Project", UserInteractionOption.OK,
+                    UserInteractionIcon.Error);
+                _recentprojectloadinprogress = false;
+                return;
+            }
             MainWindowViewModelHelpers.SetBackstageOpen(false);
         }
         else
@@ -654,7 +669,17 @@ internal partial class ProjectViewModel :
             }
         }
 
-        await OpenProjectFileAsync(testpath);
+        try
+        {
+            await OpenProjectFileAsync(testpath);
+        }
+        catch (Exception e)
+        {
+            _ = _userInteraction?.Present(e.Message, "Open Project", UserInteractionOption.OK,
+                UserInteractionIcon.Error);
+            _recentprojectloadinprogress = false;
+            return;
+        }
         MainWindowViewModelHelpers.SetBackstageOpen(false);
         _recentprojectloadinprogress = false;
         RaisePropertyChanged("RecentProjects");
