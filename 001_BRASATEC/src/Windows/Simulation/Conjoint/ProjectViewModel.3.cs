@@ -457,6 +457,10 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                             $"No utilities found for exercise '{_selectedexerciselabel}'. Reverting to previously selected exercise.",
                             SimulatorApp.MessageBoxTitle, UserInteractionOption.Ok, UserInteractionIcon.None);
                         SelectedExerciseLabel = oldExerciseLabel;
+                        if (_selectedexerciselabel == null)
+                        {
+                            return;
+                        }
                     }
 
                     // _selectedUtilityRuns remembers the chosen run per exercise label. On the
