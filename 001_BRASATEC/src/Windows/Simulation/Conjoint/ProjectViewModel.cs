@@ -527,7 +527,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
 					if (_userInteraction?.Present($"Before signing out the current project must be closed.  Are you sure you want to sign out?",
 						"Sign Out",
 						UserInteractionOption.OKCancel,
-						UserInteractionIcon.Question) == UserInteractionResult.No)
+						UserInteractionIcon.Question) == UserInteractionResult.Cancel)
 					{
 						args.Cancel = true;
 						return;
@@ -544,7 +544,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
 				if (_userInteraction?.Present($"Are you sure you want to sign out?",
 						"Sign Out",
 						UserInteractionOption.OKCancel,
-						UserInteractionIcon.Question) == UserInteractionResult.No)
+						UserInteractionIcon.Question) == UserInteractionResult.Cancel)
 				{
 					args.Cancel = true;
 				}
