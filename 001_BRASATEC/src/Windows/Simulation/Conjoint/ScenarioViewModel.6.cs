@@ -195,9 +195,9 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                         var displayvals = singletable ? null : data.Select(x => x.Value);
                         foreach (var segment in sglabels)
                         {
-                            // A net's value at each point is read for whichever member product
-                            // that first item belongs to. It is not summed across the members.
-                            var values = data.Select(x => SimulationResult.GetSensitivityResult(objective, segment, att, x.RunID, x.Product));
+                            // A net's value at each point is the net's own result, read from the
+                            // run of the first item at that value, as the summary report does.
+                            var values = data.Select(x => SimulationResult.Results[segment, x.RunID, net][objective].Value);
                             dicSeries[new[] { attinfo[att].Label, name, segment.FixSegmentLabel(sglabels) }]
                                 .Add(new CategoricalChartSeries()
                                 {
