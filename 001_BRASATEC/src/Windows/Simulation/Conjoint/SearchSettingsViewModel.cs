@@ -136,8 +136,8 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             // reported through ChangeAction instead.
             coll2.CollectionChanged += (sender, e) => { vm.IsDirty = true; };
             // ChangeAction is static and shared by every ObjectiveLimitItem, so any limit edit in
-            // any instance runs this handler. Each call to Create adds another handler with +=.
-            ObjectiveLimitItem.ChangeAction += delegate () { vm.IsDirty = true; vm.RaisePropertyChanged("ObjectiveLimits"); };
+            // any instance runs this handler. Each call to Create replaces the previous handler.
+            ObjectiveLimitItem.ChangeAction = delegate () { vm.IsDirty = true; vm.RaisePropertyChanged("ObjectiveLimits"); };
             vm.ObjectiveLimits = coll2;
 
             // The indexer is used directly, so the reserved variable is expected to exist. A value
@@ -239,7 +239,10 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             settings.LimitResults = this.LimitResults;
             // Convert throws FormatException on text that does not parse. These conversions rely
             // on CanCloseWindowSave having accepted every field before saving.
-            settings.SetsToReport = Convert.ToInt32(this.NumberLimit);
+            if (!string.IsNullOrWhiteSpace(this.NumberLimit) && this.NumberLimit.IsInteger())
+            {
+                settings.SetsToReport = Convert.ToInt32(this.NumberLimit);
+            }
             settings.IncludedStaticOptions = this.StaticIncludes.Where(x => x.Checked).Select(x => x.Label).ToArray();
 
             settings.GridReplications = Convert.ToInt32(this.GridReplications);
@@ -641,9 +644,9 @@ namespace BRASATEC.Windows.Simulation.Conjoint
 
             if (this.LimitResults)
             {
-                if (string.IsNullOrWhiteSpace(this.NumberLimit) || !this.NumberLimit.IsNumber(this._locale))
+                if (string.IsNullOrWhiteSpace(this.NumberLimit) || !this.NumberLimit.IsInteger())
                 {
-                    this.ErrorText = "'Limit the number of results to the top N' must be a number.";
+                    this.ErrorText = "'Limit the number of results to the top N' must be an integer.";
                     return false;
                 }
             }
