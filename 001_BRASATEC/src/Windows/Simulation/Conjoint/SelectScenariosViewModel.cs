@@ -130,7 +130,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     {
                         foreach (var scenariodat in SelectedScenariosCollection)
                         {
-                            scenariodat.Checked = true;
+                            scenariodat.Checked = scenariodat.Valid;
                         }
                     }
                     else
