@@ -329,7 +329,7 @@ Please see the documentation for more information.";
                             this.ShareAdjustments[x].RaisePropertyChanged(nameof(ShareAdjustment.Utility));
                             // Rounds the displayed target to two decimals through a culture-aware
                             // format and parse, so 0.33333 becomes 33.33.
-                            ProductTargetShares[x].TargetShare = double.Parse((targets[x] * 100).ToString("F2"), GlobalApplicationProperties.AppSettings.CurrentCulture);
+                            ProductTargetShares[x].TargetShare = double.Parse((targets[x] * 100).ToString("F2", GlobalApplicationProperties.AppSettings.CurrentCulture), GlobalApplicationProperties.AppSettings.CurrentCulture);
                             ProductTargetShares[x].RaisePropertyChanged(nameof(global::BRASATEC.Windows.Simulation.Conjoint.ProductTargetShare.TargetShare));
                         }
                     }
@@ -350,7 +350,7 @@ Please see the documentation for more information.";
                     {
                         this.ShareAdjustments[x].Multiplier = multipliersolution[x];
                         this.ShareAdjustments[x].RaisePropertyChanged(nameof(ShareAdjustment.Multiplier));
-                        ProductTargetShares[x].TargetShare = double.Parse((targets[x] * 100).ToString("F2"), GlobalApplicationProperties.AppSettings.CurrentCulture);
+                        ProductTargetShares[x].TargetShare = double.Parse((targets[x] * 100).ToString("F2", GlobalApplicationProperties.AppSettings.CurrentCulture), GlobalApplicationProperties.AppSettings.CurrentCulture);
                         ProductTargetShares[x].RaisePropertyChanged(nameof(global::BRASATEC.Windows.Simulation.Conjoint.ProductTargetShare.TargetShare));
                     }
                 }
