@@ -50,7 +50,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                 return;
             }
 
-            // A non-null value is appended, so inlines set earlier stay in place.
+            // A non-null value replaces the inline set before it; other inlines stay in place.
+            if (e.OldValue is Inline oldInline)
+                tb.Inlines.Remove(oldInline);
             tb.Inlines.Add(inline);
         }
     }
