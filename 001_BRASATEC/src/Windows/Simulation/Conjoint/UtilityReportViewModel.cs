@@ -50,8 +50,8 @@ namespace BRASATEC.Windows.Simulation.Conjoint {
 
       private UtilityReportViewModel() {
          this.UpdateReportCommand = new DelegateCommand(GenerateUtilityReportAsync);
-         // Export is enabled only while a workbook exists. The command's state is not re-raised
-         // here when ReportWorkbook changes.
+         // Export is enabled only while a workbook exists. The command's state is re-raised when
+         // ReportWorkbook changes.
          this.ExcelReportCommand = new DelegateCommand(this.ExcelReport, () => this.ReportWorkbook != null);
          this.SaveChartImageCommand = new DelegateCommand<object>(this.SaveChartImage);
          this.DisplayImportances = true;
@@ -349,6 +349,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint {
          set {
             this._reportworkbook = value;
             this.RaisePropertyChanged("ReportWorkbook");
+            this.ExcelReportCommand.RaiseCanExecuteChanged();
          }
       }
 
@@ -391,6 +392,10 @@ namespace BRASATEC.Windows.Simulation.Conjoint {
 
                case UtilityType.Individual:
                   this.ShowIndividualUtilitiesOptions = true;
+                  if (this._binmethod == HistogramBinCreationMethod.FixedWidth && this._binwidth <= 0) {
+                     MessageBox.Show("Histograms cannot have a width of zero.", "Histogram Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                     return;
+                  }
                   await this.GenerateIndividualUtilitiesReportAsync(utilityProvider, report);
                   break;
 
