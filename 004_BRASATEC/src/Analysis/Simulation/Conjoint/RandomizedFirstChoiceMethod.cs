@@ -247,6 +247,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 adAttributeErrorMultipliers = new double[iOptionCount];
                 adAttributeErrorMultipliers.Initialize(settings.AttributeErrorMultiplier);
+
+                // When no list is given, every attribute uses correlated error.
+                if (settings.AttributesUsingCorrelatedError == null)
+                {
+                    settings.AttributesUsingCorrelatedError = Enumerable.Range(0, this.AttributeModel.AttributeCount).ToArray(); //all
+                }
             }
 
             System.Diagnostics.Trace.WriteLine($"Error Mask: {aadInterpolatedErrorMask.FormatString()}");
@@ -319,8 +325,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     {
                         // Correlated error uses one draw shared by every product for a given
                         // parameter. Uncorrelated error draws separately for each product.
-                        // AttributesUsingCorrelatedError must not be null here, and only
-                        // auto-calibration fills it when it is null.
+                        // AttributesUsingCorrelatedError must not be null here; Initialize fills
+                        // it with every attribute when it is null.
                         if (settings.AttributesUsingCorrelatedError.Contains(att_i))
                         {
                             var error = qrand.DrawNormal();
