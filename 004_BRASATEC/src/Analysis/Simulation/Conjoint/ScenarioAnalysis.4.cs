@@ -92,8 +92,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
         if (settings.SearchSettings.UseTargetedInitialPopulation)
         {
-          // Targeting fills only the slots left after the custom solutions. It may still add more
-          // than that, and a single product can yield 1000 organisms per respondent.
+          // Targeting fills only the slots left after the custom solutions. A single product can
+          // yield 1000 organisms per respondent, so the targeted pool is cut to the slots left.
           int orgcount = maxcount - organisms.Count();
 
           ISimulator targetsim = Simulator.CreateSimulator(exercise);
@@ -417,7 +417,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             Trace.WriteLine(string.Format("{0},{1}", i + 1, organismpool[i].Chromosomes.FormatString()));
           }
 
-          organisms.AddRange(organismpool);
+          organisms.AddRange(organismpool.Take(orgcount));
         }
 
         // Random organisms fill the remaining slots, skipping duplicates. The number of tries is
@@ -431,8 +431,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             organisms.Add(org);
         }
 
-        // The population must have exactly maxcount members. Too few distinct solutions, or too
-        // many from targeting, raise an exception.
+        // The population must have exactly maxcount members. Too few distinct solutions raise an
+        // exception.
         if (organisms.Count() != maxcount)
           throw new Exception("Could not find enough distinct solutions to create the initial population.");
 
