@@ -60,15 +60,16 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 (exercise.ConditionalPriceInfo != null && exercise.ConditionalPriceInfo.TableCount > 0))
             {
                 #region Check for Conditional Pricing
-                // Read-only tables are entered first, so an editable table for the same price
-                // attribute overwrites them in this dictionary.
+                // Read-only tables are entered first, and an editable table for the same price
+                // attribute does not replace them in this dictionary.
                 Dictionary<int, int[]> priceattributeinfo = new Dictionary<int, int[]>();
                 if (exercise.ReadOnlyConditionalPriceInfo != null)
                     foreach (int pricattribute in exercise.ReadOnlyConditionalPriceInfo.EnabledPriceAttributes)
                         priceattributeinfo[pricattribute] = exercise.ReadOnlyConditionalPriceInfo.GetParticipatingAttributesByPrice(pricattribute);
                 if (exercise.ConditionalPriceInfo != null)
                     foreach (int pricattribute in exercise.ConditionalPriceInfo.EnabledPriceAttributes)
-                        priceattributeinfo[pricattribute] = exercise.ConditionalPriceInfo.GetParticipatingAttributesByPrice(pricattribute);
+                        if (!priceattributeinfo.ContainsKey(pricattribute))
+                            priceattributeinfo[pricattribute] = exercise.ConditionalPriceInfo.GetParticipatingAttributesByPrice(pricattribute);
                 // Dictionary keys are always distinct, so this check can never throw.
                 if (priceattributeinfo.Keys.Count != priceattributeinfo.Keys.Distinct().Count())
                     throw new Exception("Two conditional price tables are enabled for the same attribute.");
