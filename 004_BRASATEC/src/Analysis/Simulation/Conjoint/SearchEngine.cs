@@ -81,6 +81,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 					if (iCurVar + 1 < m_iNumVars)
 						padX[iCurVar + 1] += adIncrements[iCurVar + 1];
 				}
+				// The walk also stops when the carry runs past the last variable.
+				if (iCurVar == m_iNumVars)
+					break;
 
 				dCounter++;
 			}
@@ -388,7 +391,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
 			// Each round makes ten perturbation attempts per continuous variable. The round counts
 			// only variables that are not fixed and not discrete.
-			int iMaxTries = 10 * (m_iNumVars - numCounter);
+			int iMaxTries = 10 * Enumerable.Range(0, m_iNumVars).Count(v => adIncrements[v] < 1.0 && adMaxX[v] != adMinX[v]);
 			
 			if (adSeed != null)
 			{
