@@ -76,6 +76,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
         }
         public void Dispose()
         {
+            (IndividualResults as IDisposable)?.Dispose();
         }
     }
 }
