@@ -278,9 +278,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 				// separators are reduced to one character.
 				this.listseparator = locale.TextInfo.ListSeparator[0];
 				this.decimalseparator = locale.NumberFormat.NumberDecimalSeparator[0];
-				// Copying the dictionary throws on a null mapping, and Evaluate turns that into an
-				// error result.
-				this.valuemappings = new Dictionary<string, double>(valuemappings);
+				// A null mapping leaves the dictionary empty, as Parse also accepts no mappings.
+				if (valuemappings != null) this.valuemappings = new Dictionary<string, double>(valuemappings);
 				if (this.listseparator == ',' && this.decimalseparator == ',')
 				{
 					this.listseparator = ';';
