@@ -295,8 +295,8 @@ namespace BRASATEC.Analysis.Simulation
 
         /// <summary>
         /// Returns the entered price per price attribute, with each incremental-price table's value
-        /// added onto its price attribute. The += expects that attribute to already have an entry,
-        /// which exists only when a price was entered (not double.Epsilon).
+        /// added onto its price attribute. An attribute has an entry only when a price was entered
+        /// (not double.Epsilon); tables whose price attribute has no entry are skipped.
         /// </summary>
         public Dictionary<int, double> EvaluatePrices(double[] variablevalues, Conjoint.IConjointExerciseInfo exercise, System.Globalization.CultureInfo locale)
         {
@@ -330,7 +330,8 @@ namespace BRASATEC.Analysis.Simulation
 			        {
 			            double tableprice = 0;
 			            CalculateValue(varcodes, ptable, exercise, null, locale, ref tableprice);
-			            chosenprices[ptable.PriceAttribute] += tableprice;
+			            if (chosenprices.ContainsKey(ptable.PriceAttribute))
+			                chosenprices[ptable.PriceAttribute] += tableprice;
 			        }
 
 			    }
@@ -375,6 +376,20 @@ namespace BRASATEC.Analysis.Simulation
             return results;
         }
 
+        private void EnsurePriceAttributes(Conjoint.IConjointExerciseInfo exercise)
+        {
+            lock (evallock)
+            {
+                if (this.priceattributes != null)
+                    return;
+                List<int> atts = new List<int>();
+                for (int i = 0; i < exercise.AttributeInfo.AttributeCount; i++)
+                    if (exercise.AttributeInfo.GetAttributeIsPrice(i))
+                        atts.Add(i);
+                this.priceattributes = atts;
+            }
+        }
+
         private object evallock = new object();
         private object symbolevallock = new object();
         private MultikeyConcurrentDictionary<double, double[]> evaluatedcombos = new MultikeyConcurrentDictionary<double, double[]>(new KeyEqualityComparer());
@@ -396,8 +411,10 @@ namespace BRASATEC.Analysis.Simulation
             double[] varcodes = opts.Select((v, a) => v == double.Epsilon ? v : v.ToLevelCode(exercise.AttributeInfo.GetAttributeLevelValues(a))).ToArray();
 
             double[] orgcombovalues;
+            // The incremental-prices flag is appended so results with and without them are cached apart.
+            double[] combokey = varcodes.Concat(new[] { addincrementalprices ? 1.0 : 0.0 }).ToArray();
 
-            if (evaluatedcombos. TryGetValue(varcodes, out orgcombovalues))
+            if (evaluatedcombos. TryGetValue(combokey, out orgcombovalues))
 
             {
                 //no price stuff
@@ -412,7 +429,8 @@ namespace BRASATEC.Analysis.Simulation
                 // Second cache key: the codes with price attributes removed. The table totals are
                 // reused for configurations that differ only in entered price, and the entered
                 // prices are added on top afterwards.
-                var keep = varcodes.Where((x, i) => !this.priceattributes.Contains(i)).ToArray();
+                EnsurePriceAttributes(exercise);
+                var keep = combokey.Where((x, i) => !this.priceattributes.Contains(i)).ToArray();
                 //with price removed.
                 double[] onlyprice;
                 if (evaluatedcombos.TryGetValue(keep, out onlyprice))
@@ -448,7 +466,7 @@ namespace BRASATEC.Analysis.Simulation
                     if (variablevalues[priceatt] != double.Epsilon)
                         orgtotalprice += variablevalues[priceatt];
                 if (!this.HasShareReferenceInTables)
-                    evaluatedcombos[varcodes] = new[] { orgtotalcost, orgtotalprice };
+                    evaluatedcombos[combokey] = new[] { orgtotalcost, orgtotalprice };
                 cost = orgtotalcost;
                 price = orgtotalprice;
             }
