@@ -94,8 +94,7 @@ namespace BRASATEC.Analysis.Simulation
                 op.Increment = result.Increment;
             }
 
-            // Without an explicit default, a range defaults to the smallest label value, not to
-            // the smallest value in the range; an empty label dictionary makes Min throw.
+            // Without an explicit default, a range defaults to the smallest value in the range.
             if (result.Default != null)
             {
 
@@ -104,7 +103,7 @@ namespace BRASATEC.Analysis.Simulation
             else if (op.Values != null)
             {
                 // default is min value
-                op.Default = labelvalues.Values.Min();
+                op.Default = op.Values.Min();
             }
 
             return op;
