@@ -76,12 +76,12 @@ namespace BRASATEC.Data.Simulation
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return StringComparer.CurrentCulture.GetHashCode(this.Value);
         }
 
         public int GetHashCode(ScenarioOptionValue obj)
         {
-            return base.GetHashCode();
+            return StringComparer.CurrentCulture.GetHashCode(obj.Value);
         }
 
         /// <summary>
