@@ -33,9 +33,9 @@ namespace BRASATEC.Data.Simulation
             {
                 // Compute share of preference
                 adShares[iProduct] = Math.Exp(adShares[iProduct]);
-                // Exp underflows to 0 for very negative utilities, and a NaN utility stays NaN.
-                // Either one halts the run.
-                if (adShares[iProduct] == 0 || Double.IsNaN(adShares[iProduct]))
+                // Exp underflows to 0 for very negative utilities, overflows to infinity for very
+                // large ones, and a NaN utility stays NaN. Any of these halts the run.
+                if (adShares[iProduct] == 0 || Double.IsNaN(adShares[iProduct]) || Double.IsInfinity(adShares[iProduct]))
                 {
                     throw new Exception("An error has occurred in computing the shares.  The absolute magnitude of the product utilities is outside the capability of this simulator.  This may have been caused by an extreme 'Exponent' setting, or by part worths or linear terms with unexpectedly large scaling.  The computation for this scenario will be halted.  Please contact Bluefield Labs for more information.");
                 }
