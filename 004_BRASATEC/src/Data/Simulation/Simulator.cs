@@ -71,9 +71,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
             //Identify any extrapolated utility values
             bool bExtrapolationDetected = false;
-            for (int p = 0; p < Products.Length && !bExtrapolationDetected; p++)
+            for (int p = 0; p < Products.Length; p++)
             {
-                for (int i = 0; i < AttributeInfo.AttributeCount && !bExtrapolationDetected; i++)
+                for (int i = 0; i < AttributeInfo.AttributeCount; i++)
                 {
                     if (AttributeInfo.GetAttributeCodingMethod(i) == AttributeCodingMethod.Categorical)
                     {
