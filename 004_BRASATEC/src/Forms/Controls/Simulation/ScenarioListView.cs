@@ -312,12 +312,17 @@ namespace BRASATEC.Forms.Controls.Simulation {
         /// <param name="row">Row index</param>
         private void EditScenarioRequest(int row) {
             if (row >= 0 && this.EditScenario != null) {
-                // The tick is read before the reload and written back by row index afterwards, so
-                // the edited scenario is assumed to stay at the same row.
+                // The tick is read before the reload and written back afterwards to the row that
+                // holds the edited scenario's (possibly new) label.
                 bool bChecked = (gridScenarios[0, row].Value != DBNull.Value && gridScenarios[0, row].Value != null && (bool)gridScenarios[0, row].Value);
                 string strScenarioLabel = (string)gridScenarios[1, row].Value;
+                List<string> liOldLabels = ScenarioManager.ScenarioLabels.ToList();
                 EditScenario(ScenarioManager[strScenarioLabel].ScenarioType, strScenarioLabel);
                 LoadScenarios();
+                string strNewLabel = ScenarioManager.ScenarioLabels.Except(liOldLabels).FirstOrDefault() ?? strScenarioLabel;
+                for (int i = 0; i < gridScenarios.RowCount; i++) {
+                    if ((string)gridScenarios[1, i].Value == strNewLabel) row = i;
+                }
                 // Need to clear all SelectedRows too (even if not visible)
                 gridScenarios.ClearSelection();
                 // row must still exist after the reload.
