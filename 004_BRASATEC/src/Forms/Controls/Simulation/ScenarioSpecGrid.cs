@@ -199,7 +199,7 @@ namespace BRASATEC.Forms.Controls.Simulation
             if (c >= 0 && Provider.GetVariableType(c) != VariableDataType.User_Entered && lvLevelValues.SelectedIndices.Count == 1)
             {
                 double value = Provider.GetOptionValue(c, lvLevelValues.SelectedIndices[0]);
-                gridOptions.CurrentCell.Value = value;
+                gridOptions.CurrentCell.Value = Provider.GetVariableType(c) == VariableDataType.Text ? (object)Provider.GetOptionLabels(c).ElementAt(lvLevelValues.SelectedIndices[0]) : value;
                 if (ValueChanged != null)
                 {
                     ValueChanged(gridOptions.CurrentCellAddress.Y, gridOptions.CurrentCellAddress.X, value);
