@@ -59,8 +59,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             foreach (string rid in demographics.RespondentIDs)
             {
                 var attrs = demographics.GetRespondent(rid);
-                // Throws when the respondent lacks this column or is missing.
-                var val = attrs[columnlabel];
+                // A missing respondent or a respondent with no entry for this column counts as blank.
+                var val = (attrs != null && attrs.ContainsKey(columnlabel) ? attrs[columnlabel] : null);
                 // Numbers are checked in the app's current culture, so decimal separators follow
                 // that setting.
                 if (!String.IsNullOrWhiteSpace(val) && !val.IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture)) return false;
