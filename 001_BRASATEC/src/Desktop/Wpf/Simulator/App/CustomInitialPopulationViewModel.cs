@@ -258,7 +258,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // -1 means nothing is selected in the bound list.
             if (SelectedIndex == -1)
             {
-                throw new Exception("No solution selected to remove.");
+                return;
             }
 
             if (MessageBox.Show("Are you sure you want to delete this solution?", SimulatorApp.MessageBoxTitle, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
