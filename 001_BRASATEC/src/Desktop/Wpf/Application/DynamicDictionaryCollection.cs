@@ -139,13 +139,13 @@ namespace BRASATEC.Desktop.Wpf.Application
                     valuechanged += value;
                 }
 
-                //add them to any pre-existing collections also
+                //route any pre-existing rows through the forwarding handler also
                 foreach (var item in this.Items)
                 {
-                    // Rows already present get the handler directly, but this loop has no
-                    // duplicate check, so repeated adds attach it again; rows added later are
-                    // wired through OnValueChanged instead.
-                    item.ValueChanged += value;
+                    // Rows already present are wired through OnValueChanged exactly once, as rows
+                    // added later are, so the handler is called once per change.
+                    item.ValueChanged -= OnValueChanged;
+                    item.ValueChanged += OnValueChanged;
                 }
             }
             remove
