@@ -655,8 +655,8 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     }
                     else
                     {
-                        // Keyed by [scenario label, alternative label], holding total shares as
-                        // fractions. These are not scaled to percentages, unlike the other tables.
+                        // Keyed by [scenario label, alternative label], holding total shares
+                        // scaled to percentages, like the other tables.
                         var data = new MultiKeyDictionary<string, double>(2);
                         var basecaselabel = settingsvm.SelectedScenarios.Where(x => x.IsBaseCase).Select(x => x.Label).First();
 
@@ -667,7 +667,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                         var shares = baseresult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Logit, null);
                         for (var i = 0; i < shares.Length; i++)
                         {
-                            data[basecaselabel, alternativelabels[i]] = shares[i];
+                            data[basecaselabel, alternativelabels[i]] = shares[i] * 100;
                         }
 
                         // Other results are compared only if they are "Simulation" results. The
@@ -683,7 +683,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                             var otherresults = simulationresult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Logit, null);
                             for (var i = 0; i < otherresults.Length; i++)
                             {
-                                data[label, altlabels[i]] = otherresults[i];
+                                data[label, altlabels[i]] = otherresults[i] * 100;
                             }
                         }
 
@@ -742,7 +742,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                                 foreach (var c in gridrows)
                                 {
                                     // The change is the scenario share minus the base case share
-                                    // for the same alternative, for example 0.30 - 0.25 = 0.05.
+                                    // for the same alternative, for example 30 - 25 = 5.
                                     // The base value counts as 0 when the base case lacks that
                                     // alternative. The base case column is therefore always 0
                                     // where it has data.
