@@ -99,7 +99,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					NoneParameter = source.NoneParameter,
 					Prohibitions = source.Prohibitions
 				};
-				result.Scenarios = source.Scenarios.Select(x => new ConjointScenario
+				result.Scenarios = source.Scenarios?.Select(x => new ConjointScenario
 				{
 					IncludeNoneOption = x.IncludeNoneOption,
 					Label = x.Label,

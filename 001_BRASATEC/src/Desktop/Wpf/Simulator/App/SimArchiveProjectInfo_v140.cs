@@ -100,7 +100,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					Label = source.Label,
 					NoneParameter = source.NoneParameter,
 					DesignConstraints = new DesignConstraintInfo_pre150() { ProhibitionInfo = source.Prohibitions },
-					Scenarios = source.Scenarios.Select(x => new ConjointScenario
+					Scenarios = source.Scenarios?.Select(x => new ConjointScenario
 					{
 						IncludeNoneOption = x.IncludeNoneOption,
 						Label = x.Label,

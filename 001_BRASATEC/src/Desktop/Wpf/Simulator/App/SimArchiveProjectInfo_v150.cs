@@ -101,7 +101,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					Label = source.Label,
 					NoneParameter = source.NoneParameter,
 					DesignConstraints = (DesignConstraintInfo)source.DesignConstraints,
-					Scenarios = source.Scenarios.Select(x => new ConjointScenario
+					Scenarios = source.Scenarios?.Select(x => new ConjointScenario
 					{
 						IncludeNoneOption = x.IncludeNoneOption,
 						Label = x.Label,
