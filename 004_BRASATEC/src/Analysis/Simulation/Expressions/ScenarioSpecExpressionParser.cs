@@ -378,10 +378,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 								double min = visitResult.Values[0];
 								double max = visitResult.Values[1];
 								double increment = visitResult.Values[2];
-								// With three arguments the default is the smallest mapped value,
-								// which throws when there are no mappings and becomes an error
-								// result.
-								double defaultvalue = argumentcount == 3 ? valuemappings.Values.Min() : visitResult.Values[3];
+								// With three arguments the default is the minimum of the range.
+								double defaultvalue = argumentcount == 3 ? min : visitResult.Values[3];
 
 								List<double> values = new List<double>();
 								values.Add(min);
