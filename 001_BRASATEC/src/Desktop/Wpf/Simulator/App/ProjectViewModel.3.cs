@@ -594,12 +594,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                         // A run count of zero counts as having no utilities. The recursive call
                         // sets the label back to the previous one. When that is null, the
-                        // recursion returns straight after storing null, and execution then
-                        // carries on below in this frame.
+                        // recursion returns straight after storing null, and this frame stops
+                        // too.
                         if (Exercise.UtilityManager == null || Exercise.UtilityManager.RunCount == 0)
                         {
                             _userInteraction?.Present($"No utilities found for exercise '{_selectedExerciseLabel}'. Reverting to previously selected exercise.", SimulatorApp.MessageBoxTitle, UserInteractionOption.Ok);
                             SelectedExerciseLabel = oldExerciseLabel;
+                            if (_selectedExerciseLabel == null)
+                            {
+                                return;
+                            }
                         }
 
                         // A utility run remembered for this exercise wins. Otherwise the manager's
