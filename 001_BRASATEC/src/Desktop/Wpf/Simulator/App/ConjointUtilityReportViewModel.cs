@@ -508,6 +508,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                     case UtilityType.Individual:
                         ShowIndividualUtilitiesOptions = true;
+                        // A fixed width of zero or less is rejected here too, so the previous
+                        // workbook is not replaced by an empty one.
+                        if (_binmethod == Histogram.BinCreationMethod.FixedWidth && _binwidth <= 0)
+                        {
+                            MessageBox.Show("Histograms cannot have a width of zero.", "Histogram Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            return;
+                        }
                         await GenerateIndividualUtilitiesReportAsync(utilityProvider, report).ConfigureAwait(true);
                         break;
 
