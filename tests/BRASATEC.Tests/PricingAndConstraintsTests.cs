@@ -77,6 +77,28 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void ReadOnlyAndEditableTablesForOnePrice_OrderThePricesByTheReadOnlyTablesSources()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 3, 3 }, areprices: new[] { false, true, true });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            int[][] pairs = Enumerable.Range(1, 3).SelectMany(a => Enumerable.Range(1, 3).Select(b => new[] { a, b })).ToArray();
+            double[] prices = { 10, 20, 30, 40, 50, 60, 70, 80, 90 };
+            string[] labels = prices.Select(p => "$" + p).ToArray();
+            // The read-only table prices attribute 2 from attribute 1, the editable one from attribute 0.
+            exercise.ReadOnlyConditionalPriceInfo = new ConditionalPriceInfo();
+            exercise.ReadOnlyConditionalPriceInfo.Add(new ConditionalPriceTable(2, new[] { 1, 2 }, pairs, labels, prices));
+            exercise.ConditionalPriceInfo.Add(new ConditionalPriceTable(1, new[] { 0, 1 }, pairs.Take(6).ToArray(), labels.Take(6).ToArray(), prices.Take(6).ToArray()));
+            exercise.ConditionalPriceInfo.Add(new ConditionalPriceTable(2, new[] { 0, 2 }, pairs.Take(6).ToArray(), labels.Take(6).ToArray(), prices.Take(6).ToArray()));
+            var option = BRASATEC.Analysis.Simulation.ScenarioOption.Create(3);
+            option.Variables = new[] { "1", "20", "40" };
+
+            var values = option.ToOptionValues(exercise, CultureInfo.InvariantCulture).ToArray();
+
+            Assert.Equal(20.0, values[1].Value);
+            Assert.Equal(40.0, values[2].Value);
+        }
+
+        [Fact]
         public void GetTupleMatches_LeavesOutRowsGivingAConditionalAttributeALevelItsPrimaryDoesNotShow()
         {
             AttributeTable table = AttributeTable.Create(new[] { 2, 2, 2 });
@@ -124,6 +146,20 @@ namespace BRASATEC.Tests
             pricing.EvaluateSingle(new[] { double.Epsilon, 1 }, exercise, false, CultureInfo.InvariantCulture, ref costvalue, ref price);
 
             Assert.Equal(5.0, costvalue);
+        }
+
+        [Fact]
+        public void EvaluatePrices_WithTheTablesPriceAttributeNotAvailable_GivesNoPriceForIt()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 3 }, areprices: new[] { false, true });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            PricingInfo pricing = PricingInfo.CreateNew();
+            pricing.AddTable("Extra", new[] { 0 }, 1, table).SetValue(new[] { 1 }, "7");
+            pricing.Reset(exercise);
+
+            Dictionary<int, double> prices = pricing.EvaluatePrices(new[] { 1, double.Epsilon }, exercise, CultureInfo.InvariantCulture);
+
+            Assert.Empty(prices);
         }
 
         [Fact]

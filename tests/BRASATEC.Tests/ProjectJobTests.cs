@@ -126,5 +126,17 @@ namespace BRASATEC.Tests
             Assert.Equal(new[] { "3", "4" }, await run.GetRespondentIdsAsync(CancellationToken.None));
             Assert.Equal(new[] { -0.5, 0.5, -2 }, (await run.GetUtilitiesAsync("4", CancellationToken.None)).Utilities);
         }
+
+        [Fact]
+        public void OldProjectExerciseWithoutScenarios_UpgradesAsOpenDoesToAnExerciseWithoutScenarios()
+        {
+            // A v101 exercise whose scenario list is missing, upgraded through the casts that Open chains.
+            var old = new SimArchiveProjectInfo_v101.SimArchiveExerciseInfo { Label = "Exercise", ConditionalPriceInfo = new ConditionalPriceInfo_pre150() };
+
+            var upgraded = (SimArchiveProjectInfo_v150.SimArchiveExerciseInfo)(SimArchiveProjectInfo_v140.SimArchiveExerciseInfo)(SimArchiveProjectInfo_v130.SimArchiveExerciseInfo)(SimArchiveProjectInfo_v120.SimArchiveExerciseInfo)old;
+
+            Assert.Equal("Exercise", upgraded.Label);
+            Assert.Null(upgraded.Scenarios);
+        }
     }
 }

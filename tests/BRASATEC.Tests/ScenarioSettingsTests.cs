@@ -67,6 +67,19 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void RandomizedFirstChoice_WithAFixedAttributeVariabilityAndNoCorrelatedErrorList_Runs()
+        {
+            ConjointScenario scenario = CreateRFCScenario(0);
+            // No list means every attribute uses correlated error.
+            scenario.Settings.RFCSettings.AttributesUsingCorrelatedError = null;
+
+            double[] shares = Run(scenario).GetSimulationObjectivesBySegment("Total@INTERNAL");
+
+            Assert.Equal(2.0 / 3, shares[0], 10);
+            Assert.Equal(1.0 / 3, shares[1], 10);
+        }
+
+        [Fact]
         public void RandomizedFirstChoice_WithLargeProductVariability_BringsTheSharesTowardsAHalf()
         {
             ConjointScenario scenario = CreateRFCScenario(0);

@@ -61,6 +61,17 @@ namespace BRASATEC.Tests
 		}
 
 		[Theory]
+		[InlineData("2-3")]
+		[InlineData("=RANGE(2,3,0.5)")]
+		public void Parse_RangeWithoutADefault_DefaultsToItsSmallestValue(string spec)
+		{
+			var value = ScenarioOptionValue.Parse(spec, Levels, CultureInfo.InvariantCulture);
+
+			// Not to Low (1), the smallest level, which lies outside the range.
+			Assert.Equal(2.0, value.Default);
+		}
+
+		[Theory]
 		[InlineData("", "=1-3,DEFAULTVALUE(2)")]
 		[InlineData("de-DE", "=1-3;defaultvalue(2)")]
 		public void Parse_DefaultValueAfterRange_SetsTheDefault(string culture, string spec)

@@ -98,6 +98,16 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void PiecewiseValueOutsideItsLevels_IsRefusedAfterAnExtrapolatedProduct()
+        {
+            utilities.AttributeModel.SetAttributeCodingMethod(1, AttributeCodingMethod.Piecewise);
+            SimulationResult result = Run(CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "4", "1" }, new[] { "2", "3" }));
+
+            Assert.False(result.Success);
+            Assert.Contains("The value 3 lies outside the piecewise levels 1 to 2.", result.ErrorMessage);
+        }
+
+        [Fact]
         public void FirstChoice_GivesEachRespondentToTheBestProduct()
         {
             // Respondents 1 and 3 prefer P1, respondent 2 prefers P2.
