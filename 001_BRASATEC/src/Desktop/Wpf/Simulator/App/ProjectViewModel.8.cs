@@ -48,7 +48,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			}
 			IConjointUtilityProvider utilityFileProvider = null;
 			UniqueLabelManager uniqueLabelManager = new UniqueLabelManager();
-			uniqueLabelManager.AddRange((IEnumerable<string>)UtilityRunLabels, true);
+			uniqueLabelManager.AddRange(UtilityRunLabels, true);
 			// The run label comes from the file name, made unique against existing runs before any
 			// parsing, so a second import of the same file gets a distinct label.
 			string uniqueRunLabel = uniqueLabelManager.Uniqueify(Path.GetFileNameWithoutExtension(fileName), true);
@@ -121,8 +121,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						foreach (int num2 in array)
 						{
 							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
-							List<string> list2 = ((IEnumerable<string>)Exercise.AttributeInfo[num2].GetLevelLabels()).ToList();
-							List<string> list3 = ((IEnumerable<string>)model[num2].GetLevelLabels()).ToList();
+							List<string> list2 = Exercise.AttributeInfo[num2].GetLevelLabels().ToList();
+							List<string> list3 = model[num2].GetLevelLabels().ToList();
 							List<int> list4 = new List<int>();
 							// Levels whose labels match are collected so they can be shown in gray
 							// and the differing ones in black; the comparison is positional and
@@ -178,8 +178,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 							// Values are formatted with the current culture and without scientific
 							// notation, so equality here means equal as displayed, not equal as
 							// doubles.
-							List<string> list6 = ((IEnumerable<double>)Exercise.AttributeInfo[num4].GetLevelValues(false)).Select((Func<double, string>)((double v) => v.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture))).ToList();
-							List<string> list7 = ((IEnumerable<double>)model[num4].GetLevelValues(false)).Select((Func<double, string>)((double v) => v.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture))).ToList();
+							List<string> list6 = Exercise.AttributeInfo[num4].GetLevelValues(false).Select((double v) => v.NoScientificNotation(GlobalApplicationProperties.AppSettings.CurrentCulture)).ToList();
+							List<string> list7 = model[num4].GetLevelValues(false).Select((double v) => v.NoScientificNotation(GlobalApplicationProperties.AppSettings.CurrentCulture)).ToList();
 							List<int> list8 = new List<int>();
 							for (int m = 0; m < list6.Count; m++)
 							{
@@ -225,7 +225,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 						// generated names, e.g. three columns become Variable1, Variable2,
 						// Variable3. The first column is skipped because it is not checked as a
 						// score.
-						if (array3.Where((string s, int i) => i > 0).All((string s) => double.TryParse(s, NumberStyles.Number, (IFormatProvider)ApplicationSettings.Locale, out var _)))
+						if (array3.Where((string s, int i) => i > 0).All((string s) => double.TryParse(s, NumberStyles.Number, ApplicationSettings.Locale, out var _)))
 						{
 							array3 = Enumerable.Range(1, array3.Length).Select((int x) => $"Variable{x}").ToArray();
 						}
@@ -243,7 +243,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 							return;
 						}
 						BRASATEC.Data.Conjoint.IAttributeModel attributeModel = dataContext.GetAttributeModel();
-						if (!((BRASATEC.Data.Conjoint.IAttributeTable)attributeModel).AreCompatible(Exercise.AttributeInfo))
+						if (!attributeModel.AreCompatible(Exercise.AttributeInfo))
 						{
 							WindowViewLoadService.ShowWindow(IncompatibleUtilityRunViewModel.Create(Exercise.AttributeInfo, attributeModel), isModal: true, window);
 							return;
