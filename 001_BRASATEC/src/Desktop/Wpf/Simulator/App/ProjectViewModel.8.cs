@@ -117,8 +117,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					if (levelLabelsChangedAttributes != null && levelLabelsChangedAttributes.Length != 0)
 					{
 						List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel> list = new List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel>();
-						int[] array = levelLabelsChangedAttributes;
-						foreach (int num2 in array)
+						foreach (int num2 in levelLabelsChangedAttributes)
 						{
 							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
 							List<string> list2 = Exercise.AttributeInfo[num2].GetLevelLabels().ToList();
@@ -171,8 +170,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					if (levelValuesChangedAttributes != null && levelValuesChangedAttributes.Length != 0)
 					{
 						List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel> list5 = new List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel>();
-						int[] array2 = levelValuesChangedAttributes;
-						foreach (int num4 in array2)
+						foreach (int num4 in levelValuesChangedAttributes)
 						{
 							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel2 = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
 							// Values are formatted with the current culture and without scientific

@@ -58,8 +58,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				num2 = Math.Max(1, scenario.Settings.SearchSettings.SetsToReport);
 			}
 			MultikeyDictionary<string, ObservableCollection<NumericChartSeries>> multiKeyDictionary = new MultikeyDictionary<string, ObservableCollection<NumericChartSeries>>(3);
-			string[] array3 = array2;
-			foreach (string text2 in array3)
+			foreach (string text2 in array2)
 			{
 				Dictionary<string, int> dictionary = null;
 				// The call fills dictionary with result ID to domination rank, which the rank
