@@ -583,13 +583,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // rows and columns.
                         var values = new MultikeyDictionary<string, double>(2);
 
-                        // Builds the two-part key used by the dictionary above.
-                        static string[] strarr(string value1, string value2)
-                        {
-                            string[] result1 = new string[2] { value1, value2 };
-                            return result1;
-                        }
-
                         SimulationResult result4 = scenarioresults[baseCase].Result;
                         ConjointScenario scenario5 = scenarioresults[baseCase].ScenarioVM.ToScenario(exercise.AttributeInfo, false);
 
@@ -597,7 +590,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         double[] values2 = result4.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                         for (int row = 0; row < values2.Length; row++)
                         {
-                            values[strarr(baseCase, attributelabels1[row])] = values2[row] * 100;
+                            values[baseCase, attributelabels1[row]] = values2[row] * 100;
                         }
 
                         foreach (var name in scenarioresults.Where(x => x.Value.Result.ResultType == "Simulation" && x.Key != baseCase))
@@ -611,7 +604,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             double[] values4 = result2.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
                             for (int row = 0; row < values4.Length; row++)
                             {
-                                values[strarr(nametmp, attributelabels2[row])] = values4[row] * 100;
+                                values[nametmp, attributelabels2[row]] = values4[row] * 100;
                             }
                         }
 
@@ -633,9 +626,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             {
                                 foreach (var scenario in scenariolabels)
                                 {
-                                    if (values.ContainsKey(strarr(scenario, name)))
+                                    if (values.ContainsKey(new[] { scenario, name }))
                                     {
-                                        writer1.Write(values[strarr(scenario, name)]);
+                                        writer1.Write(values[scenario, name]);
                                     }
                                     else
                                     {
@@ -664,18 +657,18 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             {
                                 foreach (var scenario in scenariolabels)
                                 {
-                                    if (values.ContainsKey(strarr(scenario, name)))
+                                    if (values.ContainsKey(new[] { scenario, name }))
                                     {
                                         // If the base case has no share for an option, its share
                                         // counts as 0, so the change equals the scenario's own
                                         // share. These values are already multiplied by
                                         // 100.
                                         var base1 = 0d;
-                                        if (values.ContainsKey(strarr(baseCase, name)))
+                                        if (values.ContainsKey(new[] { baseCase, name }))
                                         {
-                                            base1 = values[strarr(baseCase, name)];
+                                            base1 = values[baseCase, name];
                                         }
-                                        var difference = values[strarr(scenario, name)] - base1;
+                                        var difference = values[scenario, name] - base1;
                                         writer2.Write(difference);
                                     }
                                     else
