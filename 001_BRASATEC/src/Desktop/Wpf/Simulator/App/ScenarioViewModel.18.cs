@@ -63,8 +63,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				Dictionary<string, int> dictionary = null;
 				// The call fills dictionary with result ID to domination rank, which the rank
 				// grouping below depends on.
-				SearchResultList.SearchResultListItem[] all_results = (from d in SimulationResult.GetSortedSearchResults(text2, searchObjectives, GlobalApplicationProperties.SimulatorConfiguration, ref dictionary)
-					select d).Take(num2).ToArray();
+				SearchResultList.SearchResultListItem[] all_results = SimulationResult.GetSortedSearchResults(text2, searchObjectives, GlobalApplicationProperties.SimulatorConfiguration, ref dictionary).Take(num2).ToArray();
 				// Pairwise charts need at least two objectives; with one objective this segment
 				// adds nothing.
 				if (searchObjectives.Count() <= 1)
@@ -99,8 +98,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 							// The objectives not on either axis are carried along as extra values,
 							// in their original order, to match the scores filtered by index
 							// below.
-							ObjectiveFunction[] array4 = (from o in searchObjectives.Except(new ObjectiveFunction[1] { searchObjectives[j] }).Except(new ObjectiveFunction[1] { searchObjectives[k] })
-								select o).ToArray();
+							ObjectiveFunction[] array4 = searchObjectives.Except(new[] { searchObjectives[j] }).Except(new[] { searchObjectives[k] }).ToArray();
 							ChartValueType[] other_ctypes = (from o in array4
 								select o.ToValueType(scenario.Settings.SimulationMethod, true)).ToArray();
 							string[] other_labels = (from o in array4
