@@ -58,10 +58,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				{
 					utilityFileProvider = new LegacyUtilityFileDataProvider(fileName);
 					BRASATEC.Data.Conjoint.IAttributeTable model = utilityFileProvider.Model;
-					string text = Path.ChangeExtension(fileName, ".val");
-					if (File.Exists(text))
+					string valFileName = Path.ChangeExtension(fileName, ".val");
+					if (File.Exists(valFileName))
 					{
-						LegacyLevelValuesFileReader legacyLevelValuesFileReader = new LegacyLevelValuesFileReader(text);
+						LegacyLevelValuesFileReader legacyLevelValuesFileReader = new LegacyLevelValuesFileReader(valFileName);
 						// The .val file is applied only if it has one entry per attribute, the
 						// same level count for each attribute, and no two attribute labels equal
 						// ignoring case; any failure leaves the model's labels and values as the
@@ -116,98 +116,98 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 					}
 					if (levelLabelsChangedAttributes != null && levelLabelsChangedAttributes.Length != 0)
 					{
-						List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel> list = new List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel>();
-						foreach (int num2 in levelLabelsChangedAttributes)
+						List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel> labelViewModels = new List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel>();
+						foreach (int attributeIndex in levelLabelsChangedAttributes)
 						{
 							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
-							List<string> list2 = Exercise.AttributeInfo[num2].GetLevelLabels().ToList();
-							List<string> list3 = model[num2].GetLevelLabels().ToList();
-							List<int> list4 = new List<int>();
+							List<string> currentLabels = Exercise.AttributeInfo[attributeIndex].GetLevelLabels().ToList();
+							List<string> importedLabels = model[attributeIndex].GetLevelLabels().ToList();
+							List<int> matchingLevels = new List<int>();
 							// Levels whose labels match are collected so they can be shown in gray
 							// and the differing ones in black; the comparison is positional and
 							// assumes both lists have the same level count, which AreCompatible is
 							// relied on to ensure.
-							for (int m = 0; m < list2.Count; m++)
+							for (int m = 0; m < currentLabels.Count; m++)
 							{
-								if (list2[m] == list3[m])
+								if (currentLabels[m] == importedLabels[m])
 								{
-									list4.Add(m);
+									matchingLevels.Add(m);
 								}
 							}
-							Dictionary<string, Brush> dictionary = new Dictionary<string, Brush>();
-							Dictionary<string, Brush> dictionary2 = new Dictionary<string, Brush>();
-							for (int num3 = 0; num3 < list2.Count; num3++)
+							Dictionary<string, Brush> currentLabelBrushes = new Dictionary<string, Brush>();
+							Dictionary<string, Brush> proposedLabelBrushes = new Dictionary<string, Brush>();
+							for (int level = 0; level < currentLabels.Count; level++)
 							{
 								// Level labels become dictionary keys, so a repeated label within
 								// one attribute makes Add throw; that is turned into a message the
 								// user can act on and shown by the outer catch.
 								try
 								{
-									dictionary.Add(list2[num3], list4.Contains(num3) ? Brushes.Gray : Brushes.Black);
-									dictionary2.Add(list3[num3], list4.Contains(num3) ? Brushes.Gray : Brushes.Black);
+									currentLabelBrushes.Add(currentLabels[level], matchingLevels.Contains(level) ? Brushes.Gray : Brushes.Black);
+									proposedLabelBrushes.Add(importedLabels[level], matchingLevels.Contains(level) ? Brushes.Gray : Brushes.Black);
 								}
 								catch (ArgumentException)
 								{
 									throw new ArgumentException("An error occurred importing the utilities.  There may be a duplicate level label within the same attribute.");
 								}
 							}
-							valuesViewModel.AttributeLabel = Exercise.AttributeInfo[num2].Label;
-							valuesViewModel.CurrentValues = dictionary;
-							valuesViewModel.ProposedValues = dictionary2;
+							valuesViewModel.AttributeLabel = Exercise.AttributeInfo[attributeIndex].Label;
+							valuesViewModel.CurrentValues = currentLabelBrushes;
+							valuesViewModel.ProposedValues = proposedLabelBrushes;
 							valuesViewModel.CurrentValuesHeaderText = "Current Labels";
 							valuesViewModel.ProposedValuesHeaderText = "New Labels";
-							list.Add(valuesViewModel);
+							labelViewModels.Add(valuesViewModel);
 						}
-						LevelLabelsAndValuesOverrideViewModel levelLabelsAndValuesOverrideViewModel = LevelLabelsAndValuesOverrideViewModel.Create("Level Label Mismatches", "However, the new level labels from the imported utility run do not match your current level labels.", "Would you like to use the new labels?", "If you apply the new labels, you will need to update your existing scenarios with the new labels.", list);
-						WindowViewLoadService.ShowWindow(levelLabelsAndValuesOverrideViewModel, isModal: true, window);
+						LevelLabelsAndValuesOverrideViewModel labelDialog = LevelLabelsAndValuesOverrideViewModel.Create("Level Label Mismatches", "However, the new level labels from the imported utility run do not match your current level labels.", "Would you like to use the new labels?", "If you apply the new labels, you will need to update your existing scenarios with the new labels.", labelViewModels);
+						WindowViewLoadService.ShowWindow(labelDialog, isModal: true, window);
 						// Declining keeps the project's labels; the run is still imported either
 						// way.
-						if (levelLabelsAndValuesOverrideViewModel.ShouldApply)
+						if (labelDialog.ShouldApply)
 						{
 							ReplaceLevelLabels(levelLabelsChangedAttributes, model);
 						}
 					}
 					if (levelValuesChangedAttributes != null && levelValuesChangedAttributes.Length != 0)
 					{
-						List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel> list5 = new List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel>();
-						foreach (int num4 in levelValuesChangedAttributes)
+						List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel> valueViewModels = new List<LevelLabelsAndValuesOverrideViewModel.ValuesViewModel>();
+						foreach (int attributeIndex in levelValuesChangedAttributes)
 						{
-							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel2 = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
+							LevelLabelsAndValuesOverrideViewModel.ValuesViewModel valuesViewModel = new LevelLabelsAndValuesOverrideViewModel.ValuesViewModel();
 							// Values are formatted with the current culture and without scientific
 							// notation, so equality here means equal as displayed, not equal as
 							// doubles.
-							List<string> list6 = Exercise.AttributeInfo[num4].GetLevelValues(false).Select((double v) => v.NoScientificNotation(GlobalApplicationProperties.AppSettings.CurrentCulture)).ToList();
-							List<string> list7 = model[num4].GetLevelValues(false).Select((double v) => v.NoScientificNotation(GlobalApplicationProperties.AppSettings.CurrentCulture)).ToList();
-							List<int> list8 = new List<int>();
-							for (int m = 0; m < list6.Count; m++)
+							List<string> currentValues = Exercise.AttributeInfo[attributeIndex].GetLevelValues(false).Select((double v) => v.NoScientificNotation(GlobalApplicationProperties.AppSettings.CurrentCulture)).ToList();
+							List<string> importedValues = model[attributeIndex].GetLevelValues(false).Select((double v) => v.NoScientificNotation(GlobalApplicationProperties.AppSettings.CurrentCulture)).ToList();
+							List<int> matchingLevels = new List<int>();
+							for (int m = 0; m < currentValues.Count; m++)
 							{
-								if (list6[m] == list7[m])
+								if (currentValues[m] == importedValues[m])
 								{
-									list8.Add(m);
+									matchingLevels.Add(m);
 								}
 							}
-							Dictionary<string, Brush> dictionary3 = new Dictionary<string, Brush>();
-							Dictionary<string, Brush> dictionary4 = new Dictionary<string, Brush>();
-							for (int num5 = 0; num5 < list6.Count; num5++)
+							Dictionary<string, Brush> currentValueBrushes = new Dictionary<string, Brush>();
+							Dictionary<string, Brush> proposedValueBrushes = new Dictionary<string, Brush>();
+							for (int level = 0; level < currentValues.Count; level++)
 							{
 								// Unlike labels, the formatted values are added without a guard,
 								// so two levels that format to the same string throw
 								// ArgumentException, which reaches the outer catch with its
 								// default message.
-								dictionary3.Add(list6[num5], list8.Contains(num5) ? Brushes.Gray : Brushes.Black);
-								dictionary4.Add(list7[num5], list8.Contains(num5) ? Brushes.Gray : Brushes.Black);
+								currentValueBrushes.Add(currentValues[level], matchingLevels.Contains(level) ? Brushes.Gray : Brushes.Black);
+								proposedValueBrushes.Add(importedValues[level], matchingLevels.Contains(level) ? Brushes.Gray : Brushes.Black);
 							}
-							valuesViewModel2.AttributeLabel = Exercise.AttributeInfo[num4].Label;
-							valuesViewModel2.CurrentValues = dictionary3;
-							valuesViewModel2.ProposedValues = dictionary4;
-							valuesViewModel2.CurrentLabels = Exercise.AttributeInfo[num4].GetLevelLabels();
-							valuesViewModel2.CurrentValuesHeaderText = "Current Values";
-							valuesViewModel2.ProposedValuesHeaderText = "New Values";
-							list5.Add(valuesViewModel2);
+							valuesViewModel.AttributeLabel = Exercise.AttributeInfo[attributeIndex].Label;
+							valuesViewModel.CurrentValues = currentValueBrushes;
+							valuesViewModel.ProposedValues = proposedValueBrushes;
+							valuesViewModel.CurrentLabels = Exercise.AttributeInfo[attributeIndex].GetLevelLabels();
+							valuesViewModel.CurrentValuesHeaderText = "Current Values";
+							valuesViewModel.ProposedValuesHeaderText = "New Values";
+							valueViewModels.Add(valuesViewModel);
 						}
-						LevelLabelsAndValuesOverrideViewModel levelLabelsAndValuesOverrideViewModel2 = LevelLabelsAndValuesOverrideViewModel.Create("Level Value Mismatches", "However, the new level values from the imported utility run do not match your current level values.", "Would you like to use the new values?", "If you apply the new values, you will need to update your existing scenarios with the new values.", list5);
-						WindowViewLoadService.ShowWindow(levelLabelsAndValuesOverrideViewModel2, isModal: true, window);
-						if (levelLabelsAndValuesOverrideViewModel2.ShouldApply)
+						LevelLabelsAndValuesOverrideViewModel valueDialog = LevelLabelsAndValuesOverrideViewModel.Create("Level Value Mismatches", "However, the new level values from the imported utility run do not match your current level values.", "Would you like to use the new values?", "If you apply the new values, you will need to update your existing scenarios with the new values.", valueViewModels);
+						WindowViewLoadService.ShowWindow(valueDialog, isModal: true, window);
+						if (valueDialog.ShouldApply)
 						{
 							ReplaceLevelValues(levelValuesChangedAttributes, model);
 						}
@@ -217,26 +217,26 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				{
 					using (CsvFileReader csvFileReader = new CsvFileReader(fileName, hasHeaderRow: false, ApplicationSettings.Locale))
 					{
-						string[] array3 = csvFileReader.ReadRecord();
+						string[] header = csvFileReader.ReadRecord();
 						// If every field after the first parses as a number in the app locale, the
 						// first row is treated as data rather than a header and columns get
 						// generated names, e.g. three columns become Variable1, Variable2,
 						// Variable3. The first column is skipped because it is not checked as a
 						// score.
-						if (array3.Where((string s, int i) => i > 0).All((string s) => double.TryParse(s, NumberStyles.Number, ApplicationSettings.Locale, out var _)))
+						if (header.Where((string s, int i) => i > 0).All((string s) => double.TryParse(s, NumberStyles.Number, ApplicationSettings.Locale, out var _)))
 						{
-							array3 = Enumerable.Range(1, array3.Length).Select((int x) => $"Variable{x}").ToArray();
+							header = Enumerable.Range(1, header.Length).Select((int x) => $"Variable{x}").ToArray();
 						}
 						CsvAttributeModelWindow csvAttributeModelWindow = new CsvAttributeModelWindow();
-						CSVAttributeModelViewModel dataContext = new CSVAttributeModelViewModel(array3, delegate
+						CSVAttributeModelViewModel dataContext = new CSVAttributeModelViewModel(header, delegate
 						{
 						});
 						csvAttributeModelWindow.DataContext = dataContext;
 						csvAttributeModelWindow.Owner = window;
-						bool? flag = csvAttributeModelWindow.ShowDialog();
+						bool? dialogResult = csvAttributeModelWindow.ShowDialog();
 						// Only an explicit false cancels; a null dialog result carries on with the
 						// import.
-						if (flag == false)
+						if (dialogResult == false)
 						{
 							return;
 						}
