@@ -28,42 +28,42 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 		private void GenerateSearchGraphs(IConjointScenario scenario, IAttributeTable a)
 		{
 			CultureInfo locale = GlobalApplicationProperties.AppSettings.CurrentCulture;
-			string text = _project.AdditionalSettings.GetValueAsType("CurrencyLocale", "en-US");
+			string currencyLocale = _project.AdditionalSettings.GetValueAsType("CurrencyLocale", "en-US");
 			// A project currency locale overrides the application culture for chart number
 			// formatting; an empty setting keeps the application culture.
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(currencyLocale))
 			{
-				locale = new CultureInfo(text);
+				locale = new CultureInfo(currencyLocale);
 			}
 			int precision = 1;
 			if (_project.AdditionalSettings.ContainsKey("Precision"))
 			{
 				precision = _project.AdditionalSettings.GetValueAsType<int>("Precision");
 			}
-			string[] array2 = SimulationResult.SegmentLabels.ToArray();
+			string[] segments = SimulationResult.SegmentLabels.ToArray();
 			// The internal "Other" segment is dropped only when it has no respondents, so charts
 			// are never built for an empty catch-all group.
-			if (array2.Contains("Other@INTERNAL") && SimulationResult.SegmentCounts["Other@INTERNAL"] == 0)
+			if (segments.Contains("Other@INTERNAL") && SimulationResult.SegmentCounts["Other@INTERNAL"] == 0)
 			{
-				array2 = (from l in array2
+				segments = (from l in segments
 					where l != "Other@INTERNAL"
 					select l).ToArray();
 			}
 			ObjectiveFunction[] searchObjectives = SimulationResult.SearchObjectives;
 			// Without LimitResults every sorted result is charted; with it, at least one result is
 			// kept even if SetsToReport is zero or negative.
-			int num2 = int.MaxValue;
+			int maxResults = int.MaxValue;
 			if (scenario.Settings.SearchSettings.LimitResults)
 			{
-				num2 = Math.Max(1, scenario.Settings.SearchSettings.SetsToReport);
+				maxResults = Math.Max(1, scenario.Settings.SearchSettings.SetsToReport);
 			}
-			MultikeyDictionary<string, ObservableCollection<NumericChartSeries>> multiKeyDictionary = new MultikeyDictionary<string, ObservableCollection<NumericChartSeries>>(3);
-			foreach (string text2 in array2)
+			MultikeyDictionary<string, ObservableCollection<NumericChartSeries>> searchGraphDataCollection = new MultikeyDictionary<string, ObservableCollection<NumericChartSeries>>(3);
+			foreach (string segment in segments)
 			{
-				Dictionary<string, int> dictionary = null;
-				// The call fills dictionary with result ID to domination rank, which the rank
+				Dictionary<string, int> dominationRanks = null;
+				// The call fills dominationRanks with result ID to domination rank, which the rank
 				// grouping below depends on.
-				SearchResultList.SearchResultListItem[] all_results = SimulationResult.GetSortedSearchResults(text2, searchObjectives, GlobalApplicationProperties.SimulatorConfiguration, ref dictionary).Take(num2).ToArray();
+				SearchResultList.SearchResultListItem[] all_results = SimulationResult.GetSortedSearchResults(segment, searchObjectives, GlobalApplicationProperties.SimulatorConfiguration, ref dominationRanks).Take(maxResults).ToArray();
 				// Pairwise charts need at least two objectives; with one objective this segment
 				// adds nothing.
 				if (searchObjectives.Count() <= 1)
@@ -74,17 +74,17 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				// pairs (0,1), (0,2) and (1,2).
 				for (int j = 0; j < searchObjectives.Count() - 1; j++)
 				{
-					string reportTitle = searchObjectives[j].ToReportTitle(scenario.Settings.SimulationMethod, true);
+					string xAxisTitle = searchObjectives[j].ToReportTitle(scenario.Settings.SimulationMethod, true);
 					for (int k = j + 1; k < searchObjectives.Count(); k++)
 					{
-						string reportTitle2 = searchObjectives[k].ToReportTitle(scenario.Settings.SimulationMethod, true);
-						ObservableCollection<NumericChartSeries> observableCollection = new ObservableCollection<NumericChartSeries>();
+						string yAxisTitle = searchObjectives[k].ToReportTitle(scenario.Settings.SimulationMethod, true);
+						ObservableCollection<NumericChartSeries> seriesCollection = new ObservableCollection<NumericChartSeries>();
 						// Each distinct rank becomes its own series in ascending order, so rank 1
 						// is added first.
-						foreach (int item in dictionary.Values.Distinct().OrderBy((int r) => r))
+						foreach (int rank in dominationRanks.Values.Distinct().OrderBy((int r) => r))
 						{
-							List<string> ids = (from d in dictionary
-								where d.Value == item
+							List<string> ids = (from d in dominationRanks
+								where d.Value == rank
 								select d.Key).ToList();
 							List<SearchResultList.SearchResultListItem> res = (from d in all_results
 								where ids.Contains(d.ID)
@@ -98,44 +98,44 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 							// The objectives not on either axis are carried along as extra values,
 							// in their original order, to match the scores filtered by index
 							// below.
-							ObjectiveFunction[] array4 = searchObjectives.Except(new[] { searchObjectives[j] }).Except(new[] { searchObjectives[k] }).ToArray();
-							ChartValueType[] other_ctypes = (from o in array4
+							ObjectiveFunction[] otherObjectives = searchObjectives.Except(new[] { searchObjectives[j] }).Except(new[] { searchObjectives[k] }).ToArray();
+							ChartValueType[] other_ctypes = (from o in otherObjectives
 								select o.ToValueType(scenario.Settings.SimulationMethod, true)).ToArray();
-							string[] other_labels = (from o in array4
+							string[] other_labels = (from o in otherObjectives
 								select o.ToReportTitle(scenario.Settings.SimulationMethod, true)).ToArray();
-							observableCollection.Add(new NumericChartSeries
+							seriesCollection.Add(new NumericChartSeries
 							{
-								SeriesLabel = string.Format("Domination Rank {0}", item),
+								SeriesLabel = string.Format("Domination Rank {0}", rank),
 								Type = ChartType.Scatter,
 								XValueType = searchObjectives[j].ToValueType(scenario.Settings.SimulationMethod, true),
 								YValueType = searchObjectives[k].ToValueType(scenario.Settings.SimulationMethod, true),
 								OtherValueTypes = other_ctypes,
 								Source = new NumericChartDataCollection(from agg in res
-									select agg.ObjectiveScores[text2][j], from b in res
-									select b.ObjectiveScores[text2][k], from c in res
-									select c.ObjectiveScores[text2].Where((double d, int i) => i != j && i != k).ToArray(), searchObjectives[j].ToValueType(scenario.Settings.SimulationMethod, true), searchObjectives[k].ToValueType(scenario.Settings.SimulationMethod, true), other_ctypes, from l in res
+									select agg.ObjectiveScores[segment][j], from b in res
+									select b.ObjectiveScores[segment][k], from c in res
+									select c.ObjectiveScores[segment].Where((double d, int i) => i != j && i != k).ToArray(), searchObjectives[j].ToValueType(scenario.Settings.SimulationMethod, true), searchObjectives[k].ToValueType(scenario.Settings.SimulationMethod, true), other_ctypes, from l in res
 									select string.Format("Result #{0}", l.Index)),
 								Precision = precision,
 								Locale = locale,
-								XAxisLabel = reportTitle,
-								YAxisLabel = reportTitle2,
+								XAxisLabel = xAxisTitle,
+								YAxisLabel = yAxisTitle,
 								OtherAxisLabels = other_labels
 							});
 						}
 						// Keyed by X title, Y title and segment label; a pair with no series still
 						// stores an empty collection under its key.
-						multiKeyDictionary[new string[3]
+						searchGraphDataCollection[new string[3]
 						{
-							reportTitle,
-							reportTitle2,
-							text2.FixSegmentLabel(array2)
-						}] = observableCollection;
+							xAxisTitle,
+							yAxisTitle,
+							segment.FixSegmentLabel(segments)
+						}] = seriesCollection;
 					}
 				}
 			}
-			if (multiKeyDictionary.Any())
+			if (searchGraphDataCollection.Any())
 			{
-				ResultGraphs = ResultGraphsViewModel.CreateSearch(multiKeyDictionary);
+				ResultGraphs = ResultGraphsViewModel.CreateSearch(searchGraphDataCollection);
 			}
 			else
 			{
