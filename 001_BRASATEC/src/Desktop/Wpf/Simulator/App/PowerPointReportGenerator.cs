@@ -583,28 +583,28 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                         // rows and columns.
                         var values = new MultikeyDictionary<string, double>(2);
 
-                        SimulationResult result4 = scenarioresults[baseCase].Result;
-                        ConjointScenario scenario5 = scenarioresults[baseCase].ScenarioVM.ToScenario(exercise.AttributeInfo, false);
+                        SimulationResult baseResult = scenarioresults[baseCase].Result;
+                        ConjointScenario baseScenario = scenarioresults[baseCase].ScenarioVM.ToScenario(exercise.AttributeInfo, false);
 
-                        string[] attributelabels1 = result4.MainReportLabels.AsArray();
-                        double[] values2 = result4.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
-                        for (int row = 0; row < values2.Length; row++)
+                        string[] baseOptionLabels = baseResult.MainReportLabels.AsArray();
+                        double[] baseShares = baseResult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
+                        for (int row = 0; row < baseShares.Length; row++)
                         {
-                            values[baseCase, attributelabels1[row]] = values2[row] * 100;
+                            values[baseCase, baseOptionLabels[row]] = baseShares[row] * 100;
                         }
 
                         foreach (var name in scenarioresults.Where(x => x.Value.Result.ResultType == "Simulation" && x.Key != baseCase))
                         {
-                            var nametmp = name.Key;
-                            var nametmp2 = name.Value;
-                            SimulationResult result2 = nametmp2.Result;
-                            ConjointScenario scenario = nametmp2.ScenarioVM.ToScenario(exercise.AttributeInfo, false);
+                            var scenarioLabel = name.Key;
+                            var reportItem = name.Value;
+                            SimulationResult otherResult = reportItem.Result;
+                            ConjointScenario scenario = reportItem.ScenarioVM.ToScenario(exercise.AttributeInfo, false);
 
-                            string[] attributelabels2 = result2.MainReportLabels.AsArray();
-                            double[] values4 = result2.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
-                            for (int row = 0; row < values4.Length; row++)
+                            string[] otherOptionLabels = otherResult.MainReportLabels.AsArray();
+                            double[] otherShares = otherResult.GetSimulationObjectivesBySegment("Total@INTERNAL", ObjectiveFunction.Share, null);
+                            for (int row = 0; row < otherShares.Length; row++)
                             {
-                                values[nametmp, attributelabels2[row]] = values4[row] * 100;
+                                values[scenarioLabel, otherOptionLabels[row]] = otherShares[row] * 100;
                             }
                         }
 
