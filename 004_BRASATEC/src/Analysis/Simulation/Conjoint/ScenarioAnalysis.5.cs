@@ -35,10 +35,10 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 int[][] keys = ((Dictionary<int[], ScenarioOptionValue>)dynamicfields).Keys.AsArray();
                 // All offspring are assumed to share the first organism's chromosome length; an
                 // empty offspring list throws here.
-                int num = offspring.First().Chromosomes.Count();
+                int chromosomecount = offspring.First().Chromosomes.Count();
                 for (int i = 0; i < offspring.Count(); i++)
                 {
-                    for (int j = 0; j < num; j++)
+                    for (int j = 0; j < chromosomecount; j++)
                     {
                         // Each gene mutates independently with probability MutationRate, so a rate
                         // of 0 leaves offspring unchanged and 1 redraws every gene.
@@ -46,31 +46,31 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         {
                             continue;
                         }
-                        int[] array = keys[j];
+                        int[] key = keys[j];
                         // Element 1 of a dynamic field key is the attribute index checked against
                         // continuousattributes; element 0 is the product index.
-                        int item = array[1];
-                        double[] array2 = dynamicfields[array].Values.AsArray();
-                        if (continuousattributes.Contains(item))
+                        int attribute = key[1];
+                        double[] values = dynamicfields[key].Values.AsArray();
+                        if (continuousattributes.Contains(attribute))
                         {
-                            if (dynamicfields[array].Increment.HasValue)
+                            if (dynamicfields[key].Increment.HasValue)
                             {
                                 // With an increment the continuous attribute is limited to the
                                 // listed values, so it is drawn like a discrete one.
-                                offspring[i].Chromosomes[j] = array2[rand.Next(array2.Count())];
+                                offspring[i].Chromosomes[j] = values[rand.Next(values.Count())];
                             }
                             else
                             {
                                 // Without an increment any value in [min, max) is possible; for
                                 // values {2, 5, 8} the range is 6 and a draw of 0.5 gives 5.
-                                double num2 = array2.Max() - array2.Min();
-                                double value = (rand.NextDouble() * num2) + array2.Min();
+                                double range = values.Max() - values.Min();
+                                double value = (rand.NextDouble() * range) + values.Min();
                                 offspring[i].Chromosomes[j] = value;
                             }
                         }
                         else
                         {
-                            offspring[i].Chromosomes[j] = array2[rand.Next(array2.Length)];
+                            offspring[i].Chromosomes[j] = values[rand.Next(values.Length)];
                         }
                     }
                 }
@@ -146,17 +146,17 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
             private int GetProductCountWithMask<T>(int notmasked) where T : OrganismBase, new()
             {
-                int num = 0;
+                int fixedproductcount = 0;
                 // Counts indices below notmasked that are not dynamic products, i.e. the fixed
                 // products in that range.
                 for (int i = 0; i < notmasked; i++)
                 {
                     if (!dynamicproducts.Contains(i))
                     {
-                        num++;
+                        fixedproductcount++;
                     }
                 }
-                return num;
+                return fixedproductcount;
             }
         }
 
