@@ -597,13 +597,13 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         //Get the scores for the offspring
                         EvaluateOrganismsSingleObjective(ref offspring);
 
-                        foreach (var orgo in offspring)
+                        foreach (var child in offspring)
                         {
                             // Avoid an organism imposter (getting multiple entries that are ScenarioScoreEqual to each other)
                             // The 2nd argument to Contains is what is passed to the equality comparer object
-                            if (!population.Contains(orgo, orgo))
+                            if (!population.Contains(child, child))
                             {
-                                population.Add(orgo);
+                                population.Add(child);
                             }
                         }
 

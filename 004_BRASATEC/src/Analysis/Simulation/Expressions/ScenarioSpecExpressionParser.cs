@@ -470,8 +470,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 
 			public override void SyntaxError(IRecognizer recognizer, IToken offendingsymbol, int line, int charpositioninline, string msg, RecognitionException ex)
 			{
-				var foo = ((Parser)recognizer).GetRuleInvocationStack();
-				Trace.WriteLine("rule stack: " + foo.Reverse());
+				var ruleStack = ((Parser)recognizer).GetRuleInvocationStack();
+				Trace.WriteLine("rule stack: " + ruleStack.Reverse());
 				Trace.WriteLine("line " + line + ":" + charpositioninline + " at " + offendingsymbol + ": " + msg);
 
 				// Only the last syntax error is kept, and its column is the position within the
