@@ -120,23 +120,21 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         return Enumerable.Repeat(double.Epsilon, optioncount).ToArray();
                     }
 
-                    double[] ESSQ = new double[optioncount];
-                    double[] SSQ = new double[optioncount];
+                    double[] weightedsharesum = new double[optioncount];
+                    double[] weightedsquaredsharesum = new double[optioncount];
                     for(int i = 0; i < optioncount; i++)
                     {
-                        // Despite the name, ESSQ holds the weighted sum of shares and SSQ the
-                        // weighted sum of squared shares.
-                        ESSQ[i] = individuals.Select(x => x.shares[i] * x.weight).OrderBy(x => x).Sum();
-                        SSQ[i] = individuals.Select(x => x.shares[i] * x.shares[i] * x.weight).OrderBy(x => x).Sum();
+                        weightedsharesum[i] = individuals.Select(x => x.shares[i] * x.weight).OrderBy(x => x).Sum();
+                        weightedsquaredsharesum[i] = individuals.Select(x => x.shares[i] * x.shares[i] * x.weight).OrderBy(x => x).Sum();
                     }
                     double averageweight = individuals.Select(x => x.weight).OrderBy(x => x).Average();
                     double[] variance = new double[optioncount];
                     for(int i = 0; i < optioncount; i++)
                     {
-                        double ESQnorm = ESSQ[i] * ESSQ[i] / SumWeights;
+                        double squaredsumoverweight = weightedsharesum[i] * weightedsharesum[i] / SumWeights;
                         // Weighted sample variance; subtracting the average weight from the weight
                         // sum is the weighted analogue of dividing by n-1.
-                        variance[i] = (SSQ[i] - ESQnorm) / (SumWeights - averageweight);
+                        variance[i] = (weightedsquaredsharesum[i] - squaredsumoverweight) / (SumWeights - averageweight);
                         // Rounding can make the variance slightly negative when all respondents
                         // agree, so it falls back to double.Epsilon instead of taking a root of a
                         // negative number.
@@ -240,10 +238,10 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     individualvalues.Add(sum * individuals[i].weight);
                     individualsquares.Add(sum * sum * individuals[i].weight);
                 }
-                double ESSQ = individualvalues.OrderBy(x => x).Sum();
-                double SSQ = individualsquares.OrderBy(x => x).Sum();
+                double weightedsharesum = individualvalues.OrderBy(x => x).Sum();
+                double weightedsquaredsharesum = individualsquares.OrderBy(x => x).Sum();
                 double averageweight = individuals.Select(x => x.weight).OrderBy(x => x).Average();
-                double variance = (SSQ - ESSQ * ESSQ / SumWeights) / (SumWeights - averageweight);
+                double variance = (weightedsquaredsharesum - weightedsharesum * weightedsharesum / SumWeights) / (SumWeights - averageweight);
                 if (variance > 0)
                 {
                     variance = Math.Sqrt(variance);
@@ -253,9 +251,9 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                 stderr = variance / Math.Sqrt(EffectiveSampleSize);
                 if (externaleffectsmultipliers != null)
                 {
-                    // ESSQ here is the weighted sum, so this gives the unadjusted net share for
+                    // The weighted sum over the weight total is the unadjusted net share, for
                     // the same binomial rescaling as in StandardErrors.
-                    double unadjusted = ESSQ / SumWeights;
+                    double unadjusted = weightedsharesum / SumWeights;
                     stderr *= Math.Sqrt((share * (1 - share)) / (unadjusted * (1 - unadjusted)));
                 }
             } else
