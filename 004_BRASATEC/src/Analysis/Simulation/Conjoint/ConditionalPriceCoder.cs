@@ -111,7 +111,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             // attribute's own value included.
             TupleTable<Int32, Int32, Double> priceinfo = dicTables[priceattribute];
             Int32 priceattindex = priceinfo.Sources.IndexOf(i => i == priceattribute);
-            Double brandValue = adValues[priceattindex];
+            Double priceValue = adValues[priceattindex];
 
             Int32[] participatingatts = priceinfo.Sources.Where(a => a != priceattribute).ToArray();
             Double[] participatingattvalues = adValues.Where((v, i) => i != priceattindex).ToArray();
@@ -150,12 +150,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             #endregion
 
             #region Compute actual price
-            var brandLevel = 0.0;
+            var priceLevel = 0.0;
             // The price is coded against the matched prices, then mapped back to a value on the
             // attribute's study levels. An Epsilon price gives level 0.
-            if (brandValue != Double.Epsilon)
-                brandLevel = LevelValues.ToLevelCode(brandValue, prices);
-            return LevelValues.ToLevelValue(brandLevel, AttributeInfo.GetAttributeLevelValues(priceattribute));
+            if (priceValue != Double.Epsilon)
+                priceLevel = LevelValues.ToLevelCode(priceValue, prices);
+            return LevelValues.ToLevelValue(priceLevel, AttributeInfo.GetAttributeLevelValues(priceattribute));
             #endregion
         }
 
