@@ -101,18 +101,18 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                     Dictionary<string, double> ddicPriceValues = new Dictionary<string, double>();
 
-                    IConditionalPriceInfo readonlyinfo = null;
+                    IConditionalPriceInfo conditionalpriceinfo = null;
                     // Read-only tables take precedence when both kinds enable the same price
                     // attribute.
                     if (exercise.ReadOnlyConditionalPriceInfo != null && exercise.ReadOnlyConditionalPriceInfo.EnabledPriceAttributes.Contains(priceatt))
-                        readonlyinfo = exercise.ReadOnlyConditionalPriceInfo;
+                        conditionalpriceinfo = exercise.ReadOnlyConditionalPriceInfo;
                     else if (exercise.ConditionalPriceInfo != null && exercise.ConditionalPriceInfo.EnabledPriceAttributes.Contains(priceatt))
-                        readonlyinfo = exercise.ConditionalPriceInfo;
+                        conditionalpriceinfo = exercise.ConditionalPriceInfo;
 
-                    int priceattindex = readonlyinfo.PriceAttributes.IndexOf(x => x == priceatt);
+                    int priceattindex = conditionalpriceinfo.PriceAttributes.IndexOf(x => x == priceatt);
                     int convpriceatt = -1;
                     int[] participatingatts = null;
-                    readonlyinfo.GetParticipatingAttributes(priceattindex, ref convpriceatt, ref participatingatts);
+                    conditionalpriceinfo.GetParticipatingAttributes(priceattindex, ref convpriceatt, ref participatingatts);
                     // The price attribute's own column is dropped, so participatingatts lines up
                     // with the non-price key positions used to build the tuple below.
                     participatingatts = participatingatts.Where(x => x != convpriceatt).ToArray();
@@ -125,12 +125,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     if (sovPriceAttValues.Any(x => x.IsRange))
                     {
                         #region If any of the scenario options are levels we'll use the label/value mappings
-                        for (int t = 0; t < readonlyinfo.GetTableTupleCount(priceattindex); t++)
+                        for (int t = 0; t < conditionalpriceinfo.GetTableTupleCount(priceattindex); t++)
                         {
                             int[] tuple = null;
                             double price = 0;
                             string label = null;
-                            readonlyinfo.GetTuple(priceattindex, t, ref tuple, ref price, ref label);
+                            conditionalpriceinfo.GetTuple(priceattindex, t, ref tuple, ref price, ref label);
                             if (!string.IsNullOrWhiteSpace(label))
                                 ddicPriceValues[label] = price;
                         }
@@ -141,35 +141,35 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         #region Else we'll need to find the correct price values based on the scenario option values
                         // Levels left at 0 mark unknown values (Epsilon), and the lookup then has
                         // no row for them.
-                        int[] bigLevels = new int[sovPriceAttValues.Length];
+                        int[] participatingLevels = new int[sovPriceAttValues.Length];
                         for (int i = 0; i < sovPriceAttValues.Length; ++i)
                         {
-                            double bigValue = Double.Epsilon;
+                            double participatingValue = Double.Epsilon;
                             if (sovPriceAttValues[i].Value.HasValue)
-                                bigValue = sovPriceAttValues[i].Value.Value;
+                                participatingValue = sovPriceAttValues[i].Value.Value;
                             else if (sovPriceAttValues[i].Default.HasValue)
-                                bigValue = sovPriceAttValues[i].Default.Value;
+                                participatingValue = sovPriceAttValues[i].Default.Value;
 
-                            if (bigValue != Double.Epsilon)
+                            if (participatingValue != Double.Epsilon)
                             {
                                 int attIndex = participatingatts[i];
-                                double bigLevel = 0;
+                                double participatingLevel = 0;
                                 // A price attribute computed earlier is coded against its
                                 // conditional price values rather than its study levels.
                                 if (priceattributevalues.ContainsKey(attIndex))
-                                    bigLevel = LevelValues.ToLevelCode(bigValue, priceattributevalues[attIndex]);
+                                    participatingLevel = LevelValues.ToLevelCode(participatingValue, priceattributevalues[attIndex]);
                                 else
-                                    bigLevel = LevelValues.ToLevelCode(bigValue, exercise.AttributeInfo.GetAttributeLevelValues(attIndex));
+                                    participatingLevel = LevelValues.ToLevelCode(participatingValue, exercise.AttributeInfo.GetAttributeLevelValues(attIndex));
 
                                 // Fractional level codes are clamped to 1..level count and
                                 // rounded. For example, 2.6 with 4 levels gives 3, and 5.2 gives
                                 // 4.
-                                if (bigLevel <= 1)
-                                    bigLevels[i] = 1;
-                                else if (bigLevel >= exercise.AttributeInfo.GetAttributeLevelCount(attIndex))
-                                    bigLevels[i] = exercise.AttributeInfo.GetAttributeLevelCount(attIndex);
+                                if (participatingLevel <= 1)
+                                    participatingLevels[i] = 1;
+                                else if (participatingLevel >= exercise.AttributeInfo.GetAttributeLevelCount(attIndex))
+                                    participatingLevels[i] = exercise.AttributeInfo.GetAttributeLevelCount(attIndex);
                                 else
-                                    bigLevels[i] = Convert.ToInt32(Math.Round(bigLevel));
+                                    participatingLevels[i] = Convert.ToInt32(Math.Round(participatingLevel));
                             }
                         }
                         // The tuple is the participating levels followed by each level of the
@@ -177,14 +177,14 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         // be the last source.
                         for (int i = 0; i < exercise.AttributeInfo.GetAttributeLevelCount(convpriceatt); i++)
                         {
-                            List<int> ltuple = bigLevels.ToList();
+                            List<int> ltuple = participatingLevels.ToList();
                             ltuple.Add(i + 1);
 
                             double val = 0;
                             string label = String.Empty;
                             try
                             {
-                                readonlyinfo.GetTuple(priceattindex, ltuple.ToArray(), ref val, ref label);
+                                conditionalpriceinfo.GetTuple(priceattindex, ltuple.ToArray(), ref val, ref label);
                             }
                             catch (NullReferenceException ex)
                             {
@@ -263,15 +263,15 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 // See if there are conditional pricing values
                 // - If there are then only extrapolate if this combination is not found in the given conditional price tables
-                IConditionalPriceInfo readonlyinfo = null;
+                IConditionalPriceInfo conditionalpriceinfo = null;
                 if (exercise.ReadOnlyConditionalPriceInfo != null && exercise.ReadOnlyConditionalPriceInfo.EnabledPriceAttributes.Contains(attribute))
-                    readonlyinfo = exercise.ReadOnlyConditionalPriceInfo;
+                    conditionalpriceinfo = exercise.ReadOnlyConditionalPriceInfo;
                 else if (exercise.ConditionalPriceInfo != null && exercise.ConditionalPriceInfo.EnabledPriceAttributes.Contains(attribute))
-                    readonlyinfo = exercise.ConditionalPriceInfo;
-                if (readonlyinfo != null)
+                    conditionalpriceinfo = exercise.ConditionalPriceInfo;
+                if (conditionalpriceinfo != null)
                 {
-                    int pricingindex = readonlyinfo.PriceAttributes.IndexOf(x => x == attribute);
-                    int attindex = readonlyinfo.GetParticipatingAttributesByPrice(attribute).IndexOf(x => x == attribute);
+                    int pricingindex = conditionalpriceinfo.PriceAttributes.IndexOf(x => x == attribute);
+                    int attindex = conditionalpriceinfo.GetParticipatingAttributesByPrice(attribute).IndexOf(x => x == attribute);
                     
                     int[] levels = option.ToConditionalTuple(attribute, exercise, locale);
                     // Zero makes GetTupleMatches ignore this key position.
@@ -281,7 +281,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     int[][] matches = null;
                     double[] values1 = null;
                     String[] labels = null;
-                    readonlyinfo.GetTupleMatches(pricingindex, levels, ref matches, ref values1, ref labels);
+                    conditionalpriceinfo.GetTupleMatches(pricingindex, levels, ref matches, ref values1, ref labels);
 
                     // values1 is null when no row matches. The resulting exception is swallowed
                     // and false is returned.
