@@ -140,7 +140,7 @@ namespace BRASATEC.Analysis.Simulation
             {
                 // A handler already in the invocation list is not added again, so one subscriber
                 // is never notified twice.
-                if (eventDirtyChanged == null || !((Delegate[])eventDirtyChanged.GetInvocationList()).Contains(value))
+                if (eventDirtyChanged == null || !eventDirtyChanged.GetInvocationList().Contains(value))
                 {
                     eventDirtyChanged += value;
                 }

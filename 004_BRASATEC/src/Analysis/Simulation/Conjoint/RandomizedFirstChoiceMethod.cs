@@ -239,7 +239,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             {
                 // double.Epsilon marks an NA attribute. A single fixed multiplier is only allowed
                 // when every product has the same number of NA values.
-                var naperprod = options.Select(o => (int)o.Count(x => x == double.Epsilon)).ToArray();
+                var naperprod = options.Select(o => o.Count(x => x == double.Epsilon)).ToArray();
                 if (naperprod.Any(x => x != naperprod.First()))
                 {
                     throw new Exception("Randomized First Choice cannot use custom attribute multipliers when using alternative-specific designs with differing numbers of NA values in each product.");

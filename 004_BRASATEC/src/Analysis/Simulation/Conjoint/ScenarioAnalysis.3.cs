@@ -48,7 +48,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                     MultiObjectiveEvaluation.SetObjectives(settings.SearchSettings.Objectives);
 
-                    int seed = (int)settings.SearchSettings.RandomSeed;
+                    int seed = settings.SearchSettings.RandomSeed;
                     // A zero seed means none was chosen, so one from 1 to 10000 is taken from the
                     // clock; it is stored in the summary so the run can be repeated with the same
                     // seed.
@@ -538,7 +538,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     // listed values, so it need not be a listed level.
                     if (continuousattributes.Contains(attribute))
                     {
-                        if (dynamicfields[key].Increment != null) { organism.Chromosomes[c] = (double)values[rand.Next(values.Count())]; }
+                        if (dynamicfields[key].Increment != null) { organism.Chromosomes[c] = values[rand.Next(values.Count())]; }
                         else
                         {
                             double range = values.Max() - values.Min();

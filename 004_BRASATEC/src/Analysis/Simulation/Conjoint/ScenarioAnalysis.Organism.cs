@@ -25,7 +25,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             }
 
             public bool Equals(OrganismBase other) {
-                return this.Equals((OrganismBase) this, other);
+                return this.Equals(this, other);
             }
         }
 
@@ -41,7 +41,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             }
 
             public bool Equals(Organism<T> other) {
-                return base.Equals((Organism<T>) this, other);
+                return base.Equals(this, other);
             }
         }
 

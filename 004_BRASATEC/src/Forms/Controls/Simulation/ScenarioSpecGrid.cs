@@ -133,7 +133,7 @@ namespace BRASATEC.Forms.Controls.Simulation
                 // An emptied cell is reported as 0.0.
                 if ( DBNull.Value.Equals( gridOptions[e.ColumnIndex, e.RowIndex].Value) )
                 {
-                    ValueChanged(e.RowIndex, e.ColumnIndex, (double)0.0);
+                    ValueChanged(e.RowIndex, e.ColumnIndex, 0.0);
                 }
                 else
                 {

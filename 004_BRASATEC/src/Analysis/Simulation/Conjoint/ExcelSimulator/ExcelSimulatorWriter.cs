@@ -850,7 +850,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint.ExcelSimulator
             {
                 modulo = (dividend - 1) % 26;
                 columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return columnName;
