@@ -32,7 +32,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             {
                 // Chromosome j is paired with the j-th key of dynamicfields, so this relies on the
                 // dictionary enumerating keys in the same order the chromosomes were built.
-                int[][] keys = ((Dictionary<int[], ScenarioOptionValue>)dynamicfields).Keys.AsArray();
+                int[][] keys = dynamicfields.Keys.AsArray();
                 // All offspring are assumed to share the first organism's chromosome length; an
                 // empty offspring list throws here.
                 int chromosomecount = offspring.First().Chromosomes.Count();
@@ -128,7 +128,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             private int[] GetDynamicProductFieldCounts<T>(int[] maskedproducts) where T : OrganismBase, new()
             {
                 List<int> list = new List<int>();
-                foreach (int[] key in ((Dictionary<int[], ScenarioOptionValue>)dynamicfields).Keys)
+                foreach (int[] key in dynamicfields.Keys)
                 {
                     // A masked product contributes exactly one option per field, since its value
                     // is held fixed during the search.

@@ -25,7 +25,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             {
                 T organism = new T();
                 organism.Chromosomes = new double[dynamicfields.Count];
-                int[][] keys = ((Dictionary<int[], ScenarioOptionValue>)dynamicfields).Keys.AsArray();
+                int[][] keys = dynamicfields.Keys.AsArray();
                 for (int c = 0; c < keys.Length; c++)
                 {
                     double value = optionset[keys[c][0]][keys[c][1]];
@@ -45,7 +45,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             {
                 T organism = new T();
                 organism.Chromosomes = new double[fields.Count];
-                int[][] keys = ((Dictionary<int[], ScenarioOptionValue>)fields).Keys.AsArray();
+                int[][] keys = fields.Keys.AsArray();
                 for (int c = 0; c < keys.Length; c++)
                 {
                     double value = productvalues[keys[c][1]];
