@@ -206,8 +206,6 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             CultureInfo locale,
             IProgressMeter progress)
         {
-            bool flag = true;
-
             #region PROGRESS METER
             // Cancel is enabled because sensitivity loops check for it between points and throw
             // OperationCanceledException.
@@ -314,7 +312,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                     // afterwards.
                                     if (designconstraints.ExcludeProhibitionsFromSearch)
                                     {
-                                        excluded |= flag;
+                                        excluded = true;
                                         continue;
                                     }
                                     else
@@ -322,7 +320,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                         // When not excluded, the point is still simulated and
                                         // carries its violation list, and a single warning is
                                         // added at the end.
-                                        includedwithwarning |= flag;
+                                        includedwithwarning = true;
                                     }
                                 }
 
@@ -425,12 +423,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                 {
                                     if (designconstraints.ExcludeProhibitionsFromSearch)
                                     {
-                                        excluded |= flag;
+                                        excluded = true;
                                         continue;
                                     }
                                     else
                                     {
-                                        includedwithwarning |= flag;
+                                        includedwithwarning = true;
                                     }
                                 }
 
@@ -546,12 +544,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                 {
                                     if (designconstraints.ExcludeProhibitionsFromSearch)
                                     {
-                                        excluded |= flag;
+                                        excluded = true;
                                         continue;
                                     }
                                     else
                                     {
-                                        includedwithwarning |= flag;
+                                        includedwithwarning = true;
                                     }
                                 }
 
@@ -656,12 +654,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                 {
                                     if (designconstraints.ExcludeProhibitionsFromSearch)
                                     {
-                                        excluded |= flag;
+                                        excluded = true;
                                         continue;
                                     }
                                     else
                                     {
-                                        includedwithwarning |= flag;
+                                        includedwithwarning = true;
                                     }
                                 }
 
