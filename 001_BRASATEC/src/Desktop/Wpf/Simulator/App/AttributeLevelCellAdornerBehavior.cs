@@ -280,9 +280,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           nullTextTrigger.Setters.Add(new Setter(XamTextEditor.NullTextProperty, "<type a label>"));
           nullTextTrigger.Setters.Add(new Setter(Control.FontStyleProperty, FontStyles.Italic));
           nullTextTrigger.Setters.Add(new Setter(Control.OpacityProperty, 0.3));
-          var tets = new Style(typeof(XamTextEditor), EditorsResourceSet<EditorsOffice2013.Locator>.XamTextEditor);
-          tets.Triggers.Add(nullTextTrigger);
-          f.EditorStyle = tets;
+          var editorStyle = new Style(typeof(XamTextEditor), EditorsResourceSet<EditorsOffice2013.Locator>.XamTextEditor);
+          editorStyle.Triggers.Add(nullTextTrigger);
+          f.EditorStyle = editorStyle;
         }
         else
         {
@@ -300,9 +300,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           nullTextTrigger.Setters.Add(new Setter(XamTextEditor.NullTextProperty, "<type or double click to select>"));
           nullTextTrigger.Setters.Add(new Setter(Control.FontStyleProperty, FontStyles.Italic));
           nullTextTrigger.Setters.Add(new Setter(Control.OpacityProperty, 0.3));
-          var tets = new Style(typeof(XamTextEditor), EditorsResourceSet<EditorsOffice2013.Locator>.XamTextEditor);
-          tets.Triggers.Add(nullTextTrigger);
-          f.EditorStyle = tets;
+          var editorStyle = new Style(typeof(XamTextEditor), EditorsResourceSet<EditorsOffice2013.Locator>.XamTextEditor);
+          editorStyle.Triggers.Add(nullTextTrigger);
+          f.EditorStyle = editorStyle;
         }
         f.Settings.CellClickAction = CellClickAction.EnterEditModeIfAllowed;
         f.Width = new FieldLength(1, FieldLengthUnitType.Star);

@@ -63,7 +63,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
 			var checkboxes = new ObservableCollection<CheckBoxOption>();
 
-			var pico = new List<ComboBoxOption>();
+			var priceAttributeOptions = new List<ComboBoxOption>();
 			for (var i = 0; i < attinfo.Count; i++)
 			{
 				if (attinfo[i].IsPrice)
@@ -75,7 +75,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 							&& t.PriceAttribute == i)
 						.Any();
 
-					pico.Add(new ComboBoxOption
+					priceAttributeOptions.Add(new ComboBoxOption
 					{
 						Name = attinfo[i].Label + (ismarked ? " (already used)" : ""),
 						Value = i,
@@ -103,7 +103,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			}
 
 			vm.ParticipatingAttributeCheckboxes = checkboxes;
-			vm.AvailablePriceAttributes = pico;
+			vm.AvailablePriceAttributes = priceAttributeOptions;
 
 			// Both pricing and cost table labels are registered, so the checked label must be
 			// unique across both kinds.

@@ -214,9 +214,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// </summary>
         internal IPricingInfo ToModel()
         {
-            var printinfo = PricingInfoModel.CreateNew();
+            var pricingInfo = PricingInfoModel.CreateNew();
 
-            var cattcat1 = GetAltSpecConditionalAttributes(ExerciseInfo);
+            var conditionalAttributes = GetAltSpecConditionalAttributes(ExerciseInfo);
 
             foreach (var table in PricingTables)
             {
@@ -233,7 +233,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     table.ParticipatingAttributes,
                     table.PriceAttribute,
                     AttributeInfo,
-                    cattcat1);
+                    conditionalAttributes);
 
                 if (model.TupleCount == table.TupleRows.Count())
                 {
@@ -256,7 +256,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                 }
 
-                printinfo.Add(model);
+                pricingInfo.Add(model);
             }
 
             foreach (var table in CostTables)
@@ -266,7 +266,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     table.ParticipatingAttributes,
                     table.PriceAttribute,
                     AttributeInfo,
-                    cattcat1);
+                    conditionalAttributes);
 
                 // Same positional copy as for price tables, but reading the cost column. It relies
                 // on rows and model tuples being in the same order whenever the counts match.
@@ -288,12 +288,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                 }
 
-                printinfo.Add(model);
+                pricingInfo.Add(model);
             }
 
 
             //get reserved variables
-            printinfo.UserDefinedVariables.Add("Reserved_Market_Size", MarketSize);
+            pricingInfo.UserDefinedVariables.Add("Reserved_Market_Size", MarketSize);
 
             if (UserDefinedVariables != null)
             {
@@ -314,11 +314,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     // Dictionary.Add throws on a duplicate label. The price checker's catch turns
                     // that into PriceCheckerError, and a saving caller gets the exception itself.
                     // CanCloseWindowSave does not check for duplicate labels.
-                    printinfo.UserDefinedVariables.Add(udf.Label, udf.Value);
+                    pricingInfo.UserDefinedVariables.Add(udf.Label, udf.Value);
                 }
             }
 
-            return printinfo;
+            return pricingInfo;
         }
 
         private static int[] GetAltSpecConditionalAttributes(IConjointExerciseInfo exercise)

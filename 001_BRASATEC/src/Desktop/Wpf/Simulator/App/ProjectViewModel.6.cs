@@ -383,12 +383,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                                                     // among the values, so 1 and 1.25 both show two
                                                     // places as 1.00 and 1.25.
                                                     int precision = values.Select(v => v.GetPrecision()).Max();
-                                                    var uniquenessterScorerino = new UniqueLabelManager();
+                                                    var headerLabels = new UniqueLabelManager();
                                                     foreach (var v in values) {
                                                         // Values that format to the same text are made
                                                         // unique, and the trailing space is trimmed after
                                                         // uniqueifying, so columns keep distinct headers.
-                                                        var label = uniquenessterScorerino.Uniqueify(v.ToString(string.Format("F{0}", precision)) + " ", true).Trim();
+                                                        var label = headerLabels.Uniqueify(v.ToString(string.Format("F{0}", precision)) + " ", true).Trim();
                                                         reportGridWorkbook.Write(label, ReportGridContentType.Normal, alignment: ReportGridAlignment.Center, styles: ReportGridCellStyles.Logical | ReportGridCellStyles.NoOutline, fontStyles: ReportGridFontStyles.Bold);
                                                     }
                                                     reportGridWorkbook.LineFeed();
@@ -417,9 +417,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                                                         var values1 = attributeGroup.Where(x => x.Product == prod).OrderBy(x => x.Value).ToList();
                                                         reportGridWorkbook.Write("Label", ReportGridContentType.Normal, alignment: 0, styles: ReportGridCellStyles.Logical | ReportGridCellStyles.NoOutline, fontStyles: ReportGridFontStyles.Bold);
                                                         int precision = values1.Select(v => v.Value).Select(v => v.GetPrecision()).Max();
-                                                        var uniquenessterScorerino = new UniqueLabelManager();
+                                                        var headerLabels = new UniqueLabelManager();
                                                         foreach (var v in values1.Select(v => v.Value)) {
-                                                            var label = uniquenessterScorerino.Uniqueify(v.ToString(string.Format("F{0}", precision)) + " ", true).Trim();
+                                                            var label = headerLabels.Uniqueify(v.ToString(string.Format("F{0}", precision)) + " ", true).Trim();
                                                             reportGridWorkbook.Write(label, ReportGridContentType.Normal, alignment: ReportGridAlignment.Center, styles: ReportGridCellStyles.Logical | ReportGridCellStyles.NoOutline, fontStyles: ReportGridFontStyles.Bold);
                                                         }
                                                         reportGridWorkbook.LineFeed();
@@ -434,9 +434,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App {
                                                         var values2 = attributeGroup.Where(x => dicNetsToReport[net].Contains(x.Product)).GroupBy(x => x.Value).Select(x => x.First()).OrderBy(x => x.Value).ToList();
                                                         reportGridWorkbook.Write("Label", ReportGridContentType.Normal, alignment: 0, styles: ReportGridCellStyles.Logical | ReportGridCellStyles.NoOutline, fontStyles: ReportGridFontStyles.Bold);
                                                         int precision = values2.Select(v => v.Value).Select(v => v.GetPrecision()).Max();
-                                                        var uniquenessterScorerino = new UniqueLabelManager();
+                                                        var headerLabels = new UniqueLabelManager();
                                                         foreach (var v in values2.Select(v => v.Value)) {
-                                                            var label = uniquenessterScorerino.Uniqueify(v.ToString(string.Format("F{0}", precision)) + " ", true).Trim();
+                                                            var label = headerLabels.Uniqueify(v.ToString(string.Format("F{0}", precision)) + " ", true).Trim();
                                                             reportGridWorkbook.Write(label, ReportGridContentType.Normal, alignment: ReportGridAlignment.Center, styles: ReportGridCellStyles.Logical | ReportGridCellStyles.NoOutline, fontStyles: ReportGridFontStyles.Bold);
                                                         }
                                                         reportGridWorkbook.LineFeed();

@@ -52,7 +52,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             // These are the distinct attribute indices (Item2) that have interpolated values in
             // some option. FormatLevelValue is told whether the current attribute is among them.
-            List<double> uiv = SimulationResult
+            List<double> interpolatedAttributes = SimulationResult
                 .OptionVariablesWithInterpolatedValues
                 .Select(x => x.Item2)
                 .Distinct()
@@ -224,7 +224,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                                     foreach (var dVal in values)
                                     {
-                                        report.Write(FormatLevelValue(attinfo, att, dVal, uiv.Contains(att)), ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
+                                        report.Write(FormatLevelValue(attinfo, att, dVal, interpolatedAttributes.Contains(att)), ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
                                     }
                                     report.LineFeed(1);
 
@@ -281,7 +281,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                                         foreach (var dVal in grpprod.Select(x => x.Value))
                                         {
-                                            report.Write(FormatLevelValue(attinfo, att, dVal, uiv.Contains(att)), ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
+                                            report.Write(FormatLevelValue(attinfo, att, dVal, interpolatedAttributes.Contains(att)), ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
                                         }
 
                                         report.LineFeed(1);
@@ -304,26 +304,26 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                                         report.Write("Label", ReportGridContentType.Default, null, ReportGridAlignment.Default, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
 
-                                        var StuffValues = run_items2.Select(x => x.Value);
+                                        var netValues = run_items2.Select(x => x.Value);
                                         // All headers for a net use the largest precision found
                                         // among its values. For example, values 1.5 and 2.25 give
                                         // precision 2, so the headers read "1.50" and "2.25". This
                                         // is the Max of the values' precisions. Run items here
                                         // always come from a non-empty grouping, so the sequence
                                         // is never empty.
-                                        int WidthValues = StuffValues.Select(v => v.GetPrecision()).Max();
+                                        int precision = netValues.Select(v => v.GetPrecision()).Max();
 
                                         {
                                             // After fixed-precision formatting, different values
                                             // can print the same text. Each header is passed
                                             // through a fresh UniqueLabelManager per net with a
                                             // trailing space, then trimmed.
-                                            BRASATEC.Application.UniqueLabelManager sSuffix = new BRASATEC.Application.UniqueLabelManager(null, false, false);
+                                            BRASATEC.Application.UniqueLabelManager headerLabels = new BRASATEC.Application.UniqueLabelManager(null, false, false);
                                             foreach (var dVal in run_items2.Select(x => x.Value))
                                             {
-                                                string strSuffix = sSuffix.Uniqueify($"{dVal.ToString(string.Format("F{0}", WidthValues))} ", true).Trim();
+                                                string header = headerLabels.Uniqueify($"{dVal.ToString(string.Format("F{0}", precision))} ", true).Trim();
 
-                                                report.Write(strSuffix, ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
+                                                report.Write(header, ReportGridContentType.Default, null, ReportGridAlignment.Right, ReportGridCellStyles.Bold | ReportGridCellStyles.Border, fontSize: null, ReportGridFontStyles.Bold);
                                             }
                                         }
                                         report.LineFeed(1);
