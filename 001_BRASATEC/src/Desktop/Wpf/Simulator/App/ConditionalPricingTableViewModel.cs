@@ -232,10 +232,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             if (values.All(string.IsNullOrEmpty))
                 return true;
 
-            bool allAreDescending = true;
-            // The first pass requires each value to be strictly greater than the last. The flag
-            // name says "descending", but the test checks ascending order; the second pass checks
-            // strictly decreasing values. Equal neighbours fail both passes.
+            bool allAreAscending = true;
+            // The first pass requires each value to be strictly greater than the last; the second
+            // pass checks strictly decreasing values. Equal neighbours fail both passes.
             double lastValue = double.MinValue;
 
             foreach (var v in values)
@@ -249,15 +248,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     lastValue = parsedV;
                 else
                 {
-                    allAreDescending = false;
+                    allAreAscending = false;
                     break;
                 }
             }
 
-            if (allAreDescending)
+            if (allAreAscending)
                 return true;
 
-            bool allAreAscending = true;
+            bool allAreDescending = true;
             lastValue = double.MaxValue;
 
             foreach (var v in values)
@@ -269,12 +268,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     lastValue = parsedV;
                 else
                 {
-                    allAreAscending = false;
+                    allAreDescending = false;
                     break;
                 }
             }
 
-            return allAreAscending;
+            return allAreDescending;
         }
 
         private IAttributeTable AttributeInfo

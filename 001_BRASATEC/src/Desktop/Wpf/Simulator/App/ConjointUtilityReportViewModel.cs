@@ -879,14 +879,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 report.LineFeed();
 
                 // Utility Scores
-                var segmentPlusMinuses = new Dictionary<string, double[]>();
+                var segmentUtilities = new Dictionary<string, double[]>();
                 foreach (var seglabel in segmentabels)
                 {
                     averages.SegmentedUtilityReports[seglabel].GetAverageUtilities(_scalingmethod, out var utils, out var pm);
-                    // Despite its name, this dictionary stores the utilities, and the deviations
-                    // in pm are discarded. The segmented table therefore shows utility values
-                    // only.
-                    segmentPlusMinuses[seglabel] = utils;
+                    // The deviations in pm are discarded. The segmented table therefore shows
+                    // utility values only.
+                    segmentUtilities[seglabel] = utils;
                 }
                 report.NextColumn();
                 report.Write("Utility", fontStyles: ReportGridFontStyles.Bold);
@@ -914,7 +913,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                                 foreach (var seglabel in segmentabels)
                                 {
-                                    report.Write(segmentPlusMinuses[seglabel][attidx], alignment: ReportGridAlignment.Right);
+                                    report.Write(segmentUtilities[seglabel][attidx], alignment: ReportGridAlignment.Right);
                                 }
                                 report.LineFeed();
                                 attidx++;
@@ -932,7 +931,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                             foreach (var seglabel in segmentabels)
                             {
-                                report.Write(segmentPlusMinuses[seglabel][attidx],
+                                report.Write(segmentUtilities[seglabel][attidx],
                                                             alignment: ReportGridAlignment.Right);
                             }
                             // Add double padding after each attribute/level pair
@@ -951,7 +950,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                         foreach (var seglabel in segmentabels)
                         {
-                            report.Write(segmentPlusMinuses[seglabel][attidx],
+                            report.Write(segmentUtilities[seglabel][attidx],
                                                         alignment: ReportGridAlignment.Right);
                         }
                         report.LineFeed();
@@ -967,7 +966,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                     foreach (var seglabel in segmentabels)
                     {
-                        report.Write(segmentPlusMinuses[seglabel][attidx],
+                        report.Write(segmentUtilities[seglabel][attidx],
                                                     alignment: ReportGridAlignment.Right);
                     }
                     report.LineFeed(2);

@@ -297,7 +297,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         private ObservableCollection<ProhibitionRowItem> Sort(ObservableCollection<ProhibitionRowItem> original)
         {
             ProhibitionRowItem[] arr = original.ToArray();
-            Array.Sort(arr, new BDDComparer() { Prohibitions = this.Prohibitions });
+            Array.Sort(arr, new ProhibitionOrderComparer() { Prohibitions = this.Prohibitions });
             return new ObservableCollection<ProhibitionRowItem>(arr);
         }
 
@@ -900,7 +900,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         #region Helper Class
 
-        private class BDDComparer : IComparer<ProhibitionRowItem>
+        private class ProhibitionOrderComparer : IComparer<ProhibitionRowItem>
         {
             public ObservableCollection<ProhibitionRowItem> Prohibitions { get; set; }
 

@@ -60,14 +60,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         if (inClientMode)
         {
-          // Despite the variable name, every listed permission must be granted for the control to
-          // be visible.
-          bool any = (parameter as string).Split(',')
+          // Every listed permission must be granted for the control to be visible.
+          bool all = (parameter as string).Split(',')
             .Select(s => s.FromString<SimulatorPermission>())
             .ToList()
             .All(p => permissions[p].Item1);
 
-          if (any)
+          if (all)
             return Visibility.Visible;
           else
             return Visibility.Collapsed;

@@ -49,7 +49,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                 }
                 PricingInfoViewModel viewModel;
-                bool permission = false;
+                bool isReadOnly = false;
                 if (PermissionsManager != null)
                 {
                     bool useClientPermissions = true;
@@ -62,14 +62,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                     if (useClientPermissions)
                     {
-                        // Despite its name, this flag is true only when the pricing permission is
-                        // granted but modification is not allowed, so it is passed to the dialog
-                        // as a restriction.
-                        permission = PermissionsManager[SimulatorPermission.PricingInfo].Item1 &&
+                        isReadOnly = PermissionsManager[SimulatorPermission.PricingInfo].Item1 &&
                             !PermissionsManager[SimulatorPermission.PricingInfo].Item2;
                     }
                 }
-                viewModel = PricingInfoViewModel.Create(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, permission);
+                viewModel = PricingInfoViewModel.Create(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, isReadOnly);
 
                 WindowViewLoadService.ShowWindow(viewModel, true, window, Project.AdditionalSettings, SelectedExerciseLabel);
                 // Nothing is written back or marked changed unless the dialog reports edits.
@@ -110,7 +107,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             try
             {
-                bool permission = false;
+                bool isReadOnly = false;
                 if (PermissionsManager != null)
                 {
                     bool useClientPermissions = true;
@@ -122,11 +119,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     {
                         // Same rule as pricing: true only when the prohibitions permission is held
                         // without modify rights.
-                        permission = PermissionsManager[SimulatorPermission.Prohibitions].Item1 &&
+                        isReadOnly = PermissionsManager[SimulatorPermission.Prohibitions].Item1 &&
                             !PermissionsManager[SimulatorPermission.Prohibitions].Item2;
                     }
                 }
-                DesignConstraintsViewModel viewModel = DesignConstraintsViewModel.Create(Exercise, permission);
+                DesignConstraintsViewModel viewModel = DesignConstraintsViewModel.Create(Exercise, isReadOnly);
                 WindowViewLoadService.ShowWindow(viewModel, true, window, Project.AdditionalSettings, SelectedExerciseLabel);
                 if (viewModel.IsDirty)
                 {
