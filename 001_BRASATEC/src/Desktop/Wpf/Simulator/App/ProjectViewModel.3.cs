@@ -82,8 +82,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     if (parameter is bool)
                     {
-                        bool closing = (bool)parameter;
-                        isclosing = closing;
+                        isclosing = (bool)parameter;
                     }
                     else
                     {

@@ -175,8 +175,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                             }
                         }
                     }
-                    OptionVariableValueTuple[] variabledata = sensitivityinfo.OptionVariableValues;
-                    foreach (OptionVariableValueTuple tuple in variabledata)
+                    foreach (OptionVariableValueTuple tuple in sensitivityinfo.OptionVariableValues)
                     {
                         // Run-specific values overwrite the base values built above, so this pass
                         // must come after the matrix is filled; the option and variable indices

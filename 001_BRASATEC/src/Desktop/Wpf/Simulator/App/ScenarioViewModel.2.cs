@@ -136,12 +136,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
             set
             {
-                bool raisehistory = true;
                 if (Settings.SearchSettings.SearchAlgorithm != value)
                 {
                     Settings.SearchSettings.SearchAlgorithm = value;
                     this.RaisePropertyChanged(nameof(SelectedSearchAlgorithm));
-                    IsDirty |= raisehistory;
+                    IsDirty = true;
                 }
             }
         }
@@ -251,12 +250,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             set
             {
-                bool raisehistory = true;
                 if (value != _includenone)
                 {
                     _includenone = value;
                     this.RaisePropertyChanged(nameof(IncludeNoneOption));
-                    IsDirty |= raisehistory;
+                    IsDirty = true;
                 }
             }
         }
@@ -710,12 +708,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             set
             {
-                bool raisehistory = true;
                 if (value != Settings.SaveIndividualResults)
                 {
                     Settings.SaveIndividualResults = value;
                     this.RaisePropertyChanged(nameof(SaveIndividualResults));
-                    IsDirty |= raisehistory;
+                    IsDirty = true;
                 }
             }
         }

@@ -87,8 +87,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 var scenario = ToScenario(AttributeInfo, false);
 
-                var utilityRun = await Exercise.UtilityManager.GetRunAsync(simulationRunInfo.SelectedUtilityRun, cancellationToken);
-                utilityProvider = utilityRun;
+                utilityProvider = await Exercise.UtilityManager.GetRunAsync(simulationRunInfo.SelectedUtilityRun, cancellationToken);
 
                 ISegmentationProvider segmentProvider = null;
                 if (SegmentationViewModel.SegmentOptions.Any())

@@ -429,13 +429,12 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             get { return _label; }
             set
             {
-                var bset = true;
                 if (_label != value)
                 {
                     _label = value;
-                    // The |= only ever raises the dirty flag; renaming a scenario back to its old
+                    // This only ever raises the dirty flag; renaming a scenario back to its old
                     // label does not clear it.
-                    IsDirty |= bset;
+                    IsDirty = true;
                     RaisePropertyChanged(nameof(Label));
                 }
             }
@@ -564,14 +563,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             get { return Settings.SimulationMethod; }
             set
             {
-                var bset = true;
                 if (Settings.SimulationMethod != value)
                 {
                     Settings.SimulationMethod = value;
                     RaisePropertyChanged(nameof(SelectedSimulationMethod));
                     // Changing the method marks the scenario dirty, which makes it need a new
                     // simulation pre-check.
-                    IsDirty |= bset;
+                    IsDirty = true;
                 }
             }
         }
