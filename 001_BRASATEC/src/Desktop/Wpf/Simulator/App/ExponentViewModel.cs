@@ -26,7 +26,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			{
 				_isreadonly = isreadonly,
 				ShareExponent = shareexponent,
-				Exponent = exponent.NoScientificNotation(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture),
+				Exponent = exponent.NoScientificNotation(GlobalApplicationProperties.AppSettings.CurrentCulture),
 				IsDirty = false
 			};
 			return re;
@@ -78,9 +78,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 			get
 			{
 				// Non-numeric text gives no warning here; the save check reports it instead.
-				if (Exponent.IsNumber(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture, false))
+				if (Exponent.IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture, false))
 				{
-					var exponentvalue = Convert.ToDouble(Exponent, ((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture);
+					var exponentvalue = Convert.ToDouble(Exponent, GlobalApplicationProperties.AppSettings.CurrentCulture);
 					if (exponentvalue < .2 || exponentvalue > 2f)
 					{
 						return true;
@@ -119,7 +119,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 				return false;
 			}
 
-			if (string.IsNullOrEmpty(Exponent) || !Exponent.IsNumber(((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture, false))
+			if (string.IsNullOrEmpty(Exponent) || !Exponent.IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture, false))
 			{
 				ErrorText = "Please enter a decimal number for the Exponent (Scale Factor).";
 				return false;
@@ -127,7 +127,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
 			// Parsed with the current application culture, so "1,5" is 1.5 where comma is the
 			// decimal separator.
-			var exponentvalue = Convert.ToDouble(Exponent, ((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture);
+			var exponentvalue = Convert.ToDouble(Exponent, GlobalApplicationProperties.AppSettings.CurrentCulture);
 			if (exponentvalue < 0 || exponentvalue > 10000)
 			{
 				ErrorText = "Please enter a value between 0 and 10000.";

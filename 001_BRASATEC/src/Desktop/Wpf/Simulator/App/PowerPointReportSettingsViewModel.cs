@@ -102,7 +102,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // become segments whose categories are added as children with the segment as
                 // parent. Variables of other types are skipped.
                 this.WeightOptions.Add(new CheckBoxOption("None", true));
-                foreach (var demovar in ((IDemographicVariableInfo)project.DemographicProvider).DemographicVariables)
+                foreach (var demovar in project.DemographicProvider.DemographicVariables)
                 {
                     if (demovar.VariableType == VariableType.Continuous)
                     {

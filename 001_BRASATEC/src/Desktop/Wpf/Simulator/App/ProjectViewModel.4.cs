@@ -680,7 +680,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     }
                 }
 
-                var cpvm = ConditionalPricingViewModel.Create(Exercise, ((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture, readOnlydisplay);
+                var cpvm = ConditionalPricingViewModel.Create(Exercise, GlobalApplicationProperties.AppSettings.CurrentCulture, readOnlydisplay);
                 WindowViewLoadService.ShowWindow(cpvm, true, window);
 
                 if (cpvm.IsDirty)

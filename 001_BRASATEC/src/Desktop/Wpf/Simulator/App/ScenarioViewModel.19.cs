@@ -58,7 +58,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       var elapsedTime = SimulationResult.FinishTime - SimulationResult.StartTime;
       // The user's configured culture supplies the short date and time patterns, so report times
       // follow the application setting rather than the thread culture.
-      var culture = ((IApplicationSettings)GlobalApplicationProperties.AppSettings).CurrentCulture;
+      var culture = GlobalApplicationProperties.AppSettings.CurrentCulture;
 
       // For runs shorter than 5 seconds, a single finish time row is written. Longer runs get
       // separate start and finish rows, and the finish row carries the friendly elapsed duration.

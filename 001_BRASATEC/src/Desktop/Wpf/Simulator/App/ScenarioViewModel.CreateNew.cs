@@ -41,7 +41,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
             vm.Options.ItemTemplate = template;
 
-            ((ObservableCollection<BindableDynamicDictionary>)vm.Options).CollectionChanged += (sender, e) => vm.IsDirty = true;
+            vm.Options.CollectionChanged += (sender, e) => vm.IsDirty = true;
             vm.Options.DictionaryValueChanged += (sender, e) =>
             {
                 if (e.OldValue != e.NewValue)

@@ -138,7 +138,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     vm.Options.Add(dictionary);
                 }
             }
-            ((ObservableCollection<BindableDynamicDictionary>)vm.Options).CollectionChanged += (sender, e) => vm.IsDirty = true;
+            vm.Options.CollectionChanged += (sender, e) => vm.IsDirty = true;
             vm.Options.DictionaryValueChanged += (sender, e) =>
             {
                 // Only a real change of value marks the scenario dirty; writing back the same
@@ -334,7 +334,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 ItemTemplate = Options.ItemTemplate.Clone(),
             };
-            ((ObservableCollection<BindableDynamicDictionary>)clone.Options).CollectionChanged += (sender, e) => clone.IsDirty = true;
+            clone.Options.CollectionChanged += (sender, e) => clone.IsDirty = true;
             clone.Options.DictionaryValueChanged += (sender, e) =>
             {
                 if (e.OldValue != e.NewValue)
