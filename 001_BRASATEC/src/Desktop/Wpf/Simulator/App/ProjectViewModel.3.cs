@@ -154,7 +154,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                                 {
                                     Title = "Save Project",
                                     DefaultExt = ".sim",
-                                    // change triggered by FB 2875, some clients complained that their tools were blocked by the zip extension
+                                    // Some clients complained that their tools were blocked by the zip extension, so projects are saved as .sim
                                     Filter = SimulatorApp.SaveFileFilter,
                                     InitialDirectory = this.ApplicationSettings.DefaultNewProjectDirectory,
                                     // For existing projects, this names the project with a .sim and saves it in the project's directory (overwriting the previous outdated open project file).
@@ -241,7 +241,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 {
                     Title = "Save Project",
                     DefaultExt = ".sim",
-                    // change triggered by FB 2875, some clients complained that their tools were blocked by the zip extension
+                    // Some clients complained that their tools were blocked by the zip extension, so projects are saved as .sim
                     Filter = SimulatorApp.SaveFileFilter,
                 };
 
