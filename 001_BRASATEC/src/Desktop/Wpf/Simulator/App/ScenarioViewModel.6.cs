@@ -38,16 +38,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
             // The per-option arrays below are trimmed whether or not their feature is switched on,
             // so an array kept for a disabled feature stays the same length as Options.
-            {
-                if (Settings.ExternalEffectsSettings.MultiplierAdjustments != null)
-                    Settings.ExternalEffectsSettings.MultiplierAdjustments = Settings.ExternalEffectsSettings.MultiplierAdjustments.ExceptAt(idx).ToArray<double>();
+            if (Settings.ExternalEffectsSettings.MultiplierAdjustments != null)
+                Settings.ExternalEffectsSettings.MultiplierAdjustments = Settings.ExternalEffectsSettings.MultiplierAdjustments.ExceptAt(idx).ToArray<double>();
 
-                if (Settings.ExternalEffectsSettings.UtilityAdjustments != null)
-                    Settings.ExternalEffectsSettings.UtilityAdjustments = Settings.ExternalEffectsSettings.UtilityAdjustments.ExceptAt(idx).ToArray<double>();
+            if (Settings.ExternalEffectsSettings.UtilityAdjustments != null)
+                Settings.ExternalEffectsSettings.UtilityAdjustments = Settings.ExternalEffectsSettings.UtilityAdjustments.ExceptAt(idx).ToArray<double>();
 
-                if (Settings.ExternalEffectsSettings.TargetShares != null)
-                    Settings.ExternalEffectsSettings.TargetShares = Settings.ExternalEffectsSettings.TargetShares.ExceptAt(idx).ToArray<double>();
-            }
+            if (Settings.ExternalEffectsSettings.TargetShares != null)
+                Settings.ExternalEffectsSettings.TargetShares = Settings.ExternalEffectsSettings.TargetShares.ExceptAt(idx).ToArray<double>();
 
             // A new dictionary is built and assigned instead of editing the values in place, so
             // the property setter runs once with every respondent's awareness array already
