@@ -36,15 +36,15 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
     private ObservableCollection<StaticIncludeItem> _staticincludes;
 
-    private string _gridreplications = 10.ToString();
+    private string _gridreplications = SearchLimits.GridReplications_Default.ToString();
 
     private string _geneticmingenerations = 3.ToString();
-    private string _geneticmaxgenerations = 100.ToString();
+    private string _geneticmaxgenerations = SearchLimits.GeneticMaxGenerations_Default.ToString();
     private string _geneticconvgenerations = 3.ToString();
     private string _geneticconvimp = "0.5";
-    private string _geneticpopulationsize = 300.ToString();
+    private string _geneticpopulationsize = SearchLimits.GeneticPopulationSize_Default.ToString();
     private string _geneticmutationrate = "0.5";
-    private string _geneticrandseed = 1.ToString();
+    private string _geneticrandseed = SearchLimits.GeneticRandomSeed_Default.ToString();
     private bool _geneticusecustominitialpop;
     private bool _geneticusetargetedpop;
 
@@ -672,13 +672,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
           return;
         }
 
-        GeneticMinGenerations = 5.ToString();
-        GeneticMaxGenerations = 100.ToString();
-        GeneticConvergenceGenerations = 5.ToString();
-        GeneticConvergenceImprovement = 0.5.ToString();
-        GeneticPopulationSize = 300.ToString();
-        GeneticMutationRate = 0.5.ToString();
-        GeneticRandomSeed = 1.ToString();
+        GeneticMinGenerations = SearchLimits.GeneticMinGenerations_Default.ToString();
+        GeneticMaxGenerations = SearchLimits.GeneticMaxGenerations_Default.ToString();
+        GeneticConvergenceGenerations = SearchLimits.GeneticConvergenceGenerations_Default.ToString();
+        GeneticConvergenceImprovement = SearchLimits.GeneticConvergenceImprovementPercent_Default.ToString();
+        GeneticPopulationSize = SearchLimits.GeneticPopulationSize_Default.ToString();
+        GeneticMutationRate = SearchLimits.GeneticMutationRate_Default.ToString();
+        GeneticRandomSeed = SearchLimits.GeneticRandomSeed_Default.ToString();
         // The targeted population is switched on by the reset, while the custom population flag is
         // left as it was.
         GeneticUseTargetedPopulation = true;
@@ -796,13 +796,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       // as integers; the range check then bounds replications to 1 through 1000000.
       if (string.IsNullOrWhiteSpace(GridReplications) || !GridReplications.IsIntegerGreaterThanZero())
       {
-        ErrorText = string.Format("The number of replications to use in the Grid algorithm must be an integer between {0} and {1}.", 1, 1000000);
+        ErrorText = string.Format("The number of replications to use in the Grid algorithm must be an integer between {0} and {1}.", SearchLimits.GridReplications_Min, SearchLimits.GridReplications_Max);
         return false;
       }
       var gridreplications = Convert.ToInt32(GridReplications);
-      if (gridreplications < 1 || gridreplications > 1000000)
+      if (gridreplications < SearchLimits.GridReplications_Min || gridreplications > SearchLimits.GridReplications_Max)
       {
-        ErrorText = string.Format("The number of replications to use in the Grid algorithm must be an integer between {0} and {1}.", 1, 1000000);
+        ErrorText = string.Format("The number of replications to use in the Grid algorithm must be an integer between {0} and {1}.", SearchLimits.GridReplications_Min, SearchLimits.GridReplications_Max);
         return false;
       }
 
@@ -810,51 +810,51 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       // which must be at least one.
       if (string.IsNullOrWhiteSpace(GeneticMinGenerations) || !GeneticMinGenerations.IsInteger())
       {
-        ErrorText = string.Format("The minimum number of generations to use in the Genetic algorithm must be an integer between {0} and {1}.", 0, 1000000);
+        ErrorText = string.Format("The minimum number of generations to use in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticMinGenerations_Min, SearchLimits.GeneticMinGenerations_Max);
         return false;
       }
       var mingenerations = Convert.ToInt32(GeneticMinGenerations);
-      if (mingenerations < 0 || mingenerations > 1000000)
+      if (mingenerations < SearchLimits.GeneticMinGenerations_Min || mingenerations > SearchLimits.GeneticMinGenerations_Max)
       {
-        ErrorText = string.Format("The minimum number of generations to use in the Genetic algorithm must be an integer between {0} and {1}.", 0, 1000000);
+        ErrorText = string.Format("The minimum number of generations to use in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticMinGenerations_Min, SearchLimits.GeneticMinGenerations_Max);
         return false;
       }
 
       if (string.IsNullOrWhiteSpace(GeneticMaxGenerations) || !GeneticMaxGenerations.IsIntegerGreaterThanZero())
       {
-        ErrorText = string.Format("The maximum number of generations to use in the Genetic algorithm must be an integer between {0} and {1}.", 1, 1000000);
+        ErrorText = string.Format("The maximum number of generations to use in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticMaxGenerations_Min, SearchLimits.GeneticMaxGenerations_Max);
         return false;
       }
       var maxgenerations = Convert.ToInt32(GeneticMaxGenerations);
-      if (maxgenerations < 1 || maxgenerations > 1000000)
+      if (maxgenerations < SearchLimits.GeneticMaxGenerations_Min || maxgenerations > SearchLimits.GeneticMaxGenerations_Max)
       {
-        ErrorText = string.Format("The maximum number of generations to use in the Genetic algorithm must be an integer between {0} and {1}.", 1, 1000000);
+        ErrorText = string.Format("The maximum number of generations to use in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticMaxGenerations_Min, SearchLimits.GeneticMaxGenerations_Max);
         return false;
       }
 
       if (string.IsNullOrWhiteSpace(GeneticConvergenceGenerations) || !GeneticConvergenceGenerations.IsIntegerGreaterThanZero())
       {
-        ErrorText = string.Format("The number of generations to stop after if no improvement in the Genetic algorithm must be an integer between {0} and {1}.", 1, 1000000);
+        ErrorText = string.Format("The number of generations to stop after if no improvement in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticConvergenceGenerations_Min, SearchLimits.GeneticConvergenceGenerations_Max);
         return false;
       }
       var convergencegenerations = Convert.ToInt32(GeneticConvergenceGenerations);
-      if (convergencegenerations < 1 || convergencegenerations > 1000000)
+      if (convergencegenerations < SearchLimits.GeneticConvergenceGenerations_Min || convergencegenerations > SearchLimits.GeneticConvergenceGenerations_Max)
       {
-        ErrorText = string.Format("The number of generations to stop after if no improvement in the Genetic algorithm must be an integer between {0} and {1}.", 1, 1000000);
+        ErrorText = string.Format("The number of generations to stop after if no improvement in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticConvergenceGenerations_Min, SearchLimits.GeneticConvergenceGenerations_Max);
         return false;
       }
 
       if (string.IsNullOrWhiteSpace(GeneticConvergenceImprovement) || !GeneticConvergenceImprovement.IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture))
       {
-        ErrorText = string.Format("The convergence improvement percentage in the Genetic algorithm must be an number between {0} and {1}.", 0, 100);
+        ErrorText = string.Format("The convergence improvement percentage in the Genetic algorithm must be an number between {0} and {1}.", SearchLimits.GeneticConvergenceImprovementPercent_Min, SearchLimits.GeneticConvergenceImprovementPercent_Max);
         return false;
       }
       // The user enters a percentage from 0 to 100; ToModel divides it by 100, so 0.5 here is
       // stored as 0.005.
       var convergenceimprovementpercent = Convert.ToDouble(GeneticConvergenceImprovement);
-      if (convergenceimprovementpercent < 0 || convergenceimprovementpercent > 100)
+      if (convergenceimprovementpercent < SearchLimits.GeneticConvergenceImprovementPercent_Min || convergenceimprovementpercent > SearchLimits.GeneticConvergenceImprovementPercent_Max)
       {
-        ErrorText = string.Format("The convergence improvement percentage in the Genetic algorithm must be an number between {0} and {1}.", 0, 100);
+        ErrorText = string.Format("The convergence improvement percentage in the Genetic algorithm must be an number between {0} and {1}.", SearchLimits.GeneticConvergenceImprovementPercent_Min, SearchLimits.GeneticConvergenceImprovementPercent_Max);
         return false;
       }
 
@@ -862,37 +862,37 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
       // integer, so a value such as 10 passes the first test and fails the second.
       if (string.IsNullOrWhiteSpace(GeneticPopulationSize) || !GeneticPopulationSize.IsIntegerGreaterThanZero())
       {
-        ErrorText = string.Format("The population size to use in the Genetic algorithm must be an integer between {0} and {1}.", 25, 1000);
+        ErrorText = string.Format("The population size to use in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticPopulationSize_Min, SearchLimits.GeneticPopulationSize_Max);
         return false;
       }
       var populationsize = Convert.ToInt32(GeneticPopulationSize);
-      if (populationsize < 25 || populationsize > 1000)
+      if (populationsize < SearchLimits.GeneticPopulationSize_Min || populationsize > SearchLimits.GeneticPopulationSize_Max)
       {
-        ErrorText = string.Format("The population size to use in the Genetic algorithm must be an integer between {0} and {1}.", 25, 1000);
+        ErrorText = string.Format("The population size to use in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticPopulationSize_Min, SearchLimits.GeneticPopulationSize_Max);
         return false;
       }
 
       if (string.IsNullOrWhiteSpace(GeneticMutationRate) || !GeneticMutationRate.IsNumber(GlobalApplicationProperties.AppSettings.CurrentCulture))
       {
-        ErrorText = string.Format("The mutation rate in the Genetic algorithm must be an number between {0} and {1}.", 0, 1);
+        ErrorText = string.Format("The mutation rate in the Genetic algorithm must be an number between {0} and {1}.", SearchLimits.GeneticMutationRate_Min, SearchLimits.GeneticMutationRate_Max);
         return false;
       }
       var mutationrate = Convert.ToDouble(GeneticMutationRate);
-      if (mutationrate < 0 || mutationrate > 1)
+      if (mutationrate < SearchLimits.GeneticMutationRate_Min || mutationrate > SearchLimits.GeneticMutationRate_Max)
       {
-        ErrorText = string.Format("The mutation rate in the Genetic algorithm must be an number between {0} and {1}.", 0, 1);
+        ErrorText = string.Format("The mutation rate in the Genetic algorithm must be an number between {0} and {1}.", SearchLimits.GeneticMutationRate_Min, SearchLimits.GeneticMutationRate_Max);
         return false;
       }
 
       if (string.IsNullOrWhiteSpace(GeneticRandomSeed) || !GeneticRandomSeed.IsInteger())
       {
-        ErrorText = string.Format("The random seed to use in the Genetic algorithm must be an integer between {0} and {1}.", 0, 10000);
+        ErrorText = string.Format("The random seed to use in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticRandomSeed_Min, SearchLimits.GeneticRandomSeed_Max);
         return false;
       }
       var randomseed = Convert.ToInt32(GeneticRandomSeed);
-      if (randomseed < 0 || randomseed > 10000)
+      if (randomseed < SearchLimits.GeneticRandomSeed_Min || randomseed > SearchLimits.GeneticRandomSeed_Max)
       {
-        ErrorText = string.Format("The random seed to use in the Genetic algorithm must be an integer between {0} and {1}.", 0, 10000);
+        ErrorText = string.Format("The random seed to use in the Genetic algorithm must be an integer between {0} and {1}.", SearchLimits.GeneticRandomSeed_Min, SearchLimits.GeneticRandomSeed_Max);
         return false;
       }
 
