@@ -479,13 +479,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // Answering No leaves every field untouched.
                 if (MessageBox.Show("This will restore the default settings.  Do you want to continue?", "Restore Defaults", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No) { return; }
                 this.UseBootstrapSamples = false;
-                this.NumberOfCompetitiveSets = 1000.ToString();
-                this.BootstrapSampleCount = 300.ToString();
-                this.BootstrapCompetitiveSetsPerSample = 30.ToString();
-                this.RandomSeed = 1.ToString();
-                this.ExtrapolationAttemptCount = 100.ToString();
+                this.NumberOfCompetitiveSets = WtpLimits.NumberOfCompetitiveSets_Default.ToString();
+                this.BootstrapSampleCount = WtpLimits.BootstrapSamples_Default.ToString();
+                this.BootstrapCompetitiveSetsPerSample = WtpLimits.CompetitiveSetsPerBootstrap_Default.ToString();
+                this.RandomSeed = WtpLimits.RandomSeed_Default.ToString();
+                this.ExtrapolationAttemptCount = WtpLimits.ExtrapolationAttemptCount_Default.ToString();
                 this.ExtrapolationStrategy = WtpExtrapolationStrategy.Standard;
-                this.RejectionFaultLimitMultiple = 100.ToString();
+                this.RejectionFaultLimitMultiple = WtpLimits.RejectionFaultLimitMultiple_Default.ToString();
                 // The binary search values are taken from a new settings object rather than
                 // written as literals. Tolerance is converted to a percentage, as in the
                 // constructor.
@@ -522,16 +522,16 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // N. competitive sets, must be an integer
             if (string.IsNullOrWhiteSpace(NumberOfCompetitiveSets) || !NumberOfCompetitiveSets.IsIntegerGreaterThanZero())
             {
-                ErrorText = $"'Number of competitive sets' must be an integer between {1} and {1000000}.";
+                ErrorText = $"'Number of competitive sets' must be an integer between {WtpLimits.NumberOfCompetitiveSets_Min} and {WtpLimits.NumberOfCompetitiveSets_Max}.";
                 return false;
             }
 
             // This is reached only after the text passed IsIntegerGreaterThanZero. The range check
             // then enforces the upper bound of 1,000,000.
             var n_alt_sets = System.Convert.ToInt32(NumberOfCompetitiveSets);
-            if (n_alt_sets < 1 || n_alt_sets > 1000000)
+            if (n_alt_sets < WtpLimits.NumberOfCompetitiveSets_Min || n_alt_sets > WtpLimits.NumberOfCompetitiveSets_Max)
             {
-                ErrorText = $"'Number of competitive sets' must be an integer between {1} and {1000000}.";
+                ErrorText = $"'Number of competitive sets' must be an integer between {WtpLimits.NumberOfCompetitiveSets_Min} and {WtpLimits.NumberOfCompetitiveSets_Max}.";
                 return false;
             }
 
@@ -542,14 +542,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // N. bootstrap samples, must be an integer
                 if (string.IsNullOrWhiteSpace(BootstrapSampleCount) || !BootstrapSampleCount.IsIntegerGreaterThanZero())
                 {
-                    ErrorText = $"'Number of bootstrap samples' must be an integer between {30} and {1000000}.";
+                    ErrorText = $"'Number of bootstrap samples' must be an integer between {WtpLimits.BootstrapSamples_Min} and {WtpLimits.BootstrapSamples_Max}.";
                     return false;
                 }
 
                 var n_samples = System.Convert.ToInt32(BootstrapSampleCount);
-                if (n_samples < 30 || n_samples > 1000000)
+                if (n_samples < WtpLimits.BootstrapSamples_Min || n_samples > WtpLimits.BootstrapSamples_Max)
                 {
-                    ErrorText = $"'Number of bootstrap samples' must be an integer between {30} and {1000000}.";
+                    ErrorText = $"'Number of bootstrap samples' must be an integer between {WtpLimits.BootstrapSamples_Min} and {WtpLimits.BootstrapSamples_Max}.";
                     return false;
                 }
             }
@@ -557,14 +557,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // Sets per 1k sample, must be an integer
             if (string.IsNullOrWhiteSpace(BootstrapCompetitiveSetsPerSample) || !BootstrapCompetitiveSetsPerSample.IsIntegerGreaterThanZero())
             {
-                ErrorText = $"'Competitive sets per sample' must be an integer between {1} and {1000000}.";
+                ErrorText = $"'Competitive sets per sample' must be an integer between {WtpLimits.CompetitiveSetsPerBootstrap_Min} and {WtpLimits.CompetitiveSetsPerBootstrap_Max}.";
                 return false;
             }
 
             var n_alt_sets_per_sample = System.Convert.ToInt32(BootstrapCompetitiveSetsPerSample);
-            if (n_alt_sets_per_sample < 1 || n_alt_sets_per_sample > 1000000)
+            if (n_alt_sets_per_sample < WtpLimits.CompetitiveSetsPerBootstrap_Min || n_alt_sets_per_sample > WtpLimits.CompetitiveSetsPerBootstrap_Max)
             {
-                ErrorText = $"'Competitive sets per sample' must be an integer between {1} and {1000000}.";
+                ErrorText = $"'Competitive sets per sample' must be an integer between {WtpLimits.CompetitiveSetsPerBootstrap_Min} and {WtpLimits.CompetitiveSetsPerBootstrap_Max}.";
                 return false;
             }
 
@@ -607,40 +607,40 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // Random seed
             if (string.IsNullOrWhiteSpace(RandomSeed) || !RandomSeed.IsInteger())
             {
-                ErrorText = $"'Random seed' must be an integer between {0} and {10000}.";
+                ErrorText = $"'Random seed' must be an integer between {WtpLimits.RandomSeed_Min} and {WtpLimits.RandomSeed_Max}.";
                 return false;
             }
 
             int n_seed = System.Convert.ToInt32(RandomSeed);
-            if(n_seed < 0 || n_seed > 10000)
+            if(n_seed < WtpLimits.RandomSeed_Min || n_seed > WtpLimits.RandomSeed_Max)
             {
-                ErrorText = $"'Random seed' must be an integer between {0} and {10000}.";
+                ErrorText = $"'Random seed' must be an integer between {WtpLimits.RandomSeed_Min} and {WtpLimits.RandomSeed_Max}.";
                 return false;
             }
 
             if (string.IsNullOrWhiteSpace(ExtrapolationAttemptCount) || !ExtrapolationAttemptCount.IsInteger())
             {
-                ErrorText = $"'Extrapolation attempt count' must be an integer between {1} and {100}.";
+                ErrorText = $"'Extrapolation attempt count' must be an integer between {WtpLimits.ExtrapolationAttemptCount_Min} and {WtpLimits.ExtrapolationAttemptCount_Max}.";
                 return false;
             }
 
             var n_attempts = System.Convert.ToInt32(ExtrapolationAttemptCount);
-            if (n_attempts < 1 || n_attempts > 100)
+            if (n_attempts < WtpLimits.ExtrapolationAttemptCount_Min || n_attempts > WtpLimits.ExtrapolationAttemptCount_Max)
             {
-                ErrorText = $"'Extrapolation attempt count' must be an integer between {1} and {100}.";
+                ErrorText = $"'Extrapolation attempt count' must be an integer between {WtpLimits.ExtrapolationAttemptCount_Min} and {WtpLimits.ExtrapolationAttemptCount_Max}.";
                 return false;
             }
 
             if (string.IsNullOrWhiteSpace(RejectionFaultLimitMultiple) || !RejectionFaultLimitMultiple.IsInteger())
             {
-                ErrorText = $"'Discard limit' must be an integer between {0} and {1000}.";
+                ErrorText = $"'Discard limit' must be an integer between {WtpLimits.RejectionFaultLimitMultiple_Min} and {WtpLimits.RejectionFaultLimitMultiple_Max}.";
                 return false;
             }
 
             int discardLimit = System.Convert.ToInt32(RejectionFaultLimitMultiple);
-            if (discardLimit < 0 || discardLimit > 1000)
+            if (discardLimit < WtpLimits.RejectionFaultLimitMultiple_Min || discardLimit > WtpLimits.RejectionFaultLimitMultiple_Max)
             {
-                ErrorText = $"'Discard limit' must be an integer between {0} and {1000}.";
+                ErrorText = $"'Discard limit' must be an integer between {WtpLimits.RejectionFaultLimitMultiple_Min} and {WtpLimits.RejectionFaultLimitMultiple_Max}.";
                 return false;
             }
 
