@@ -524,7 +524,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
         private bool CanBackTab()
         {
-            return SelectedTabIndex > 0;
+            return SelectedTabIndex > Introduction;
         }
 
         public DelegateCommand NextCommand { get; private set; }

@@ -272,18 +272,18 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             switch (this.SelectedTabIndex)
             {
-                case 1:
-                    this.SelectedTabIndex = 0;
+                case Attributes:
+                    this.SelectedTabIndex = Introduction;
                     break;
-                case 2:
-                    this.SelectedTabIndex = 1;
+                case Competitors:
+                    this.SelectedTabIndex = Attributes;
                     break;
             }
         }
 
         private bool CanBackTab()
         {
-            return this.SelectedTabIndex > 0;
+            return this.SelectedTabIndex > Introduction;
         }
 
         public DelegateCommand NextCommand { get; private set; }
@@ -295,18 +295,18 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         {
             switch (this.SelectedTabIndex)
             {
-                case 0:
-                    this.SelectedTabIndex = 1;
+                case Introduction:
+                    this.SelectedTabIndex = Attributes;
                     break;
-                case 1:
-                    this.SelectedTabIndex = 2;
+                case Attributes:
+                    this.SelectedTabIndex = Competitors;
                     break;
             }
         }
 
         private bool CanNextTab()
         {
-            return this.SelectedTabIndex < 2;
+            return this.SelectedTabIndex < Competitors;
         }
 
         public DelegateCommand<Window> FinishCommand { get; private set; }
