@@ -303,7 +303,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                     of.IsChecked = of.Name == vm.Settings.WeightingVariable;
                 }
             }
-            vm.IsDirty = false; //MBDEV-3322
+            vm.IsDirty = false;
 
             vm.IsDirtyChanged += dirtychanged;
             foreach (SegmentsViewModel options in vm.SegmentationViewModel.SegmentOptions)
@@ -317,7 +317,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                                 // The |= means a sub-category going clean can never clear the
                                 // scenario's dirty state. A sub-category can only mark the
                                 // scenario dirty.
-                                vm.IsDirty |= ((SegmentsViewModel)sender).IsDirty; //MBDEV-3322 check if field IsDirty prior to setting.
+                                vm.IsDirty |= ((SegmentsViewModel)sender).IsDirty; // Check if field IsDirty prior to setting.
                             };
                     }
                 }
@@ -365,7 +365,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 }
 
                 // Graphs!!
-                vm.GenerateGraphs(scenario, vm.AttributeInfo);//MBDEV-3293 Only display graphs if results exist
+                vm.GenerateGraphs(scenario, vm.AttributeInfo); // Only display graphs if results exist
             }
 
 
@@ -438,7 +438,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                         variables[j] = (string)((row.ContainsKey(attlabel) && row[attlabel] != null) ? row[attlabel] : System.String.Empty);
 
 
-                    }//MBDEV -3529 added check for null reference
+                    }
 
                     // A missing or null internal label becomes an empty string.
                     options.Add(new ScenarioOption()
@@ -556,7 +556,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 _isdirty = value;
                 // DirtySinceSimulation tracks every accepted assignment. It is used when a project
                 // is restored to decide whether a scenario needs simulating again.
-                DirtySinceSimulation = value; //MBDEV-3599 used for secondary determination if scenario needs to be re-simulated when restoring a project.
+                DirtySinceSimulation = value; // Used for secondary determination if scenario needs to be re-simulated when restoring a project.
                 if (_isdirty)
                 {
                     // Any change forces the simulation precheck to run again. Setting the value to
@@ -580,7 +580,7 @@ namespace BRASATEC.Windows.Simulation.Conjoint
             
             _isdirty = dirty;
             _needssimulationprecheck = needssimulationprecheck;
-            DirtySinceSimulation = dirtysincesimulation; //MBDEV-3599 used for secondary determination if scenario needs to be re-simulated when restoring a project.
+            DirtySinceSimulation = dirtysincesimulation; // Used for secondary determination if scenario needs to be re-simulated when restoring a project.
 
             RaisePropertyChanged("IsDirty");
 
