@@ -17,18 +17,18 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
             try
             {
                 #region Check if this is a conditional pricing situation
-                IConditionalPriceInfo readonlyinfo = null;
+                IConditionalPriceInfo conditionalpriceinfo = null;
                 if (exercise.ReadOnlyConditionalPriceInfo != null && exercise.ReadOnlyConditionalPriceInfo.EnabledPriceAttributes.Contains(priceatt))
-                    readonlyinfo = exercise.ReadOnlyConditionalPriceInfo;
+                    conditionalpriceinfo = exercise.ReadOnlyConditionalPriceInfo;
                 else if (exercise.ConditionalPriceInfo != null && exercise.ConditionalPriceInfo.EnabledPriceAttributes.Contains(priceatt))
-                    readonlyinfo = exercise.ConditionalPriceInfo;
-                int priceattindex = readonlyinfo.PriceAttributes.IndexOf(x => x == priceatt);
+                    conditionalpriceinfo = exercise.ConditionalPriceInfo;
+                int priceattindex = conditionalpriceinfo.PriceAttributes.IndexOf(x => x == priceatt);
                 #endregion
 
                 #region Get the conditional pricing attribute levels to use for the tuple
                 int convpriceatt = -1;
                 int[] participatingatts = null;
-                readonlyinfo.GetParticipatingAttributes(priceattindex, ref convpriceatt, ref participatingatts);
+                conditionalpriceinfo.GetParticipatingAttributes(priceattindex, ref convpriceatt, ref participatingatts);
                 int[] retvalue = new int[participatingatts.Length];
                 for (int participatingInd = 0; participatingInd < participatingatts.Length; ++participatingInd)
                 {
