@@ -311,14 +311,7 @@ namespace BRASATEC.Analysis.Simulation
 
 			lock(evallock)
 			{
-			    // Builds the price-attribute list on first use when Reset has not been called.
-			    if (priceattributes == null)
-			    {
-			        this.priceattributes = new List<int>();
-			        for (int i = 0; i < exercise.AttributeInfo.AttributeCount; i++)
-			            if (exercise.AttributeInfo.GetAttributeIsPrice(i))
-			                this.priceattributes.Add(i);
-			    }
+			    EnsurePriceAttributes(exercise);
 
 			    foreach (int priceatt in this.priceattributes)
 			        if (variablevalues[priceatt] != double.Epsilon)
@@ -376,6 +369,9 @@ namespace BRASATEC.Analysis.Simulation
             return results;
         }
 
+        /// <summary>
+        /// Builds the price-attribute list on first use when Reset has not been called.
+        /// </summary>
         private void EnsurePriceAttributes(Conjoint.IConjointExerciseInfo exercise)
         {
             lock (evallock)

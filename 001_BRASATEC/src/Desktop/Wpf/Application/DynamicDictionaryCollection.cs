@@ -151,12 +151,6 @@ namespace BRASATEC.Desktop.Wpf.Application
             remove
             {
                 valuechanged -= value;
-
-                //remove them from any pre-existing collections also
-                foreach (var item in this.Items)
-                {
-                    item.ValueChanged -= value;
-                }
             }
         }
 

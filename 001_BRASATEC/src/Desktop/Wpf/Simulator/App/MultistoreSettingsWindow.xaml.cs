@@ -201,7 +201,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 var viewModel = (MultistoreSettingsViewModel)DataContext;
                 // The new name is compared with every other entry of GranularStoreInfo.
                 if (viewModel.GranularStoreInfo.Count > 0 &&
-                    StoreNameExists(viewModel, dataItem, currentName))
+                    viewModel.GranularStoreInfo.Any(store => !ReferenceEquals(store, dataItem) && store["Store (Region) Name"]?.ToString() == currentName))
                 {
                     // Cancels the add and re-raises the change so the grid rebinds and drops the
                     // rejected row before the warning is shown.
@@ -217,17 +217,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 // to rebuild.
                 viewModel.RaisePropertyChanged(nameof(viewModel.GranularRespondentStoreProbabilities));
             }
-        }
-
-        private static bool StoreNameExists(MultistoreSettingsViewModel viewModel, object dataItem, string name)
-        {
-            for (var i = 0; i < viewModel.GranularStoreInfo.Count; i++)
-            {
-                var store = viewModel.GranularStoreInfo[i];
-                if (!ReferenceEquals(store, dataItem) && store["Store (Region) Name"]?.ToString() == name)
-                    return true;
-            }
-            return false;
         }
 
         private void DataPresenterBase_OnRecordsDeleting(object sender, RecordsDeletingEventArgs e)

@@ -196,12 +196,6 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             remove
             {
                 valuechanged -= value;
-
-                //remove them from any pre-existing collections also
-                foreach (var item in this.Items)
-                {
-                    item.ValueChanged -= value;
-                }
             }
         }
 
