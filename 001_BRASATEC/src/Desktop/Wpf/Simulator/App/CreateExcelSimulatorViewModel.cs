@@ -439,14 +439,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
             private set
             {
-                // A blank value leaves the current choice unchanged rather than clearing every
-                // item.
-                if (WeightingVariables != null && !string.IsNullOrWhiteSpace(value))
+                // A blank value, or one that matches no label, leaves the current choice
+                // unchanged rather than clearing every item.
+                if (WeightingVariables != null && !string.IsNullOrWhiteSpace(value) && WeightingVariables.Any(x => x.Label == value))
                 {
                     foreach (var x in WeightingVariables)
                     {
                         // Unlike the other setters, this one clears non-matching items directly.
-                        // If the value matches no label, nothing stays checked.
                         x.IsChecked = value == x.Label;
                     }
                 }
@@ -695,7 +694,7 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                 if (stateinfostore.ContainsKey(prefix + "." + nameof(SelectedWeightingVariable)))
                 {
-                    // A stored name that is no longer a weight variable leaves nothing checked.
+                    // A stored name that is no longer a weight variable leaves the current choice.
                     SelectedWeightingVariable = stateinfostore[prefix + "." + nameof(SelectedWeightingVariable)];
                 }
             }
