@@ -169,9 +169,13 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             // Advanced options
             settings.NumberOfCompetitiveSets = Convert.ToInt32(this.NumberOfCompetitiveSets);
             // Convert.ToInt32 throws on non-numeric text. These fields are expected to have passed
-            // CanCloseWindowSave first.
+            // CanCloseWindowSave first; the sample count, validated only when bootstrapping is on,
+            // is saved only then.
             settings.UseBootstrapSamples = UseBootstrapSamples;
-            settings.BootstrapSampleCount = Convert.ToInt32(this.BootstrapSampleCount);
+            if (UseBootstrapSamples)
+            {
+                settings.BootstrapSampleCount = Convert.ToInt32(this.BootstrapSampleCount);
+            }
             settings.BootstrapCompetitiveSetsPerSample = Convert.ToInt32(this.BootstrapCompetitiveSetsPerSample);
             settings.RandomSeed = Convert.ToInt32(this.RandomSeed);
             settings.ExtrapolationAttemptCount = Convert.ToInt32(this.ExtrapolationAttemptCount);
