@@ -85,8 +85,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
         /// lookup and the importances chart rely on that positional match.
         /// </summary>
         private readonly List<string> _attLabels = new List<string>();//holds utility labels
-        private readonly List<string> _boxPlotAttLabels = new List<string>();//holds box plot labels (omits None, which has no box plot)
-        private readonly List<string> _histogramAttLabels = new List<string>();//holds histogram labels (includes None, which has a histogram)
+        private readonly List<string> _boxPlotAttLabels = new List<string>();//holds attribute labels without None (the Importances list)
+        private readonly List<string> _histogramAttLabels = new List<string>();//holds histogram and box plot labels (includes None, which has both)
         private readonly Dictionary<string, string[]> _levelLabels = new Dictionary<string, string[]>();//holds each level within attribute (to distinguish between e.g. "black" appearing on both "box color" and "wrapper color")
 
         #region Output Methods
