@@ -219,6 +219,20 @@ namespace BRASATEC.Tests
             Assert.Equal(1, most);
         }
 
+        [Fact]
+        public async Task RunManagerDecorator_AfterAFailedRequest_HandsOutTheRunOnceItIsThere()
+        {
+            var runs = new BRASATEC.Desktop.Wpf.Simulator.App.UtilityRunManagerConcurrencyDecorator(
+                new BRASATEC.Desktop.Wpf.Simulator.App.CSVProjectCreator.UtilityRunManager("none.csv", CultureInfo.InvariantCulture, null, false));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => runs.GetRunAsync("Run", CancellationToken.None));
+
+            await runs.AddRunAsync("Run", Respondents(), CancellationToken.None);
+            using (IConjointUtilityProvider run = await runs.GetRunAsync("Run", CancellationToken.None))
+            {
+                Assert.Equal(3, run.RespondentCount);
+            }
+        }
+
         [Theory]
         [InlineData("Mid", "2", true)]
         [InlineData("1-3", "Low-High", true)]

@@ -105,9 +105,9 @@ namespace BRASATEC.Windows.Simulation.Conjoint
                 {
                     Trace.WriteLine(string.Format("Concurrency Manager: Requesting utility run '{0}' -- creating new provider", label));
                     //create a new run and setup the reference count
-                    _referenceCounts[label] = 1;
                     var provider = await _runManager.GetRunAsync(label, cancellationToken);
                     _referenceProviders[label] = provider;
+                    _referenceCounts[label] = 1;
                 }
                 //here is where we allow the user to get an IConjointUtilityProvider and dispose it (sort of) but trigger 
                 //the concurrency decorator onDispose to do the rest when the reference count gets to zero

@@ -99,9 +99,9 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 System.Diagnostics.Trace.WriteLine("Concurrency Manager: Requesting utility run '" + label + "' -- creating new provider");
                 // if we haven't contacted the provider before, we request the conjoint utility provider from the run manager,
                 // place it in the dictionary, and return a new decorator object on top of the new provider.
-                _referenceCounts[label] = 1;
                 var provider = await _runManager.GetRunAsync(label, cancellationToken);
                 _referenceProviders[label] = provider;
+                _referenceCounts[label] = 1;
 
                 return new ConjointUtilityProviderConcurrencyDecorator(_referenceProviders[label], () =>
                 {
