@@ -44,5 +44,13 @@ namespace BRASATEC.Tests
 
 			Assert.Equal("missing ')' at '<EOF>'", ex.Message);
 		}
+
+		[Fact]
+		public void EvaluateMarketSize_UnrecognisedCharacter_GivesTheLexerMessage()
+		{
+			var ex = Assert.Throws<Exception>(() => EvaluateMarketSize("=Units*2$", CultureInfo.InvariantCulture));
+
+			Assert.Equal("token recognition error at: '$'", ex.Message);
+		}
 	}
 }

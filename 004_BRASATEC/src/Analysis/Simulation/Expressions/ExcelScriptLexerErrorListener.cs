@@ -4,14 +4,15 @@ using Antlr4.Runtime;
 namespace BRASATEC.Analysis.Simulation.Expressions
 {
 	/// <summary>
-	/// Traces the characters the ExcelScript lexer cannot recognise. The lexer skips such a
-	/// character and goes on, so the error only reaches the caller if the parse then fails.
+	/// Traces the characters the ExcelScript lexer cannot recognise and throws, so the parse
+	/// ends with the lexer's message instead of skipping the character.
 	/// </summary>
 	internal class ExcelScriptLexerErrorListener : IAntlrErrorListener<int>
 	{
 		public void SyntaxError(IRecognizer recognizer, int offendingsymbol, int line, int charpositioninline, string msg, RecognitionException ex)
 		{
 			Trace.WriteLine("line " + line + ":" + charpositioninline + ": " + msg);
+			throw new ExcelScriptException(msg, charpositioninline);
 		}
 	}
 }

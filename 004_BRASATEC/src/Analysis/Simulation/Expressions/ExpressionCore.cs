@@ -85,8 +85,8 @@ namespace BRASATEC.Analysis.Simulation.Expressions
 			parser.RemoveErrorListeners();
 			var listener = new ExcelScriptErrorListener();
 			parser.AddErrorListener(listener);
-			// The lexer keeps its default listeners. Only parser errors raise ExcelScriptException
-			// here.
+			// The lexer keeps its default listeners. Its own listener throws ExcelScriptException
+			// out of the parse on a character it cannot recognise.
 			var lexerListener = new ExcelScriptLexerErrorListener();
 			lexer.AddErrorListener(lexerListener);
 			// The parse runs to completion and then the listener is inspected, so only the error
