@@ -299,18 +299,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 foreach (var udf in UserDefinedVariables)
                 {
-                    // ToModel runs on every price-check recompute, and each call attaches another
-                    // pair of handlers to every UDF. Every later edit then raises
-                    // CanExecuteChanged once per earlier recompute.
-                    udf.LabelChanged += (o, e) =>
-                    {
-                        CloseWindowSaveCommand.RaiseCanExecuteChanged();
-                    };
+                    // ToModel runs on every price-check recompute, so the handler is removed
+                    // before it is attached: each UDF, including one added in the grid, holds it
+                    // once.
+                    udf.LabelChanged -= UDFChanged;
+                    udf.LabelChanged += UDFChanged;
 
-                    udf.ValueChanged += (o, e) =>
-                    {
-                        CloseWindowSaveCommand.RaiseCanExecuteChanged();
-                    };
+                    udf.ValueChanged -= UDFChanged;
+                    udf.ValueChanged += UDFChanged;
                     // Dictionary.Add throws on a duplicate label. The price checker's catch turns
                     // that into PriceCheckerError, and a saving caller gets the exception itself.
                     // CanCloseWindowSave does not check for duplicate labels.
@@ -319,6 +315,11 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             }
 
             return pricingInfo;
+        }
+
+        private void UDFChanged(object sender, EventArgs e)
+        {
+            CloseWindowSaveCommand.RaiseCanExecuteChanged();
         }
 
         private static int[] GetAltSpecConditionalAttributes(IConjointExerciseInfo exercise)
