@@ -307,9 +307,8 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
 
                     udf.ValueChanged -= UDFChanged;
                     udf.ValueChanged += UDFChanged;
-                    // Dictionary.Add throws on a duplicate label. The price checker's catch turns
-                    // that into PriceCheckerError, and a saving caller gets the exception itself.
-                    // CanCloseWindowSave does not check for duplicate labels.
+                    // A label given twice replaces the earlier value, so CanCloseWindowSave
+                    // refuses duplicate and reserved labels.
                     pricingInfo.UserDefinedVariables.Add(udf.Label, udf.Value);
                 }
             }
@@ -973,6 +972,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (string.IsNullOrWhiteSpace(udf.Value))
                 {
                     ErrorText = "A user-defined variable is missing a value.";
+                    return false;
+                }
+
+                // Labels key the saved variables, and the market size is saved under its
+                // reserved key, so a repeated or reserved label would overwrite another value.
+                if (udf.Label == "Reserved_Market_Size" || UserDefinedVariables.Count(x => x.Label == udf.Label) > 1)
+                {
+                    ErrorText = "A user-defined variable label is used more than once or is reserved.";
                     return false;
                 }
             }
