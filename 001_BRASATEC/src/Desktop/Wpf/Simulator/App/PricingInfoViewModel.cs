@@ -299,26 +299,26 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
             {
                 foreach (var udf in UserDefinedVariables)
                 {
-                    // ToModel runs on every price-check recompute, and each call attaches another
-                    // pair of handlers to every UDF. Every later edit then raises
-                    // CanExecuteChanged once per earlier recompute.
-                    udf.LabelChanged += (o, e) =>
-                    {
-                        CloseWindowSaveCommand.RaiseCanExecuteChanged();
-                    };
+                    // ToModel runs on every price-check recompute, so the handler is removed
+                    // before it is attached: each UDF, including one added in the grid, holds it
+                    // once.
+                    udf.LabelChanged -= UDFChanged;
+                    udf.LabelChanged += UDFChanged;
 
-                    udf.ValueChanged += (o, e) =>
-                    {
-                        CloseWindowSaveCommand.RaiseCanExecuteChanged();
-                    };
-                    // Dictionary.Add throws on a duplicate label. The price checker's catch turns
-                    // that into PriceCheckerError, and a saving caller gets the exception itself.
-                    // CanCloseWindowSave does not check for duplicate labels.
+                    udf.ValueChanged -= UDFChanged;
+                    udf.ValueChanged += UDFChanged;
+                    // A label given twice replaces the earlier value, so CanCloseWindowSave
+                    // refuses duplicate and reserved labels.
                     pricingInfo.UserDefinedVariables.Add(udf.Label, udf.Value);
                 }
             }
 
             return pricingInfo;
+        }
+
+        private void UDFChanged(object sender, EventArgs e)
+        {
+            CloseWindowSaveCommand.RaiseCanExecuteChanged();
         }
 
         private static int[] GetAltSpecConditionalAttributes(IConjointExerciseInfo exercise)
@@ -972,6 +972,14 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                 if (string.IsNullOrWhiteSpace(udf.Value))
                 {
                     ErrorText = "A user-defined variable is missing a value.";
+                    return false;
+                }
+
+                // Labels key the saved variables, and the market size is saved under its
+                // reserved key, so a repeated or reserved label would overwrite another value.
+                if (udf.Label == "Reserved_Market_Size" || UserDefinedVariables.Count(x => x.Label == udf.Label) > 1)
+                {
+                    ErrorText = "A user-defined variable label is used more than once or is reserved.";
                     return false;
                 }
             }
