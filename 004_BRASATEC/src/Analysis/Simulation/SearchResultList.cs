@@ -210,10 +210,14 @@ namespace BRASATEC.Analysis.Simulation
                 written = queue.Enqueue(() =>
                 {
                     // The write starts at the end of the file. The Base128 length prefix lets a
-                    // single item be read back from that offset without knowing its size.
-                    offsets.Add(fstream.Seek(0, SeekOrigin.End));
-                    Serializer.SerializeWithLengthPrefix(fstream, item, PrefixStyle.Base128);
-                    length = fstream.Position;
+                    // single item be read back from that offset without knowing its size. The
+                    // lock keeps a read on another thread from moving the position mid-write.
+                    lock (fstream)
+                    {
+                        offsets.Add(fstream.Seek(0, SeekOrigin.End));
+                        Serializer.SerializeWithLengthPrefix(fstream, item, PrefixStyle.Base128);
+                        length = fstream.Position;
+                    }
 
                     return System.Threading.Tasks.Task.FromResult(0);
                 });
@@ -239,8 +243,11 @@ namespace BRASATEC.Analysis.Simulation
                         if (fstream.Length > Threshold)
                         {
                             GetItem = (x) => {
-                                fstream.Seek(offsets[x], System.IO.SeekOrigin.Begin);
-                                return (Serializer.DeserializeWithLengthPrefix<SearchResultListItem>(fstream, PrefixStyle.Base128));
+                                lock (fstream)
+                                {
+                                    fstream.Seek(offsets[x], System.IO.SeekOrigin.Begin);
+                                    return (Serializer.DeserializeWithLengthPrefix<SearchResultListItem>(fstream, PrefixStyle.Base128));
+                                }
                             };
                         }
                         else
