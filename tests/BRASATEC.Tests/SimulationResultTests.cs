@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BRASATEC.Analysis.Simulation;
 using BRASATEC.Analysis.Simulation.Conjoint;
 using BRASATEC.Data.Conjoint;
@@ -99,6 +100,28 @@ namespace BRASATEC.Tests
             Assert.Equal(expected.Select(r => r.ID), actual.Select(r => r.ID));
             Assert.Equal(expected.Select(r => r.ObjectiveScores["Total@INTERNAL"][0]), actual.Select(r => r.ObjectiveScores["Total@INTERNAL"][0]));
             Assert.Equal(expected.Select(r => r.OptionResults.Count), actual.Select(r => r.OptionResults.Count));
+        }
+
+        private static SearchResultList CreateFileBackedList()
+        {
+            // Two objectives and no limit give the file-backed list.
+            MethodInfo create = typeof(SearchResultList).GetMethod("Create", BindingFlags.NonPublic | BindingFlags.Static);
+            return (SearchResultList)create.Invoke(null, new object[] { new[] { ObjectiveFunction.Share, ObjectiveFunction.Revenue }, 0, -1, new[] { "Total" } });
+        }
+
+        [Fact]
+        public void FileBackedSearchResults_IndexedWhileAdding_GiveItemsAddedPastTheThreshold()
+        {
+            double[] scores = new double[1000000];
+            using (SearchResultList list = CreateFileBackedList())
+            {
+                // Items of a million doubles (about 9 MB each); the 17th starts past 128 MB.
+                foreach (var item in Enumerable.Range(0, 17).Select(i => new SearchResultList.SearchResultListItem() { ObjectiveScores = { ["Total"] = scores } }))
+                {
+                    list.Add(item);
+                    Assert.Equal(item.ID, list[list.Count - 1].ID);
+                }
+            }
         }
     }
 }

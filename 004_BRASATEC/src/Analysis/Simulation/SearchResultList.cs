@@ -235,9 +235,9 @@ namespace BRASATEC.Analysis.Simulation
                     // An item added but not yet written is read once the queued writes are done.
                     written.Wait();
 
-                    // The read strategy is chosen once, on first access, from the file length at
-                    // that moment. Later growth does not switch it.
-                    if (GetItem == null)
+                    // The read strategy is chosen on first access from the file length at that
+                    // moment, and again when the item asked for is past those kept in memory.
+                    if (GetItem == null || idx >= results.Count)
                     {
                         System.Diagnostics.Trace.WriteLine(string.Format("SearchResultList Length {0} Bytes", fstream.Length));
                         if (fstream.Length > Threshold)
