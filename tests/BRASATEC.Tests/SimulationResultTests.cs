@@ -110,6 +110,16 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void FileBackedSearchResults_WithNoItems_EnumerateAsEmpty()
+        {
+            using (SearchResultList list = CreateFileBackedList())
+            {
+                Assert.Empty(list);
+                Assert.False(list.ContainsObjectivesResultItem("P1", "id", "Total"));
+            }
+        }
+
+        [Fact]
         public void FileBackedSearchResults_IndexedWhileAdding_GiveItemsAddedPastTheThreshold()
         {
             double[] scores = new double[1000000];

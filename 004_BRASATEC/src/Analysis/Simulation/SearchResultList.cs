@@ -324,10 +324,10 @@ namespace BRASATEC.Analysis.Simulation
             public IEnumerator<SearchResultListItem> GetEnumerator()
             {
                 written.Wait();
-                System.Diagnostics.Trace.WriteLine(string.Format("SearchResultList Length {0} Bytes", fstream.Length));
+                System.Diagnostics.Trace.WriteLine(string.Format("SearchResultList Length {0} Bytes", length));
                 // Unlike the indexer, this decides per call. Above Threshold it reads every item
                 // back from the file through the indexer.
-                if (fstream.Length > Threshold)
+                if (length > Threshold)
                 {
                     return (GetStreamEnumerator());
                 }
