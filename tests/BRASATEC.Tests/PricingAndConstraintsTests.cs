@@ -118,6 +118,27 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void ConditionalAttributeShownByTwoPrimaryLevels_IsNoViolationAtEitherLevel()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 3 });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            // Attribute 1 is shown with levels 1 and 2 of attribute 2.
+            exercise.DesignConstraintInfo.AlternativeSpecificRuleInfo.AddRule(new AlternativeSpecificRule()
+            {
+                PrimaryAttribute = 2,
+                ConditionalAttsByLevel = new SortedDictionary<int, SortedSet<int>>() { { 1, new SortedSet<int>() { 1 } }, { 2, new SortedSet<int>() { 1 } } }
+            });
+
+            using (RandomCSVUtilityProvider utilities = OpenUtilities(table))
+            {
+                SimulationResult result = Run(exercise, utilities, new[] { "1", "1" }, new[] { "2", "2" });
+
+                Assert.True(result.Success, result.ErrorMessage);
+                Assert.DoesNotContain("Warning: This scenario contains one or more prohibited combinations from the questionnaire design.", result.Warnings);
+            }
+        }
+
+        [Fact]
         public void ReorderAttributes_PutsThePriceAttributeLastAndMovesEachRowsLevelsWithIt()
         {
             var cptable = new ConditionalPriceTable(0, new[] { 0, 2, 1 }, new[] { new[] { 3, 1, 2 } }, new[] { "$5" }, new[] { 5.0 }) { Enabled = false };

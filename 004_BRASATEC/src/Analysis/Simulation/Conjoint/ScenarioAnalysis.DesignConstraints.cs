@@ -189,11 +189,11 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         int levelcode = level;
 
                         for (int i = 0; i < allopts.RowCount(); i++) {
-                            // A conditional attribute that still holds a value while its primary
-                            // is at another level breaks the rule.
+                            // A conditional attribute that still holds a value while none of the
+                            // primaries and levels that show it match breaks the rule.
                             if (allopts[i][primidx] != levelcode) {
                                 foreach (int condticl in rule.ConditionalAttsByLevel[level]) {
-                                    if (allopts[i][condticl - 1] != Double.Epsilon) {
+                                    if (allopts[i][condticl - 1] != Double.Epsilon && !altspecrules.Any(r => r.ConditionalAttsByLevel.Any(l => l.Value.Contains(condticl) && allopts[i][r.PrimaryAttribute - 1] == l.Key))) {
                                         return true;
                                     }
                                 }
@@ -226,7 +226,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         for (int i = 0; i < allopts.RowCount(); i++) {
                             if (allopts[i][primidx] != levelcode) {
                                 foreach (int condticl in rule.ConditionalAttsByLevel[level]) {
-                                    if (allopts[i][condticl - 1] != Double.Epsilon) {
+                                    if (allopts[i][condticl - 1] != Double.Epsilon && !altspecrules.Any(r => r.ConditionalAttsByLevel.Any(l => l.Value.Contains(condticl) && allopts[i][r.PrimaryAttribute - 1] == l.Key))) {
                                         indices.Add(i);
                                     }
                                 }
