@@ -139,6 +139,26 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void ProhibitionOfTwoConcepts_HeldByTwoProductsTheFirstConceptCouldBothTake_IsFound()
+        {
+            AttributeTable table = AttributeTable.Create(new[] { 2, 3 });
+            var exercise = ConjointExerciseInfo.Create("Exercise", table, noneparameter: false);
+            // A brand 1 product together with a product at level 1 of attribute 2.
+            ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddProhibition(new ProhibitedCombination()
+            {
+                Concepts = new[] { new[] { new ProhibitedCombination.AttributeLevelPair() { Attribute = 1, Level = 1 } }, new[] { new ProhibitedCombination.AttributeLevelPair() { Attribute = 2, Level = 1 } } }
+            });
+
+            using (RandomCSVUtilityProvider utilities = OpenUtilities(table))
+            {
+                SimulationResult result = Run(exercise, utilities, new[] { "1", "1" }, new[] { "1", "2" });
+
+                Assert.True(result.Success, result.ErrorMessage);
+                Assert.Contains("Warning: This scenario contains one or more prohibited combinations from the simulator settings.", result.Warnings);
+            }
+        }
+
+        [Fact]
         public void ReorderAttributes_PutsThePriceAttributeLastAndMovesEachRowsLevelsWithIt()
         {
             var cptable = new ConditionalPriceTable(0, new[] { 0, 2, 1 }, new[] { new[] { 3, 1, 2 } }, new[] { "$5" }, new[] { 5.0 }) { Enabled = false };

@@ -371,34 +371,48 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 foreach (ProhibitedCombination c in this.prohibitions) {
                     Dictionary<int, int> viols = new Dictionary<int, int>();
+                    List<int>[] matches = new List<int>[c.ConceptCount];
                     for (int i = 0; i < c.ConceptCount; i++) {
                         var conc = c.Concepts[i];
+                        matches[i] = new List<int>();
                         for (int j = 0; j < allopts.RowCount(); j++) {
-                            if (!viols.ContainsKey(j)) {
-                                bool violates = true;
-                                foreach (ProhibitedCombination.AttributeLevelPair pair in conc) {
-                                    double optval = allopts[j][pair.Attribute - 1];
-                                    // Level 0 means the attribute must be blank, -1 means any
-                                    // non-blank level, any other value is a 1-based level code.
-                                    if (pair.Level == 0 && optval != Double.Epsilon) {
-                                        violates = false;
-                                        break;
-                                    }
-                                    else if (pair.Level == -1 && optval == Double.Epsilon) {
-                                        violates = false;
-                                        break;
-                                    }
-                                    else if (pair.Level != 0 && pair.Level != -1 && pair.Level != optval) {
-                                        violates = false;
-                                        break;
-                                    }
+                            bool violates = true;
+                            foreach (ProhibitedCombination.AttributeLevelPair pair in conc) {
+                                double optval = allopts[j][pair.Attribute - 1];
+                                // Level 0 means the attribute must be blank, -1 means any
+                                // non-blank level, any other value is a 1-based level code.
+                                if (pair.Level == 0 && optval != Double.Epsilon) {
+                                    violates = false;
+                                    break;
                                 }
-                                if (violates) {
-                                    viols[j] = i;
+                                else if (pair.Level == -1 && optval == Double.Epsilon) {
+                                    violates = false;
+                                    break;
+                                }
+                                else if (pair.Level != 0 && pair.Level != -1 && pair.Level != optval) {
+                                    violates = false;
                                     break;
                                 }
                             }
+                            if (violates) {
+                                matches[i].Add(j);
+                            }
                         }
+                    }
+                    // A concept takes a matching row of its own; a row another concept holds is
+                    // taken over when that concept can move to another of its rows.
+                    Func<int, HashSet<int>, bool> claim = null;
+                    claim = (i, tried) => {
+                        foreach (int j in matches[i]) {
+                            if (tried.Add(j) && (!viols.ContainsKey(j) || claim(viols[j], tried))) {
+                                viols[j] = i;
+                                return true;
+                            }
+                        }
+                        return false;
+                    };
+                    for (int i = 0; i < c.ConceptCount; i++) {
+                        claim(i, new HashSet<int>());
                     }
                     // Every concept found its own row, so the whole combination is present.
                     if (viols.Count == c.ConceptCount) {
