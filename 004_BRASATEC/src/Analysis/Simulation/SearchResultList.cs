@@ -210,10 +210,14 @@ namespace BRASATEC.Analysis.Simulation
                 written = queue.Enqueue(() =>
                 {
                     // The write starts at the end of the file. The Base128 length prefix lets a
-                    // single item be read back from that offset without knowing its size.
-                    offsets.Add(fstream.Seek(0, SeekOrigin.End));
-                    Serializer.SerializeWithLengthPrefix(fstream, item, PrefixStyle.Base128);
-                    length = fstream.Position;
+                    // single item be read back from that offset without knowing its size. The
+                    // lock keeps a read on another thread from moving the position mid-write.
+                    lock (fstream)
+                    {
+                        offsets.Add(fstream.Seek(0, SeekOrigin.End));
+                        Serializer.SerializeWithLengthPrefix(fstream, item, PrefixStyle.Base128);
+                        length = fstream.Position;
+                    }
 
                     return System.Threading.Tasks.Task.FromResult(0);
                 });
@@ -231,16 +235,19 @@ namespace BRASATEC.Analysis.Simulation
                     // An item added but not yet written is read once the queued writes are done.
                     written.Wait();
 
-                    // The read strategy is chosen once, on first access, from the file length at
-                    // that moment. Later growth does not switch it.
-                    if (GetItem == null)
+                    // The read strategy is chosen on first access from the file length at that
+                    // moment, and again when the item asked for is past those kept in memory.
+                    if (GetItem == null || idx >= results.Count)
                     {
                         System.Diagnostics.Trace.WriteLine(string.Format("SearchResultList Length {0} Bytes", fstream.Length));
                         if (fstream.Length > Threshold)
                         {
                             GetItem = (x) => {
-                                fstream.Seek(offsets[x], System.IO.SeekOrigin.Begin);
-                                return (Serializer.DeserializeWithLengthPrefix<SearchResultListItem>(fstream, PrefixStyle.Base128));
+                                lock (fstream)
+                                {
+                                    fstream.Seek(offsets[x], System.IO.SeekOrigin.Begin);
+                                    return (Serializer.DeserializeWithLengthPrefix<SearchResultListItem>(fstream, PrefixStyle.Base128));
+                                }
                             };
                         }
                         else
@@ -317,10 +324,10 @@ namespace BRASATEC.Analysis.Simulation
             public IEnumerator<SearchResultListItem> GetEnumerator()
             {
                 written.Wait();
-                System.Diagnostics.Trace.WriteLine(string.Format("SearchResultList Length {0} Bytes", fstream.Length));
+                System.Diagnostics.Trace.WriteLine(string.Format("SearchResultList Length {0} Bytes", length));
                 // Unlike the indexer, this decides per call. Above Threshold it reads every item
                 // back from the file through the indexer.
-                if (fstream.Length > Threshold)
+                if (length > Threshold)
                 {
                     return (GetStreamEnumerator());
                 }
