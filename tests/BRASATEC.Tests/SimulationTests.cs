@@ -314,6 +314,38 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void GeneticSearch_ForCostWithAProhibitedSet_CountsACheaperSetAsAnImprovement()
+        {
+            IPricingTable cost = exercise.PricingInfo.AddTable("Cost", new[] { 0 }, -1, exercise.AttributeInfo);
+            cost.SetValue(new[] { 1 }, "10");
+            cost.SetValue(new[] { 2 }, "5");
+            cost.SetValue(new[] { 3 }, "1");
+            ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddProhibition(new ProhibitedCombination()
+            {
+                Concepts = new[] { new[] { new ProhibitedCombination.AttributeLevelPair() { Attribute = 1, Level = 1 }, new ProhibitedCombination.AttributeLevelPair() { Attribute = 2, Level = 1 } } }
+            });
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
+            SearchEngineSettings search = scenario.Settings.SearchSettings;
+            search.SearchAlgorithm = SearchAlgorithm.Genetic;
+            search.Objectives = new[] { ObjectiveFunction.Cost };
+            search.PopulationSize = 3;
+            search.MinGenerations = 0;
+            search.ConvergenceGenerations = 0;
+            search.MutationRate = 1;
+            search.RandomSeed = 2;
+            search.UseTargetedInitialPopulation = false;
+            search.UseCustomInitialPopulation = true;
+            // The prohibited (1, 1) starts the population with (1, 2) and (2, 2), the cheaper at a cost of 2.5.
+            search.CustomInitialPopulation = new[] { new[] { 1.0, 1 }, new[] { 1.0, 2 }, new[] { 2.0, 2 } }.Select(c => new MultikeyDictionary<int, double>() { [new[] { 0, 0 }] = c[0], [new[] { 0, 1 }] = c[1] }).ToArray();
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            // The first generation finds brand 3 at a cost of 0.5, so a second one runs before the search converges.
+            Assert.Equal(2, (int)result.SummaryInfo["Generations before convergence"]);
+        }
+
+        [Fact]
         public void UtilityCountThatDoesNotMatchTheAttributeTable_Fails()
         {
             // The file lacks the None column that the exercise declares.

@@ -569,13 +569,13 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     }
                     var population = GetInitialPopulation<SingleObjectiveOrganism>(this.settings.SearchSettings.PopulationSize, random, ref output).ToList();
                     EvaluateOrganismsSingleObjective(ref population);
-                    // Organisms without an evaluation count as 0 when finding the best score.
-                    Func<double> maxscorefunc = () => { return population.Select(o => o.Evaluation ?? 0).Max(); };
+                    // Organisms without an evaluation count as the worst possible score, never the best.
+                    Func<double> maxscorefunc = () => { return population.Select(o => o.Evaluation ?? double.NegativeInfinity).Max(); };
                     Func<double, double, bool> scoreimproved = (newscore, oldscore) => { return newscore > oldscore; };
                     // For Cost the best score is the minimum, and improvement means going lower.
                     if (settings.SearchSettings.Objectives.Single() == ObjectiveFunction.Cost)
                     {
-                        maxscorefunc = () => { return population.Select(o => o.Evaluation ?? 0).Min(); };
+                        maxscorefunc = () => { return population.Select(o => o.Evaluation ?? double.PositiveInfinity).Min(); };
                         scoreimproved = (newscore, oldscore) => { return newscore < oldscore; };
                     }
                     var maxscore = maxscorefunc();
