@@ -346,6 +346,26 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void HyperVolume_WithACostObjective_LeavesTheEvaluationsScoresAsTheyAre()
+        {
+            Type organism = typeof(ScenarioAnalysis).GetNestedType("MultiObjectiveOrganism", BindingFlags.NonPublic);
+            Type evaluation = typeof(ScenarioAnalysis).GetNestedType("MultiObjectiveEvaluation", BindingFlags.NonPublic);
+            Type calculator = typeof(ScenarioAnalysis).GetNestedType("HyperVolumeCalculator", BindingFlags.NonPublic);
+            double[] scores = { 0.5, 10 };
+            object eval = Activator.CreateInstance(evaluation);
+            evaluation.GetProperty("Scores").SetValue(eval, scores);
+            evaluation.GetProperty("Rank").SetValue(eval, 1);
+            object org = Activator.CreateInstance(organism);
+            organism.GetProperty("Evaluation").SetValue(org, eval);
+            var population = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(organism));
+            population.Add(org);
+
+            calculator.GetMethod("Compute").Invoke(Activator.CreateInstance(calculator, new object[] { new[] { ObjectiveFunction.Share, ObjectiveFunction.Cost } }), new object[] { population });
+
+            Assert.Equal(new[] { 0.5, 10.0 }, scores);
+        }
+
+        [Fact]
         public void UtilityCountThatDoesNotMatchTheAttributeTable_Fails()
         {
             // The file lacks the None column that the exercise declares.

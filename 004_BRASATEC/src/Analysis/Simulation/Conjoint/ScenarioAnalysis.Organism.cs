@@ -166,14 +166,13 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 double[][] scores = population
                     .Where(o => o.Evaluation != null && o.Evaluation.Rank == 1)
-                    .Select(x => x.Evaluation.Scores)
+                    .Select(x => x.Evaluation.Scores.ToArray())
                     .ToArray();
 
                 if (costidx > -1) {
                     //ensure all scores are in the "better is higher" range
                     for (int i = 0; i < scores.Count(); i++) {
-                        // This negates the scores arrays held by the evaluations themselves, so
-                        // each call flips the stored cost sign again.
+                        // The scores are copies, so the evaluations keep their own cost sign.
                         scores[i][costidx] = scores[i][costidx] * -1;
                     }
                 }
