@@ -314,6 +314,20 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void GridSearch_FromAStartAboveTheShareLimit_NeverReportsThatStart()
+        {
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
+            scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Grid;
+            scenario.Settings.SearchSettings.ObjectiveLimits = new[] { new SearchEngineSettings.ObjectiveLimit() { Objective = ObjectiveFunction.Share, Maximum = "0.65" } };
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            // Brand 2 with level 1 has the best share, about 0.704, above the limit; one of the ten random starts is that set.
+            Assert.DoesNotContain(Enumerable.Range(0, result.SearchResultCount), i => result.GetSearchRunInfo(i).OptionVariableValues.Select(v => v.Value).SequenceEqual(new[] { 2.0, 1.0 }));
+        }
+
+        [Fact]
         public void GeneticSearch_ForCostWithAProhibitedSet_CountsACheaperSetAsAnImprovement()
         {
             IPricingTable cost = exercise.PricingInfo.AddTable("Cost", new[] { 0 }, -1, exercise.AttributeInfo);

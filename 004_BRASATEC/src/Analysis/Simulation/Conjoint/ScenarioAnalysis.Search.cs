@@ -377,10 +377,12 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         var random = new Random(1701 + r);
                         var start = GenerateRandomSeedCombo(count_dims, random);
                         var startoptionset = this.ToOptionSet(start);
+                        // The start already passed the pre-simulation check; it is modified and
+                        // scored as the combinations of the climb are, and one that fails the
+                        // post-simulation check has no score, so any valid combination beats it.
+                        this.AlternativeSpecificModifier(ref startoptionset);
                         var startoutput = this.Evaluate(startoptionset);
-                        // The starting combination is scored without the validation checks, so a
-                        // start that would fail them still sets the first score to beat.
-                        var startscore = this.ToScore(startoptionset, startoutput);
+                        var startscore = this.ValidationPostSimCheck(startoptionset, startoutput) ? this.ToScore(startoptionset, startoutput) : null;
 
                         // Later moves replace bestcombo with fresh copies, so the key added to
                         // solutions is never changed after insertion.
@@ -423,7 +425,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                                                 // Only a strict improvement counts, so ties keep the
                                                 // earlier combination and a pass of only ties ends
                                                 // the replication.
-                                                if (scorecomparetest(score["Total@INTERNAL"][0], startscore["Total@INTERNAL"][0]))
+                                                if (startscore == null || scorecomparetest(score["Total@INTERNAL"][0], startscore["Total@INTERNAL"][0]))
                                                 {
                                                     improved = true;
                                                     startscore = score;
@@ -463,7 +465,10 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         }
 
                         Interlocked.Increment(ref completed);
-                        solutions.TryAdd(bestcombo, startscore);
+                        if (startscore != null)
+                        {
+                            solutions.TryAdd(bestcombo, startscore);
+                        }
                     });
 
                     var soln_index = 0;
@@ -475,8 +480,7 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         var optionset = this.ToOptionSet(solution, ref xlat);
                         // The return value is ignored: each stored combination already passed this
                         // modifier during the climb, and this call only reapplies it to the
-                        // rebuilt option set. A start that never improved was stored without the
-                        // checks.
+                        // rebuilt option set.
                         AlternativeSpecificModifier(ref optionset);
                         var changes = OptionSetDifferences(optionset);
                         // The stored score from the climb is reported rather than rescoring the
