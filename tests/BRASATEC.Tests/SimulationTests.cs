@@ -380,6 +380,17 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void HyperVolume_OfThreeObjectives_KeepsAPointThatIsBetterInOnlyOneCoordinate()
+        {
+            Type hso = typeof(ScenarioAnalysis).GetNestedType("HyperVolumeCalculator", BindingFlags.NonPublic).GetNestedType("HSOAlgorithm");
+
+            double volume = (double)hso.GetMethod("Compute").Invoke(null, new object[] { new[] { new[] { 1, 0.5, 1 }, new[] { 0.5, 1, 0.5 } } });
+
+            // The boxes up to the two points hold 0.5 and 0.25 and share 0.125.
+            Assert.Equal(0.625, volume, 10);
+        }
+
+        [Fact]
         public void UtilityCountThatDoesNotMatchTheAttributeTable_Fails()
         {
             // The file lacks the None column that the exercise declares.

@@ -246,8 +246,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     for (int i = 0; i < points.RowCount(); i++) {
                         bool dominated = false;
                         for (int j = i + 1; j < points.RowCount(); j++) {
-                            // IsLessThan is true when any coordinate is smaller, not all, so this
-                            // keeps fewer points than strict dominance would.
+                            // IsLessThan is true when no coordinate is larger, so only dominated
+                            // points are dropped.
                             if (IsLessThan(points[j], points[i])) {
                                 dominated = true;
                                 break;
@@ -283,11 +283,11 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 private static bool IsLessThan(double[] x, double[] y) {
                     for (int i = 0; i < x.Length; i++) {
-                        if (x[i] < y[i]) {
-                            return true;
+                        if (x[i] > y[i]) {
+                            return false;
                         }
                     }
-                    return false;
+                    return true;
                 }
 
                 public static double[] TakeLast(double[] vec, int count) {
