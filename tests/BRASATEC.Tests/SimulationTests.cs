@@ -360,6 +360,28 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void GeneticSearch_WithAnAlternativeSpecificRule_ScoresTheSetsAsItReportsThem()
+        {
+            // Attribute 2 is shown only with brand 1, so P1, of brand 2 or 3, never shows it.
+            exercise.DesignConstraintInfo.AlternativeSpecificRuleInfo.AddRule(new AlternativeSpecificRule()
+            {
+                PrimaryAttribute = 1,
+                ConditionalAttsByLevel = new SortedDictionary<int, SortedSet<int>>() { { 1, new SortedSet<int>() { 2 } } }
+            });
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "2-3", "1-2" }, new[] { "1", "1" });
+            scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Genetic;
+            scenario.Settings.SearchSettings.PopulationSize = 4;
+            scenario.Settings.SearchSettings.UseTargetedInitialPopulation = false;
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            // The four sets are two products, one per brand, each reported with its attribute 2 blank.
+            Assert.Equal(4, result.SearchResultCount);
+            Assert.Equal(2, Enumerable.Range(0, 4).Select(i => result.GetSearchRunInfo(i).ObjectiveScores["Total@INTERNAL"][0]).Distinct().Count());
+        }
+
+        [Fact]
         public void HyperVolume_WithACostObjective_LeavesTheEvaluationsScoresAsTheyAre()
         {
             Type organism = typeof(ScenarioAnalysis).GetNestedType("MultiObjectiveOrganism", BindingFlags.NonPublic);

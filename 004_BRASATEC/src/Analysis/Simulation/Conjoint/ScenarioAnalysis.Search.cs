@@ -682,15 +682,15 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         // population.
                         if (ValidationPreSimCheck(optionset))
                         {
+                            // The modifier runs before scoring, as in the evaluation of the
+                            // organisms, so the scores and the listed changes share one option set.
+                            AlternativeSpecificModifier(ref optionset);
                             result = this.Evaluate(optionset);
                             if (ValidationPostSimCheck(optionset, result))
                             {
                                 result_scores = this.ToScore(optionset, result);
                             }
                         }
-                        // The modifier runs after scoring here, unlike the other searches, so it
-                        // only affects the changes listed for the result.
-                        AlternativeSpecificModifier(ref optionset);
                         var changes = OptionSetDifferences(optionset);
                         output.AddSearchResult(index++, result, this.exercise, changes, result_scores, this.locale, this.pricingevaluator);
                     }

@@ -162,6 +162,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         // still added, but with null scores, and a null result when not simulated.
                         if (ValidationPreSimCheck(optionset))
                         {
+                            // set the alternative specific attributes as appropriate - done before simulation, as when the organisms were evaluated
+                            AlternativeSpecificModifier(ref optionset);
                             // needed for hierarchical models for limits and market share evaluation (share expanded attributes)
                             result = Evaluate(optionset);
                             if (ValidationPostSimCheck(optionset, result))
@@ -170,8 +172,6 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                             }
                         }
 
-                        // set the alternative specific attributes as appropriate - must be done after simulation
-                        AlternativeSpecificModifier(ref optionset);
                         OptionVariableValueTupleList options = OptionSetDifferences(optionset);
                         simResult.AddSearchResult(rowindex++, result, exercise, options, scores, locale, pricingevaluator);
                     }
