@@ -314,6 +314,105 @@ namespace BRASATEC.Tests
         }
 
         [Fact]
+        public void GridSearch_FromAStartAboveTheShareLimit_NeverReportsThatStart()
+        {
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
+            scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Grid;
+            scenario.Settings.SearchSettings.ObjectiveLimits = new[] { new SearchEngineSettings.ObjectiveLimit() { Objective = ObjectiveFunction.Share, Maximum = "0.65" } };
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            // Brand 2 with level 1 has the best share, about 0.704, above the limit; one of the ten random starts is that set.
+            Assert.DoesNotContain(Enumerable.Range(0, result.SearchResultCount), i => result.GetSearchRunInfo(i).OptionVariableValues.Select(v => v.Value).SequenceEqual(new[] { 2.0, 1.0 }));
+        }
+
+        [Fact]
+        public void GeneticSearch_ForCostWithAProhibitedSet_CountsACheaperSetAsAnImprovement()
+        {
+            IPricingTable cost = exercise.PricingInfo.AddTable("Cost", new[] { 0 }, -1, exercise.AttributeInfo);
+            cost.SetValue(new[] { 1 }, "10");
+            cost.SetValue(new[] { 2 }, "5");
+            cost.SetValue(new[] { 3 }, "1");
+            ((DesignConstraintInfo)exercise.DesignConstraintInfo).ProhibitionInfo.AddProhibition(new ProhibitedCombination()
+            {
+                Concepts = new[] { new[] { new ProhibitedCombination.AttributeLevelPair() { Attribute = 1, Level = 1 }, new ProhibitedCombination.AttributeLevelPair() { Attribute = 2, Level = 1 } } }
+            });
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "1-3", "1-2" }, new[] { "2", "2" });
+            SearchEngineSettings search = scenario.Settings.SearchSettings;
+            search.SearchAlgorithm = SearchAlgorithm.Genetic;
+            search.Objectives = new[] { ObjectiveFunction.Cost };
+            search.PopulationSize = 3;
+            search.MinGenerations = 0;
+            search.ConvergenceGenerations = 0;
+            search.MutationRate = 1;
+            search.RandomSeed = 2;
+            search.UseTargetedInitialPopulation = false;
+            search.UseCustomInitialPopulation = true;
+            // The prohibited (1, 1) starts the population with (1, 2) and (2, 2), the cheaper at a cost of 2.5.
+            search.CustomInitialPopulation = new[] { new[] { 1.0, 1 }, new[] { 1.0, 2 }, new[] { 2.0, 2 } }.Select(c => new MultikeyDictionary<int, double>() { [new[] { 0, 0 }] = c[0], [new[] { 0, 1 }] = c[1] }).ToArray();
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            // The first generation finds brand 3 at a cost of 0.5, so a second one runs before the search converges.
+            Assert.Equal(2, (int)result.SummaryInfo["Generations before convergence"]);
+        }
+
+        [Fact]
+        public void GeneticSearch_WithAnAlternativeSpecificRule_ScoresTheSetsAsItReportsThem()
+        {
+            // Attribute 2 is shown only with brand 1, so P1, of brand 2 or 3, never shows it.
+            exercise.DesignConstraintInfo.AlternativeSpecificRuleInfo.AddRule(new AlternativeSpecificRule()
+            {
+                PrimaryAttribute = 1,
+                ConditionalAttsByLevel = new SortedDictionary<int, SortedSet<int>>() { { 1, new SortedSet<int>() { 2 } } }
+            });
+            ConjointScenario scenario = CreateScenario(SimulationMethod.ShareOfPreference, false, new[] { "2-3", "1-2" }, new[] { "1", "1" });
+            scenario.Settings.SearchSettings.SearchAlgorithm = SearchAlgorithm.Genetic;
+            scenario.Settings.SearchSettings.PopulationSize = 4;
+            scenario.Settings.SearchSettings.UseTargetedInitialPopulation = false;
+
+            SimulationResult result = Run(scenario);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            // The four sets are two products, one per brand, each reported with its attribute 2 blank.
+            Assert.Equal(4, result.SearchResultCount);
+            Assert.Equal(2, Enumerable.Range(0, 4).Select(i => result.GetSearchRunInfo(i).ObjectiveScores["Total@INTERNAL"][0]).Distinct().Count());
+        }
+
+        [Fact]
+        public void HyperVolume_WithACostObjective_LeavesTheEvaluationsScoresAsTheyAre()
+        {
+            Type organism = typeof(ScenarioAnalysis).GetNestedType("MultiObjectiveOrganism", BindingFlags.NonPublic);
+            Type evaluation = typeof(ScenarioAnalysis).GetNestedType("MultiObjectiveEvaluation", BindingFlags.NonPublic);
+            Type calculator = typeof(ScenarioAnalysis).GetNestedType("HyperVolumeCalculator", BindingFlags.NonPublic);
+            double[] scores = { 0.5, 10 };
+            object eval = Activator.CreateInstance(evaluation);
+            evaluation.GetProperty("Scores").SetValue(eval, scores);
+            evaluation.GetProperty("Rank").SetValue(eval, 1);
+            object org = Activator.CreateInstance(organism);
+            organism.GetProperty("Evaluation").SetValue(org, eval);
+            var population = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(organism));
+            population.Add(org);
+
+            calculator.GetMethod("Compute").Invoke(Activator.CreateInstance(calculator, new object[] { new[] { ObjectiveFunction.Share, ObjectiveFunction.Cost } }), new object[] { population });
+
+            Assert.Equal(new[] { 0.5, 10.0 }, scores);
+        }
+
+        [Fact]
+        public void HyperVolume_OfThreeObjectives_KeepsAPointThatIsBetterInOnlyOneCoordinate()
+        {
+            Type hso = typeof(ScenarioAnalysis).GetNestedType("HyperVolumeCalculator", BindingFlags.NonPublic).GetNestedType("HSOAlgorithm");
+
+            double volume = (double)hso.GetMethod("Compute").Invoke(null, new object[] { new[] { new[] { 1, 0.5, 1 }, new[] { 0.5, 1, 0.5 } } });
+
+            // The boxes up to the two points hold 0.5 and 0.25 and share 0.125.
+            Assert.Equal(0.625, volume, 10);
+        }
+
+        [Fact]
         public void UtilityCountThatDoesNotMatchTheAttributeTable_Fails()
         {
             // The file lacks the None column that the exercise declares.

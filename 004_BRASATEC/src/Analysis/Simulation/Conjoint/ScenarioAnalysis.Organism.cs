@@ -166,14 +166,13 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 double[][] scores = population
                     .Where(o => o.Evaluation != null && o.Evaluation.Rank == 1)
-                    .Select(x => x.Evaluation.Scores)
+                    .Select(x => x.Evaluation.Scores.ToArray())
                     .ToArray();
 
                 if (costidx > -1) {
                     //ensure all scores are in the "better is higher" range
                     for (int i = 0; i < scores.Count(); i++) {
-                        // This negates the scores arrays held by the evaluations themselves, so
-                        // each call flips the stored cost sign again.
+                        // The scores are copies, so the evaluations keep their own cost sign.
                         scores[i][costidx] = scores[i][costidx] * -1;
                     }
                 }
@@ -247,8 +246,8 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                     for (int i = 0; i < points.RowCount(); i++) {
                         bool dominated = false;
                         for (int j = i + 1; j < points.RowCount(); j++) {
-                            // IsLessThan is true when any coordinate is smaller, not all, so this
-                            // keeps fewer points than strict dominance would.
+                            // IsLessThan is true when no coordinate is larger, so only dominated
+                            // points are dropped.
                             if (IsLessThan(points[j], points[i])) {
                                 dominated = true;
                                 break;
@@ -284,11 +283,11 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
 
                 private static bool IsLessThan(double[] x, double[] y) {
                     for (int i = 0; i < x.Length; i++) {
-                        if (x[i] < y[i]) {
-                            return true;
+                        if (x[i] > y[i]) {
+                            return false;
                         }
                     }
-                    return false;
+                    return true;
                 }
 
                 public static double[] TakeLast(double[] vec, int count) {
