@@ -379,10 +379,11 @@ namespace BRASATEC.Analysis.Simulation.Conjoint
                         var startoptionset = this.ToOptionSet(start);
                         // The start already passed the pre-simulation check; it is modified and
                         // scored as the combinations of the climb are, and one that fails the
-                        // post-simulation check has no score, so any valid combination beats it.
-                        this.AlternativeSpecificModifier(ref startoptionset);
+                        // modifier or the post-simulation check has no score, so any valid
+                        // combination beats it.
+                        var startmodified = this.AlternativeSpecificModifier(ref startoptionset);
                         var startoutput = this.Evaluate(startoptionset);
-                        var startscore = this.ValidationPostSimCheck(startoptionset, startoutput) ? this.ToScore(startoptionset, startoutput) : null;
+                        var startscore = startmodified && this.ValidationPostSimCheck(startoptionset, startoutput) ? this.ToScore(startoptionset, startoutput) : null;
 
                         // Later moves replace bestcombo with fresh copies, so the key added to
                         // solutions is never changed after insertion.
