@@ -287,9 +287,10 @@ namespace BRASATEC.Desktop.Wpf.Simulator.App
                     info.HasDemographics = false;
 
                 info.Exercises = lstExercises.ToArray();
-                // When no exercise is selected, the first exported exercise is chosen. If every
-                // exercise was filtered out, the selection is null.
-                info.SelectedExerciseLabel = project.SelectedExerciseLabel ?? (info.Exercises.Length > 0 ? info.Exercises[0].Label : null);
+                // When no exercise is selected, or the filter left the selected one out, the first
+                // exported exercise is chosen. If every exercise was filtered out, the selection is
+                // null.
+                info.SelectedExerciseLabel = info.Exercises.Any(x => x.Label == project.SelectedExerciseLabel) ? project.SelectedExerciseLabel : (info.Exercises.Length > 0 ? info.Exercises[0].Label : null);
                 info.AdditionalSettings = new SerializableDictionary<string, string>(project.AdditionalSettings);
 
                 if (permissions != null)
